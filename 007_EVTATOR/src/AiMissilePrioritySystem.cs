@@ -1,0 +1,217 @@
+using Unity.Burst;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Physics;
+using Unity.Transforms;
+
+namespace EVTATOR
+{
+    [BurstCompile]
+    [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation)]
+    [UpdateInGroup(typeof(SimulationSystemGroup))]
+    [UpdateAfter(typeof(AiWeaponDecisionSystem))]
+    [UpdateBefore(typeof(AiWeaponAimSystem))]
+    public partial struct AiMissilePrioritySystem : ISystem
+    {
+        private EntityQuery missileQuery;
+
+        [BurstCompile]
+        public void OnCreate(ref SystemState state)
+        {
+            state.RequireForUpdate<PhysicsWorldSingleton>();
+            state.RequireForUpdate<Unity.Netcode.NetcodeTime.NetworkTime>();
+            missileQuery = state.GetEntityQuery(
+                ComponentType.ReadOnly<MissileTag>());
+        }
+    }
+
+    public struct MissileThreatQuery
+        : ICollector<DistanceHit>
+    {
+        [ReadOnly] public CollisionWorld World;
+        [ReadOnly] public ComponentLookup<MissileTag> Missiles;
+        [ReadOnly] public ComponentLookup<Health> Healths;
+        [ReadOnly] public ComponentLookup<TeamId> Teams;
+        [ReadOnly] public ComponentLookup<LocalTransform> Transforms;
+        [ReadOnly] public ComponentLookup<ProjectileVelocity> Velocities;
+        [ReadOnly] public ComponentLookup<ProjectileLifetime> Lifetimes;
+        [ReadOnly] public ComponentLookup<MissileFlightState> Flights;
+        public byte DefenderTeam;
+        public float2 DefenderPosition;
+        public float2 WeaponPosition;
+        public float2 WeaponForward;
+        public float WeaponTurnRadiansPerSecond;
+        public float ShotSpeed;
+        public float BestArrivalSeconds;
+        public Entity Target;
+
+        public float MaxFraction { get; set; }
+        public int NumHits { get; private set; }
+        public bool EarlyOutOnFirstHit => false;
+
+        public Entity Find(float radius)
+        {
+            Target = Entity.Null;
+            BestArrivalSeconds = float.MaxValue;
+            NumHits = 0;
+            MaxFraction = math.max(0f, radius);
+            World.CalculateDistance(
+                new PointDistanceInput
+                {
+                    Position = new float3(WeaponPosition, 0f),
+                    MaxDistance = MaxFraction,
+                    Filter = CollisionFilter.Default
+                }, ref this);
+            return Target;
+        }
+
+        public bool AddHit(DistanceHit hit)
+        {
+            Entity missile = hit.Entity;
+            if (!Missiles.HasComponent(missile) ||
+                !Healths.TryGetComponent(missile, out Health health) ||
+                health.Current <= 0f ||
+                !Teams.TryGetComponent(missile, out TeamId team) ||
+                team.Value == DefenderTeam || team.Value == 0 ||
+                DefenderTeam == 0 ||
+                !Transforms.TryGetComponent(missile, out LocalTransform transform) ||
+                !Velocities.TryGetComponent(missile, out ProjectileVelocity velocity) ||
+                !Lifetimes.TryGetComponent(missile, out ProjectileLifetime remaining))
+            {
+                return false;
+            }
+            float speed = math.length(velocity.Value);
+            if (speed <= 0.001f) return false;
+            float2 threatDefenderPosition = DefenderPosition;
+            if (Flights.TryGetComponent(
+                    missile, out MissileFlightState flight) &&
+                flight.HasLocked != 0 && flight.Target != Entity.Null)
+            {
+                if (!Teams.TryGetComponent(
+                        flight.Target, out TeamId targetTeam) ||
+                    targetTeam.Value != DefenderTeam ||
+                    !Transforms.TryGetComponent(
+                        flight.Target, out LocalTransform targetTransform))
+                {
+                    return false;
+                }
+                threatDefenderPosition = targetTransform.Position.xy;
+            }
+            float2 toDefender = threatDefenderPosition -
+                transform.Position.xy;
+            float range = math.length(toDefender);
+            float closingDot = math.dot(
+                velocity.Value / speed,
+                range <= 0.1f ? float2.zero : toDefender / range);
+            if (range > 0.1f && closingDot < 0.2f) return false;
+            float2 toWeapon = transform.Position.xy - WeaponPosition;
+            float weaponRange = math.length(toWeapon);
+            float2 weaponToward = math.normalizesafe(toWeapon, WeaponForward);
+            float weaponAngle = math.acos(math.clamp(
+                math.dot(math.normalizesafe(
+                    WeaponForward, new float2(0f, 1f)), weaponToward),
+                -1f, 1f));
+            float weaponSeconds = WeaponTurnRadiansPerSecond > 0.001f
+                ? weaponAngle / WeaponTurnRadiansPerSecond : 0f;
+            float shotSeconds = ShotSpeed > 0.001f
+                ? weaponRange / ShotSpeed : 0f;
+            float arrivalSeconds = range / speed;
+            if (weaponSeconds + shotSeconds > arrivalSeconds + 0.15f ||
+                weaponSeconds + shotSeconds > remaining.Remaining)
+            {
+                return false;
+            }
+            bool tieBreak = math.abs(arrivalSeconds - BestArrivalSeconds) <
+                0.0001f &&
+                (Target == Entity.Null ||
+                 missile.Index < Target.Index ||
+                 (missile.Index == Target.Index &&
+                  missile.Version < Target.Version));
+            if (arrivalSeconds < BestArrivalSeconds -
+                0.0001f || tieBreak)
+            {
+                Target = missile;
+                BestArrivalSeconds = arrivalSeconds;
+            }
+            NumHits++;
+            return true;
+        }
+    }
+
+    public struct CarrierClickTargetQuery
+        : ICollector<DistanceHit>
+    {
+        public EntityManager Manager;
+        public CollisionWorld World;
+        public Entity Owner;
+        public byte Team;
+        public Entity Target;
+        public float BestDistance;
+
+        public float MaxFraction { get; set; }
+        public int NumHits { get; private set; }
+        public bool EarlyOutOnFirstHit => false;
+
+        public Entity Find(float2 point, float clickRadius)
+        {
+            Target = Entity.Null;
+            BestDistance = float.MaxValue;
+            NumHits = 0;
+            MaxFraction = clickRadius;
+            World.CalculateDistance(
+                new PointDistanceInput
+                {
+                    Position = new float3(point, 0f),
+                    MaxDistance = clickRadius,
+                    Filter = CollisionFilter.Default
+                }, ref this);
+            return Target;
+        }
+
+        public bool AddHit(DistanceHit hit)
+        {
+            Entity entity = hit.Entity;
+            if (!Manager.Exists(entity) ||
+                !Manager.HasComponent<Health>(entity) ||
+                Manager.GetComponentData<Health>(entity).Current <= 0f ||
+                !Manager.HasComponent<InteractionCategoryId>(entity) ||
+                !Manager.HasComponent<LocalTransform>(entity))
+            {
+                return false;
+            }
+            InteractionCategory category = Manager
+                .GetComponentData<InteractionCategoryId>(entity).Value;
+            if (category != InteractionCategory.Unit &&
+                category != InteractionCategory.Structure)
+            {
+                return false;
+            }
+            if (Manager.HasComponent<ActorOwner>(entity) &&
+                Manager.GetComponentData<ActorOwner>(entity).Value == Owner)
+            {
+                return false;
+            }
+            if (category == InteractionCategory.Unit &&
+                Manager.HasComponent<TeamId>(entity) &&
+                Manager.GetComponentData<TeamId>(entity).Value == Team)
+            {
+                return false;
+            }
+            if (Manager.HasComponent<GameplaySuppressed>(entity) &&
+                Manager.IsComponentEnabled<GameplaySuppressed>(entity))
+            {
+                return false;
+            }
+            if (hit.Distance < BestDistance ||
+                (math.abs(hit.Distance - BestDistance) <= 1e-5f &&
+                 (Target == Entity.Null || entity.Index < Target.Index)))
+            {
+                Target = entity;
+                BestDistance = hit.Distance;
+            }
+            NumHits++;
+            return true;
+        }
+    }
+}

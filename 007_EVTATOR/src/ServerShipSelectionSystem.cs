@@ -1,0 +1,99 @@
+using Unity.Burst;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Netcode;
+using Unity.Transforms;
+using UnityEngine;
+
+namespace EVTATOR
+{
+    [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation, WorldSystemFilterFlags.Default)]
+    [UpdateInGroup(typeof(SimulationSystemGroup))]
+    [UpdateAfter(typeof(ServerPlayerSpawnSystem))]
+    public partial struct ServerShipSelectionSystem : ISystem
+    {
+        /// <summary>
+        /// The system runs only once the spawner config and all ship variant, edge and level data
+        /// exist.
+        /// </summary>
+        public void OnCreate(ref SystemState state)
+        {
+            state.RequireForUpdate<NetworkPlayerSpawnerConfig>();
+            state.RequireForUpdate<ShipPrefabVariant>();
+            state.RequireForUpdate<ShipUpgradeEdge>();
+            state.RequireForUpdate<ShipUpgradeLevel>();
+        }
+
+        public void OnUpdate(ref SystemState state)
+        {
+            EntityManager entityManager = state.EntityManager;
+
+            var configEntity = SystemAPI.GetSingletonEntity<NetworkPlayerSpawnerConfig>();
+            DynamicBuffer<ShipPrefabVariant> variants = entityManager.GetBuffer<ShipPrefabVariant>(configEntity);
+            DynamicBuffer<ShipUpgradeEdge> edges = entityManager.GetBuffer<ShipUpgradeEdge>(configEntity);
+            DynamicBuffer<ShipUpgradeLevel> levels = entityManager.GetBuffer<ShipUpgradeLevel>(configEntity);
+            // PlayerUpgradeConfig is read from the spawner config entity but is not among the
+            // RequireForUpdate types, so this buffer must be present on that entity or the lookup
+            // fails.
+            DynamicBuffer<PlayerUpgradeConfig> playerUpgrades = entityManager.GetBuffer<PlayerUpgradeConfig>(configEntity);
+
+            var requestQuery = SystemAPI.QueryBuilder()
+                .WithAll<ShipSelectionRpc, ReceiveRpcCommandRequest>()
+                .Build();
+
+            using NativeArray<Entity> requestEntities = requestQuery.ToEntityArray(Allocator.Temp);
+            for (int requestIndex = 0; requestIndex < requestEntities.Length; requestIndex++)
+            {
+                Entity requestEntity = requestEntities[requestIndex];
+                ShipSelectionRpc request = entityManager.GetComponentData<ShipSelectionRpc>(requestEntity);
+                Entity connection = entityManager.GetComponentData<ReceiveRpcCommandRequest>(requestEntity).SourceConnection;
+
+                ShipSelectionResultCode code = TryReplaceShip(
+                    entityManager,
+                    variants,
+                    edges,
+                    levels,
+                    playerUpgrades,
+                    connection,
+                    request.ExpectedCurrentDefinitionId,
+                    request.RequestedDefinitionId,
+                    out FixedString64Bytes currentDefinitionId);
+
+                // A result is sent for every request, including failures, so the client always
+                // learns the outcome and the server's current definition id.
+                SendResult(entityManager, connection, code, currentDefinitionId, request.RequestedDefinitionId);
+                // Destroying the request after replying keeps each RPC from being handled twice in
+                // later updates.
+                entityManager.DestroyEntity(requestEntity);
+            }
+        }
+
+        private static void SendResult(
+            EntityManager entityManager,
+            Entity connection,
+            ShipSelectionResultCode code,
+            FixedString64Bytes currentDefinitionId,
+            FixedString64Bytes requestedDefinitionId)
+        {
+            // A connection that has gone away gets no reply; the request is still consumed by the
+            // caller.
+            if (connection == Entity.Null || !entityManager.Exists(connection))
+                return;
+
+            // Creating an entity with SendRpcCommandRequest queues the RPC for NetCode to send to
+            // TargetConnection.
+            Entity answer = entityManager.CreateEntity(
+                typeof(ShipSelectionResultRpc),
+                typeof(SendRpcCommandRequest));
+
+            entityManager.SetComponentData(answer, new ShipSelectionResultRpc
+            {
+                Code = code,
+                CurrentDefinitionId = currentDefinitionId,
+                RequestedDefinitionId = requestedDefinitionId
+            });
+            entityManager.SetComponentData(answer, new SendRpcCommandRequest { TargetConnection = connection });
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Unity.Entities;
+using Unity.Netcode;
+
+namespace EVTATOR
+{
+    /// <summary>
+    /// One transparent owner scheduler; slot buffers store the durable drone bindings.
+    /// </summary>
+    [GhostComponent(PrefabType = GhostPrefabType.Server)]
+    public struct CarrierLaunchSchedule : IComponentData
+    {
+        public double NextLaunchAt;
+    }
+}

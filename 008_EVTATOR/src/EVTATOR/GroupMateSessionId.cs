@@ -1,0 +1,9 @@
+using Unity.Entities;
+
+namespace EVTATOR
+{
+    public struct GroupMateSessionId : IBufferElementData
+    {
+        public uint Value;
+    }
+}

@@ -1,0 +1,21 @@
+using Unity.Entities;
+using Unity.Netcode;
+
+namespace EVTATOR
+{
+    public enum ShipControlMode : byte
+    {
+        Cursor,
+        Course
+    }
+
+    /// <summary>
+    /// Owner-only preference; visibility is restricted by the ghost component.
+    /// </summary>
+    [GhostComponent(OwnerSendType = SendToOwnerType.SendToOwner)]
+    public struct PlayerShipControlMode : IComponentData
+    {
+        [GhostField]
+        public ShipControlMode Value;
+    }
+}
