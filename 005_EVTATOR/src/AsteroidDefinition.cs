@@ -1,6 +1,6 @@
 using System;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,6 +1,6 @@
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 using UnityEngine;
 using UnityEngine.Audio;
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Pelberio.Gameplay;
-using Pelberio.Networking;
 using Unity.Entities;
 using UnityEngine;
 

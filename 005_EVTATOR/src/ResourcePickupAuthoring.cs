@@ -1,4 +1,3 @@
-using Pelberio.Gameplay;
 using Unity.Entities;
 
 namespace EVTATOR

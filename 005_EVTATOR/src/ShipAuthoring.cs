@@ -1,5 +1,3 @@
-using Pelberio.Boundaries;
-using Pelberio.Gameplay;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;

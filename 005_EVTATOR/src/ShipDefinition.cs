@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {

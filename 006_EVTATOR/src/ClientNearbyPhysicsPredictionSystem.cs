@@ -2,8 +2,8 @@ using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
-using Unity.Netcode.LowLevel;
+using Unity.NetCode;
+using Unity.NetCode.LowLevel;
 using Unity.Physics;
 using Unity.Transforms;
 

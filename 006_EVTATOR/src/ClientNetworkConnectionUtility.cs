@@ -4,7 +4,7 @@ using Unity.Entities;
 using Unity.Collections;
 using Unity.Networking.Transport;
 using Unity.Networking.Transport.TLS;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {

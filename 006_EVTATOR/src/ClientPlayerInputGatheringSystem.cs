@@ -1,5 +1,3 @@
-using Pelberio.Authoring;
-using Pelberio.Core;
 using Unity.Entities;
 using Unity.NetCode;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SEDOTS.TransformInterpolation;
 using Unity.Collections;
 using Unity.Entities;
 using UnityEngine;

@@ -1,6 +1,3 @@
-using Pelberio.Authoring.Bases.Specs;
-using Pelberio.Shared;
-using Pelberio.Shared.Authority;
 using Unity.Entities;
 using Unity.NetCode;
 

@@ -1,4 +1,3 @@
-using EVTATOR.SharedGame;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Entities;
 using Unity.Mathematics;

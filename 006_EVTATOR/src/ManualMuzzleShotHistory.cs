@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {

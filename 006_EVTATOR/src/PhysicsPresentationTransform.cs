@@ -1,6 +1,6 @@
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Physics.GraphicsIntegration;
 using Unity.Transforms;
 

@@ -1,7 +1,7 @@
 using System;
 using EVTATOR.UI;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Profiling;
 using UnityEngine;
 

@@ -51,8 +51,8 @@ namespace EVTATOR
             byte teamId = entityManager.HasComponent<TeamId>(entity)
                 ? entityManager.GetComponentData<TeamId>(entity).Value
                 : (byte)0;
-            bool isLocalPlayer = entityManager.HasComponent<Unity.Netcode.GhostOwnerIsLocal>(entity) &&
-                                 entityManager.IsComponentEnabled<Unity.Netcode.GhostOwnerIsLocal>(entity);
+            bool isLocalPlayer = entityManager.HasComponent<Unity.NetCode.GhostOwnerIsLocal>(entity) &&
+                                 entityManager.IsComponentEnabled<Unity.NetCode.GhostOwnerIsLocal>(entity);
             LocalTransform transform = entityManager.GetComponentData<LocalTransform>(entity);
             // Actors without thrust state record zero thrust.
             ShipThrustState thrust = entityManager.HasComponent<ShipThrustState>(entity)

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Pelberio.Shared;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Transforms;
 using UnityEngine;
 

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using Pelberio.Inputs;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Physics;
 using Unity.Transforms;
 using UnityEngine;

@@ -20,7 +20,7 @@ namespace EVTATOR
         public void OnCreate(ref SystemState state)
         {
             state.RequireForUpdate<PhysicsWorldSingleton>();
-            state.RequireForUpdate<Unity.Netcode.NetcodeTime.NetworkTime>();
+            state.RequireForUpdate<Unity.NetCode.NetworkTime>();
             missileQuery = state.GetEntityQuery(
                 ComponentType.ReadOnly<MissileTag>());
         }

@@ -7,7 +7,6 @@ using Unity.Physics;
 using Unity.Burst;
 using Unity.Transforms;
 using Unity.Physics.Systems;
-using SEDOTS;
 
 namespace EVTATOR
 {

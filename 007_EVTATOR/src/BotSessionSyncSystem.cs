@@ -1,4 +1,3 @@
-using Pelberio.Shared;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;

@@ -1,6 +1,6 @@
 using Unity.Collections;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Transforms;
 using Unity.Mathematics;
 

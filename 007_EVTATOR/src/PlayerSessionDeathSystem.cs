@@ -2,7 +2,7 @@ using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.NetCode;
-using Unity.NetCode.NetcodeTime;
+using Unity.NetCode;
 using Unity.Transforms;
 
 namespace EVTATOR

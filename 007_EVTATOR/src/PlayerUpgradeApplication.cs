@@ -1,7 +1,7 @@
 using UnityEngine;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Transforms;
 
 namespace EVTATOR
@@ -15,7 +15,7 @@ namespace EVTATOR
         {
             // Only position and rotation move across; the destination keeps its own scale.
             CopyPosePreservingAuthoredScale(entityManager, source, destination);
-            CopyComponent<Unity.Netcode.GhostOwner>(entityManager, source, destination);
+            CopyComponent<Unity.NetCode.GhostOwner>(entityManager, source, destination);
             CopyComponent<TeamId>(entityManager, source, destination);
             CopyComponent<ReplicatedAimTarget>(entityManager, source, destination);
 

@@ -25,7 +25,7 @@ namespace EVTATOR
             ComponentLookup<PlayerSessionConnection> playerSessionConnectionLookup = SystemAPI.GetComponentLookup<PlayerSessionConnection>(true);
             ComponentLookup<PlayerSessionShip> playerSessionShipLookup = SystemAPI.GetComponentLookup<PlayerSessionShip>(true);
             ComponentLookup<PlayerFireControlMode> playerFireControlModeLookup = SystemAPI.GetComponentLookup<PlayerFireControlMode>(true);
-            ComponentLookup<Unity.Netcode.NetworkId> networkIdLookup = SystemAPI.GetComponentLookup<Unity.Netcode.NetworkId>(true);
+            ComponentLookup<Unity.NetCode.NetworkId> networkIdLookup = SystemAPI.GetComponentLookup<Unity.NetCode.NetworkId>(true);
             ComponentLookup<ManualWeaponControl> manualWeaponControlLookup = SystemAPI.GetComponentLookup<ManualWeaponControl>(false);
             ComponentLookup<AutomaticWeaponControl> automaticWeaponControlLookup = SystemAPI.GetComponentLookup<AutomaticWeaponControl>(false);
             ComponentLookup<FireInput> fireInputLookup = SystemAPI.GetComponentLookup<FireInput>(false);
@@ -114,9 +114,9 @@ namespace EVTATOR
                     if (aiRuntimeStateLookup.TryGetComponent(weaponEntity, out AiRuntimeState aiState))
                     {
                         aiState.Target = Entity.Null;
-                        aiState.TargetAcquiredTick = Unity.Netcode.NetworkTick.Invalid;
-                        aiState.TargetLostTick = Unity.Netcode.NetworkTick.Invalid;
-                        aiState.NextDecisionTick = Unity.Netcode.NetworkTick.Invalid;
+                        aiState.TargetAcquiredTick = Unity.NetCode.NetworkTick.Invalid;
+                        aiState.TargetLostTick = Unity.NetCode.NetworkTick.Invalid;
+                        aiState.NextDecisionTick = Unity.NetCode.NetworkTick.Invalid;
                         aiState.TargetWasUsable = 0;
                         aiRuntimeStateLookup[weaponEntity] = aiState;
                     }

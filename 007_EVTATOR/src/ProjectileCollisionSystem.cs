@@ -1,4 +1,3 @@
-using EVTATOR.Networking;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;

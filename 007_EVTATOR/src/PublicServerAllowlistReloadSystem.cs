@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using Unity.Collections;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Transforms;
 using UnityEngine;
 

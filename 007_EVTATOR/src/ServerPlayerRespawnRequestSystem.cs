@@ -1,7 +1,6 @@
-using Pelberio.Shared.Unity;
 using Unity.Collections;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Physics.Systems;
 using Unity.Transforms;
 

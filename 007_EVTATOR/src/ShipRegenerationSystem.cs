@@ -1,5 +1,3 @@
-using EVTATOR.Shared.Tags;
-using EVTATOR.Shared.Components;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;

@@ -1,4 +1,3 @@
-using Pelberio.Shared;
 using Unity.Burst;
 using Unity.Entities;
 using Unity.NetCode;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using EVTATOR.Client;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EVTATOR.Network;
 using Unity.Collections;
 using UnityEngine;
 using UnityEngine.UIElements;

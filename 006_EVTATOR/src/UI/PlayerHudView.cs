@@ -1,8 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Pelberio.Shared;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Collections;
 using UnityEngine;
 using UnityEngine.Localization;

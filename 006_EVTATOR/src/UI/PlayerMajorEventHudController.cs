@@ -1,7 +1,5 @@
-using EVTATOR.GameUiToolkit;
-using Pelberio.Shared;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 using UnityEngine;
 
 namespace EVTATOR.UI
@@ -69,7 +67,7 @@ namespace EVTATOR.UI
             if (networkTimeQuery.CalculateEntityCount() == 1)
             {
                 currentTick = networkTimeQuery
-                    .GetSingleton<Unity.Netcode.NetcodeTime.NetworkTime>()
+                    .GetSingleton<Unity.NetCode.NetworkTime>()
                     .ServerTick;
             }
 
@@ -130,7 +128,7 @@ namespace EVTATOR.UI
                 ComponentType.ReadOnly<PlayerDeathEventState>(),
                 ComponentType.ReadOnly<GhostOwnerIsLocal>());
             networkTimeQuery = entityManager.CreateEntityQuery(
-                ComponentType.ReadOnly<Unity.Netcode.NetcodeTime.NetworkTime>());
+                ComponentType.ReadOnly<Unity.NetCode.NetworkTime>());
             tickRateQuery = entityManager.CreateEntityQuery(
                 ComponentType.ReadOnly<ClientServerTickRate>());
             connectionQuery = entityManager.CreateEntityQuery(

@@ -1,5 +1,4 @@
-using Pelberio.Shared;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR.UI
 {

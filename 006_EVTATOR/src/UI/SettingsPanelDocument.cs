@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pelberio.Shared;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using Pelberio.Shared;
 
 namespace EVTATOR.UI
 {

@@ -1,4 +1,3 @@
-using EVTATOR.Client;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using EVTATOR.Client;
 using UnityEngine;
 
 namespace EVTATOR.UI

@@ -1,6 +1,6 @@
 using Unity.Entities;
-using Unity.Netcode;
-using Unity.Netcode.NetcodeTime;
+using Unity.NetCode;
+using Unity.NetCode;
 using Unity.Transforms;
 using UnityEngine;
 

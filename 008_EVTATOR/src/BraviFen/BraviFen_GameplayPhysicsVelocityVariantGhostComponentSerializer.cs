@@ -7,12 +7,12 @@ namespace BraviFen
 {
     [global::Unity.Burst.BurstCompile]
     
-    public unsafe struct BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer : global::Unity.Netcode.IGhostSerializer
+    public unsafe struct BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer : global::Unity.NetCode.IGhostSerializer
     {
         
         private const int ChangeMaskBits = 2;
         private static bool s_StateInitialized;
-        private static global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
+        private static global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
         
         internal struct Snapshot
         {
@@ -31,7 +31,7 @@ namespace BraviFen
         public bool HasGhostFields => true;
         public int SizeInSnapshot => global::Unity.Collections.LowLevel.Unsafe.UnsafeUtility.SizeOf<Snapshot>();
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private static void CopyToSnapshotGenerated(in global::Unity.Netcode.GhostSerializerState serializerState, ref Snapshot snapshot, ref global::Unity.Physics.PhysicsVelocity component)
+        private static void CopyToSnapshotGenerated(in global::Unity.NetCode.GhostSerializerState serializerState, ref Snapshot snapshot, ref global::Unity.Physics.PhysicsVelocity component)
         {
             snapshot.Linear_x = (int) math.round(component.Linear.x * 100f);
             snapshot.Linear_y = (int) math.round(component.Linear.y * 100f);
@@ -41,7 +41,7 @@ namespace BraviFen
             snapshot.Angular_z = (int) math.round(component.Angular.z * 1000f);
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private static void CopyFromSnapshotGenerated(in global::Unity.Netcode.GhostDeserializerState deserializerState, ref global::Unity.Physics.PhysicsVelocity component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, ref Snapshot snapshotBefore, ref Snapshot snapshotAfter)
+        private static void CopyFromSnapshotGenerated(in global::Unity.NetCode.GhostDeserializerState deserializerState, ref global::Unity.Physics.PhysicsVelocity component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, ref Snapshot snapshotBefore, ref Snapshot snapshotAfter)
         {
             snapshotInterpolationFactor = math.max(snapshotInterpolationFactorRaw, 0);
             component.Linear = math.lerp(new float3(snapshotBefore.Linear_x*0.01f, snapshotBefore.Linear_y*0.01f, snapshotBefore.Linear_z*0.01f), new float3(snapshotAfter.Linear_x*0.01f, snapshotAfter.Linear_y*0.01f, snapshotAfter.Linear_z*0.01f), snapshotInterpolationFactor);
@@ -59,7 +59,7 @@ namespace BraviFen
             component.Angular.z = backup.Angular.z;
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        private static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref global::Unity.Netcode.GhostDeltaPredictor predictor)
+        private static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref global::Unity.NetCode.GhostDeltaPredictor predictor)
         {
             snapshot.Linear_x = predictor.PredictInt(snapshot.Linear_x, baseline1.Linear_x, baseline2.Linear_x);
             snapshot.Linear_y = predictor.PredictInt(snapshot.Linear_y, baseline1.Linear_y, baseline2.Linear_y);
@@ -78,12 +78,12 @@ namespace BraviFen
             changeMask |= (uint) ((snapshot.Angular_x != baseline.Angular_x) ? 2 : 0);
             changeMask |= (uint)((snapshot.Angular_y != baseline.Angular_y) ? 2 : 0);
             changeMask |= (uint)((snapshot.Angular_z != baseline.Angular_z) ? 2 : 0);
-            global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 2);
+            global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 2);
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         private static void SerializeGenerated(ref Snapshot snapshot, ref Snapshot baseline, [global::Unity.Burst.NoAlias] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
-            uint changeMask = global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 2);
+            uint changeMask = global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 2);
             if ((changeMask & (1 << 0)) != 0)
             {
                 writer.WritePackedIntDelta(snapshot.Linear_x, baseline.Linear_x, compressionModel);
@@ -143,12 +143,12 @@ namespace BraviFen
             {
                 writer.WritePackedIntDelta(snapshot.Angular_z, baseline.Angular_z, compressionModel);
             }            
-            global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 2);
+            global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 2);
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         private static void DeserializeGenerated(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr changeMaskData, int startOffset, ref Snapshot snapshot, ref Snapshot baseline)
         {
-            uint changeMask = global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 2);
+            uint changeMask = global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 2);
             if ((changeMask & (1 << 0)) != 0)
             {
                 snapshot.Linear_x = reader.ReadPackedIntDelta(baseline.Linear_x, compressionModel);
@@ -204,9 +204,9 @@ namespace BraviFen
         /// <param name="snapshot">Where the state will be copied to.</param>
         /// <param name="component">Where the state will be copied from.</param>
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public void CopyToSnapshot(in global::Unity.Netcode.GhostSerializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr component)
+        public void CopyToSnapshot(in global::Unity.NetCode.GhostSerializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr component)
         {
-            CopyToSnapshotGenerated(serializerState, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(component, 0));
+            CopyToSnapshotGenerated(serializerState, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(component, 0));
         }
         
         /// <summary>Copies the data from the given snapshot to the passed in component.</summary>
@@ -214,9 +214,9 @@ namespace BraviFen
         /// <param name="snapshot">The state will be copied from.</param>
         /// <param name="component">The state wrapping the component data.</param>
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public void CopyFromSnapshot(in global::Unity.Netcode.GhostDeserializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotBefore, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotAfter)
+        public void CopyFromSnapshot(in global::Unity.NetCode.GhostDeserializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotBefore, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotAfter)
         {
-            CopyFromSnapshotGenerated(serializerState, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(component, 0), snapshotInterpolationFactor, snapshotInterpolationFactorRaw, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore, 0), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter, 0));
+            CopyFromSnapshotGenerated(serializerState, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(component, 0), snapshotInterpolationFactor, snapshotInterpolationFactorRaw, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore, 0), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter, 0));
         }
         
         /// <summary>Determine which of the fields that has changed.</summary>
@@ -228,7 +228,7 @@ namespace BraviFen
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void CalculateChangeMask([global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr baseline, [global::Unity.Burst.NoAlias] global::System.IntPtr changeMaskData, int startOffset)
         {
-            CalculateChangeMaskGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0), changeMaskData, startOffset);
+            CalculateChangeMaskGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0), changeMaskData, startOffset);
         }
         
         /// <summary>Predict a snapshot based on two previous baselines.</summary>
@@ -237,11 +237,11 @@ namespace BraviFen
         /// <param name="baseline2">The second oldest snapshot the client as acked.</param>
         /// <param name="predictor">The predictor that contains the current predicted target tick and # of ticks since last full update.</param>
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public void PredictDelta([global::Unity.Burst.NoAlias] global::System.IntPtr snapshotData, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline1Data, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline2Data, ref global::Unity.Netcode.GhostDeltaPredictor predictor)
+        public void PredictDelta([global::Unity.Burst.NoAlias] global::System.IntPtr snapshotData, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline1Data, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline2Data, ref global::Unity.NetCode.GhostDeltaPredictor predictor)
         {
-            ref var snapshot = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData, 0);
-            ref var baseline1 = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data, 0);
-            ref var baseline2 = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data, 0);
+            ref var snapshot = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData, 0);
+            ref var baseline1 = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data, 0);
+            ref var baseline2 = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data, 0);
             PredictDeltaGenerated(ref snapshot, ref baseline1, ref baseline2, ref predictor);
             
         }
@@ -257,11 +257,11 @@ namespace BraviFen
         /// <param name="startOffset">The offset in the mask everything except Entity and Tick is stored in.</param>
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public void SerializeWithPredictedBaseline([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline0, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline1, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline2, ref global::Unity.Netcode.GhostDeltaPredictor predictor, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
+        public void SerializeWithPredictedBaseline([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline0, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline1, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline2, ref global::Unity.NetCode.GhostDeltaPredictor predictor, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
-            var predictedBaseline = global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0, 0);
-            PredictDeltaGenerated(ref predictedBaseline, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1, 0), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2, 0), ref predictor);
-            SerializeCombinedGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref predictedBaseline, changeMaskData, startOffset, ref writer, compressionModel);
+            var predictedBaseline = global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0, 0);
+            PredictDeltaGenerated(ref predictedBaseline, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1, 0), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2, 0), ref predictor);
+            SerializeCombinedGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref predictedBaseline, changeMaskData, startOffset, ref writer, compressionModel);
         }
         
         /// <summary>
@@ -277,7 +277,7 @@ namespace BraviFen
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void SerializeCombined([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
-            SerializeCombinedGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0), changeMaskData, startOffset, ref writer, compressionModel);
+            SerializeCombinedGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0), changeMaskData, startOffset, ref writer, compressionModel);
         }
         
         /// <summary>Serialize data to a network stream based on the difference from a snapshot baseline.</summary>
@@ -290,7 +290,7 @@ namespace BraviFen
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void Serialize([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
-            SerializeGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0), changeMaskData, startOffset, ref writer, compressionModel);
+            SerializeGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0), changeMaskData, startOffset, ref writer, compressionModel);
         }
         
         /// <summary>Deserialize data from a network stream and store it into a snapshot. Based on the difference from a snapshot baseline.</summary>
@@ -303,7 +303,7 @@ namespace BraviFen
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr changeMask, int startOffset, [global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr baseline)
         {
-            DeserializeGenerated(ref reader, compressionModel, changeMask, startOffset, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0));
+            DeserializeGenerated(ref reader, compressionModel, changeMask, startOffset, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot, 0), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline, 0));
         }
         
         /// <summary>Restore the component state with the simplified data used to copy it onto the rollback state copy.</summary>
@@ -312,25 +312,25 @@ namespace BraviFen
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void RestoreFromBackup([global::Unity.Burst.NoAlias] global::System.IntPtr component, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr backup)
         {
-            ref var icomponent = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(component, 0);
-            ref var ibackup = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(backup, 0);
+            ref var icomponent = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(component, 0);
+            ref var ibackup = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::Unity.Physics.PhysicsVelocity>(backup, 0);
             RestoreFromBackupGenerated(ref icomponent, ref ibackup);
         }
 
-        internal static global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref global::Unity.Entities.SystemState state)
+        internal static global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref global::Unity.Entities.SystemState state)
         {
             if (!s_StateInitialized)
             {
-                s_State = new global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State
+                s_State = new global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State
                 {
                     GhostFieldsHash = 2441783009622537526,
                     ComponentType = global::Unity.Entities.ComponentType.ReadWrite<global::Unity.Physics.PhysicsVelocity>(),
                     ComponentSize = global::Unity.Collections.LowLevel.Unsafe.UnsafeUtility.SizeOf<global::Unity.Physics.PhysicsVelocity>(),
                     SnapshotSize = global::Unity.Collections.LowLevel.Unsafe.UnsafeUtility.SizeOf<Snapshot>(),
                     ChangeMaskBits = ChangeMaskBits,
-                    PrefabType = global::Unity.Netcode.GhostPrefabType.All,
-                    SendMask = global::Unity.Netcode.GhostSendType.AllClients,
-                    SendToOwner = global::Unity.Netcode.SendToOwnerType.All,
+                    PrefabType = global::Unity.NetCode.GhostPrefabType.All,
+                    SendMask = global::Unity.NetCode.GhostSendType.AllClients,
+                    SendToOwner = global::Unity.NetCode.SendToOwnerType.All,
                     VariantHash = 16584109578450879870,
                     SerializationStrategyIndex = -1,
                     SerializesEnabledBit = 0,
@@ -342,7 +342,7 @@ namespace BraviFen
             return s_State;
         }
 
-        static bool SetupFunctionPointers(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State state, ref global::Unity.Entities.SystemState systemState)
+        static bool SetupFunctionPointers(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State state, ref global::Unity.Entities.SystemState systemState)
         {
             if (((int)systemState.WorldUnmanaged.Flags & (int)global::Unity.Entities.WorldFlags.GameServer)!=
                 (int)global::Unity.Entities.WorldFlags.GameServer && ((int)systemState.WorldUnmanaged.Flags & (int)global::Unity.Entities.WorldFlags.GameClient)!=
@@ -350,57 +350,57 @@ namespace BraviFen
                 (int)global::Unity.Entities.WorldFlags.GameThinClient)
                 return false;
 
-            state.PostSerialize = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
-            state.Serialize = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
+            state.PostSerialize = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
+            state.Serialize = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
             
-            state.CopyFromSnapshot = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
-            state.CopyToSnapshot = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
-            state.RestoreFromBackup = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
-            state.PredictDelta = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
-            state.Deserialize = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
+            state.CopyFromSnapshot = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
+            state.CopyToSnapshot = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
+            state.RestoreFromBackup = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
+            state.PredictDelta = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
+            state.Deserialize = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
             return true;
         }
         
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
         private static void AOT_PostSerialize(global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, int count, global::System.IntPtr baselines, ref global::Unity.Collections.DataStreamWriter writer, ref global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr entityStartBit)
         {
-            global::Unity.Netcode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.PostSerializeComponents(new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer(),snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, count, baselines, ref writer, ref compressionModel, entityStartBit);
+            global::Unity.NetCode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.PostSerializeComponents(new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer(),snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, count, baselines, ref writer, ref compressionModel, entityStartBit);
         }
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
         private static void AOT_Serialize([global::Unity.Burst.NoAlias] global::System.IntPtr stateData, global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, global::System.IntPtr componentData, int count, global::System.IntPtr baselines, ref global::Unity.Collections.DataStreamWriter writer, ref global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr entityStartBit)
         {
-            global::Unity.Netcode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.SerializeComponents(new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer(), stateData, snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, componentData, count, baselines, ref writer, compressionModel, entityStartBit);
+            global::Unity.NetCode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.SerializeComponents(new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer(), stateData, snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, componentData, count, baselines, ref writer, compressionModel, entityStartBit);
         }
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyToSnapshot(global::System.IntPtr stateData, global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, global::System.IntPtr componentData, int componentStride, int count)
         {
-            global::Unity.Netcode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.CopyComponentsToSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer());
+            global::Unity.NetCode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.CopyComponentsToSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer());
         }
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyFromSnapshot(global::System.IntPtr stateData, global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, global::System.IntPtr componentData, int componentStride, int count)
         {
-            global::Unity.Netcode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.CopyComponentsFromSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer());
+            global::Unity.NetCode.ComponentSerializationHelper<global::Unity.Physics.PhysicsVelocity, Snapshot, BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer>.CopyComponentsFromSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer());
         }
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
         private static void AOT_RestoreFromBackup(global::System.IntPtr componentData, global::System.IntPtr backupData)
         {
             var serializer = new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer();
             serializer.RestoreFromBackup(componentData, backupData);
         }
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
-        private static void AOT_PredictDelta(global::System.IntPtr snapshotData, global::System.IntPtr baseline1Data, global::System.IntPtr baseline2Data, ref global::Unity.Netcode.GhostDeltaPredictor predictor)
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
+        private static void AOT_PredictDelta(global::System.IntPtr snapshotData, global::System.IntPtr baseline1Data, global::System.IntPtr baseline2Data, ref global::Unity.NetCode.GhostDeltaPredictor predictor)
         {
             var serializer = new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer();
             serializer.PredictDelta(snapshotData, baseline1Data, baseline2Data, ref predictor);
         }
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
         private static void AOT_Deserialize(global::System.IntPtr snapshotData, global::System.IntPtr baselineData, ref global::Unity.Collections.DataStreamReader reader, ref global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr changeMaskData, int startOffset)
         {
             var serializer = new BraviFen_GameplayPhysicsVelocityVariantGhostComponentSerializer();
@@ -408,27 +408,27 @@ namespace BraviFen
         }
 
         // Implementation that forward to the generated methods using the native types
-        void global::Unity.Netcode.IGhostSerializer.CopyToSnapshot(in global::Unity.Netcode.GhostSerializerState serializerState, global::System.IntPtr snapshot, global::System.IntPtr component)
+        void global::Unity.NetCode.IGhostSerializer.CopyToSnapshot(in global::Unity.NetCode.GhostSerializerState serializerState, global::System.IntPtr snapshot, global::System.IntPtr component)
         {
             CopyToSnapshot(serializerState, snapshot, component);
         }
-        void global::Unity.Netcode.IGhostSerializer.CopyFromSnapshot(in global::Unity.Netcode.GhostDeserializerState serializerState, global::System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, global::System.IntPtr snapshotBefore, global::System.IntPtr snapshotAfter)
+        void global::Unity.NetCode.IGhostSerializer.CopyFromSnapshot(in global::Unity.NetCode.GhostDeserializerState serializerState, global::System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, global::System.IntPtr snapshotBefore, global::System.IntPtr snapshotAfter)
         {
             CopyFromSnapshot(serializerState, component, snapshotInterpolationFactor, snapshotInterpolationFactorRaw, snapshotBefore, snapshotAfter);
         }
-        void global::Unity.Netcode.IGhostSerializer.SerializeCombined(global::System.IntPtr snapshot, global::System.IntPtr baseline, global::System.IntPtr  changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
+        void global::Unity.NetCode.IGhostSerializer.SerializeCombined(global::System.IntPtr snapshot, global::System.IntPtr baseline, global::System.IntPtr  changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
             SerializeCombined(snapshot, baseline, changeMaskData, startOffset, ref writer, compressionModel);
         }
-        void global::Unity.Netcode.IGhostSerializer.SerializeWithPredictedBaseline(global::System.IntPtr snapshot, global::System.IntPtr baseline0, global::System.IntPtr baseline1, global::System.IntPtr baseline2, ref global::Unity.Netcode.GhostDeltaPredictor predictor, global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
+        void global::Unity.NetCode.IGhostSerializer.SerializeWithPredictedBaseline(global::System.IntPtr snapshot, global::System.IntPtr baseline0, global::System.IntPtr baseline1, global::System.IntPtr baseline2, ref global::Unity.NetCode.GhostDeltaPredictor predictor, global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
             SerializeWithPredictedBaseline(snapshot, baseline0, baseline1, baseline2, ref predictor, changeMaskData, startOffset, ref writer, compressionModel);
         }
-        void global::Unity.Netcode.IGhostSerializer.Serialize(global::System.IntPtr snapshot, global::System.IntPtr baseline, global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
+        void global::Unity.NetCode.IGhostSerializer.Serialize(global::System.IntPtr snapshot, global::System.IntPtr baseline, global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
             Serialize(snapshot, baseline, changeMaskData, startOffset, ref writer, compressionModel);
         }
-        void global::Unity.Netcode.IGhostSerializer.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr changeMask, int startOffset, global::System.IntPtr snapshot, global::System.IntPtr baseline)
+        void global::Unity.NetCode.IGhostSerializer.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr changeMask, int startOffset, global::System.IntPtr snapshot, global::System.IntPtr baseline)
         {
             Deserialize(ref reader, compressionModel, changeMask, startOffset, snapshot, baseline);
         }

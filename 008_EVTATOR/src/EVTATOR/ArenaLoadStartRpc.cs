@@ -3,7 +3,7 @@ using Unity.Burst;
 using Unity.Burst.Intrinsics;
 using Unity.Collections;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {
@@ -40,14 +40,14 @@ namespace EVTATOR
             data.SimulationTickRate = reader.ReadInt();
         }
 
-        public global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> CompileExecute()
+        public global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> CompileExecute()
         {
             return InvokeExecuteFunctionPointer;
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [global::AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.RpcExecutor.ExecuteDelegate))]
-        private static void InvokeExecute(ref global::Unity.Netcode.RpcExecutor.Parameters parameters)
+        [global::AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.RpcExecutor.ExecuteDelegate))]
+        private static void InvokeExecute(ref global::Unity.NetCode.RpcExecutor.Parameters parameters)
         {
             // The struct is both message and serializer, so one type appears in both generic
             // slots.
@@ -57,8 +57,8 @@ namespace EVTATOR
         /// <summary>
         /// Built once and returned by every CompileExecute call.
         /// </summary>
-        private static readonly global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
-            new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
+        private static readonly global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
+            new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
 
         void IRpcCommandSerializer<ArenaLoadStartRpc>.Serialize(ref DataStreamWriter writer, in RpcSerializerState state, in ArenaLoadStartRpc data)
         {

@@ -1,5 +1,5 @@
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {

@@ -3,7 +3,7 @@ using Unity.Burst.Intrinsics;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {

@@ -2,7 +2,7 @@ using Unity.Burst;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {

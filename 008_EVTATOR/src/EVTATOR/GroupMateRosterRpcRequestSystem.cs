@@ -1,6 +1,6 @@
 using Unity.Burst;
 using Unity.Entities;
-using Unity.Netcode;
+using Unity.NetCode;
 
 namespace EVTATOR
 {

@@ -2,9 +2,6 @@ using Unity.Entities;
 using Unity.NetCode;
 using Unity.Mathematics;
 using Unity.Transforms;
-using CALSAVIO.Shared.Combat;
-using CALSAVIO.Shared.Entities;
-using CALSAVIO.Shared.Entities.MachineComponents;
 using Unity.Collections;
 
 namespace EVTATOR

@@ -9,8 +9,8 @@ using Unity.Assertions;
 using Unity.Entities;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Transforms;
-using Unity.Netcode;
-using Unity.Netcode.LowLevel.Unsafe;
+using Unity.NetCode;
+using Unity.NetCode.LowLevel.Unsafe;
 using AOT;
 using Unity.Networking.Transport;
 

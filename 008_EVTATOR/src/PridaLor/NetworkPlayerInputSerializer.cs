@@ -6,7 +6,7 @@ using Unity.Collections.LowLevel.Unsafe;
 using Unity.Entities;
 using Unity.Jobs;
 using Unity.Mathematics;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Transforms;
 namespace PridaLor
 {
@@ -14,7 +14,7 @@ namespace PridaLor
     /// Adjusts the ToggleFireControlMode event counter between consecutive inputs. The other fields
     /// are state, not events, and are left untouched.
     /// </summary>
-    internal struct PridaLor_NetworkPlayerInputEventHelper : Unity.Netcode.IInputEventHelper<EVTATOR.NetworkPlayerInput>
+    internal struct PridaLor_NetworkPlayerInputEventHelper : Unity.NetCode.IInputEventHelper<EVTATOR.NetworkPlayerInput>
     {
         public void DecrementEvents(ref EVTATOR.NetworkPlayerInput input, in EVTATOR.NetworkPlayerInput prevInput)
         {
@@ -32,12 +32,12 @@ namespace PridaLor
             input.ToggleFireControlMode.Count += lastInput.ToggleFireControlMode.Count;
         }
 
-        void Unity.Netcode.IInputEventHelper<EVTATOR.NetworkPlayerInput>.DecrementEvents(ref EVTATOR.NetworkPlayerInput inputData, in EVTATOR.NetworkPlayerInput prevInputData)
+        void Unity.NetCode.IInputEventHelper<EVTATOR.NetworkPlayerInput>.DecrementEvents(ref EVTATOR.NetworkPlayerInput inputData, in EVTATOR.NetworkPlayerInput prevInputData)
         {
             DecrementEvents(ref inputData, in prevInputData);
         }
 
-        void Unity.Netcode.IInputEventHelper<EVTATOR.NetworkPlayerInput>.IncrementEvents(ref EVTATOR.NetworkPlayerInput inputData, in EVTATOR.NetworkPlayerInput lastInputData)
+        void Unity.NetCode.IInputEventHelper<EVTATOR.NetworkPlayerInput>.IncrementEvents(ref EVTATOR.NetworkPlayerInput inputData, in EVTATOR.NetworkPlayerInput lastInputData)
         {
             IncrementEvents(ref inputData, in lastInputData);
         }
@@ -47,9 +47,9 @@ namespace PridaLor
     /// values: four floats, one byte and one uint. Delta forms pack each field against a baseline
     /// using the supplied compression model.
     /// </summary>
-    internal struct PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer : Unity.Netcode.ICommandDataSerializer<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>
+    internal struct PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer : Unity.NetCode.ICommandDataSerializer<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>
     {
-        public void Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.Netcode.RpcSerializerState state, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
+        public void Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.NetCode.RpcSerializerState state, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
         {
             // Only the x and y of Move and AimWorldPosition are sent. Any other components of
             // these fields are not carried over the wire.
@@ -65,7 +65,7 @@ namespace PridaLor
             // field is read from the wrong bytes.
             writer.WriteUInt(data.InternalInput.ToggleFireControlMode.Count);
         }
-        public void Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.Netcode.RpcDeserializerState state, ref Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
+        public void Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.NetCode.RpcDeserializerState state, ref Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
         {
             data.InternalInput.Move.x = reader.ReadFloat();
             data.InternalInput.Move.y = reader.ReadFloat();
@@ -74,8 +74,8 @@ namespace PridaLor
             data.InternalInput.Fire = reader.ReadByte() != 0;
             data.InternalInput.ToggleFireControlMode.Count = reader.ReadUInt();
         }
-        public void Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.Netcode.RpcSerializerState state, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data,
-            in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
+        public void Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.NetCode.RpcSerializerState state, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data,
+            in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
         {
             writer.WritePackedFloatDelta(data.InternalInput.Move.x, baseline.InternalInput.Move.x, ref compressionModel);
             writer.WritePackedFloatDelta(data.InternalInput.Move.y, baseline.InternalInput.Move.y, ref compressionModel);
@@ -89,8 +89,8 @@ namespace PridaLor
             // baseline of 5 give a delta of 0.
             writer.WritePackedUIntDelta(data.InternalInput.ToggleFireControlMode.Count, baseline.InternalInput.ToggleFireControlMode.Count, ref compressionModel);
         }
-        public void Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.Netcode.RpcDeserializerState state, ref Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data,
-            in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
+        public void Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.NetCode.RpcDeserializerState state, ref Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data,
+            in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
         {
             data.InternalInput.Move.x = reader.ReadPackedFloatDelta(baseline.InternalInput.Move.x, ref compressionModel);
             data.InternalInput.Move.y = reader.ReadPackedFloatDelta(baseline.InternalInput.Move.y, ref compressionModel);
@@ -102,7 +102,7 @@ namespace PridaLor
             // wrong value.
             data.InternalInput.ToggleFireControlMode.Count = reader.ReadPackedUIntDelta(baseline.InternalInput.ToggleFireControlMode.Count, ref compressionModel);
         }
-        public uint CalculateChangeMask(in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> snapshot, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline)
+        public uint CalculateChangeMask(in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> snapshot, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline)
         {
             // Every comparison ORs into bit 0. The mask is therefore 1 when any field differs and
             // 0 only when all fields are equal; it does not say which field changed.
@@ -122,27 +122,27 @@ namespace PridaLor
             // must stay within that fixed size.
             return "EVTATOR.NetworkPlayerInput";
         }
-        void Unity.Netcode.ICommandDataSerializer<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.Netcode.RpcSerializerState state, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
+        void Unity.NetCode.ICommandDataSerializer<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.NetCode.RpcSerializerState state, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
         {
             Serialize(ref writer, in state, in data);
         }
 
-        void Unity.Netcode.ICommandDataSerializer<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.Netcode.RpcDeserializerState state, ref Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
+        void Unity.NetCode.ICommandDataSerializer<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.NetCode.RpcDeserializerState state, ref Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data)
         {
             Deserialize(ref reader, in state, ref data);
         }
 
-        void Unity.Netcode.ICommandDataSerializer<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.Netcode.RpcSerializerState state, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
+        void Unity.NetCode.ICommandDataSerializer<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Serialize(ref Unity.Collections.DataStreamWriter writer, in Unity.NetCode.RpcSerializerState state, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
         {
             Serialize(ref writer, in state, in data, in baseline, compressionModel);
         }
 
-        void Unity.Netcode.ICommandDataSerializer<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.Netcode.RpcDeserializerState state, ref Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> data, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
+        void Unity.NetCode.ICommandDataSerializer<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>.Deserialize(ref Unity.Collections.DataStreamReader reader, in Unity.NetCode.RpcDeserializerState state, ref Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> data, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline, Unity.Collections.StreamCompressionModel compressionModel)
         {
             Deserialize(ref reader, in state, ref data, in baseline, compressionModel);
         }
 
-        uint Unity.Netcode.ICommandDataSerializer<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>.CalculateChangeMask(in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> snapshot, in Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline)
+        uint Unity.NetCode.ICommandDataSerializer<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>.CalculateChangeMask(in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> snapshot, in Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput> baseline)
         {
             return CalculateChangeMask(in snapshot, in baseline);
         }
@@ -155,7 +155,7 @@ namespace PridaLor
     [BurstCompile]
     internal struct PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSendCommandSystem : ISystem
     {
-        private Unity.Netcode.CommandSendSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>> m_CommandSend;
+        private Unity.NetCode.CommandSendSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>> m_CommandSend;
         [BurstCompile]
         public void OnCreate(ref SystemState state)
         {
@@ -178,7 +178,7 @@ namespace PridaLor
         [BurstCompile]
         internal unsafe struct SendJob : IJobChunk
         {
-            public Unity.Netcode.CommandSendSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>.SendJobData data;
+            public Unity.NetCode.CommandSendSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>.SendJobData data;
             /// <summary>
             /// useEnabledMask and chunkEnabledMask are not used here; the whole chunk is passed to
             /// data.Execute.
@@ -201,7 +201,7 @@ namespace PridaLor
     [BurstCompile]
     internal struct PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataReceiveCommandSystem : ISystem
     {
-        private Unity.Netcode.CommandReceiveSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>> m_CommandRecv;
+        private Unity.NetCode.CommandReceiveSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>> m_CommandRecv;
 
         [BurstCompile]
         public void OnCreate(ref SystemState state)
@@ -220,7 +220,7 @@ namespace PridaLor
         [BurstCompile]
         internal unsafe struct ReceiveJob : IJobChunk
         {
-            public Unity.Netcode.CommandReceiveSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>.ReceiveJobData data;
+            public Unity.NetCode.CommandReceiveSystem<PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer, Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>.ReceiveJobData data;
             public void Execute(in ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in v128 chunkEnabledMask)
             {
                 data.Execute(chunk, unfilteredChunkIndex);
@@ -237,24 +237,24 @@ namespace PridaLor
     {
         EntityQuery m_Query;
         EntityQuery m_TickMapQuery;
-        private Unity.Entities.BufferTypeHandle<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>> m_PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataHandle;
+        private Unity.Entities.BufferTypeHandle<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>> m_PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataHandle;
         [BurstCompile]
         public void OnCreate(ref SystemState state)
         {
             // The first query matches entities that have the input buffer. After Reset, the same
             // builder is reused for the tick map singleton query.
-            var entityQueryBuilder = new EntityQueryBuilder(Allocator.Temp).WithAllRW<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>();
+            var entityQueryBuilder = new EntityQueryBuilder(Allocator.Temp).WithAllRW<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>();
             m_Query = state.GetEntityQuery(entityQueryBuilder);
             entityQueryBuilder.Reset();
-            entityQueryBuilder.WithAllRW<Unity.Netcode.UniqueInputTickMap>();
+            entityQueryBuilder.WithAllRW<Unity.NetCode.UniqueInputTickMap>();
             m_TickMapQuery = state.GetEntityQuery(entityQueryBuilder);
             // The buffer handle is read-only because the compare job only reads inputs; tick
             // results go into the map.
-            m_PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataHandle = state.GetBufferTypeHandle<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>>(true);
+            m_PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataHandle = state.GetBufferTypeHandle<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>>(true);
             // The system runs only when input buffers exist and the UniqueInputTickMap singleton
             // is present. Without the singleton, the GetSingletonRW call in OnUpdate would fail.
             state.RequireForUpdate(m_Query);
-            state.RequireForUpdate<Unity.Netcode.UniqueInputTickMap>();
+            state.RequireForUpdate<Unity.NetCode.UniqueInputTickMap>();
         }
 
         [BurstCompile]
@@ -265,7 +265,7 @@ namespace PridaLor
             var job = new CompareJob();
             // The map is taken from the singleton and written through a ParallelWriter, because
             // the job is scheduled in parallel across chunks.
-            var map = m_TickMapQuery.GetSingletonRW<Unity.Netcode.UniqueInputTickMap>().ValueRW.Value;
+            var map = m_TickMapQuery.GetSingletonRW<Unity.NetCode.UniqueInputTickMap>().ValueRW.Value;
             job.inputTypeHandle = m_PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataHandle;
             job.map = map;
             state.Dependency = job.ScheduleParallel(m_Query, state.Dependency);
@@ -278,8 +278,8 @@ namespace PridaLor
             /// Keys and values are both NetworkTick. As a parallel writer, this map can only be
             /// added to from inside the job.
             /// </summary>
-            public NativeParallelHashMap<Unity.Netcode.NetworkTick, Unity.Netcode.NetworkTick>.ParallelWriter map;
-            [ReadOnly] public Unity.Entities.BufferTypeHandle<Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>> inputTypeHandle;
+            public NativeParallelHashMap<Unity.NetCode.NetworkTick, Unity.NetCode.NetworkTick>.ParallelWriter map;
+            [ReadOnly] public Unity.Entities.BufferTypeHandle<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>> inputTypeHandle;
             void IJobChunk.Execute(in ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in v128 chunkEnabledMask)
             {
                 Execute(in chunk, unfilteredChunkIndex, useEnabledMask, in chunkEnabledMask);

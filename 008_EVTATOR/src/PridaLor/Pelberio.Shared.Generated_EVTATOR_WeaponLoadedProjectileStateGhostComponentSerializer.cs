@@ -9,7 +9,6 @@ using Unity.Entities.Serialization;
 using Unity.Mathematics;
 using Unity.NetCode;
 using Unity.NetCode.LowLevel.Unsafe;
-using Unity.NetCode.Generated;
 using Unity.Networking.Transport;
 using Unity.Transforms;
 using UnityEngine.Scripting;

@@ -8,7 +8,7 @@ namespace PridaLor
     /// </summary>
     [global::Unity.Burst.BurstCompile]
     public struct
-        PridaLor_ManualProjectileStateGhostComponentSerializer : global::Unity.Netcode
+        PridaLor_ManualProjectileStateGhostComponentSerializer : global::Unity.NetCode
         .IGhostSerializer
     {
         /// <summary>
@@ -49,7 +49,7 @@ namespace PridaLor
         //--| CopyToSnapshotGenerated |--\\
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        static void CopyToSnapshotGenerated(in global::Unity.Netcode.GhostSerializerState serializerState, ref Snapshot snapshot, ref global::EVTATOR.ManualProjectileState component)
+        static void CopyToSnapshotGenerated(in global::Unity.NetCode.GhostSerializerState serializerState, ref Snapshot snapshot, ref global::EVTATOR.ManualProjectileState component)
         {
             snapshot.Enabled = component.Enabled;
             snapshot.Finished = component.Finished;
@@ -58,10 +58,10 @@ namespace PridaLor
                 // ghost id 0 with an invalid spawn tick. The receiver treats id 0 as meaning there
                 // is no target.
                 snapshot.HitTarget = default;
-                snapshot.HitTargetSpawnTick = global::Unity.Netcode.NetworkTick.Invalid.SerializedData;
+                snapshot.HitTargetSpawnTick = global::Unity.NetCode.NetworkTick.Invalid.SerializedData;
                 // An entity reference cannot cross the network as it stands. Only entities that
                 // have a GhostInstance can be expressed, as a ghost id plus a spawn tick.
-                if (serializerState.GhostFromEntity.TryGetComponent(component.HitTarget, out global::Unity.Netcode.GhostInstance HitTarget_GhostInstance))
+                if (serializerState.GhostFromEntity.TryGetComponent(component.HitTarget, out global::Unity.NetCode.GhostInstance HitTarget_GhostInstance))
                 {
                     snapshot.HitTarget = HitTarget_GhostInstance.ghostId;
                     snapshot.HitTargetSpawnTick = HitTarget_GhostInstance.spawnTick.SerializedData;
@@ -79,7 +79,7 @@ namespace PridaLor
         //--| CopyFromSnapshotGenerated |--\\
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        static void CopyFromSnapshotGenerated(in global::Unity.Netcode.GhostDeserializerState deserializerState, ref global::EVTATOR.ManualProjectileState component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, ref Snapshot snapshotBefore, ref Snapshot snapshotAfter)
+        static void CopyFromSnapshotGenerated(in global::Unity.NetCode.GhostDeserializerState deserializerState, ref global::EVTATOR.ManualProjectileState component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, ref Snapshot snapshotBefore, ref Snapshot snapshotAfter)
         {
             // Every value comes from snapshotBefore alone, so these fields step from one snapshot
             // to the next and are never blended. The byte casts assume the snapshot values came
@@ -92,7 +92,7 @@ namespace PridaLor
                 component.HitTarget = default;
                 // The lookup is keyed on both the ghost id and the spawn tick. The id 0 check
                 // skips the lookup when the server sent no target.
-                if (snapshotBefore.HitTarget != 0 && deserializerState.GhostMap.TryGetValue(new global::Unity.Netcode.SpawnedGhost{ghostId = snapshotBefore.HitTarget, spawnTick = new global::Unity.Netcode.NetworkTick{SerializedData = snapshotBefore.HitTargetSpawnTick}}, out var HitTarget_GhostEntity))
+                if (snapshotBefore.HitTarget != 0 && deserializerState.GhostMap.TryGetValue(new global::Unity.NetCode.SpawnedGhost{ghostId = snapshotBefore.HitTarget, spawnTick = new global::Unity.NetCode.NetworkTick{SerializedData = snapshotBefore.HitTargetSpawnTick}}, out var HitTarget_GhostEntity))
                 {
                     component.HitTarget = HitTarget_GhostEntity;
                 }
@@ -101,7 +101,7 @@ namespace PridaLor
             component.NetworkId = snapshotBefore.NetworkId;
             component.MountIndex = snapshotBefore.MountIndex;
             component.Sequence = snapshotBefore.Sequence;
-            component.ShotTick = new global::Unity.Netcode.NetworkTick {SerializedData = snapshotBefore.ShotTick};
+            component.ShotTick = new global::Unity.NetCode.NetworkTick {SerializedData = snapshotBefore.ShotTick};
         }
         //--| RestoreFromBackupGenerated |--\\
 
@@ -125,7 +125,7 @@ namespace PridaLor
         //--| PredictDeltaGenerated |--\\
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref global::Unity.Netcode.GhostDeltaPredictor predictor)
+        static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref global::Unity.NetCode.GhostDeltaPredictor predictor)
         {
             // Each integer field is predicted from the two older baselines to shrink the delta.
             // The uint fields are cast through int and back, so values above int.MaxValue wrap and
@@ -165,7 +165,7 @@ namespace PridaLor
             // The mask is stored at startOffset in the shared change-mask buffer. Deserialize
             // reads the same 8 bits back from that buffer to decide which values follow in the
             // stream.
-            global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
+            global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
         }
 
         //--| SerializeGenerated |--\\
@@ -174,7 +174,7 @@ namespace PridaLor
         {
             // This uses the mask that CalculateChangeMask stored earlier. The write order below
             // must match DeserializeGenerated.
-            uint changeMask = global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
+            uint changeMask = global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
             if ((changeMask & (1u << 0)) != 0)
             {
                 writer.WritePackedUIntDelta(snapshot.Enabled, baseline.Enabled, compressionModel);
@@ -280,7 +280,7 @@ namespace PridaLor
             }
             // The mask is stored after all the writes, so any code that needs the mask must run
             // after this call.
-            global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
+            global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
         }
 
         //--| DeserializeGenerated |--\\
@@ -289,7 +289,7 @@ namespace PridaLor
         {
             // For each field, a set bit means a delta from the baseline is read. A clear bit means
             // the baseline value is copied. The reads follow the order of the writes.
-            uint changeMask = global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
+            uint changeMask = global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
             if ((changeMask & (1u << 0)) != 0)
             {
                 snapshot.Enabled = reader.ReadPackedUIntDelta(baseline.Enabled, compressionModel);
@@ -380,79 +380,79 @@ namespace PridaLor
         //--| Interface methods |--\\
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public unsafe void CopyToSnapshot(in global::Unity.Netcode.GhostSerializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr component)
+        public unsafe void CopyToSnapshot(in global::Unity.NetCode.GhostSerializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr component)
         {
-            CopyToSnapshotGenerated(in serializerState, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(component));
+            CopyToSnapshotGenerated(in serializerState, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(component));
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public void CopyFromSnapshot(in global::Unity.Netcode.GhostDeserializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotBefore, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotAfter)
+        public void CopyFromSnapshot(in global::Unity.NetCode.GhostDeserializerState serializerState, [global::Unity.Burst.NoAlias] global::System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotBefore, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshotAfter)
         {
-            CopyFromSnapshotGenerated(in serializerState, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(component), snapshotInterpolationFactor, snapshotInterpolationFactorRaw, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter));
+            CopyFromSnapshotGenerated(in serializerState, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(component), snapshotInterpolationFactor, snapshotInterpolationFactorRaw, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter));
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void CalculateChangeMask([global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr baseline, [global::Unity.Burst.NoAlias] global::System.IntPtr changeMaskData, int startOffset)
         {
-            CalculateChangeMaskGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset);
+            CalculateChangeMaskGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public void PredictDelta([global::Unity.Burst.NoAlias] global::System.IntPtr snapshotData, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline1Data, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline2Data, ref global::Unity.Netcode.GhostDeltaPredictor predictor)
+        public void PredictDelta([global::Unity.Burst.NoAlias] global::System.IntPtr snapshotData, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline1Data, [global::Unity.Burst.NoAlias] global::System.IntPtr baseline2Data, ref global::Unity.NetCode.GhostDeltaPredictor predictor)
         {
             // These are reinterpreted views over raw snapshot memory. They only work if the
             // buffers really hold Snapshot layouts of SizeInSnapshot bytes.
-            ref var snapshot = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData);
-            ref var baseline1 = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data);
-            ref var baseline2 = ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data);
+            ref var snapshot = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData);
+            ref var baseline1 = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data);
+            ref var baseline2 = ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data);
             PredictDeltaGenerated(ref snapshot, ref baseline1, ref baseline2, ref predictor);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public unsafe void SerializeWithPredictedBaseline([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline0, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline1, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline2, ref global::Unity.Netcode.GhostDeltaPredictor predictor, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
+        public unsafe void SerializeWithPredictedBaseline([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline0, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline1, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline2, ref global::Unity.NetCode.GhostDeltaPredictor predictor, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
             // baseline0 is copied by value, so the prediction changes only this local copy and
             // never the stored baseline that other ghosts or ticks may share.
-            Snapshot baseline0Snapshot = global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0);
-            PredictDeltaGenerated(ref baseline0Snapshot, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2), ref predictor);
+            Snapshot baseline0Snapshot = global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0);
+            PredictDeltaGenerated(ref baseline0Snapshot, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2), ref predictor);
             // The predicted copy serves as the baseline, so only the difference between the
             // prediction and the actual snapshot is written.
-            SerializeCombinedGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref baseline0Snapshot, changeMaskData, startOffset, ref writer, in compressionModel);
+            SerializeCombinedGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref baseline0Snapshot, changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void SerializeCombined([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
-            SerializeCombinedGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
+            SerializeCombinedGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void Serialize([global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Collections.ReadOnly][global::Unity.Burst.NoAlias] global::System.IntPtr baseline, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr changeMaskData, int startOffset, ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Collections.StreamCompressionModel compressionModel)
         {
-            SerializeGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
+            SerializeGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr changeMask, int startOffset, [global::Unity.Burst.NoAlias] global::System.IntPtr snapshot, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr baseline)
         {
-            DeserializeGenerated(ref reader, in compressionModel, changeMask, startOffset, ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline));
+            DeserializeGenerated(ref reader, in compressionModel, changeMask, startOffset, ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline));
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
         public void RestoreFromBackup([global::Unity.Burst.NoAlias] global::System.IntPtr component, [global::Unity.Burst.NoAlias][global::Unity.Collections.ReadOnly] global::System.IntPtr backup)
         {
-            RestoreFromBackupGenerated(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(component), ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(backup));
+            RestoreFromBackupGenerated(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(component), ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<global::EVTATOR.ManualProjectileState>(backup));
         }
 
         static bool s_StateInitialized = false;
-        private static global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
+        private static global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
 
-        internal static global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref global::Unity.Entities.SystemState state)
+        internal static global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref global::Unity.Entities.SystemState state)
         {
             // The state is built lazily. The flag is set only when SetupFunctionPointers succeeds,
             // so in a world that is not a server or client the whole state is rebuilt on the next
             // call.
             if (!s_StateInitialized)
             {
-                s_State = new global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State
+                s_State = new global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State
                 {
                     // GhostFieldsHash and VariantHash identify this field layout and variant. They
                     // are constants here and are not computed from the code.
@@ -461,9 +461,9 @@ namespace PridaLor
                     ComponentSize = global::Unity.Collections.LowLevel.Unsafe.UnsafeUtility.SizeOf<global::EVTATOR.ManualProjectileState>(),
                     SnapshotSize = global::Unity.Collections.LowLevel.Unsafe.UnsafeUtility.SizeOf<Snapshot>(),
                     ChangeMaskBits = ChangeMaskBits,
-                    PrefabType = global::Unity.Netcode.GhostPrefabType.All,
-                    SendMask = global::Unity.Netcode.GhostSendType.OnlyPredictedClients | global::Unity.Netcode.GhostSendType.AllClients,
-                    SendToOwner = global::Unity.Netcode.SendToOwnerType.All,
+                    PrefabType = global::Unity.NetCode.GhostPrefabType.All,
+                    SendMask = global::Unity.NetCode.GhostSendType.OnlyPredictedClients | global::Unity.NetCode.GhostSendType.AllClients,
+                    SendToOwner = global::Unity.NetCode.SendToOwnerType.All,
                     VariantHash = 0x42c5da48e93d4812,
                     SerializationStrategyIndex = -1,
                     SerializesEnabledBit = 0
@@ -477,7 +477,7 @@ namespace PridaLor
             return s_State;
         }
 
-        private static bool SetupFunctionPointers(ref global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State state, ref global::Unity.Entities.SystemState systemState)
+        private static bool SetupFunctionPointers(ref global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State state, ref global::Unity.Entities.SystemState systemState)
         {
 
             // Function pointers are only set up for server, client or thin client worlds. Any
@@ -488,13 +488,13 @@ namespace PridaLor
                 return false;
             // Each delegate wraps a Burst-compiled static entry point, so the netcode systems can
             // call this serializer through function pointers without knowing its type.
-            state.PostSerialize = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
-            state.Serialize = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
-            state.CopyFromSnapshot = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
-            state.CopyToSnapshot = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
-            state.RestoreFromBackup = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
-            state.PredictDelta = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
-            state.Deserialize = new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
+            state.PostSerialize = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
+            state.Serialize = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
+            state.CopyFromSnapshot = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
+            state.CopyToSnapshot = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
+            state.RestoreFromBackup = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
+            state.PredictDelta = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
+            state.Deserialize = new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
             return true;
         }
 
@@ -504,53 +504,53 @@ namespace PridaLor
         /// which works because the struct has no instance state.
         /// </summary>
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
         private static void AOT_PostSerialize(global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, int count, global::System.IntPtr baselines, ref global::Unity.Collections.DataStreamWriter writer, ref global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr entityStartBit)
         {
             // The helper runs the per-entity serialize loop over count entities using the given
             // stride and mask offset.
-            global::Unity.Netcode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.PostSerializeComponents(new PridaLor_ManualProjectileStateGhostComponentSerializer(), snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, count, baselines, ref writer, ref compressionModel, entityStartBit);
+            global::Unity.NetCode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.PostSerializeComponents(new PridaLor_ManualProjectileStateGhostComponentSerializer(), snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, count, baselines, ref writer, ref compressionModel, entityStartBit);
         }
 
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
         private static void AOT_Serialize([global::Unity.Burst.NoAlias] global::System.IntPtr stateData, global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, global::System.IntPtr componentData, int count, global::System.IntPtr baselines, ref global::Unity.Collections.DataStreamWriter writer, ref global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr entityStartBit)
         {
-            global::Unity.Netcode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.SerializeComponents(new PridaLor_ManualProjectileStateGhostComponentSerializer(), stateData, snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, componentData, count, baselines, ref writer, compressionModel, entityStartBit);
+            global::Unity.NetCode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.SerializeComponents(new PridaLor_ManualProjectileStateGhostComponentSerializer(), stateData, snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, componentData, count, baselines, ref writer, compressionModel, entityStartBit);
         }
 
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyToSnapshot(global::System.IntPtr stateData, global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, global::System.IntPtr componentData, int componentStride, int count)
         {
             // The helper walks count entities, using componentStride and snapshotStride to step
             // through the two buffers.
-            global::Unity.Netcode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.CopyComponentsToSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_ManualProjectileStateGhostComponentSerializer());
+            global::Unity.NetCode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.CopyComponentsToSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_ManualProjectileStateGhostComponentSerializer());
         }
 
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyFromSnapshot(global::System.IntPtr stateData, global::System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, global::System.IntPtr componentData, int componentStride, int count)
         {
-            global::Unity.Netcode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.CopyComponentsFromSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count,new PridaLor_ManualProjectileStateGhostComponentSerializer());
+            global::Unity.NetCode.ComponentSerializationHelper<global::EVTATOR.ManualProjectileState, Snapshot, PridaLor_ManualProjectileStateGhostComponentSerializer>.CopyComponentsFromSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count,new PridaLor_ManualProjectileStateGhostComponentSerializer());
         }
 
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
         private static unsafe void AOT_RestoreFromBackup(global::System.IntPtr componentData, global::System.IntPtr backupData)
         {
             new PridaLor_ManualProjectileStateGhostComponentSerializer().RestoreFromBackup(componentData, backupData);
         }
 
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
-        private static unsafe void AOT_PredictDelta(global::System.IntPtr snapshotData, global::System.IntPtr baseline1Data, global::System.IntPtr baseline2Data, ref global::Unity.Netcode.GhostDeltaPredictor predictor)
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
+        private static unsafe void AOT_PredictDelta(global::System.IntPtr snapshotData, global::System.IntPtr baseline1Data, global::System.IntPtr baseline2Data, ref global::Unity.NetCode.GhostDeltaPredictor predictor)
         {
             new PridaLor_ManualProjectileStateGhostComponentSerializer().PredictDelta(snapshotData, baseline1Data, baseline2Data, ref predictor);
         }
 
         [global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
         private static void AOT_Deserialize(global::System.IntPtr snapshotData, global::System.IntPtr baselineData, ref global::Unity.Collections.DataStreamReader reader, ref global::Unity.Collections.StreamCompressionModel compressionModel, global::System.IntPtr changeMaskData, int startOffset)
         {
             // The arguments are reordered to match Deserialize, which takes the reader first and

@@ -10,7 +10,7 @@ namespace PridaLor
 {
     [BurstCompile]
     public struct
-        PridaLor_LastDamageHitPositionGhostComponentSerializer : Unity.Netcode.IGhostSerializer
+        PridaLor_LastDamageHitPositionGhostComponentSerializer : Unity.NetCode.IGhostSerializer
     {
         internal struct Snapshot
         {
@@ -25,7 +25,7 @@ namespace PridaLor
         private const int ChangeMaskBits = 4;
         private static bool s_StateInitialized = false;
 
-        private static Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
+        private static Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
 
 
 
@@ -38,7 +38,7 @@ namespace PridaLor
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void CopyToSnapshotGenerated(in Unity.Netcode.GhostSerializerState serializerState,
+        static void CopyToSnapshotGenerated(in Unity.NetCode.GhostSerializerState serializerState,
             ref Snapshot snapshot, ref EVTATOR.LastDamageHitPosition component)
         {
             snapshot.Value_x = component.Value.x;
@@ -50,7 +50,7 @@ namespace PridaLor
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void CopyFromSnapshotGenerated(in Unity.Netcode.GhostDeserializerState deserializerState,
+        static void CopyFromSnapshotGenerated(in Unity.NetCode.GhostDeserializerState deserializerState,
             ref EVTATOR.LastDamageHitPosition component, float snapshotInterpolationFactor,
             float snapshotInterpolationFactorRaw, ref Snapshot snapshotBefore, ref Snapshot snapshotAfter)
         {
@@ -76,7 +76,7 @@ namespace PridaLor
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2,
-            ref Unity.Netcode.GhostDeltaPredictor predictor)
+            ref Unity.NetCode.GhostDeltaPredictor predictor)
         {
             snapshot.ShotNetworkId = predictor.PredictInt(snapshot.ShotNetworkId, baseline1.ShotNetworkId, baseline2.ShotNetworkId);
             snapshot.ShotMountIndex = predictor.PredictInt(snapshot.ShotMountIndex, baseline1.ShotMountIndex, baseline2.ShotMountIndex);
@@ -92,7 +92,7 @@ namespace PridaLor
             changeMask |= (snapshot.ShotNetworkId != baseline.ShotNetworkId) ? (1u<<1) : 0;
             changeMask |= (snapshot.ShotMountIndex != baseline.ShotMountIndex) ? (1u<<2) : 0;
             changeMask |= (snapshot.ShotSequence != baseline.ShotSequence) ? (1u<<3) : 0;
-            Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
+            Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -104,7 +104,7 @@ namespace PridaLor
             in StreamCompressionModel compressionModel)
         {
             var changeMask =
-                Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
+                Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
 
 
             if ((changeMask & (1 << 0)) != 0)
@@ -156,7 +156,7 @@ namespace PridaLor
             if ((changeMask & (1 << 3)) != 0)
                 writer.WritePackedUIntDelta(snapshot.ShotSequence, baseline.ShotSequence, compressionModel);
 
-            Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
+            Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, ChangeMaskBits);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -169,7 +169,7 @@ namespace PridaLor
             ref Snapshot baseline)
         {
             var changeMask =
-                Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
+                Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, ChangeMaskBits);
             if ((changeMask & (1 << 0)) != 0)
                 snapshot.Value_x = reader.ReadPackedFloatDelta(baseline.Value_x, compressionModel);
             else
@@ -198,38 +198,38 @@ namespace PridaLor
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void CopyToSnapshot(in Unity.Netcode.GhostSerializerState serializerState, [NoAlias] IntPtr snapshot,
+        public void CopyToSnapshot(in Unity.NetCode.GhostSerializerState serializerState, [NoAlias] IntPtr snapshot,
             [NoAlias] [ReadOnly] IntPtr component)
         {
-            CopyToSnapshotGenerated(in serializerState, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot),
-                ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(component));
+            CopyToSnapshotGenerated(in serializerState, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot),
+                ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(component));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void CopyFromSnapshot(in Unity.Netcode.GhostDeserializerState serializerState,
+        public void CopyFromSnapshot(in Unity.NetCode.GhostDeserializerState serializerState,
             [NoAlias] IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw,
             [NoAlias] [ReadOnly] IntPtr snapshotBefore, [NoAlias] [ReadOnly] IntPtr snapshotAfter)
         {
-            CopyFromSnapshotGenerated(in serializerState, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(component),
+            CopyFromSnapshotGenerated(in serializerState, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(component),
                 snapshotInterpolationFactor, snapshotInterpolationFactorRaw,
-                ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore),
-                ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter));
+                ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore),
+                ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void CalculateChangeMask([NoAlias] [ReadOnly] IntPtr snapshot, [NoAlias] [ReadOnly] IntPtr baseline, [NoAlias] IntPtr changeMaskData, int startOffset)
         {
-            CalculateChangeMaskGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref
-                Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset);
+            CalculateChangeMaskGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref
+                Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void PredictDelta([NoAlias] IntPtr snapshotData, [NoAlias] IntPtr baseline1Data, [NoAlias] IntPtr baseline2Data,
-            ref Unity.Netcode.GhostDeltaPredictor predictor)
+            ref Unity.NetCode.GhostDeltaPredictor predictor)
         {
-            ref Snapshot snapshot = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData);
-            ref Snapshot baseline1 = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data);
-            ref Snapshot baseline2 = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data);
+            ref Snapshot snapshot = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData);
+            ref Snapshot baseline1 = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data);
+            ref Snapshot baseline2 = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data);
             PredictDeltaGenerated(ref snapshot, ref baseline1, ref baseline2, ref predictor);
         }
 
@@ -238,17 +238,17 @@ namespace PridaLor
             [ReadOnly] [NoAlias] IntPtr baseline0,
             [ReadOnly] [NoAlias] IntPtr baseline1,
             [ReadOnly] [NoAlias] IntPtr baseline2,
-            ref Unity.Netcode.GhostDeltaPredictor predictor,
+            ref Unity.NetCode.GhostDeltaPredictor predictor,
             [ReadOnly] [NoAlias] IntPtr changeMaskData,
             int startOffset,
             ref DataStreamWriter writer,
             in StreamCompressionModel compressionModel)
         {
-            Snapshot baseline0Predicted = Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0);
-            ref Snapshot baseline1Predicted = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1);
-            ref Snapshot baseline2Predicted = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2);
+            Snapshot baseline0Predicted = Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0);
+            ref Snapshot baseline1Predicted = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1);
+            ref Snapshot baseline2Predicted = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2);
             PredictDeltaGenerated(ref baseline0Predicted, ref baseline1Predicted, ref baseline2Predicted, ref predictor);
-            SerializeCombinedGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref baseline0Predicted,
+            SerializeCombinedGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref baseline0Predicted,
                 changeMaskData, startOffset, ref writer, compressionModel);
         }
 
@@ -262,7 +262,7 @@ namespace PridaLor
             in StreamCompressionModel compressionModel)
         {
             {
-                SerializeCombinedGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline),
+                SerializeCombinedGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline),
                     changeMaskData, startOffset, ref writer, compressionModel);
             }
         }
@@ -277,7 +277,7 @@ namespace PridaLor
             in StreamCompressionModel compressionModel)
         {
             {
-                SerializeGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline),
+                SerializeGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline),
                     changeMaskData, startOffset, ref writer, compressionModel);
             }
         }
@@ -292,31 +292,31 @@ namespace PridaLor
             [NoAlias] [ReadOnly] IntPtr baseline)
         {
             {
-                DeserializeGenerated(ref reader, in compressionModel, changeMask, startOffset, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot),
-                    ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline));
+                DeserializeGenerated(ref reader, in compressionModel, changeMask, startOffset, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot),
+                    ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline));
             }
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void RestoreFromBackup([NoAlias] IntPtr component, [NoAlias] [ReadOnly] IntPtr backup)
         {
-            RestoreFromBackupGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(component), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(backup));
+            RestoreFromBackupGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(component), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.LastDamageHitPosition>(backup));
         }
 
-        internal static Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
+        internal static Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
         {
             if (!s_StateInitialized)
             {
-                s_State = new Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State()
+                s_State = new Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State()
                 {
                     GhostFieldsHash = 4692498350088945472,
                     ComponentType = ComponentType.ReadWrite<EVTATOR.LastDamageHitPosition>(),
                     ComponentSize = UnsafeUtility.SizeOf<EVTATOR.LastDamageHitPosition>(), // overridden if ZeroSized is true
                     SnapshotSize = UnsafeUtility.SizeOf<Snapshot>(),
                     ChangeMaskBits = ChangeMaskBits,
-                    PrefabType = Unity.Netcode.GhostPrefabType.All,
-                    SendMask = Unity.Netcode.GhostSendType.AllClients,
-                    SendToOwner = Unity.Netcode.SendToOwnerType.All,
+                    PrefabType = Unity.NetCode.GhostPrefabType.All,
+                    SendMask = Unity.NetCode.GhostSendType.AllClients,
+                    SendToOwner = Unity.NetCode.SendToOwnerType.All,
                     VariantHash = 5668812076337716996,
                     SerializationStrategyIndex = -1,
                     SerializesEnabledBit = 0,
@@ -333,7 +333,7 @@ namespace PridaLor
             return s_State;
         }
 
-        static bool SetupFunctionPointers(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State state,
+        static bool SetupFunctionPointers(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State state,
             ref SystemState systemState)
         {
             if ((systemState.WorldUnmanaged.Flags & WorldFlags.GameServer) != WorldFlags.GameServer &&
@@ -349,30 +349,30 @@ namespace PridaLor
 
             {
                 state.PostSerialize =
-                    new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
+                    new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
                 state.Serialize =
-                    new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
+                    new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
 
                 state.CopyFromSnapshot =
                     new
-                        Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
+                        Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
                 state.CopyToSnapshot =
                     new
-                        Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
-                state.RestoreFromBackup = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
+                        Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
+                state.RestoreFromBackup = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
                 state.PredictDelta =
                     new
-                        Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
+                        Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
 
                 state.Deserialize =
-                    new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
+                    new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
             }
 
             return true;
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
         private static void AOT_PostSerialize(
             IntPtr snapshotData,
             int snapshotOffset,
@@ -384,12 +384,12 @@ namespace PridaLor
             ref StreamCompressionModel compressionModel,
             IntPtr entityStartBit)
         {
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
                 PridaLor_LastDamageHitPositionGhostComponentSerializer>.PostSerializeComponents(new PridaLor_LastDamageHitPositionGhostComponentSerializer(), snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, count, baselines, ref writer, ref compressionModel, entityStartBit);
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
         private static void AOT_Serialize(
             [NoAlias] IntPtr stateData,
             IntPtr snapshotData,
@@ -403,14 +403,14 @@ namespace PridaLor
             ref StreamCompressionModel compressionModel,
             IntPtr entityStartBit)
         {
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
                     PridaLor_LastDamageHitPositionGhostComponentSerializer>.SerializeComponents(new PridaLor_LastDamageHitPositionGhostComponentSerializer(), stateData, snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, componentData, count, baselines, ref writer, compressionModel, entityStartBit);
         }
         
 
         [BurstCompile(DisableDirectCall = true)]
         [AOT.MonoPInvokeCallback(
-            typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+            typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyToSnapshot(
             IntPtr stateData,
             IntPtr snapshotData,
@@ -420,14 +420,14 @@ namespace PridaLor
             int componentStride,
             int count)
         {
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
                     PridaLor_LastDamageHitPositionGhostComponentSerializer>.CopyComponentsToSnapshot(
                 stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_LastDamageHitPositionGhostComponentSerializer());
         }
 
         [BurstCompile(DisableDirectCall = true)]
         [AOT.MonoPInvokeCallback(
-            typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+            typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyFromSnapshot(
             IntPtr stateData,
             IntPtr snapshotData,
@@ -437,14 +437,14 @@ namespace PridaLor
             int componentStride,
             int count)
         {
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.LastDamageHitPosition, Snapshot,
                     PridaLor_LastDamageHitPositionGhostComponentSerializer>.CopyComponentsFromSnapshot(
                 stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_LastDamageHitPositionGhostComponentSerializer());
         }
 
         [BurstCompile(DisableDirectCall = true)]
         [AOT.MonoPInvokeCallback(
-            typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
+            typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
         private static void AOT_RestoreFromBackup(
             IntPtr componentData,
             IntPtr backupData)
@@ -453,16 +453,16 @@ namespace PridaLor
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
         private static void AOT_PredictDelta(IntPtr snapshotData, IntPtr baseline1Data, IntPtr baseline2Data,
-            ref Unity.Netcode.GhostDeltaPredictor predictor)
+            ref Unity.NetCode.GhostDeltaPredictor predictor)
         {
             new PridaLor_LastDamageHitPositionGhostComponentSerializer().PredictDelta(snapshotData, baseline1Data, baseline2Data,
                 ref predictor);
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
         private static void AOT_Deserialize(
             [NoAlias] IntPtr snapshotData,
             [NoAlias] [ReadOnly] IntPtr baselineData,
@@ -476,13 +476,13 @@ namespace PridaLor
         }
 
 
-        void Unity.Netcode.IGhostSerializer.CopyToSnapshot(in Unity.Netcode.GhostSerializerState serializerState,
+        void Unity.NetCode.IGhostSerializer.CopyToSnapshot(in Unity.NetCode.GhostSerializerState serializerState,
             IntPtr snapshot, IntPtr component)
         {
             CopyToSnapshot(in serializerState, snapshot, component);
         }
 
-        void Unity.Netcode.IGhostSerializer.CopyFromSnapshot(in Unity.Netcode.GhostDeserializerState serializerState,
+        void Unity.NetCode.IGhostSerializer.CopyFromSnapshot(in Unity.NetCode.GhostDeserializerState serializerState,
             IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw,
             IntPtr snapshotBefore, IntPtr snapshotAfter)
         {
@@ -491,7 +491,7 @@ namespace PridaLor
         }
 
 
-        void Unity.Netcode.IGhostSerializer.SerializeCombined(
+        void Unity.NetCode.IGhostSerializer.SerializeCombined(
             IntPtr snapshot,
             IntPtr baseline,
             IntPtr changeMaskData,
@@ -502,12 +502,12 @@ namespace PridaLor
             SerializeCombined(snapshot, baseline, changeMaskData, startOffset, ref writer, compressionModel);
         }
 
-        void Unity.Netcode.IGhostSerializer.SerializeWithPredictedBaseline(
+        void Unity.NetCode.IGhostSerializer.SerializeWithPredictedBaseline(
             IntPtr snapshot,
             IntPtr baseline0,
             IntPtr baseline1,
             IntPtr baseline2,
-            ref Unity.Netcode.GhostDeltaPredictor predictor,
+            ref Unity.NetCode.GhostDeltaPredictor predictor,
             IntPtr changeMaskData,
             int startOffset,
             ref DataStreamWriter writer,
@@ -515,7 +515,7 @@ namespace PridaLor
         {
             SerializeWithPredictedBaseline(snapshot, baseline0, baseline1, baseline2, ref predictor, changeMaskData, startOffset, ref writer, compressionModel);
         }
-        void Unity.Netcode.IGhostSerializer.Serialize(
+        void Unity.NetCode.IGhostSerializer.Serialize(
             IntPtr snapshot,
             IntPtr baseline,
             IntPtr changeMaskData,
@@ -526,7 +526,7 @@ namespace PridaLor
             Serialize(snapshot, baseline, changeMaskData, startOffset, ref writer, compressionModel);
         }
 
-        void Unity.Netcode.IGhostSerializer.Deserialize(
+        void Unity.NetCode.IGhostSerializer.Deserialize(
             ref DataStreamReader reader,
             in StreamCompressionModel compressionModel,
             IntPtr changeMask,

@@ -5,13 +5,13 @@ namespace PridaLor
 	/// fixed string of up to 128 bytes.
 	/// </summary>
 	[global::Unity.Burst.BurstCompile]
-	internal struct PridaLor_PublicServerInviteRpcSerializer : global::Unity.Entities.IComponentData, global::Unity.Entities.IQueryTypeParameter, global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.PublicServerInviteRpc>
+	internal struct PridaLor_PublicServerInviteRpcSerializer : global::Unity.Entities.IComponentData, global::Unity.Entities.IQueryTypeParameter, global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.PublicServerInviteRpc>
 	{
 		/// <summary>
 		/// Writes the token with the library's fixed-string encoding; the reader must use the same
 		/// width or the stream goes out of step.
 		/// </summary>
-		public void Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Netcode.RpcSerializerState state, in global::EVTATOR.PublicServerInviteRpc data)
+		public void Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.NetCode.RpcSerializerState state, in global::EVTATOR.PublicServerInviteRpc data)
 		{
 			writer.WriteFixedString128(data.Token);
 		}
@@ -19,7 +19,7 @@ namespace PridaLor
 		/// <summary>
 		/// Must read exactly what Serialize wrote, in the same order and width.
 		/// </summary>
-		public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Netcode.RpcDeserializerState state, ref global::EVTATOR.PublicServerInviteRpc data)
+		public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.NetCode.RpcDeserializerState state, ref global::EVTATOR.PublicServerInviteRpc data)
 		{
 			data.Token = reader.ReadFixedString128();
 		}
@@ -29,20 +29,20 @@ namespace PridaLor
 		/// handed to the RPC system.
 		/// </summary>
 		[global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-		[global::AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.RpcExecutor.ExecuteDelegate))]
-		private static void InvokeExecute(ref global::Unity.Netcode.RpcExecutor.Parameters parameters)
+		[global::AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.RpcExecutor.ExecuteDelegate))]
+		private static void InvokeExecute(ref global::Unity.NetCode.RpcExecutor.Parameters parameters)
 		{
 			// On receipt this creates a request entity carrying the decoded invite for gameplay
 			// systems to consume.
-			global::Unity.Netcode.RpcExecutor.ExecuteCreateRequestComponent<PridaLor_PublicServerInviteRpcSerializer, global::EVTATOR.PublicServerInviteRpc>(ref parameters);
+			global::Unity.NetCode.RpcExecutor.ExecuteCreateRequestComponent<PridaLor_PublicServerInviteRpcSerializer, global::EVTATOR.PublicServerInviteRpc>(ref parameters);
 		}
 
 		/// <summary>
 		/// Built once per type and reused, so each CompileExecute call returns the same pointer.
 		/// </summary>
-		private static readonly global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
-			new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
-		public global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> CompileExecute()
+		private static readonly global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
+			new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
+		public global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> CompileExecute()
 		{
 			return InvokeExecuteFunctionPointer;
 		}
@@ -51,19 +51,19 @@ namespace PridaLor
 		/// Explicit interface forms forward to the public methods so both call paths share one wire
 		/// format.
 		/// </summary>
-		void global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.PublicServerInviteRpc>.Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Netcode.RpcSerializerState state, in global::EVTATOR.PublicServerInviteRpc data)
+		void global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.PublicServerInviteRpc>.Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.NetCode.RpcSerializerState state, in global::EVTATOR.PublicServerInviteRpc data)
 		{
 			Serialize(ref writer, in state, in data);
 		}
 
-		void global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.PublicServerInviteRpc>.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Netcode.RpcDeserializerState state, ref global::EVTATOR.PublicServerInviteRpc data)
+		void global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.PublicServerInviteRpc>.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.NetCode.RpcDeserializerState state, ref global::EVTATOR.PublicServerInviteRpc data)
 		{
 			Deserialize(ref reader, in state, ref data);
 		}
 	}
 
-    [global::Unity.Entities.UpdateInGroup(typeof(global::Unity.Netcode.RpcCommandRequestSystemGroup))]
-    [global::Unity.Entities.CreateAfter(typeof(global::Unity.Netcode.RpcSystem))]
+    [global::Unity.Entities.UpdateInGroup(typeof(global::Unity.NetCode.RpcCommandRequestSystemGroup))]
+    [global::Unity.Entities.CreateAfter(typeof(global::Unity.NetCode.RpcSystem))]
     [global::Unity.Burst.BurstCompile]
     internal partial struct PridaLor_PublicServerInviteRpcRpcCommandRequestSystem : global::Unity.Entities.ISystem
     {
@@ -88,7 +88,7 @@ namespace PridaLor
             state.Dependency = global::Unity.Entities.JobChunkExtensions.Schedule(__job, m_Request.Query, state.Dependency);
     }
 
-        global::Unity.Netcode.RpcCommandRequest<PridaLor_PublicServerInviteRpcSerializer, global::EVTATOR.PublicServerInviteRpc> m_Request;
+        global::Unity.NetCode.RpcCommandRequest<PridaLor_PublicServerInviteRpcSerializer, global::EVTATOR.PublicServerInviteRpc> m_Request;
 
         [global::Unity.Burst.BurstCompile]
         [global::Unity.Entities.MonoPInvokeCallback(typeof(global::Unity.Entities.SystemBaseDelegates.Function))]
@@ -100,7 +100,7 @@ namespace PridaLor
         [global::Unity.Burst.BurstCompile]
         internal struct SendRpc : global::Unity.Entities.IJobChunk
         {
-            public global::Unity.Netcode.RpcCommandRequest<PridaLor_PublicServerInviteRpcSerializer, global::EVTATOR.PublicServerInviteRpc>.SendRpcData data;
+            public global::Unity.NetCode.RpcCommandRequest<PridaLor_PublicServerInviteRpcSerializer, global::EVTATOR.PublicServerInviteRpc>.SendRpcData data;
             public void Execute(in global::Unity.Entities.ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in global::Unity.Burst.Intrinsics.v128 chunkEnabledMask)
             {
                 // The enabled mask is ignored; every entity in the chunk is sent.

@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 using Unity.Burst;
-using Unity.Netcode;
+using Unity.NetCode;
 using Unity.Entities;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
-using Unity.Netcode.LowLevel.Unsafe;
+using Unity.NetCode.LowLevel.Unsafe;
 using AOT;
 using EVTATOR;
 namespace PridaLor
@@ -32,7 +32,7 @@ PridaLor_RotationSpeedGhostComponentSerializer : IGhostSerializer
     #region don't look
     private static bool s_StateInitialized;
     private static GhostComponentSerializer.State s_State;
-    internal static Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
+    internal static Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
     {
         if (!s_StateInitialized)
         {

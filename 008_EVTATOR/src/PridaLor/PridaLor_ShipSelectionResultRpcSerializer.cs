@@ -5,9 +5,9 @@ namespace PridaLor
 	/// requested id, and Deserialize must match it.
 	/// </summary>
 	[global::Unity.Burst.BurstCompile]
-	internal struct PridaLor_ShipSelectionResultRpcSerializer : global::Unity.Entities.IComponentData, global::Unity.Entities.IQueryTypeParameter, global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionResultRpc>
+	internal struct PridaLor_ShipSelectionResultRpcSerializer : global::Unity.Entities.IComponentData, global::Unity.Entities.IQueryTypeParameter, global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionResultRpc>
 	{
-		public void Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Netcode.RpcSerializerState state, in global::EVTATOR.ShipSelectionResultRpc data)
+		public void Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.NetCode.RpcSerializerState state, in global::EVTATOR.ShipSelectionResultRpc data)
 		{
 			// The result code is narrowed to one byte, so its values must fit in 0 to 255 or they
 			// wrap on the wire.
@@ -18,7 +18,7 @@ namespace PridaLor
 			writer.WriteFixedString64(data.RequestedDefinitionId);
 		}
 
-		public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Netcode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionResultRpc data)
+		public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.NetCode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionResultRpc data)
 		{
 			// The byte is cast straight back to the enum with no range check, so an unknown value
 			// arrives as an undefined code.
@@ -28,19 +28,19 @@ namespace PridaLor
 		}
 
 		[global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-		[global::AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.RpcExecutor.ExecuteDelegate))]
-		private static void InvokeExecute(ref global::Unity.Netcode.RpcExecutor.Parameters parameters)
+		[global::AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.RpcExecutor.ExecuteDelegate))]
+		private static void InvokeExecute(ref global::Unity.NetCode.RpcExecutor.Parameters parameters)
 		{
 			// Incoming results become request entities for client systems to handle.
-			global::Unity.Netcode.RpcExecutor.ExecuteCreateRequestComponent<PridaLor_ShipSelectionResultRpcSerializer, global::EVTATOR.ShipSelectionResultRpc>(ref parameters);
+			global::Unity.NetCode.RpcExecutor.ExecuteCreateRequestComponent<PridaLor_ShipSelectionResultRpcSerializer, global::EVTATOR.ShipSelectionResultRpc>(ref parameters);
 		}
 
 		/// <summary>
 		/// Cached once and returned by CompileExecute on every call.
 		/// </summary>
-		private static readonly global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
-			new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
-		public global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> CompileExecute()
+		private static readonly global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
+			new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
+		public global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> CompileExecute()
 		{
 			return InvokeExecuteFunctionPointer;
 		}
@@ -48,19 +48,19 @@ namespace PridaLor
 		/// <summary>
 		/// Explicit interface methods forward to the public ones so there is one wire format.
 		/// </summary>
-		void global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionResultRpc>.Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Netcode.RpcSerializerState state, in global::EVTATOR.ShipSelectionResultRpc data)
+		void global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionResultRpc>.Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.NetCode.RpcSerializerState state, in global::EVTATOR.ShipSelectionResultRpc data)
 		{
 			Serialize(ref writer, in state, in data);
 		}
 
-		void global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionResultRpc>.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Netcode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionResultRpc data)
+		void global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionResultRpc>.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.NetCode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionResultRpc data)
 		{
 			Deserialize(ref reader, in state, ref data);
 		}
 	}
 
-    [global::Unity.Entities.UpdateInGroup(typeof(global::Unity.Netcode.RpcCommandRequestSystemGroup))]
-    [global::Unity.Entities.CreateAfter(typeof(global::Unity.Netcode.RpcSystem))]
+    [global::Unity.Entities.UpdateInGroup(typeof(global::Unity.NetCode.RpcCommandRequestSystemGroup))]
+    [global::Unity.Entities.CreateAfter(typeof(global::Unity.NetCode.RpcSystem))]
     [global::Unity.Burst.BurstCompile]
     internal partial struct PridaLor_ShipSelectionResultRpcRpcCommandRequestSystem : global::Unity.Entities.ISystem
     {
@@ -82,7 +82,7 @@ namespace PridaLor
             state.Dependency = global::Unity.Entities.JobChunkExtensions.Schedule(__job, m_Request.Query, state.Dependency);
     }
 
-        global::Unity.Netcode.RpcCommandRequest<PridaLor_ShipSelectionResultRpcSerializer, global::EVTATOR.ShipSelectionResultRpc> m_Request;
+        global::Unity.NetCode.RpcCommandRequest<PridaLor_ShipSelectionResultRpcSerializer, global::EVTATOR.ShipSelectionResultRpc> m_Request;
 
         [global::Unity.Burst.BurstCompile]
         [global::Unity.Entities.MonoPInvokeCallback(typeof(global::Unity.Entities.SystemBaseDelegates.Function))]
@@ -94,7 +94,7 @@ namespace PridaLor
         [global::Unity.Burst.BurstCompile]
         internal struct SendRpc : global::Unity.Entities.IJobChunk
         {
-            public global::Unity.Netcode.RpcCommandRequest<PridaLor_ShipSelectionResultRpcSerializer, global::EVTATOR.ShipSelectionResultRpc>.SendRpcData data;
+            public global::Unity.NetCode.RpcCommandRequest<PridaLor_ShipSelectionResultRpcSerializer, global::EVTATOR.ShipSelectionResultRpc>.SendRpcData data;
             public void Execute(in global::Unity.Entities.ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in global::Unity.Burst.Intrinsics.v128 chunkEnabledMask)
             {
                 // Sends every entity in the chunk regardless of the enabled mask.

@@ -4,13 +4,13 @@ namespace PridaLor
 	/// Serializer for a ship choice request: expected current id first, then requested id.
 	/// </summary>
 	[global::Unity.Burst.BurstCompile]
-	internal struct PridaLor_ShipSelectionRpcSerializer : global::Unity.Entities.IComponentData, global::Unity.Entities.IQueryTypeParameter, global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionRpc>
+	internal struct PridaLor_ShipSelectionRpcSerializer : global::Unity.Entities.IComponentData, global::Unity.Entities.IQueryTypeParameter, global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionRpc>
 	{
 		/// <summary>
 		/// The expected current id lets the receiver compare it against the current choice before
 		/// applying the request.
 		/// </summary>
-		public void Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Netcode.RpcSerializerState state, in global::EVTATOR.ShipSelectionRpc data)
+		public void Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.NetCode.RpcSerializerState state, in global::EVTATOR.ShipSelectionRpc data)
 		{
 			// Both strings are 64-byte fixed strings; the reader relies on the same order.
 			writer.WriteFixedString64(data.ExpectedCurrentDefinitionId);
@@ -20,26 +20,26 @@ namespace PridaLor
 		/// <summary>
 		/// Reads the two ids in the order they were written.
 		/// </summary>
-		public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Netcode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionRpc data)
+		public void Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.NetCode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionRpc data)
 		{
 			data.ExpectedCurrentDefinitionId = reader.ReadFixedString64();
 			data.RequestedDefinitionId = reader.ReadFixedString64();
 		}
 
 		[global::Unity.Burst.BurstCompile(DisableDirectCall = true)]
-		[global::AOT.MonoPInvokeCallback(typeof(global::Unity.Netcode.RpcExecutor.ExecuteDelegate))]
-		private static void InvokeExecute(ref global::Unity.Netcode.RpcExecutor.Parameters parameters)
+		[global::AOT.MonoPInvokeCallback(typeof(global::Unity.NetCode.RpcExecutor.ExecuteDelegate))]
+		private static void InvokeExecute(ref global::Unity.NetCode.RpcExecutor.Parameters parameters)
 		{
 			// Each received request becomes a request entity for server-side handling.
-			global::Unity.Netcode.RpcExecutor.ExecuteCreateRequestComponent<PridaLor_ShipSelectionRpcSerializer, global::EVTATOR.ShipSelectionRpc>(ref parameters);
+			global::Unity.NetCode.RpcExecutor.ExecuteCreateRequestComponent<PridaLor_ShipSelectionRpcSerializer, global::EVTATOR.ShipSelectionRpc>(ref parameters);
 		}
 
 		/// <summary>
 		/// Created once per type and shared by all CompileExecute calls.
 		/// </summary>
-		private static readonly global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
-			new global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
-		public global::Unity.Netcode.PortableFunctionPointer<global::Unity.Netcode.RpcExecutor.ExecuteDelegate> CompileExecute()
+		private static readonly global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> InvokeExecuteFunctionPointer =
+			new global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate>(InvokeExecute);
+		public global::Unity.NetCode.PortableFunctionPointer<global::Unity.NetCode.RpcExecutor.ExecuteDelegate> CompileExecute()
 		{
 			return InvokeExecuteFunctionPointer;
 		}
@@ -47,19 +47,19 @@ namespace PridaLor
 		/// <summary>
 		/// Forwards to the public method so both paths share one encoding.
 		/// </summary>
-		void global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionRpc>.Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.Netcode.RpcSerializerState state, in global::EVTATOR.ShipSelectionRpc data)
+		void global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionRpc>.Serialize(ref global::Unity.Collections.DataStreamWriter writer, in global::Unity.NetCode.RpcSerializerState state, in global::EVTATOR.ShipSelectionRpc data)
 		{
 			Serialize(ref writer, in state, in data);
 		}
 
-		void global::Unity.Netcode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionRpc>.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.Netcode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionRpc data)
+		void global::Unity.NetCode.IRpcCommandSerializer<global::EVTATOR.ShipSelectionRpc>.Deserialize(ref global::Unity.Collections.DataStreamReader reader, in global::Unity.NetCode.RpcDeserializerState state, ref global::EVTATOR.ShipSelectionRpc data)
 		{
 			Deserialize(ref reader, in state, ref data);
 		}
 	}
 
-    [global::Unity.Entities.UpdateInGroup(typeof(global::Unity.Netcode.RpcCommandRequestSystemGroup))]
-    [global::Unity.Entities.CreateAfter(typeof(global::Unity.Netcode.RpcSystem))]
+    [global::Unity.Entities.UpdateInGroup(typeof(global::Unity.NetCode.RpcCommandRequestSystemGroup))]
+    [global::Unity.Entities.CreateAfter(typeof(global::Unity.NetCode.RpcSystem))]
     [global::Unity.Burst.BurstCompile]
     internal partial struct PridaLor_ShipSelectionRpcRpcCommandRequestSystem : global::Unity.Entities.ISystem
     {
@@ -81,7 +81,7 @@ namespace PridaLor
             state.Dependency = global::Unity.Entities.JobChunkExtensions.Schedule(__job, m_Request.Query, state.Dependency);
     }
 
-        global::Unity.Netcode.RpcCommandRequest<PridaLor_ShipSelectionRpcSerializer, global::EVTATOR.ShipSelectionRpc> m_Request;
+        global::Unity.NetCode.RpcCommandRequest<PridaLor_ShipSelectionRpcSerializer, global::EVTATOR.ShipSelectionRpc> m_Request;
 
         [global::Unity.Burst.BurstCompile]
         [global::Unity.Entities.MonoPInvokeCallback(typeof(global::Unity.Entities.SystemBaseDelegates.Function))]
@@ -93,7 +93,7 @@ namespace PridaLor
         [global::Unity.Burst.BurstCompile]
         internal struct SendRpc : global::Unity.Entities.IJobChunk
         {
-            public global::Unity.Netcode.RpcCommandRequest<PridaLor_ShipSelectionRpcSerializer, global::EVTATOR.ShipSelectionRpc>.SendRpcData data;
+            public global::Unity.NetCode.RpcCommandRequest<PridaLor_ShipSelectionRpcSerializer, global::EVTATOR.ShipSelectionRpc>.SendRpcData data;
             public void Execute(in global::Unity.Entities.ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in global::Unity.Burst.Intrinsics.v128 chunkEnabledMask)
             {
                 // The enabled mask is ignored; every entity in the chunk is sent.

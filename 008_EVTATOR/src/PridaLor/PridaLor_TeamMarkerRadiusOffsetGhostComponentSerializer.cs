@@ -6,8 +6,8 @@ using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Entities;
 using Unity.Mathematics;
-using Unity.Netcode;
-using Unity.Netcode.LowLevel.Unsafe;
+using Unity.NetCode;
+using Unity.NetCode.LowLevel.Unsafe;
 namespace PridaLor
 {
     /// <summary>

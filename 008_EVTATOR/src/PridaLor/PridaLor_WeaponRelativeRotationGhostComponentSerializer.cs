@@ -7,8 +7,8 @@ using System.Runtime.CompilerServices;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
-using Unity.Netcode;
-using Unity.Netcode.LowLevel.Unsafe;
+using Unity.NetCode;
+using Unity.NetCode.LowLevel.Unsafe;
 using AOT;
 
 namespace PridaLor
@@ -35,7 +35,7 @@ namespace PridaLor
         /// </summary>
         private const int ChangeMaskBits = 1;
         private static bool s_StateInitialized = false;
-        private static Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
+        private static Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
 
         public int ChangeMaskSizeInBits { get { return ChangeMaskBits;} }
 
@@ -197,7 +197,7 @@ namespace PridaLor
         /// when function pointers were installed, so a call from a world that is neither server nor
         /// client returns the state without pointers and tries again next time.
         /// </summary>
-        internal static unsafe Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
+        internal static unsafe Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
         {
             if (!s_StateInitialized)
             {

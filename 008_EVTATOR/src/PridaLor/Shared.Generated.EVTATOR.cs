@@ -13,7 +13,7 @@ namespace PridaLor
 
 
     [BurstCompile]
-    public struct PridaLor_DebrisVisualGhostComponentSerializer : Unity.Netcode.IGhostSerializer
+    public struct PridaLor_DebrisVisualGhostComponentSerializer : Unity.NetCode.IGhostSerializer
     {
         /// <summary>
         /// One bit per replicated field; eight fields use the full byte.
@@ -45,7 +45,7 @@ namespace PridaLor
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void CopyToSnapshotGenerated(in Unity.Netcode.GhostSerializerState serializerState, ref Snapshot snapshot, ref EVTATOR.DebrisVisual component)
+        static void CopyToSnapshotGenerated(in Unity.NetCode.GhostSerializerState serializerState, ref Snapshot snapshot, ref EVTATOR.DebrisVisual component)
         {
             // SourceKind is narrowed to byte before being widened into the uint slot. The snapshot
             // therefore only ever holds 0 to 255 for it, matching the byte cast on the way back.
@@ -64,7 +64,7 @@ namespace PridaLor
         /// every field switches to the new value at the snapshot boundary instead of blending.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void CopyFromSnapshotGenerated(in Unity.Netcode.GhostDeserializerState deserializerState, ref EVTATOR.DebrisVisual component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, ref Snapshot snapshotBefore, ref Snapshot snapshotAfter)
+        static void CopyFromSnapshotGenerated(in Unity.NetCode.GhostDeserializerState deserializerState, ref EVTATOR.DebrisVisual component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, ref Snapshot snapshotBefore, ref Snapshot snapshotAfter)
         {
             component.SourceKind = (EVTATOR.DestructionTargetKind)(byte)snapshotBefore.SourceKind;
             component.LifetimeSeconds = snapshotBefore.LifetimeSeconds;
@@ -101,7 +101,7 @@ namespace PridaLor
         /// values above int.MaxValue survive the round trip.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref Unity.Netcode.GhostDeltaPredictor predictor)
+        static void PredictDeltaGenerated(ref Snapshot snapshot, ref Snapshot baseline1, ref Snapshot baseline2, ref Unity.NetCode.GhostDeltaPredictor predictor)
         {
             snapshot.SourceKind = (uint)predictor.PredictInt((int)snapshot.SourceKind, (int)baseline1.SourceKind, (int)baseline2.SourceKind);
             snapshot.LayoutSeed = (uint)predictor.PredictInt((int)snapshot.LayoutSeed, (int)baseline1.LayoutSeed, (int)baseline2.LayoutSeed);
@@ -134,7 +134,7 @@ namespace PridaLor
             // The bit count passed here must stay equal to ChangeMaskBits and to the
             // ChangeMaskBits set in GetState. Otherwise the mask would overrun or be cut short
             // relative to the space the serializer reserves.
-            Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 8);
+            Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 8);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace PridaLor
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         static void SerializeGenerated(ref Snapshot snapshot, ref Snapshot baseline, [NoAlias] System.IntPtr changeMaskData, int startOffset, ref Unity.Collections.DataStreamWriter writer, [ReadOnly] in Unity.Collections.StreamCompressionModel compressionModel)
         {
-            uint changeMask = Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 8);
+            uint changeMask = Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 8);
             if ((changeMask & (1 << 0)) != 0)
                 writer.WritePackedUIntDelta(snapshot.SourceKind, baseline.SourceKind, compressionModel);
             if ((changeMask & (1 << 1)) != 0)
@@ -197,7 +197,7 @@ namespace PridaLor
             changeMask |= (uint)(snapshot.SourceScale != baseline.SourceScale ? 128 : 0);
             if ((changeMask & (1 << 7)) != 0)
                 writer.WritePackedFloatDelta(snapshot.SourceScale, baseline.SourceScale, compressionModel);
-            Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 8);
+            Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToChangeMask(changeMaskData, changeMask, startOffset, 8);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace PridaLor
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         static void DeserializeGenerated(ref Unity.Collections.DataStreamReader reader, [ReadOnly] in Unity.Collections.StreamCompressionModel compressionModel, System.IntPtr changeMaskData, int startOffset, ref Snapshot snapshot, ref Snapshot baseline)
         {
-            uint changeMask = Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 8);
+            uint changeMask = Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyFromChangeMask(changeMaskData, startOffset, 8);
             if ((changeMask & (1 << 0)) != 0)
                 snapshot.SourceKind = reader.ReadPackedUIntDelta(baseline.SourceKind, compressionModel);
             else
@@ -249,31 +249,31 @@ namespace PridaLor
         /// checking.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void CopyToSnapshot(in Unity.Netcode.GhostSerializerState serializerState, [NoAlias] System.IntPtr snapshot, [NoAlias][ReadOnly] System.IntPtr component)
+        public void CopyToSnapshot(in Unity.NetCode.GhostSerializerState serializerState, [NoAlias] System.IntPtr snapshot, [NoAlias][ReadOnly] System.IntPtr component)
         {
-            CopyToSnapshotGenerated(serializerState, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(component));
+            CopyToSnapshotGenerated(serializerState, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(component));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void CopyFromSnapshot(in Unity.Netcode.GhostDeserializerState serializerState, [NoAlias] System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, [NoAlias][ReadOnly] System.IntPtr snapshotBefore, [NoAlias][ReadOnly] System.IntPtr snapshotAfter)
+        public void CopyFromSnapshot(in Unity.NetCode.GhostDeserializerState serializerState, [NoAlias] System.IntPtr component, float snapshotInterpolationFactor, float snapshotInterpolationFactorRaw, [NoAlias][ReadOnly] System.IntPtr snapshotBefore, [NoAlias][ReadOnly] System.IntPtr snapshotAfter)
         {
-            CopyFromSnapshotGenerated(serializerState, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(component), snapshotInterpolationFactor, snapshotInterpolationFactorRaw, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter));
+            CopyFromSnapshotGenerated(serializerState, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(component), snapshotInterpolationFactor, snapshotInterpolationFactorRaw, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotBefore), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotAfter));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void CalculateChangeMask([NoAlias][ReadOnly] System.IntPtr snapshot, [NoAlias][ReadOnly] System.IntPtr baseline, [NoAlias] System.IntPtr changeMaskData, int startOffset)
         {
-            CalculateChangeMaskGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset);
+            CalculateChangeMaskGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void PredictDelta([NoAlias]System.IntPtr snapshotData, [NoAlias]System.IntPtr baseline1Data, [NoAlias]System.IntPtr baseline2Data, ref Unity.Netcode.GhostDeltaPredictor predictor)
+        public void PredictDelta([NoAlias]System.IntPtr snapshotData, [NoAlias]System.IntPtr baseline1Data, [NoAlias]System.IntPtr baseline2Data, ref Unity.NetCode.GhostDeltaPredictor predictor)
         {
             // The three refs alias the caller's buffers, so prediction writes straight into
             // snapshotData.
-            ref var snapshot = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData);
-            ref var baseline1 = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data);
-            ref var baseline2 = ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data);
+            ref var snapshot = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshotData);
+            ref var baseline1 = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1Data);
+            ref var baseline2 = ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2Data);
             PredictDeltaGenerated(ref snapshot, ref baseline1, ref baseline2, ref predictor);
         }
 
@@ -285,62 +285,62 @@ namespace PridaLor
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void SerializeWithPredictedBaseline([NoAlias][ReadOnly] System.IntPtr snapshot, [NoAlias][ReadOnly] System.IntPtr baseline0, [NoAlias][ReadOnly] System.IntPtr baseline1, [NoAlias][ReadOnly] System.IntPtr baseline2,
-                ref Unity.Netcode.GhostDeltaPredictor predictor, [NoAlias][ReadOnly] System.IntPtr changeMaskData, int startOffset, ref Unity.Collections.DataStreamWriter writer, [ReadOnly] in Unity.Collections.StreamCompressionModel compressionModel)
+                ref Unity.NetCode.GhostDeltaPredictor predictor, [NoAlias][ReadOnly] System.IntPtr changeMaskData, int startOffset, ref Unity.Collections.DataStreamWriter writer, [ReadOnly] in Unity.Collections.StreamCompressionModel compressionModel)
         {
-            Snapshot baselinePredicted = Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0);
-            PredictDeltaGenerated(ref baselinePredicted, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2), ref predictor);
-            SerializeCombinedGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref baselinePredicted, changeMaskData, startOffset, ref writer, in compressionModel);
+            Snapshot baselinePredicted = Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline0);
+            PredictDeltaGenerated(ref baselinePredicted, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline1), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline2), ref predictor);
+            SerializeCombinedGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref baselinePredicted, changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void SerializeCombined([NoAlias][ReadOnly] System.IntPtr snapshot, [NoAlias][ReadOnly] System.IntPtr baseline, [NoAlias][ReadOnly] System.IntPtr changeMaskData, int startOffset, ref Unity.Collections.DataStreamWriter writer, [ReadOnly] in Unity.Collections.StreamCompressionModel compressionModel)
         {
-            SerializeCombinedGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
+            SerializeCombinedGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void Serialize([NoAlias][ReadOnly] System.IntPtr snapshot, [NoAlias][ReadOnly] System.IntPtr baseline, [NoAlias][ReadOnly] System.IntPtr changeMaskData, int startOffset, ref Unity.Collections.DataStreamWriter writer, [ReadOnly] in Unity.Collections.StreamCompressionModel compressionModel)
         {
-            SerializeGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
+            SerializeGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline), changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void Deserialize(ref Unity.Collections.DataStreamReader reader, [ReadOnly] in Unity.Collections.StreamCompressionModel compressionModel, System.IntPtr changeMask, int startOffset, [NoAlias] System.IntPtr snapshot, [NoAlias][ReadOnly] System.IntPtr baseline)
         {
-            DeserializeGenerated(ref reader, in compressionModel, changeMask, startOffset, ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline));
+            DeserializeGenerated(ref reader, in compressionModel, changeMask, startOffset, ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(snapshot), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<Snapshot>(baseline));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void RestoreFromBackup([NoAlias] System.IntPtr component, [NoAlias][ReadOnly] System.IntPtr backup)
         {
-            RestoreFromBackupGenerated(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(component), ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(backup));
+            RestoreFromBackupGenerated(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(component), ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.TypeCast<EVTATOR.DebrisVisual>(backup));
         }
 
         static bool s_StateInitialized;
-        static Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
+        static Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State s_State;
 
         /// <summary>
         /// s_StateInitialized becomes true only when SetupFunctionPointers succeeds. In a world
         /// that is none of client, server or thin client, the state is rebuilt on every call and
         /// its function pointers stay unset.
         /// </summary>
-        internal static Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
+        internal static Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State GetState(ref SystemState state)
         {
             if(!s_StateInitialized)
             {
                 // The two hashes identify this field layout and variant. Changing any replicated
                 // field or its encoding without regenerating them would let peers with different
                 // layouts treat the data as compatible.
-                s_State = new Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State
+                s_State = new Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State
                 {
                     GhostFieldsHash = 13160860237396028571,
                     ComponentType = Unity.Entities.ComponentType.ReadWrite<EVTATOR.DebrisVisual>(),
                     ComponentSize = UnsafeUtility.SizeOf<EVTATOR.DebrisVisual>(),
                     SnapshotSize = UnsafeUtility.SizeOf<Snapshot>(),
                     ChangeMaskBits = 8,
-                    PrefabType = Unity.Netcode.GhostPrefabType.All,
-                    SendMask = Unity.Netcode.GhostSendType.OnlyInterpolatedClients | Unity.Netcode.GhostSendType.OnlyPredictedClients,
-                    SendToOwner = Unity.Netcode.SendToOwnerType.All,
+                    PrefabType = Unity.NetCode.GhostPrefabType.All,
+                    SendMask = Unity.NetCode.GhostSendType.OnlyInterpolatedClients | Unity.NetCode.GhostSendType.OnlyPredictedClients,
+                    SendToOwner = Unity.NetCode.SendToOwnerType.All,
                     VariantHash = 11454041980986409980,
                     SerializationStrategyIndex = -1,
                     SerializesEnabledBit = 0,
@@ -354,7 +354,7 @@ namespace PridaLor
             return s_State;
         }
 
-        static bool SetupFunctionPointers(ref Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.State state, ref SystemState systemState)
+        static bool SetupFunctionPointers(ref Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.State state, ref SystemState systemState)
         {
             // Each flag is tested with a mask-and-compare. A world passes if any one of the three
             // roles is fully present in its flags.
@@ -364,13 +364,13 @@ namespace PridaLor
             }
             // These pointers let the netcode runtime call the Burst-compiled AOT_ methods without
             // knowing the concrete serializer type.
-            state.PostSerialize = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
-            state.Serialize = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
-            state.CopyFromSnapshot = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
-            state.CopyToSnapshot = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
-            state.RestoreFromBackup = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
-            state.PredictDelta = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
-            state.Deserialize = new Unity.Netcode.PortableFunctionPointer<Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
+            state.PostSerialize = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate>(AOT_PostSerialize);
+            state.Serialize = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate>(AOT_Serialize);
+            state.CopyFromSnapshot = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyFromSnapshot);
+            state.CopyToSnapshot = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate>(AOT_CopyToSnapshot);
+            state.RestoreFromBackup = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate>(AOT_RestoreFromBackup);
+            state.PredictDelta = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate>(AOT_PredictDelta);
+            state.Deserialize = new Unity.NetCode.PortableFunctionPointer<Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate>(AOT_Deserialize);
             return true;
         }
         /// <summary>
@@ -379,51 +379,51 @@ namespace PridaLor
         /// AOT builds.
         /// </summary>
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PostSerializeDelegate))]
         private static void AOT_PostSerialize(System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, int count, System.IntPtr baselines, ref Unity.Collections.DataStreamWriter writer, ref Unity.Collections.StreamCompressionModel compressionModel, System.IntPtr entityStartBit)
         {
             // A fresh default instance is enough because the serializer struct has no instance
             // fields; all per-call data arrives through the arguments.
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.PostSerializeComponents(new PridaLor_DebrisVisualGhostComponentSerializer(), snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, count, baselines, ref writer, ref compressionModel, entityStartBit);
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.PostSerializeComponents(new PridaLor_DebrisVisualGhostComponentSerializer(), snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, count, baselines, ref writer, ref compressionModel, entityStartBit);
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.SerializeDelegate))]
         private static void AOT_Serialize([NoAlias]System.IntPtr stateData, System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, int maskOffsetInBits, System.IntPtr componentData, int count, System.IntPtr baselines, ref Unity.Collections.DataStreamWriter writer, ref Unity.Collections.StreamCompressionModel compressionModel, System.IntPtr entityStartBit)
         {
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.SerializeComponents(new PridaLor_DebrisVisualGhostComponentSerializer(), stateData, snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, componentData, count, baselines, ref writer, compressionModel, entityStartBit);
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.SerializeComponents(new PridaLor_DebrisVisualGhostComponentSerializer(), stateData, snapshotData, snapshotOffset, snapshotStride, maskOffsetInBits, componentData, count, baselines, ref writer, compressionModel, entityStartBit);
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyToSnapshot(System.IntPtr stateData, System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, System.IntPtr componentData, int componentStride, int count)
         {
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.CopyComponentsToSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_DebrisVisualGhostComponentSerializer());
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.CopyComponentsToSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_DebrisVisualGhostComponentSerializer());
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.CopyToFromSnapshotDelegate))]
         private static void AOT_CopyFromSnapshot(System.IntPtr stateData, System.IntPtr snapshotData, int snapshotOffset, int snapshotStride, System.IntPtr componentData, int componentStride, int count)
         {
-            Unity.Netcode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.CopyComponentsFromSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_DebrisVisualGhostComponentSerializer());
+            Unity.NetCode.ComponentSerializationHelper<EVTATOR.DebrisVisual, Snapshot, PridaLor_DebrisVisualGhostComponentSerializer>.CopyComponentsFromSnapshot(stateData, snapshotData, snapshotOffset, snapshotStride, componentData, componentStride, count, new PridaLor_DebrisVisualGhostComponentSerializer());
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.RestoreFromBackupDelegate))]
         private static void AOT_RestoreFromBackup(System.IntPtr componentData, System.IntPtr backupData)
         {
             new PridaLor_DebrisVisualGhostComponentSerializer().RestoreFromBackup(componentData, backupData);
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
-        private static void AOT_PredictDelta(System.IntPtr snapshotData, System.IntPtr baseline1Data, System.IntPtr baseline2Data, ref Unity.Netcode.GhostDeltaPredictor predictor)
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.PredictDeltaDelegate))]
+        private static void AOT_PredictDelta(System.IntPtr snapshotData, System.IntPtr baseline1Data, System.IntPtr baseline2Data, ref Unity.NetCode.GhostDeltaPredictor predictor)
         {
             new PridaLor_DebrisVisualGhostComponentSerializer().PredictDelta(snapshotData, baseline1Data, baseline2Data, ref predictor);
         }
 
         [BurstCompile(DisableDirectCall = true)]
-        [AOT.MonoPInvokeCallback(typeof(Unity.Netcode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
+        [AOT.MonoPInvokeCallback(typeof(Unity.NetCode.LowLevel.Unsafe.GhostComponentSerializer.DeserializeDelegate))]
         private static void AOT_Deserialize(System.IntPtr snapshotData, System.IntPtr baselineData, ref Unity.Collections.DataStreamReader reader, ref Unity.Collections.StreamCompressionModel compressionModel, System.IntPtr changeMaskData, int startOffset)
         {
             new PridaLor_DebrisVisualGhostComponentSerializer().Deserialize(ref reader, in compressionModel, changeMaskData, startOffset, snapshotData, baselineData);
@@ -433,16 +433,16 @@ namespace PridaLor
         /// Explicit interface members forward to the public methods so that both call paths share
         /// one implementation.
         /// </summary>
-        void Unity.Netcode.IGhostSerializer.CopyToSnapshot(
-            in Unity.Netcode.GhostSerializerState serializerState,
+        void Unity.NetCode.IGhostSerializer.CopyToSnapshot(
+            in Unity.NetCode.GhostSerializerState serializerState,
             System.IntPtr snapshot,
             System.IntPtr component)
         {
             CopyToSnapshot(serializerState, snapshot, component);
         }
 
-        void Unity.Netcode.IGhostSerializer.CopyFromSnapshot(
-            in Unity.Netcode.GhostDeserializerState serializerState,
+        void Unity.NetCode.IGhostSerializer.CopyFromSnapshot(
+            in Unity.NetCode.GhostDeserializerState serializerState,
             System.IntPtr component,
             float snapshotInterpolationFactor,
             float snapshotInterpolationFactorRaw,
@@ -452,7 +452,7 @@ namespace PridaLor
             CopyFromSnapshot(serializerState, component, snapshotInterpolationFactor, snapshotInterpolationFactorRaw, snapshotBefore, snapshotAfter);
         }
 
-        void Unity.Netcode.IGhostSerializer.SerializeCombined(
+        void Unity.NetCode.IGhostSerializer.SerializeCombined(
             System.IntPtr snapshot,
             System.IntPtr baseline,
             System.IntPtr changeMaskData,
@@ -463,12 +463,12 @@ namespace PridaLor
             SerializeCombined(snapshot, baseline, changeMaskData, startOffset, ref writer, compressionModel);
         }
 
-        void Unity.Netcode.IGhostSerializer.SerializeWithPredictedBaseline(
+        void Unity.NetCode.IGhostSerializer.SerializeWithPredictedBaseline(
             System.IntPtr snapshot,
             System.IntPtr baseline0,
             System.IntPtr baseline1,
             System.IntPtr baseline2,
-            ref Unity.Netcode.GhostDeltaPredictor predictor,
+            ref Unity.NetCode.GhostDeltaPredictor predictor,
             System.IntPtr changeMaskData,
             int startOffset,
             ref Unity.Collections.DataStreamWriter writer,
@@ -477,7 +477,7 @@ namespace PridaLor
             SerializeWithPredictedBaseline(snapshot, baseline0, baseline1, baseline2, ref predictor, changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
-        void Unity.Netcode.IGhostSerializer.Serialize(
+        void Unity.NetCode.IGhostSerializer.Serialize(
             System.IntPtr snapshot,
             System.IntPtr baseline,
             System.IntPtr changeMaskData,
@@ -488,7 +488,7 @@ namespace PridaLor
             Serialize(snapshot, baseline, changeMaskData, startOffset, ref writer, in compressionModel);
         }
 
-        void Unity.Netcode.IGhostSerializer.Deserialize(
+        void Unity.NetCode.IGhostSerializer.Deserialize(
             ref Unity.Collections.DataStreamReader reader,
             in Unity.Collections.StreamCompressionModel compressionModel,
             System.IntPtr changeMask,

@@ -72,7 +72,7 @@ namespace Pelberio.Shared.Generated
             global::Unity.NetCode.ComponentTypeSerializationStrategy curStrategy_Unity_NetCode_InputBufferData_EVTATOR_NetworkPlayerInput_ =
                 new global::Unity.NetCode.ComponentTypeSerializationStrategy
                 {
-                    DisplayName = "Unity.Netcode.InputBufferData<EVTATOR.NetworkPlayerInput>",
+                    DisplayName = "Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>",
                     Component = global::Unity.Entities.ComponentType.ReadWrite<global::Unity.NetCode.InputBufferData<global::EVTATOR.NetworkPlayerInput>>(),
                     Hash = 15264548151606062908ul,
                     SelfIndex = -1,
