@@ -91,7 +91,7 @@ namespace EVTATOR
                 limitedScope = ScopeGlobal;
             }
 
-            if (request.OverflowPolicy != AudioCueOverflowPolicy.PriorityEvictLowest)
+            if (request.OverflowPolicy != AudioCueOverflowPolicy.ReplaceLowerPriority)
             {
                 return Reject();
             }

@@ -55,12 +55,12 @@ namespace EVTATOR
             }
 
             var category = Manager.GetComponentData<InteractionCategoryId>(candidate).Value;
-            if (category == InteractionCategory.Missile)
+            if (category == InteractionCategory.Projectile)
                 return false;
 
             var targetTeam = Manager.HasComponent<TeamId>(candidate) ? Manager.GetComponentData<TeamId>(candidate).Value : (byte)0;
             var relation = TeamInteractionPolicy.ResolveRelation(SourceTeam, targetTeam);
-            if (!TeamInteractionPolicy.CanDamage(Rules, InteractionCategory.Missile, category, relation))
+            if (!TeamInteractionPolicy.CanDamage(Rules, InteractionCategory.Projectile, category, relation))
                 return false;
 
             var target = Manager.GetComponentData<LocalTransform>(candidate);

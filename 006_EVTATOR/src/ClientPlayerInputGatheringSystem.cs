@@ -21,5 +21,9 @@ namespace EVTATOR
             // still runs beforehand.
             RequireForUpdate<NetworkStreamInGame>();
         }
+
+        protected override void OnUpdate()
+        {
+        }
     }
 }

@@ -101,7 +101,7 @@ namespace EVTATOR
             previous = recycled;
         }
 
-        private struct Contact : System.IComparable<Contact>
+        internal struct Contact : System.IComparable<Contact>
         {
             public Entity First;
             public Entity Second;
@@ -126,7 +126,7 @@ namespace EVTATOR
             }
         }
 
-        private struct History
+        internal struct History
         {
             public Contact Contact;
             public float SinceVfx;

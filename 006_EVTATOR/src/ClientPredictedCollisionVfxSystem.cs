@@ -10,14 +10,18 @@ using Unity.Transforms;
 
 namespace EVTATOR
 {
-    [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation)]
-    [UpdateInGroup(typeof(FixedStepSimulationSystemGroup))]
-    [UpdateAfter(typeof(PhysicsSystemGroup))]
     public partial struct ClientPredictedCollisionVfxSystem : ISystem
     {
         [BurstCompile]
         internal partial struct CollectJob : ICollisionEventsJob
         {
+            public NativeList<Contact> Contacts;
+            public int NetworkId;
+            [ReadOnly] public ComponentLookup<GhostOwner> Owners;
+            [ReadOnly] public ComponentLookup<ShipTag> Ships;
+            [ReadOnly] public ComponentLookup<InteractionCategoryId> Categories;
+            [ReadOnly] public ComponentLookup<CollisionPreStepVelocity> Velocities;
+
             public void Execute(CollisionEvent collision)
             {
                 if (!IsLocalShip(collision.EntityA) && !IsLocalShip(collision.EntityB)) return;
@@ -46,6 +50,9 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct ClearJob : IJob
         {
+            public NativeList<Contact> Contacts;
+            public NativeList<History> Current;
+
             public void Execute()
             {
                 Contacts.Clear();
@@ -56,6 +63,17 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct EmitJob : IJob
         {
+            public NativeList<Contact> Contacts;
+            [ReadOnly] public NativeList<History> Previous;
+            public NativeList<History> Current;
+            public CollisionResponseConfig Config;
+            public float DeltaTime;
+            [ReadOnly] public ComponentLookup<CollisionMass> Masses;
+            [ReadOnly] public ComponentLookup<LocalTransform> Transforms;
+            [ReadOnly] public ComponentLookup<CollisionRadius> Radii;
+            [ReadOnly] public ComponentLookup<GhostInstance> Ghosts;
+            public DynamicBuffer<ClientCollisionVfxEvent> Events;
+
             public void Execute()
             {
                 Contacts.Sort();

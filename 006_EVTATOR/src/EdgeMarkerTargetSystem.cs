@@ -77,7 +77,7 @@ namespace EVTATOR
             {
                 // Skip mates with no ship, mates not connected, and sessions not in the roster.
                 if (ship.ValueRO.Value == Entity.Null ||
-                    presence.ValueRO.Value != PlayerSessionPresence.Connected ||
+                    presence.ValueRO.Value != PlayerSessionPresence.Active ||
                     !Contains(in mates, playerId.ValueRO.Value))
                     continue;
 

@@ -6,10 +6,10 @@ namespace EVTATOR
     {
         public static string Format(FireControlMode mode, IUiTextResolver resolver)
         {
-            // Every mode except HandheldFire shows the mounted text.
-            var key = mode == FireControlMode.HandheldFire ?
-                UiTextKey.FireControlHandheld :
-                UiTextKey.FireControlMounted;
+            // Every mode except Manual shows the automatic text.
+            var key = mode == FireControlMode.Manual ?
+                UiTextKey.FireControlManual :
+                UiTextKey.FireControlAutomatic;
             return Resolve(resolver, key);
         }
 

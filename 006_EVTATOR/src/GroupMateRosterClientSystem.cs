@@ -5,7 +5,6 @@ using Unity.Mathematics;
 using Unity.NetCode;
 using Unity.Transforms;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Rendering;
 using Random = UnityEngine.Random;
 

@@ -49,6 +49,10 @@ namespace EVTATOR
             return EntityQuerySelection.TryGetSingleEntity(shipQuery, out selected);
         }
 
+        private static bool Matches(EntityManager entityManager, Entity entity, FixedString64Bytes definitionId) =>
+            IsValid(entityManager, entity)
+            && entityManager.GetComponentData<GameplayDefinitionId>(entity).Value.Equals(definitionId);
+
         /// <summary>
         /// A ship counts only while it exists, is tagged, owned locally with that flag enabled, and
         /// has both a definition id and a transform.

@@ -186,7 +186,7 @@ namespace EVTATOR
             {
                 if (!string.IsNullOrEmpty(credentialLoadError))
                 {
-                    SetStatus(credentialStore.TryClear(out _) ? UiTextKey.StatusNoCredential : UiTextKey.StatusCredentialUnreadableRetained);
+                    SetStatus(credentialStore.TryClear(out _) ? UiTextKey.StatusRecoveryDataCorrupted : UiTextKey.StatusRecoveryDataCorruptedAndNotRemoved);
                     viewState = ConnectionScreenState.Failure;
                 }
                 InitializeView();
@@ -495,9 +495,9 @@ namespace EVTATOR
                 _ => UiTextKey.ConnectionServerStateStarting
             };
             var headline = connectionView.Resolve(state);
-            // Any access mode other than PasswordOnly is shown as closed, whatever the player
+            // Any access mode other than InviteOnly is shown as closed, whatever the player
             // counts are.
-            if (snapshot.AccessMode != PublicServerAccessMode.PasswordOnly)
+            if (snapshot.AccessMode != PublicServerAccessMode.InviteOnly)
                 return connectionView.Resolve(UiTextKey.ConnectionServerStatusClosedFormat, headline);
             // Shown as full only when the server says it is not joinable and the count has reached
             // the maximum. Not joinable with free slots uses the normal format.
@@ -611,8 +611,8 @@ namespace EVTATOR
                 if (admissionSent)
                 {
                     BeginConnectionWait(ConnectionStatusStage.Session,
-                        requestTeamChange ? UiTextKey.StatusTeamChangeAdmissionSent :
-                        reconnecting ? UiTextKey.StatusReconnectAdmissionSent : UiTextKey.StatusAdmissionSent);
+                        requestTeamChange ? UiTextKey.StatusTeamChangeWaiting :
+                        reconnecting ? UiTextKey.StatusCheckingRecovery : UiTextKey.StatusConfirmingAdmission);
                     // These wait messages are chosen in priority order: team change, then
                     // reconnect, then plain admission.
                     viewState = reconnecting ? ConnectionScreenState.Reconnecting : ConnectionScreenState.Connecting;
@@ -652,7 +652,7 @@ namespace EVTATOR
                         ? UiTextKey.StatusConnectionClosedRecovering
                         : lastDisconnectReason.HasValue
                             ? (UiTextKey)ConnectionFailureMessages.ForDisconnect(lastDisconnectReason.Value)
-                            : UiTextKey.StatusConnectionLost;
+                            : UiTextKey.StatusConnectionLostRecovering;
                 // Evaluated before ResetConnectionAttempt clears connectionRequested, which this
                 // policy reads.
                 var hasRecoveryRecord = ReconnectStartupPolicy.ShouldBeginReconnect(credentialRecord != null, connectionRequested);
@@ -1025,11 +1025,11 @@ namespace EVTATOR
                 reconnecting, credentialRecord, currentEndpointKey, DateTime.UtcNow.Ticks);
             // Joining any team is offered only after a plain admission found the group
             // unavailable. A failed team change offers retry instead.
-            var canAdmit = isConnected && hasAdmissionResult && admissionResult == PlayerAdmissionResultCode.GroupUnavailable &&
+            var canAdmit = isConnected && hasAdmissionResult && admissionResult == PlayerAdmissionResultCode.TeamUnavailable &&
                            !requestTeamChange;
             var retryableAdmission = isConnected && hasAdmissionResult &&
                 (admissionResult == PlayerAdmissionResultCode.InvalidGroupKey ||
-                 requestTeamChange && admissionResult == PlayerAdmissionResultCode.GroupUnavailable);
+                 requestTeamChange && admissionResult == PlayerAdmissionResultCode.TeamUnavailable);
             var teamChange = CanRequestTeamChange(
                 connectionView.GroupKeyText, credentialRecord, currentEndpointKey);
             var admittedTeamValue = isAccepted ? admittedTeam.Value : (byte)0;
@@ -1066,7 +1066,7 @@ namespace EVTATOR
             ClientNetworkConnectionUtility.Disconnect(clientWorld);
             ResetConnectionAttempt();
             isAccepted = false;
-            SetStatus(cleared ? UiTextKey.StatusDisconnected : UiTextKey.StatusSessionLeftCredentialRetained);
+            SetStatus(cleared ? UiTextKey.StatusDisconnected : UiTextKey.StatusSessionEndedAndCredentialNotRemoved);
             viewState = ConnectionScreenState.Cancelled;
             gameUiController?.SetSessionActive(false);
             sceneFlow?.ReturnToHub();
@@ -1096,12 +1096,12 @@ namespace EVTATOR
         {
             return result switch
             {
-                PublicServerInviteResultCode.Unknown => UiTextKey.StatusInvalidAccessKey,
-                PublicServerInviteResultCode.Disabled => UiTextKey.StatusAccessKeyRevoked,
-                PublicServerInviteResultCode.Exhausted => UiTextKey.StatusAccessKeyInUse,
-                PublicServerInviteResultCode.ProtocolMismatch => UiTextKey.StatusConnectionProtocolRejected,
+                PublicServerInviteResultCode.Invalid => UiTextKey.StatusInvalidAccessKey,
+                PublicServerInviteResultCode.Revoked => UiTextKey.StatusAccessKeyRevoked,
+                PublicServerInviteResultCode.InUse => UiTextKey.StatusAccessKeyInUse,
+                PublicServerInviteResultCode.ProtocolRejected => UiTextKey.StatusConnectionProtocolRejected,
                 PublicServerInviteResultCode.RateLimited => UiTextKey.StatusConnectionRateLimited,
-                PublicServerInviteResultCode.ServerUnavailable => UiTextKey.StatusServerDegraded,
+                PublicServerInviteResultCode.ServerDegraded => UiTextKey.StatusServerDegraded,
                 _ => UiTextKey.StatusServerRejectedConnection
             };
         }
@@ -1168,10 +1168,10 @@ namespace EVTATOR
                 ComponentType.ReadOnly<PublicServerInviteClientState>());
             if (query.IsEmpty)
                 return true;
-            // This takes the invite state from the one client connection entity. Result None means
-            // the access key has not been rejected.
+            // This takes the invite state from the one client connection entity. Result Accepted (the
+            // default) means the access key has not been rejected.
             var result = query.GetSingleton<PublicServerInviteClientState>().Result;
-            if (result == PublicServerInviteResultCode.None)
+            if (result == PublicServerInviteResultCode.Accepted)
                 return true;
             reconnecting = false;
             statusStage = ConnectionStatusStage.AccessKey;
@@ -1231,7 +1231,7 @@ namespace EVTATOR
             admissionResult = result.Code;
             // Group-related rejections report the TeamKey stage. All other codes report the
             // Admission stage.
-            statusStage = result.Code is PlayerAdmissionResultCode.GroupUnavailable or PlayerAdmissionResultCode.InvalidGroupKey
+            statusStage = result.Code is PlayerAdmissionResultCode.TeamUnavailable or PlayerAdmissionResultCode.InvalidGroupKey
                 ? ConnectionStatusStage.TeamKey
                 : ConnectionStatusStage.Admission;
             admittedTeam = result.Team;
@@ -1246,8 +1246,8 @@ namespace EVTATOR
                         credentialRecord, currentEndpointKey, result.OfferIdLow, result.OfferIdHigh))
                 {
                     reconnecting = false;
-                    SetStatus(TryForgetCredential() ? UiTextKey.StatusCredentialCorrelationFailedReset :
-                        UiTextKey.StatusCredentialCorrelationFailedRetained);
+                    SetStatus(TryForgetCredential() ? UiTextKey.StatusCredentialOfferMismatch :
+                        UiTextKey.StatusCredentialOfferMismatchAndNotRemoved);
                     viewState = ConnectionScreenState.Failure;
                     ClientNetworkConnectionUtility.Disconnect(world);
                     ResetConnectionAttempt();
@@ -1272,7 +1272,7 @@ namespace EVTATOR
                 reconnecting = false;
                 retryAttempt = 0;
                 viewState = ConnectionScreenState.Connected;
-                SetStatus(changedTeam ? UiTextKey.StatusTeamChangedFormat : UiTextKey.StatusCredentialActiveFormat,
+                SetStatus(changedTeam ? UiTextKey.StatusTeamChangedFormat : UiTextKey.StatusConnectedToTeamFormat,
                     result.Team.Value);
                 // The watchdog keeps running after acceptance until the session entities appear.
                 BeginConnectionWait(ConnectionStatusStage.Session, UiTextKey.StatusWaitingForSession);
@@ -1281,7 +1281,7 @@ namespace EVTATOR
             {
                 return;
             }
-            else if (result.Code == PlayerAdmissionResultCode.UnsupportedVersion)
+            else if (result.Code == PlayerAdmissionResultCode.VersionMismatch)
             {
                 reconnecting = false;
                 SetStatus(UiTextKey.StatusIncompatibleVersionFormat, Application.version,
@@ -1327,8 +1327,8 @@ namespace EVTATOR
             {
                 var message = result.Code switch
                 {
-                    PlayerAdmissionResultCode.GroupUnavailable => UiTextKey.StatusTeamUnavailable,
-                    PlayerAdmissionResultCode.GroupFull => UiTextKey.StatusServerFull,
+                    PlayerAdmissionResultCode.TeamUnavailable => UiTextKey.StatusTeamUnavailable,
+                    PlayerAdmissionResultCode.ServerFull => UiTextKey.StatusServerFull,
                     PlayerAdmissionResultCode.InvalidGroupKey => UiTextKey.StatusInvalidGroupKey,
                     PlayerAdmissionResultCode.CredentialInUse => UiTextKey.StatusCredentialStillInUse,
                     _ => UiTextKey.StatusServerRejectedConnection
@@ -1371,7 +1371,7 @@ namespace EVTATOR
             requestTeamChange = useCurrentGroupKey && CanRequestTeamChange(groupKeyText, credentialRecord, currentEndpointKey);
             admissionSent = TrySendAdmission(world);
             hasAdmissionResult = false;
-            SetStatus(admissionSent ? UiTextKey.StatusAdmissionRetried : UiTextKey.StatusAdmissionRetryFailedConnection);
+            SetStatus(admissionSent ? UiTextKey.StatusRetryAdmissionSent : UiTextKey.StatusRetryAdmissionFailed);
             viewState = admissionSent ? ConnectionScreenState.Connecting : ConnectionScreenState.AdmissionPending;
             if (admissionSent)
                 BeginConnectionWait(ConnectionStatusStage.Admission, UiTextKey.StatusRetryAdmissionSent);
@@ -1440,9 +1440,9 @@ namespace EVTATOR
         {
             return code switch
             {
-                PlayerAdmissionResultCode.CredentialUnknown => UiTextKey.StatusCredentialInvalid,
+                PlayerAdmissionResultCode.CredentialInvalid => UiTextKey.StatusCredentialInvalid,
                 PlayerAdmissionResultCode.CredentialExpired => UiTextKey.StatusCredentialExpired,
-                PlayerAdmissionResultCode.ProtocolMismatch => UiTextKey.StatusRecoveryProtocolRejected,
+                PlayerAdmissionResultCode.ProtocolRejected => UiTextKey.StatusRecoveryProtocolRejected,
                 _ => UiTextKey.StatusRecoveryRejected
             };
         }
@@ -1468,16 +1468,14 @@ namespace EVTATOR
             if ((credentialRecord?.PreviousSession != null || requestTeamChange &&
                     credentialRecord?.State == ReconnectCredentialState.Active))
             {
-                SetStatus(credentialRecord.PreviousSession != null
-                    ? UiTextKey.StatusTeamChangeAbortedPreviousSessionRetained
-                    : UiTextKey.StatusTeamChangeAbortedPreviousCredentialRetained);
+                SetStatus(UiTextKey.StatusTeamChangeCancelled);
                 requestTeamChange = false;
                 viewState = ConnectionScreenState.Cancelled;
                 return;
             }
             SetStatus(TryForgetCredential()
-                ? UiTextKey.StatusConnectionAttemptCancelledCredentialRemoved
-                : UiTextKey.StatusConnectionAttemptCancelledCredentialRetained);
+                ? UiTextKey.StatusRecoveryCancelled
+                : UiTextKey.StatusRecoveryCancelledAndCredentialNotRemoved);
             viewState = ConnectionScreenState.Cancelled;
         }
 
@@ -1509,8 +1507,8 @@ namespace EVTATOR
                 ClientNetworkConnectionUtility.FindWorld(WorldFlags.GameClient));
             ResetConnectionAttempt();
             SetStatus(cleared
-                ? UiTextKey.StatusReconnectAdmissionExpired
-                : UiTextKey.StatusReconnectExpiredCredentialRetained);
+                ? UiTextKey.StatusRecoveryExpired
+                : UiTextKey.StatusRecoveryExpiredAndNotRemoved);
             viewState = ConnectionScreenState.Cancelled;
         }
 
@@ -1568,9 +1566,9 @@ namespace EVTATOR
             // The previous session is restored only for these four codes. Every other rejection is
             // reported as unconfirmed.
             if (result.Code != PlayerAdmissionResultCode.CredentialExpired &&
-                result.Code != PlayerAdmissionResultCode.CredentialUnknown &&
-                result.Code != PlayerAdmissionResultCode.GroupUnavailable &&
-                result.Code != PlayerAdmissionResultCode.GroupFull)
+                result.Code != PlayerAdmissionResultCode.CredentialInvalid &&
+                result.Code != PlayerAdmissionResultCode.TeamUnavailable &&
+                result.Code != PlayerAdmissionResultCode.ServerFull)
             {
                 FailConnection(world, ConnectionStatusStage.Recovery,
                     UiTextKey.StatusTeamChangeUnconfirmed);
@@ -1589,8 +1587,8 @@ namespace EVTATOR
             requestTeamChange = false;
             var reason = result.Code switch
             {
-                PlayerAdmissionResultCode.GroupUnavailable => UiTextKey.StatusTeamUnavailable,
-                PlayerAdmissionResultCode.GroupFull => UiTextKey.StatusServerFull,
+                PlayerAdmissionResultCode.TeamUnavailable => UiTextKey.StatusTeamUnavailable,
+                PlayerAdmissionResultCode.ServerFull => UiTextKey.StatusServerFull,
                 _ => ResolveTerminalReason(result.Code)
             };
             // FailConnection sets the bare message first. The status is then replaced by the
@@ -1612,8 +1610,8 @@ namespace EVTATOR
             }
             FailConnection(world, ConnectionStatusStage.Recovery,
                 TryForgetCredential()
-                    ? UiTextKey.StatusReconnectAdmissionExpired
-                    : UiTextKey.StatusReconnectExpiredCredentialRetained);
+                    ? UiTextKey.StatusRecoveryExpired
+                    : UiTextKey.StatusRecoveryExpiredAndNotRemoved);
         }
 
         private bool HasAccessApproval(World world)
@@ -1624,7 +1622,7 @@ namespace EVTATOR
             return TryGetConnection(world, out var connection) &&
                    world.EntityManager.HasComponent<PublicServerInviteClientState>(connection) &&
                    world.EntityManager.GetComponentData<PublicServerInviteClientState>(connection).Result ==
-                   PublicServerInviteResultCode.None;
+                   PublicServerInviteResultCode.Accepted;
         }
 
         private void BeginConnectionWait(ConnectionStatusStage stage, UiTextKey message)

@@ -23,7 +23,7 @@ namespace EVTATOR
         public byte IsLocal;
 
         /// <summary>
-        /// New entries start as Connected, non-local and with the default team.
+        /// New entries start as Active, non-local and with the default team.
         /// </summary>
         public PlayerLeaderboardEntry(uint sessionId, int resources, FixedString64Bytes name = default)
         {
@@ -31,7 +31,7 @@ namespace EVTATOR
             Resources = resources;
             Name = name;
             Team = default;
-            Presence = PlayerSessionPresence.Connected;
+            Presence = PlayerSessionPresence.Active;
             IsLocal = 0;
         }
 

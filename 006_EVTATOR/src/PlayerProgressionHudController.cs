@@ -613,6 +613,92 @@ namespace EVTATOR
             return false;
         }
 
+        /// <summary>
+        /// Rebuilds the ship part of the panel when the local ship, level, unspent points or reset
+        /// version changed since the last build: pilot and current ship, the next ships of its
+        /// branch, and whether the level unlocks them. With no ship, or while an accepted
+        /// selection waits for its new hull, the matching placeholder state is applied instead.
+        /// </summary>
+        private void RefreshShipPanel(PlayerLevelState levelState, int unspentPoints)
+        {
+            if (!TryGetCurrentShipDefinitionId(out FixedString64Bytes definitionId))
+            {
+                ApplyMissingShipState();
+                return;
+            }
+            if (!expectedShipDefinitionId.IsEmpty && !expectedShipDefinitionId.Equals(definitionId))
+            {
+                ApplyShipTransitionState();
+                return;
+            }
+            if (shipPanelCacheValid &&
+                definitionId.Equals(lastShipDefinitionId) &&
+                levelState.Level == lastShipPanelLevel &&
+                levelState.ResetVersion == lastShipPanelResetVersion &&
+                unspentPoints == lastShipPanelUnspentPoints)
+            {
+                return;
+            }
+            shipPanelCacheValid = true;
+            lastShipDefinitionId = definitionId;
+            lastShipPanelLevel = levelState.Level;
+            lastShipPanelResetVersion = levelState.ResetVersion;
+            lastShipPanelUnspentPoints = unspentPoints;
+            shipMissingStateApplied = false;
+            shipTransitionStateApplied = false;
+            // The expected hull has arrived, so later ship changes are shown as they come.
+            expectedShipDefinitionId = default;
+            availableShipOptions.Clear();
+            shipOptionsUnlocked = false;
+            currentShipDefinition = balanceCatalog != null &&
+                balanceCatalog.TryGetShip(definitionId.ToString(), out ShipDefinition ship)
+                    ? ship
+                    : null;
+            if (currentShipDefinition == null)
+            {
+                view?.SetPilotAndCurrentShip(currentPlayerName, null, string.Empty);
+                SetShipStatus(ResolveText(UiTextKey.ShipCurrentUnavailable));
+                BindShipOptionTiles();
+                return;
+            }
+
+            view?.SetPilotAndCurrentShip(currentPlayerName, currentShipDefinition,
+                ShipUpgradePresentationBuilder.BuildCompactCombatStats(currentShipDefinition,
+                    localization?.Resolver, GetUpgradeMultiplier));
+            foreach (ShipDefinition option in currentShipDefinition.UpgradeOptions)
+            {
+                if (option != null)
+                {
+                    availableShipOptions.Add(option);
+                }
+            }
+            // The level needed for the next hull is the progression entry at the current ship's
+            // depth in the tree, the same entry the ship tree shows for its children.
+            string status;
+            if (availableShipOptions.Count == 0)
+            {
+                status = ResolveText(UiTextKey.ShipFinalBranch);
+            }
+            else if (!balanceCatalog.TryGetShipDepth(currentShipDefinition, out int depth) ||
+                     balanceCatalog.LevelProgression == null ||
+                     depth >= balanceCatalog.LevelProgression.ShipUpgradeLevels.Count)
+            {
+                status = ResolveText(UiTextKey.ShipTransitionMissing);
+            }
+            else if (levelState.Level < balanceCatalog.LevelProgression.ShipUpgradeLevels[depth])
+            {
+                status = ResolveText(UiTextKey.ShipNextSelectionLevelFormat,
+                    balanceCatalog.LevelProgression.ShipUpgradeLevels[depth]);
+            }
+            else
+            {
+                shipOptionsUnlocked = true;
+                status = ResolveText(UiTextKey.ShipSelectPrompt);
+            }
+            SetShipStatus(status);
+            BindShipOptionTiles();
+        }
+
         private void BindShipOptionTiles()
         {
             view?.BindShipOptions(
@@ -693,14 +779,14 @@ namespace EVTATOR
             selectedShipDefinition = null;
             shipSelectionFeedbackKey = result.Code switch
             {
-                ShipSelectionResultCode.Success => null,
+                ShipSelectionResultCode.Accepted => null,
                 ShipSelectionResultCode.InsufficientLevel => UiTextKey.ShipSelectionInsufficientLevel,
                 ShipSelectionResultCode.StaleRequest => UiTextKey.ShipSelectionStale,
                 _ => UiTextKey.ShipSelectionUnavailable
             };
             // On success or staleness the server's current ship becomes the expected one and the
             // option list is rebuilt from it; other failures keep the current options.
-            if (result.Code == ShipSelectionResultCode.Success ||
+            if (result.Code == ShipSelectionResultCode.Accepted ||
                 result.Code == ShipSelectionResultCode.StaleRequest)
             {
                 expectedShipDefinitionId = result.CurrentDefinitionId;

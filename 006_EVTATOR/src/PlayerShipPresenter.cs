@@ -344,6 +344,80 @@ namespace EVTATOR
             return arrival.DurationTicks != 0u;
         }
 
+        /// <summary>
+        /// Binds the local ship, preferring the one carrying the expected definition after a ship
+        /// selection. A change of ship drops the old ship's view and warp cache, so the next view
+        /// is built for the new entity.
+        /// </summary>
+        private bool TryBindShip()
+        {
+            Entity selected = Entity.Null;
+            bool bound = shipQueryCreated &&
+                world != null &&
+                world.IsCreated &&
+                LocalShipSelection.TrySelect(
+                    entityManager,
+                    shipQuery,
+                    shipEntity,
+                    expectedDefinitionId,
+                    out selected);
+            if (selected != shipEntity)
+            {
+                ClientWarpPresentationController.Forget(shipEntity);
+                ReleaseView();
+                presentationStabilizer.Reset();
+                shipEntity = selected;
+            }
+            return bound;
+        }
+
+        /// <summary>
+        /// Builds the ship's view from its definition prefab, placed at the current pose at once,
+        /// and rebuilds it only when the definition changes. An unknown definition leaves no view.
+        /// </summary>
+        private void EnsureView(FixedString64Bytes definitionId)
+        {
+            if (hasViewDefinitionId && viewDefinitionId.Equals(definitionId))
+            {
+                return;
+            }
+
+            ReleaseView();
+            viewDefinitionId = definitionId;
+            hasViewDefinitionId = true;
+            if (!definitionCache.TryGet(definitionId, out ShipDefinition definition) ||
+                definition.Prefab == null)
+            {
+                return;
+            }
+
+            LocalTransform pose = PhysicsPresentationTransform.Read(entityManager, shipEntity);
+            view = Instantiate(definition.Prefab);
+            ClientSceneFlowController.AttachArenaVisual(view);
+            view.name = definition.name + " Local Presentation";
+            ShipPresentationView.Prepare(view, shipEntity);
+            PresentationTransform.ApplyWorldPosePreservingDepth(
+                view.transform,
+                pose.Position,
+                pose.Rotation);
+
+            AudioPlaybackHandle audioHandle = AudioPlaybackHandle.Invalid;
+            if (definition.EngineAudioCue != null)
+            {
+                audioHandle = audioDirector.StartLoop(
+                    definition.EngineAudioCue,
+                    pose.Position,
+                    shipEntity.GetHashCode(),
+                    view.transform);
+            }
+
+            engineFeedback = view.AddComponent<ShipEngineFeedbackView>();
+            engineFeedback.Initialize(
+                audioDirector,
+                audioHandle,
+                catalog.MovementTuning);
+        }
+
         private ShipDefinition ResolveDefinition(string stableId)
         {
             return catalog.TryGetShip(stableId, out ShipDefinition definition)
@@ -418,10 +492,9 @@ namespace EVTATOR
             }
 
             lastSelectionSequence = selection.Sequence;
-            // Only accepted or already-active results with a definition id change the expected
-            // ship.
-            if ((selection.Code == ShipSelectionResultCode.Accepted ||
-                 selection.Code == ShipSelectionResultCode.AlreadyActive) &&
+            // Only accepted results (the server accepts the current ship too) with a definition id
+            // change the expected ship.
+            if (selection.Code == ShipSelectionResultCode.Accepted &&
                 !selection.CurrentDefinitionId.IsEmpty)
             {
                 expectedDefinitionId = selection.CurrentDefinitionId;

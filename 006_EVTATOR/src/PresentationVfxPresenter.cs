@@ -150,7 +150,7 @@ namespace EVTATOR
             UpdateDestructionEffects();
             UpdateCollisionCrumbs();
             ObserveTargets(asteroidTargetQuery, DestructionTargetKind.Asteroid);
-            ObserveTargets(shipTargetQuery, DestructionTargetKind.EnemyShip);
+            ObserveTargets(shipTargetQuery, DestructionTargetKind.Player);
         }
 
         internal static EntityQuery CreateAsteroidTargetQuery(EntityManager manager)
@@ -213,9 +213,9 @@ namespace EVTATOR
             {
                 ClientDestructionVfxEvent item = items[i];
                 string id = item.DefinitionId.ToString();
-                if (item.TargetKind == DestructionTargetKind.EnemyShip && catalog.TryGetShip(id, out ShipDefinition ship))
+                if (item.TargetKind == DestructionTargetKind.Player && catalog.TryGetShip(id, out ShipDefinition ship))
                 {
-                    if (item.Phase == DestructionVfxPhase.Critical)
+                    if (item.Phase == DestructionVfxPhase.ShipCritical)
                     {
                         SpawnDestructionEffect(catalog.ShipCriticalVfxPrefab, item.Position, item.CollisionRadius);
                         audioDirector.PlayOneShot(catalog.ShipCriticalAudioCue, item.Position, GetPositionEmitterId(item.Position));

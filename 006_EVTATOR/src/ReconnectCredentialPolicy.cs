@@ -68,25 +68,25 @@ namespace EVTATOR
 
         public static bool ShouldClear(PlayerAdmissionResultCode code)
         {
-            return code == PlayerAdmissionResultCode.Expired
-                || code == PlayerAdmissionResultCode.Revoked
-                || code == PlayerAdmissionResultCode.HardReject;
+            return code == PlayerAdmissionResultCode.CredentialExpired
+                || code == PlayerAdmissionResultCode.CredentialInvalid
+                || code == PlayerAdmissionResultCode.ProtocolRejected;
         }
 
         public static bool ShouldRetry(PlayerAdmissionResultCode code)
         {
-            return code == PlayerAdmissionResultCode.Retry;
+            return code == PlayerAdmissionResultCode.CredentialInUse;
         }
 
         /// <summary>
-        /// Expired and Revoked both clear the record and start over, while HardReject only clears
-        /// it.
+        /// CredentialExpired and CredentialInvalid both clear the record and start over, while
+        /// ProtocolRejected only clears it.
         /// </summary>
         public static bool ShouldStartFreshAdmission(
             PlayerAdmissionResultCode code)
         {
-            return code == PlayerAdmissionResultCode.Expired
-                || code == PlayerAdmissionResultCode.Revoked;
+            return code == PlayerAdmissionResultCode.CredentialExpired
+                || code == PlayerAdmissionResultCode.CredentialInvalid;
         }
     }
 }

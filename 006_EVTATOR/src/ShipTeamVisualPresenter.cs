@@ -212,7 +212,7 @@ namespace EVTATOR
         damage = hullRenderer != null && hullRenderer.sprite != null
           ? new ShipHullDamageView(hullRenderer, ship, definition.DamageSparkMaterial)
           : null;
-        label = new WorldSpaceShipLabelView(definition.MarkerMaterial, definition.GetMarkerSortingOrder(InteractionCategory.Enemy));
+        label = new WorldSpaceShipLabelView(definition.MarkerMaterial, definition.GetMarkerSortingOrder(InteractionCategory.Ship));
         ApplyTeam(definition, propertyBlock, team, palette);
       }
 

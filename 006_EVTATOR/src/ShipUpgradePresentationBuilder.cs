@@ -29,6 +29,44 @@ namespace EVTATOR
       var text = new StringBuilder(512);
       text.AppendLine(ResolveContent(resolver, ship, "name"));
       text.AppendLine(ResolveContent(resolver, ship, "description"));
+      AppendBaseStats(text, ship, resolver);
+      AppendLoadout(text, ship.Prefab, resolver);
+      return text.ToString();
+    }
+
+    /// <summary>
+    /// The base stat lines of BuildDetails alone: health, speed, acceleration, maneuverability,
+    /// mass, contact damage and attraction range.
+    /// </summary>
+    public static string BuildBaseStats(ShipDefinition ship, IUiTextResolver resolver)
+    {
+      if (ship == null)
+      {
+        return Resolve(resolver, UiTextKey.CommonMissingValue);
+      }
+
+      var text = new StringBuilder(256);
+      AppendBaseStats(text, ship, resolver);
+      return text.ToString().TrimEnd();
+    }
+
+    /// <summary>
+    /// The weapon loadout of BuildDetails alone, ending with the total DPS.
+    /// </summary>
+    public static string BuildLoadout(ShipDefinition ship, IUiTextResolver resolver)
+    {
+      if (ship == null)
+      {
+        return Resolve(resolver, UiTextKey.CommonMissingValue);
+      }
+
+      var text = new StringBuilder(256);
+      AppendLoadout(text, ship.Prefab, resolver);
+      return text.ToString();
+    }
+
+    private static void AppendBaseStats(StringBuilder text, ShipDefinition ship, IUiTextResolver resolver)
+    {
       text.AppendLine(Resolve(resolver, UiTextKey.ShipHealthLineFormat, ship.MaximumHealth.ToString("0.#")));
       text.AppendLine(Resolve(resolver, UiTextKey.ShipSpeedLineFormat, ship.MaxSpeed.ToString("0.#")));
       text.AppendLine(Resolve(resolver, UiTextKey.ShipAccelerationLineFormat, ship.Acceleration.ToString("0.#")));
@@ -36,8 +74,6 @@ namespace EVTATOR
       text.AppendLine(Resolve(resolver, UiTextKey.ShipMassLineFormat, ship.CollisionMass.ToString("0.#")));
       text.AppendLine(Resolve(resolver, UiTextKey.ShipContactDamageLineFormat, ship.CollisionDamage.ToString("0.#")));
       text.AppendLine(Resolve(resolver, UiTextKey.ShipAttractionLineFormat, ship.ResourceAttractionRange.ToString("0.#")));
-      AppendLoadout(text, ship.Prefab, resolver);
-      return text.ToString();
     }
 
     public static string BuildCombatSummary(ShipDefinition ship, IUiTextResolver resolver)
@@ -55,10 +91,10 @@ namespace EVTATOR
         return Resolve(resolver, UiTextKey.CommonMissingValue);
       }
 
-      ShipAttributePresentation health = BuildAttribute(ship, PlayerUpgradeEffect.Health, multiplier);
-      ShipAttributePresentation speed = BuildAttribute(ship, PlayerUpgradeEffect.Speed, multiplier);
+      ShipAttributePresentation health = BuildAttribute(ship, PlayerUpgradeEffect.HullDurability, multiplier);
+      ShipAttributePresentation speed = BuildAttribute(ship, PlayerUpgradeEffect.EnginePower, multiplier);
       ShipAttributePresentation maneuverability = BuildAttribute(ship, PlayerUpgradeEffect.Maneuverability, multiplier);
-      ShipAttributePresentation damage = BuildAttribute(ship, PlayerUpgradeEffect.Damage, multiplier);
+      ShipAttributePresentation damage = BuildAttribute(ship, PlayerUpgradeEffect.WeaponDamage, multiplier);
       var text = new StringBuilder(128);
       text.AppendLine(ResolveContent(resolver, ship, "name"));
       text.AppendLine(Resolve(resolver, UiTextKey.ShipCombatPrimaryFormat, health.Metric.ToString("0.#"), speed.Metric.ToString("0.#")));
@@ -76,9 +112,9 @@ namespace EVTATOR
         return Resolve(resolver, UiTextKey.CommonMissingValue);
       }
 
-      ShipAttributePresentation hp = BuildAttribute(ship, PlayerUpgradeEffect.Health, multiplier);
-      ShipAttributePresentation speed = BuildAttribute(ship, PlayerUpgradeEffect.Speed, multiplier);
-      ShipAttributePresentation damage = BuildAttribute(ship, PlayerUpgradeEffect.Damage, multiplier);
+      ShipAttributePresentation hp = BuildAttribute(ship, PlayerUpgradeEffect.HullDurability, multiplier);
+      ShipAttributePresentation speed = BuildAttribute(ship, PlayerUpgradeEffect.EnginePower, multiplier);
+      ShipAttributePresentation damage = BuildAttribute(ship, PlayerUpgradeEffect.WeaponDamage, multiplier);
       return Resolve(
         resolver,
         UiTextKey.ShipCombatCompactFormat,
@@ -120,22 +156,22 @@ namespace EVTATOR
 
       // Regeneration scales with maximum health, so it uses the health multiplier as well as its
       // own.
-      float shipMultiplier = ResolveMultiplier(multiplier, PlayerUpgradeEffect.Health);
+      float shipMultiplier = ResolveMultiplier(multiplier, PlayerUpgradeEffect.HullDurability);
       float effectMultiplier = ResolveMultiplier(multiplier, effect);
       switch (effect)
       {
-        case PlayerUpgradeEffect.Health:
+        case PlayerUpgradeEffect.HullDurability:
           // Health is rounded to whole points before display and comparison.
           return Format(Mathf.Round(ship.MaximumHealth * effectMultiplier), "HP");
-        case PlayerUpgradeEffect.Speed:
+        case PlayerUpgradeEffect.EnginePower:
           return Format(ship.MaxSpeed * effectMultiplier, "u/s");
         case PlayerUpgradeEffect.Maneuverability:
           return Format(ship.TurnSpeedDegrees * effectMultiplier, "°/s");
-        case PlayerUpgradeEffect.Damage:
+        case PlayerUpgradeEffect.WeaponDamage:
           return BuildDamageAttribute(ship.Prefab, effectMultiplier);
         case PlayerUpgradeEffect.FireRate:
           return BuildFireRateAttribute(ship.Prefab, effectMultiplier);
-        case PlayerUpgradeEffect.Range:
+        case PlayerUpgradeEffect.ProjectileSpeed:
           return BuildRangeAttribute(ship.Prefab, effectMultiplier);
         case PlayerUpgradeEffect.Regeneration:
           // Example: 200 HP, health multiplier 1.5, 2 percent per second, regen multiplier 1 gives
@@ -343,9 +379,9 @@ namespace EVTATOR
 
     private static string GetAimingLabel(WeaponDefinition weapon, IUiTextResolver resolver)
     {
-      UiTextKey key = weapon.MountMode == WeaponMountMode.TurretBarrel
-        ? UiTextKey.ShipTurretBarrelLabel
-        : UiTextKey.ShipFixedForwardLabel;
+      UiTextKey key = weapon.MountMode == WeaponMountMode.Turret
+        ? UiTextKey.ShipAimingTurret
+        : UiTextKey.ShipAimingCourse;
       return Resolve(resolver, key);
     }
 

@@ -51,7 +51,7 @@ namespace EVTATOR
                     key.Count,
                     key.Seed,
                     key.Index,
-                    ref geometry))
+                    out geometry))
             {
                 return false;
             }
@@ -109,7 +109,7 @@ namespace EVTATOR
                 return false;
             }
 
-            if (sourceKind == DestructionTargetKind.Ship
+            if (sourceKind == DestructionTargetKind.Player
                 && catalog.TryGetShip(definitionId, out ShipDefinition ship))
             {
                 prefab = ship.Prefab;

@@ -87,7 +87,7 @@ namespace EVTATOR
             // Ship fragments show full damage and asteroids none.
             propertyBlock.SetFloat(
                 DamageAmountId,
-                data.SourceKind == DestructionTargetKind.Ship ? 1f : 0f);
+                data.SourceKind == DestructionTargetKind.Player ? 1f : 0f);
             // Keeps the seed between 1 and 4095, so it is never zero; for example seed 4096 gives
             // 2.
             propertyBlock.SetFloat(

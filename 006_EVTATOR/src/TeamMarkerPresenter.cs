@@ -367,7 +367,7 @@ namespace EVTATOR
                 // the arc one block's pieces cover.
                 float warningLabelGap = blockArcs.x + blockArcs.y + blockArcs.z;
                 int warningSortingOrder =
-                    definition.GetMarkerSortingOrder(InteractionCategory.Territory);
+                    definition.GetMarkerSortingOrder(InteractionCategory.Base);
                 backgroundRing = CreateBackgroundRing(warningSortingOrder, radius, pointCount);
 
                 for (int block = 0; block < blockCount; block++)

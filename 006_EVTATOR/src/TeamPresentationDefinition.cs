@@ -104,6 +104,9 @@ public sealed class TeamPresentationDefinition : ScriptableObject
 		    [SerializeField, Range(1f, 4f)]
 		    [Tooltip("Толщина локального акцента под ником, в пикселях.")]
 		    private float localAccentWidthPixels = 2f;
+		    [SerializeField, Min(0f)]
+		    [Tooltip("Запас до радиуса защиты вражеской базы, с которого краевой маркер предупреждает об опасности, в мировых единицах.")]
+		    private float edgeDangerLeadDistance = 4f;
         /// <summary>
         /// Кэш строится из teams по индексу, поэтому палитра команды N лежит в ячейке N - 1.
         /// Перестраивается, когда меняется длина teams и в OnValidate.
@@ -138,6 +141,7 @@ public sealed class TeamPresentationDefinition : ScriptableObject
         public float BaseDefenseBeaconPulseSpeed => baseDefenseBeaconPulseSpeed;
         public float BaseDefenseBeaconMinimumEmission => baseDefenseBeaconMinimumEmission;
         public float BaseDefenseBeaconMaximumEmission => baseDefenseBeaconMaximumEmission;
+        public float EdgeDangerLeadDistance => edgeDangerLeadDistance;
         public float NicknameHeightPixels => nicknameHeightPixels;
         public float NicknamePaddingPixels => nicknamePaddingPixels;
         public float NicknameOutlinePixels => nicknameOutlinePixels;
@@ -193,8 +197,7 @@ public sealed class TeamPresentationDefinition : ScriptableObject
 		/// </summary>
 		public int GetMarkerSortingOrder(InteractionCategory category)
 		{
-			return category == InteractionCategory.BaseOwn ||
-			       category == InteractionCategory.BaseEnemy
+			return category == InteractionCategory.Base
 				? backgroundMarkerSortingOrder
 				: shipMarkerSortingOrder;
 		}

@@ -179,6 +179,19 @@ namespace EVTATOR
             SpawnRemoteMuzzleEffects();
         }
 
+        /// <summary>
+        /// Reads the fire-control mode of the locally owned session; false unless exactly one
+        /// exists.
+        /// </summary>
+        private bool TryGetLocalFireControlMode(out FireControlMode mode)
+        {
+            mode = FireControlMode.Manual;
+            if (!EntityQuerySelection.TryGetSingleEntity(localFireControlModeQuery, out Entity session))
+                return false;
+            mode = entityManager.GetComponentData<PlayerFireControlMode>(session).Value;
+            return true;
+        }
+
         private void UpdateWeaponVisual(Entity weapon, bool usesAutomaticAim, float fractionalSeconds)
         {
             // A weapon with no definition or prefab gets no visual. It is then never stamped and

@@ -787,8 +787,8 @@ namespace EVTATOR.UI
             goal.text = resolver.Resolve(UiTextKey.TutorialGoal);
             objective.text = resolver.Resolve(ResolveObjective(step));
             dismissButton.text = resolver.Resolve(step == FirstRunTutorialStep.Complete
-                ? UiTextKey.TutorialClose
-                : UiTextKey.TutorialLater);
+                ? UiTextKey.TutorialDone
+                : UiTextKey.TutorialHide);
             openButton.text = resolver.Resolve(UiTextKey.TutorialOpen);
         }
 

@@ -215,7 +215,7 @@ namespace EVTATOR.UI
             // this text is only right again once Apply runs.
             connectButton.text = Resolve(
                 presentation.CanChangeTeam
-                    ? UiTextKey.ConnectionChangeTeam
+                    ? UiTextKey.ConnectionJoinTeam
                     : UiTextKey.ConnectionConnect);
             SetShown(hostButton, presentation.CanStartFreshConnection && developmentToolsAvailable);
             SetShown(cancelButton, presentation.CanCancel);

@@ -68,6 +68,74 @@ namespace EVTATOR.UI
             }
         }
 
+        /// <summary>
+        /// Shows the marker of a slot this frame at a screen position (pixels, origin bottom
+        /// left), creating the slot's elements on first use. Name, kind and position are written
+        /// only when they change.
+        /// </summary>
+        public void Set(int slot, EdgeMarkerKind kind, Vector2 screenPosition, FixedString64Bytes name, Color color)
+        {
+            if (slot < 0)
+            {
+                return;
+            }
+
+            while (markers.Count <= slot)
+            {
+                markers.Add(CreateMarker());
+            }
+
+            var marker = markers[slot];
+            marker.SeenFrame = frame;
+            if (!marker.HasKind || marker.Kind != kind)
+            {
+                if (marker.HasKind)
+                {
+                    marker.Root.RemoveFromClassList(KindClass(marker.Kind));
+                }
+
+                marker.Root.AddToClassList(KindClass(kind));
+                marker.Kind = kind;
+                marker.HasKind = true;
+            }
+
+            if (!marker.CachedName.Equals(name))
+            {
+                marker.CachedName = name;
+                marker.Name.text = name.ToString();
+            }
+
+            // Screen pixels are converted to panel units with the same scale BottomInsetPixels
+            // uses the other way round; panel y grows downwards.
+            var panelHeight = hud.worldBound.height;
+            var scale = panelHeight > 0 && Screen.height > 0 ? panelHeight / Screen.height : 1f;
+            var position = new Vector2(screenPosition.x * scale, (Screen.height - screenPosition.y) * scale);
+            if (marker.Position != position)
+            {
+                marker.Position = position;
+                marker.Root.style.left = position.x;
+                marker.Root.style.top = position.y;
+            }
+
+            marker.Icon.tintColor = color;
+            marker.Name.style.color = color;
+            if (marker.Root.ClassListContains(HiddenClass))
+            {
+                marker.Root.RemoveFromClassList(HiddenClass);
+            }
+        }
+
+        static string KindClass(EdgeMarkerKind kind)
+        {
+            switch (kind)
+            {
+                case EdgeMarkerKind.OwnBase: return "hud-edge-marker--own-base";
+                case EdgeMarkerKind.Friend: return "hud-edge-marker--friend";
+                case EdgeMarkerKind.EnemyBase: return "hud-edge-marker--enemy-base";
+                default: return "hud-edge-marker--own-ship";
+            }
+        }
+
         Marker CreateMarker()
         {
             var root = new VisualElement { pickingMode = PickingMode.Ignore };

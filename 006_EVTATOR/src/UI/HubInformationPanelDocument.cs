@@ -113,7 +113,7 @@ namespace EVTATOR.UI
         public void RefreshLocalizedText()
         {
             title.text = Resolve(UiTextKey.HubInfoTitle);
-            heading.text = Resolve(UiTextKey.HubLeaderboardHeading);
+            heading.text = Resolve(UiTextKey.LeaderboardPlayersTitle);
             leaderboardTab.text = Resolve(UiTextKey.HubLeaderboardTab);
             eventsTab.text = Resolve(UiTextKey.HubEventsLater);
             websiteButton.text = Resolve(UiTextKey.HubWebsiteLink);
@@ -155,7 +155,7 @@ namespace EVTATOR.UI
                     ? Resolve(UiTextKey.HubLeaderboardUnavailable)
                     : hasRows
                         ? string.Empty
-                        : Resolve(UiTextKey.HubLeaderboardEmpty);
+                        : Resolve(UiTextKey.LeaderboardNoPlayers);
             SetShown(status, !hasRows);
             SetShown(preview, hasRows && !expanded);
             SetShown(expandedList, hasRows && expanded);

@@ -125,8 +125,8 @@ namespace EVTATOR.UI
 
             int gainedLevels = currentLevel - previousLevel;
             UiTextKey key = gainedLevels == 1
-                ? UiTextKey.NotificationLevelUpFormat
-                : UiTextKey.NotificationMultiLevelUpFormat;
+                ? UiTextKey.LevelUpSingleFormat
+                : UiTextKey.LevelUpMultipleFormat;
             message = resolver == null ? "[" + key + "]" : resolver.Resolve(key, currentLevel, gainedLevels);
             return true;
         }

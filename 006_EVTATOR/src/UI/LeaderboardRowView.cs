@@ -147,7 +147,7 @@ namespace EVTATOR.UI
         void BindPresence(PlayerSessionPresence presence)
         {
             bool respawning = presence == PlayerSessionPresence.Respawning;
-            bool disconnected = presence == PlayerSessionPresence.Disconnected;
+            bool disconnected = presence == PlayerSessionPresence.DisconnectedGrace;
             nameCell.EnableInClassList("is-respawning", respawning);
             nameCell.EnableInClassList("is-disconnected", disconnected);
             if (respawning || disconnected)

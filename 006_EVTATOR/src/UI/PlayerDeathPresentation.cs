@@ -60,7 +60,7 @@ namespace EVTATOR.UI
         {
             // The countdown is rounded up, so 0.2 s shows as 1. The respawn action is enabled only
             // once the count reaches 0.
-            int countdown = Mathf.Max(0, Mathf.CeilToInt(timing.RemainingSeconds));
+            int countdown = Mathf.Max(0, Mathf.CeilToInt((float)timing.RemainingSeconds));
             return new MajorEventPresentation(
                 Resolve(resolver, UiTextKey.MajorEventDeathTitle),
                 Resolve(resolver, UiTextKey.MajorEventDeathReason, ResolveCause(resolver, death.WeaponDefinitionId.ToString())),

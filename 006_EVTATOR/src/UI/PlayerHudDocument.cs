@@ -827,13 +827,13 @@ namespace EVTATOR.UI
         {
             switch (effect)
             {
-                case PlayerUpgradeEffect.MaximumHealth: return "hud-upgrade-icon--hull";
-                case PlayerUpgradeEffect.MaximumSpeed: return "hud-upgrade-icon--engine";
-                case PlayerUpgradeEffect.MaximumTurnRate: return "hud-upgrade-icon--maneuver";
-                case PlayerUpgradeEffect.ProjectileDamage: return "hud-upgrade-icon--damage";
+                case PlayerUpgradeEffect.HullDurability: return "hud-upgrade-icon--hull";
+                case PlayerUpgradeEffect.EnginePower: return "hud-upgrade-icon--engine";
+                case PlayerUpgradeEffect.Maneuverability: return "hud-upgrade-icon--maneuver";
+                case PlayerUpgradeEffect.WeaponDamage: return "hud-upgrade-icon--damage";
                 case PlayerUpgradeEffect.FireRate: return "hud-upgrade-icon--fire-rate";
                 case PlayerUpgradeEffect.ProjectileSpeed: return "hud-upgrade-icon--projectile";
-                case PlayerUpgradeEffect.HealthRegeneration: return "hud-upgrade-icon--regeneration";
+                case PlayerUpgradeEffect.Regeneration: return "hud-upgrade-icon--regeneration";
                 // An unknown effect falls back to the hull icon class.
                 default: return "hud-upgrade-icon--hull";
             }

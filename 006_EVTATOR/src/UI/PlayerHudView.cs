@@ -29,6 +29,11 @@ namespace EVTATOR.UI
         /// so calls before then are ignored.
         /// </summary>
         private PlayerHudDocument document;
+        /// <summary>
+        /// Edge markers of the current document; null until a reload finds the marker layer and
+        /// bottom dock in the tree.
+        /// </summary>
+        private EdgeMarkerDocument edgeMarkers;
         private UiToolkitActionFeedback actionFeedback;
         /// <summary>
         /// Tracks whether HandleUiReload is registered, so the reload callback is never added twice
@@ -69,6 +74,12 @@ namespace EVTATOR.UI
         public bool IsSystemMenuVisible => document?.IsSystemMenuVisible == true;
         public bool IsDevelopmentVisible => document?.IsDevelopmentVisible == true;
         public IUiTextResolver TextResolver => UnityUiTextResolver.Instance;
+        /// <summary>
+        /// Edge markers are shown only during gameplay and only once the document has its marker
+        /// layer.
+        /// </summary>
+        public bool CanShowEdgeMarkers => edgeMarkers != null && gameplayVisible;
+        public float EdgeMarkerBottomInsetPixels => edgeMarkers?.BottomInsetPixels ?? 0f;
 
         private void Awake()
         {
@@ -410,6 +421,27 @@ namespace EVTATOR.UI
             document?.ShowKillFeed(in presentation);
         }
 
+        public void BeginEdgeMarkerFrame()
+        {
+            edgeMarkers?.BeginFrame();
+        }
+
+        public void SetEdgeMarker(int slot, EdgeMarkerKind kind, Vector2 screenPosition, FixedString64Bytes name, Color color)
+        {
+            edgeMarkers?.Set(slot, kind, screenPosition, name, color);
+        }
+
+        /// <summary>Hides the markers not set since BeginEdgeMarkerFrame.</summary>
+        public void EndEdgeMarkerFrame()
+        {
+            edgeMarkers?.EndFrame();
+        }
+
+        public void ClearEdgeMarkers()
+        {
+            edgeMarkers?.Clear();
+        }
+
         /// <summary>
         /// Called by the PanelRenderer with a fresh root. The old document is disposed first so its
         /// handlers stop firing, then the new one is wired up and all cached state is replayed.
@@ -426,6 +458,12 @@ namespace EVTATOR.UI
                 TextResolver,
                 feedbackDefinition);
             SubscribeDocument();
+            VisualElement hud = root.Q<VisualElement>("playerHud");
+            VisualElement edgeMarkerLayer = root.Q<VisualElement>("edgeMarkerLayer");
+            VisualElement bottomDock = root.Q<VisualElement>("bottomDock");
+            edgeMarkers = hud != null && edgeMarkerLayer != null && bottomDock != null
+                ? new EdgeMarkerDocument(hud, edgeMarkerLayer, bottomDock)
+                : null;
             document.SetSessionVisible(sessionVisible);
             document.SetGameplayVisible(gameplayVisible);
             document.SetSystemMenuVisible(systemMenuVisible);
@@ -483,6 +521,7 @@ namespace EVTATOR.UI
 
             document.Dispose();
             document = null;
+            edgeMarkers = null;
         }
 
         private void RefreshLocaleOptions(Locale selectedLocale)

@@ -55,7 +55,7 @@ namespace EVTATOR.UI
             var presence = entityManager
                 .GetComponentData<PlayerSessionState>(session)
                 .Value;
-            if (presence != PlayerSessionPresence.Dead)
+            if (presence != PlayerSessionPresence.Respawning)
             {
                 HideDeath();
                 return;

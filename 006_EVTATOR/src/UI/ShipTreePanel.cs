@@ -119,9 +119,9 @@ namespace EVTATOR.UI
 
         public void RefreshLocalizedText()
         {
-            title.text = text.Resolve(UiTextKey.ShipTreeTitle);
+            title.text = text.Resolve(UiTextKey.ShipSectionTitle);
             close.text = text.Resolve(UiTextKey.ShipTreeClose);
-            detailsTitle.text = text.Resolve(UiTextKey.ShipTreeDetailsTitle);
+            detailsTitle.text = text.Resolve(UiTextKey.ShipSelectedTitle);
             foreach (KeyValuePair<ShipDefinition, Button> entry in buttons)
                 UpdateButton(entry.Key, entry.Value);
             RefreshSelection();
@@ -219,16 +219,16 @@ namespace EVTATOR.UI
             detailsIcon.sprite = selected.Icon;
             detailsName.text = text.ResolveContent(selected.StableId + ".name");
             detailsDescription.text = text.ResolveContent(selected.StableId + ".description");
-            detailsSummary.text = ShipUpgradePresentationBuilder.BuildCompactCombatStats(selected, text);
+            detailsSummary.text = ShipUpgradePresentationBuilder.BuildCompactCombatStats(selected, text, null);
             detailsStats.text = ShipUpgradePresentationBuilder.BuildBaseStats(selected, text);
             detailsWeapons.text = ShipUpgradePresentationBuilder.BuildLoadout(selected, text);
 
             if (selected == current)
-                detailsState.text = text.Resolve(UiTextKey.ShipTreeCurrent);
+                detailsState.text = text.Resolve(UiTextKey.ShipCurrentTitle);
             else if (catalog != null && catalog.TryGetShipDepth(selected, out int depth) &&
                      depth > 0 && catalog.LevelProgression != null &&
                      depth - 1 < catalog.LevelProgression.ShipUpgradeLevels.Count)
-                detailsState.text = text.Resolve(UiTextKey.ShipTreeRequiredLevelFormat,
+                detailsState.text = text.Resolve(UiTextKey.ShipNextSelectionLevelFormat,
                     catalog.LevelProgression.ShipUpgradeLevels[depth - 1]);
             else
                 detailsState.text = string.Empty;

@@ -268,6 +268,17 @@ namespace EVTATOR.UI
         SettingsFpsFormat,
         ActionRespawn,
         MajorEventKillsLabel,
-        MajorEventUnknownCause
+        MajorEventUnknownCause,
+        StatusTeamChangedFormat,
+        ShipTreeClose,
+        HubInfoTitle,
+        HubLeaderboardTab,
+        HubEventsLater,
+        HubWebsiteLink,
+        HubLeaderboardExpand,
+        HubLeaderboardCollapse,
+        HubLeaderboardRetry,
+        HubLeaderboardLoading,
+        HubLeaderboardUnavailable
     }
 }

@@ -149,6 +149,27 @@ namespace EVTATOR
                 GetFunctionPointerDiscard(ref ptr);
                 return ptr;
             }
+
+            /// <summary>
+            /// Calls the Burst-compiled update when there is one, else runs it in managed code.
+            /// </summary>
+            public static void Invoke(IntPtr self, IntPtr state)
+            {
+                IntPtr pointer = GetFunctionPointer();
+                if (pointer != IntPtr.Zero)
+                    global::System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer<FunctionPointer>(pointer)(self, state);
+                else
+                    RunOnUpdate(self, state);
+            }
+
+            [BurstCompile]
+            [global::AOT.MonoPInvokeCallback(typeof(FunctionPointer))]
+            private static unsafe void RunOnUpdate(IntPtr self, IntPtr state)
+            {
+                // self and state point at the system and the SystemState it updates with.
+                global::System.Runtime.CompilerServices.Unsafe.AsRef<ArenaLoadStartRpcRequestSystem>((void*)self)
+                    .OnUpdate(ref global::System.Runtime.CompilerServices.Unsafe.AsRef<SystemState>((void*)state));
+            }
         }
 
         [System.Runtime.InteropServices.UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.Cdecl)]

@@ -9,13 +9,11 @@ using Unity.Entities.Serialization;
 using Unity.Jobs;
 using Unity.Mathematics;
 using Unity.NetCode;
-using Unity.NetCode.LowLevel.Unsafe;
 using Unity.Networking.Transport;
 using Unity.Physics;
 using Unity.Scenes;
 using Unity.Transforms;
 using UnityEngine;
-using UnityEngine.LowLevel;
 using GhostComponentAttribute = Unity.NetCode.GhostComponentAttribute;
 using GhostComponentVariation = Unity.NetCode.GhostComponentVariation;
 using GhostFieldAttribute = Unity.NetCode.GhostFieldAttribute;
@@ -694,5 +692,181 @@ public enum DestructionTargetKind : byte
     Unknown,
     Player,
     Asteroid
+}
+
+[GhostComponent(PrefabType = GhostPrefabType.Server)]
+public struct AiActorConfig : IComponentData
+{
+    public float AcquisitionRadius;
+    public float PatrolRadius;
+    public float PatrolRadialCorrection;
+    public float ChaseLeashRadius;
+    public float ReturnArrivalRadius;
+    public float InnerRangeFactor;
+    public float OuterRangeFactor;
+    public float EngageExitRangeFactor;
+    public float2 ReactionDelaySecondsRange;
+    public float2 PreferredDistanceOffsetRange;
+    public float2 OrbitalBiasRange;
+    public float2 TargetCommitmentSecondsRange;
+
+    public AiActorCharacterRanges GetCharacterRanges()
+    {
+        return new AiActorCharacterRanges
+        {
+            ReactionDelaySeconds = ReactionDelaySecondsRange,
+            PreferredDistanceOffset = PreferredDistanceOffsetRange,
+            OrbitalBias = OrbitalBiasRange,
+            TargetCommitmentSeconds = TargetCommitmentSecondsRange
+        };
+    }
+}
+
+[GhostComponent(PrefabType = GhostPrefabType.Server)]
+public struct AiShipTag : IComponentData
+{
+}
+
+public struct AsteroidTag : IComponentData
+{
+}
+
+[GhostComponent(PrefabType = GhostPrefabType.Server)]
+public struct AutomaticWeaponControl : IComponentData, IEnableableComponent
+{
+}
+
+[GhostComponent(PrefabType = GhostPrefabType.Server)]
+public struct AutomaticWeaponHost : IComponentData
+{
+}
+
+public struct BaseTag : IComponentData
+{
+}
+
+public struct CarrierDroneTag : IComponentData
+{
+}
+
+public struct CarrierTag : IComponentData
+{
+}
+
+public struct CopyOwnerAimTarget : IComponentData
+{
+}
+
+public struct CredentialCommitRpc : IRpcCommand
+{
+    public FixedString64Bytes Credential;
+    public ulong OfferIdLow;
+    public ulong OfferIdHigh;
+}
+
+public struct CredentialDigest
+{
+    public ulong Value0;
+    public ulong Value1;
+    public ulong Value2;
+    public ulong Value3;
+
+    public bool IsEmpty => (Value0 | Value1 | Value2 | Value3) == 0;
+}
+
+public struct CredentialOfferRpc : IRpcCommand
+{
+    public FixedString64Bytes Credential;
+    public ulong OfferIdLow;
+    public ulong OfferIdHigh;
+}
+
+public struct DefenseDroneTag : IComponentData
+{
+}
+
+public struct FollowOwnerRotation : IComponentData
+{
+    public byte VisibleAllowed;
+    public byte HiddenAllowed;
+}
+
+[GhostComponent(PrefabType = GhostPrefabType.All)]
+[GhostEnabledBit]
+public struct GameplaySuppressed : IComponentData, IEnableableComponent
+{
+}
+
+public struct KineticWeaponTag : IComponentData
+{
+}
+
+[GhostComponent(PrefabType = GhostPrefabType.Server)]
+public struct ManualWeaponControl : IComponentData, IEnableableComponent
+{
+}
+
+public struct MissileTag : IComponentData
+{
+}
+
+public struct NeutralDebrisTag : IComponentData
+{
+}
+
+public struct PlayerName : IComponentData
+{
+    [GhostField]
+    public FixedString64Bytes Value;
+    public byte IsAssigned;
+
+    public static FixedString64Bytes CreateDefault(uint id)
+    {
+        return new FixedString64Bytes("Pilot " + id.ToString(System.Globalization.CultureInfo.InvariantCulture));
+    }
+
+    public static FixedString64Bytes Normalize(FixedString64Bytes requested, uint id)
+    {
+        // Control characters are dropped and the ends trimmed; a name left empty takes the default
+        // built from the id.
+        string text = requested.ToString();
+        var builder = new System.Text.StringBuilder(text.Length);
+        for (int i = 0; i < text.Length; i++)
+        {
+            if (!char.IsControl(text[i]))
+                builder.Append(text[i]);
+        }
+        string name = builder.ToString().Trim();
+        return name.Length == 0 ? CreateDefault(id) : new FixedString64Bytes(name);
+    }
+}
+
+[GhostComponent(PrefabType = GhostPrefabType.Server)]
+public struct PlayerWeaponControl : IComponentData
+{
+}
+
+public struct ProjectileBlockerTag : IComponentData
+{
+}
+
+public struct ProjectileTag : IComponentData
+{
+}
+
+public struct PublicServerInviteSent : IComponentData
+{
+}
+
+public struct ResourcePickupTag : IComponentData
+{
+}
+
+public struct ShipTag : IComponentData
+{
+}
+
+public struct WeaponTag : IComponentData
+{
 }
 }

@@ -18,7 +18,7 @@ namespace EVTATOR
     [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation | WorldSystemFilterFlags.ClientSimulation)]
     public partial class ManualProjectileSimulationSystem : SystemBase
     {
-        private struct Hit
+        internal struct Hit
         {
             public Entity Projectile;
             public Entity Target;

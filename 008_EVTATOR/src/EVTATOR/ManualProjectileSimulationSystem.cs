@@ -1,4 +1,5 @@
 using Unity.Burst;
+using Unity.Collections;
 using Unity.Mathematics;
 using Unity.Entities;
 using Unity.Jobs;
@@ -14,14 +15,14 @@ namespace EVTATOR
     /// The server consumes the projectile and applies impulse, damage, hit
     /// events and debris feedback; clients only apply impulse.
     /// </summary>
-    [UpdateInGroup(typeof(PredictedSimulationSystemGroup))]
-    [UpdateAfter(typeof(PredictedFixedStepSimulationSystemGroup))]
-    [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation | WorldSystemFilterFlags.ClientSimulation)]
     public partial class ManualProjectileSimulationSystem : SystemBase
     {
         [BurstCompile]
         internal partial struct ClearJob : IJob
         {
+            public NativeQueue<Hit> Hits;
+            public NativeReference<float> Maximum;
+
             public void Execute()
             {
                 // Clearing at the start of each tick keeps earlier hits from being applied again.
@@ -34,6 +35,12 @@ namespace EVTATOR
         [WithAll(typeof(ProjectileTag), typeof(Simulate))]
         internal partial struct SweepJob : IJobEntity
         {
+            public GameplayWeaponQuery Query;
+            public NetworkTick Tick;
+            [ReadOnly] public NativeReference<float> Maximum;
+            [ReadOnly] public ComponentLookup<ProjectileSourceOwner> SourceOwners;
+            public NativeQueue<Hit>.ParallelWriter Hits;
+
             private void Execute(Entity projectile,
                                  ref ManualProjectileState manual,
                                  in LocalTransform pose,
@@ -87,6 +94,10 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct ClientHitsJob : IJob
         {
+            public NativeQueue<Hit> Hits;
+            public ComponentLookup<WeaponImpulseAccumulator> Accumulators;
+            [ReadOnly] public ComponentLookup<Simulate> Simulated;
+
             public void Execute()
             {
                 while (Hits.TryDequeue(out var hit))
@@ -105,6 +116,16 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct ServerHitsJob : IJob
         {
+            public NativeQueue<Hit> Hits;
+            public ComponentLookup<WeaponImpulseAccumulator> Accumulators;
+            public DynamicBuffer<DamageEvent> DamageEvents;
+            public DynamicBuffer<HitEvent> HitEvents;
+            public ComponentLookup<DebrisHitState> DebrisHits;
+            [ReadOnly] public ComponentLookup<ManualProjectileState> ProjectileShots;
+            [ReadOnly] public ComponentLookup<GameplayDefinitionId> Definitions;
+            [ReadOnly] public ComponentLookup<TeamId> Teams;
+            public EntityCommandBuffer Commands;
+
             public void Execute()
             {
                 while (Hits.TryDequeue(out var hit))

@@ -139,5 +139,27 @@ namespace EVTATOR
             }
             return availableCount;
         }
+
+        /// <summary>
+        /// Index of the rank entry for id, or -1 when the upgrade has never been raised.
+        /// </summary>
+        public static int FindRank(DynamicBuffer<PlayerUpgradeRank> ranks, FixedString64Bytes id)
+        {
+            for (int index = 0; index < ranks.Length; index++)
+                if (ranks[index].Id.Equals(id))
+                    return index;
+            return -1;
+        }
+
+        /// <summary>
+        /// Index of the definition with id, or -1 when the catalog has none.
+        /// </summary>
+        public static int FindDefinition(DynamicBuffer<PlayerUpgradeConfig> definitions, FixedString64Bytes id)
+        {
+            for (int index = 0; index < definitions.Length; index++)
+                if (definitions[index].Id.Equals(id))
+                    return index;
+            return -1;
+        }
     }
 }

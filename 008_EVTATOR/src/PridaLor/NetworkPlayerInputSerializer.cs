@@ -280,6 +280,28 @@ namespace PridaLor
             /// </summary>
             public NativeParallelHashMap<Unity.NetCode.NetworkTick, Unity.NetCode.NetworkTick>.ParallelWriter map;
             [ReadOnly] public Unity.Entities.BufferTypeHandle<Unity.NetCode.InputBufferData<EVTATOR.NetworkPlayerInput>> inputTypeHandle;
+            public void Execute(in ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in v128 chunkEnabledMask)
+            {
+                // A tick whose input differs from the input of the tick before it is recorded once.
+                var serializer = default(PridaLor_NetworkPlayerInputNetworkPlayerInputInputBufferDataSerializer);
+                var buffers = chunk.GetBufferAccessor(ref inputTypeHandle);
+                for (int i = 0; i < buffers.Length; ++i)
+                {
+                    var inputs = buffers[i];
+                    for (int j = 0; j < inputs.Length; ++j)
+                    {
+                        var previousTick = inputs[j].Tick;
+                        if (!previousTick.IsValid)
+                            continue;
+                        previousTick.Subtract(1);
+                        for (int k = 0; k < inputs.Length; ++k)
+                        {
+                            if (inputs[k].Tick == previousTick && serializer.CalculateChangeMask(inputs[j], inputs[k]) != 0)
+                                map.TryAdd(inputs[j].Tick, inputs[j].Tick);
+                        }
+                    }
+                }
+            }
             void IJobChunk.Execute(in ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in v128 chunkEnabledMask)
             {
                 Execute(in chunk, unfilteredChunkIndex, useEnabledMask, in chunkEnabledMask);

@@ -129,6 +129,21 @@ namespace PridaLor
                 GetFunctionPointerDiscard(ref ptr);
                 return ptr;
             }
+
+            /// <summary>
+            /// Runs the system's update through the compiled pointer; self and state point at the
+            /// system and the SystemState it updates with.
+            /// </summary>
+            internal static void Invoke(global::System.IntPtr self, global::System.IntPtr state)
+            {
+                global::System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer<_PridaLor_ShipSelectionRpcRpcCommandRequestSystem_2B937E0E>(GetFunctionPointer())(self, state);
+            }
+
+            private static unsafe void RunOnUpdate(global::System.IntPtr self, global::System.IntPtr state)
+            {
+                global::System.Runtime.CompilerServices.Unsafe.AsRef<PridaLor_ShipSelectionRpcRpcCommandRequestSystem>((void*)self)
+                    .OnUpdate(ref global::System.Runtime.CompilerServices.Unsafe.AsRef<global::Unity.Entities.SystemState>((void*)state));
+            }
         }
 
         [global::System.Runtime.InteropServices.UnmanagedFunctionPointer(global::System.Runtime.InteropServices.CallingConvention.Cdecl)]

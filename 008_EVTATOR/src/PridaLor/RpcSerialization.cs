@@ -88,6 +88,21 @@ namespace PridaLor
                 GetFunctionPointerDiscard(ref ptr);
                 return ptr;
             }
+
+            /// <summary>
+            /// Runs the system's update through the compiled pointer; self and state point at the
+            /// system and the SystemState it updates with.
+            /// </summary>
+            internal static void Invoke(IntPtr self, IntPtr state)
+            {
+                Marshal.GetDelegateForFunctionPointer<OnUpdateDelegate>(GetFunctionPointer())(self, state);
+            }
+
+            static unsafe void InvokeOnUpdate(IntPtr self, IntPtr state)
+            {
+                System.Runtime.CompilerServices.Unsafe.AsRef<PridaLor_ResourcePickupCollectedRpcRpcCommandRequestSystem>((void*)self)
+                    .OnUpdate(ref System.Runtime.CompilerServices.Unsafe.AsRef<SystemState>((void*)state));
+            }
         }
         /// <summary>
         /// Cdecl matches the native calling convention used when Burst invokes the compiled
@@ -219,6 +234,21 @@ namespace PridaLor
                 GetFunctionPointerDiscard(ref ptr);
                 return ptr;
             }
+
+            /// <summary>
+            /// Runs the system's update through the compiled pointer; self and state point at the
+            /// system and the SystemState it updates with.
+            /// </summary>
+            internal static void Invoke(IntPtr self, IntPtr state)
+            {
+                Marshal.GetDelegateForFunctionPointer<OnUpdateDelegate>(GetFunctionPointer())(self, state);
+            }
+
+            static unsafe void InvokeOnUpdate(IntPtr self, IntPtr state)
+            {
+                System.Runtime.CompilerServices.Unsafe.AsRef<PridaLor_PlayerAdmissionResultRpcRpcCommandRequestSystem>((void*)self)
+                    .OnUpdate(ref System.Runtime.CompilerServices.Unsafe.AsRef<SystemState>((void*)state));
+            }
         }
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         internal delegate void OnUpdateDelegate(IntPtr self, IntPtr state);
@@ -337,6 +367,21 @@ namespace PridaLor
                 GetFunctionPointerDiscard(ref ptr);
                 return ptr;
             }
+
+            /// <summary>
+            /// Runs the system's update through the compiled pointer; self and state point at the
+            /// system and the SystemState it updates with.
+            /// </summary>
+            internal static void Invoke(IntPtr self, IntPtr state)
+            {
+                Marshal.GetDelegateForFunctionPointer<OnUpdateDelegate>(GetFunctionPointer())(self, state);
+            }
+
+            static unsafe void InvokeOnUpdate(IntPtr self, IntPtr state)
+            {
+                System.Runtime.CompilerServices.Unsafe.AsRef<PridaLor_PlayerNameRpcRpcCommandRequestSystem>((void*)self)
+                    .OnUpdate(ref System.Runtime.CompilerServices.Unsafe.AsRef<SystemState>((void*)state));
+            }
         }
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         internal delegate void OnUpdateDelegate(IntPtr self, IntPtr state);
@@ -438,6 +483,21 @@ namespace PridaLor
                 IntPtr ptr = IntPtr.Zero;
                 GetFunctionPointerDiscard(ref ptr);
                 return ptr;
+            }
+
+            /// <summary>
+            /// Runs the system's update through the compiled pointer; self and state point at the
+            /// system and the SystemState it updates with.
+            /// </summary>
+            internal static void Invoke(IntPtr self, IntPtr state)
+            {
+                Marshal.GetDelegateForFunctionPointer<OnUpdateDelegate>(GetFunctionPointer())(self, state);
+            }
+
+            static unsafe void InvokeOnUpdate(IntPtr self, IntPtr state)
+            {
+                System.Runtime.CompilerServices.Unsafe.AsRef<PridaLor_PlayerRespawnRpcRpcCommandRequestSystem>((void*)self)
+                    .OnUpdate(ref System.Runtime.CompilerServices.Unsafe.AsRef<SystemState>((void*)state));
             }
         }
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -543,6 +603,21 @@ namespace PridaLor
                 IntPtr ptr = IntPtr.Zero;
                 GetFunctionPointerDiscard(ref ptr);
                 return ptr;
+            }
+
+            /// <summary>
+            /// Runs the system's update through the compiled pointer; self and state point at the
+            /// system and the SystemState it updates with.
+            /// </summary>
+            internal static void Invoke(IntPtr self, IntPtr state)
+            {
+                Marshal.GetDelegateForFunctionPointer<OnUpdateDelegate>(GetFunctionPointer())(self, state);
+            }
+
+            static unsafe void InvokeOnUpdate(IntPtr self, IntPtr state)
+            {
+                System.Runtime.CompilerServices.Unsafe.AsRef<PridaLor_PublicServerInviteResultRpcRpcCommandRequestSystem>((void*)self)
+                    .OnUpdate(ref System.Runtime.CompilerServices.Unsafe.AsRef<SystemState>((void*)state));
             }
         }
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

@@ -1,36 +1,106 @@
-// Part of the Unity stand-in: UnityEngine objects, GameObjects, components and transforms (see README, stubs/).
+// Part of the Unity stand-in: UnityEngine objects, GameObjects, components, behaviours and ScriptableObjects (see README, stubs/).
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
+    public enum HideFlags
     {
-        World = 0,
-        Self = 1
+        None = 0,
+        HideAndDontSave = 61
+    }
+
+    /// <summary>An object's identity in this run (Unity 6's replacement of the instance id).</summary>
+    public readonly struct EntityId : IEquatable<EntityId>
+    {
+        private readonly int value;
+
+        internal EntityId(int value) { this.value = value; }
+
+        public bool Equals(EntityId other) => value == other.value;
+        public override bool Equals(object obj) => obj is EntityId other && Equals(other);
+        public override int GetHashCode() => value;
+        public override string ToString() => value.ToString();
     }
 
     public class Object
     {
+        private static int nextId;
+        private readonly int id = System.Threading.Interlocked.Increment(ref nextId);
+        private string objectName = string.Empty;
         private bool destroyed;
 
-        public string name { get; set; } = string.Empty;
+        /// <summary>A component answers with its GameObject's name, as in Unity.</summary>
+        public string name
+        {
+            get => this is Component component && component.gameObject is GameObject owner ? owner.name : objectName;
+            set
+            {
+                if (this is Component component && component.gameObject is GameObject owner)
+                {
+                    owner.name = value;
+                }
+                else
+                {
+                    objectName = value ?? string.Empty;
+                }
+            }
+        }
+
+        public HideFlags hideFlags { get; set; }
 
         internal bool IsDestroyed => destroyed;
 
-        /// <summary>Destroys the object; a GameObject takes its components and children with it.</summary>
-        public static void Destroy(Object obj)
+        public EntityId GetEntityId() => new EntityId(id);
+
+        /// <summary>Destroys the object at the end of the frame (after <paramref name="t"/> seconds if given).</summary>
+        public static void Destroy(Object obj, float t = 0f)
         {
             if (obj is null || obj.destroyed)
             {
                 return;
             }
 
-            obj.destroyed = true;
-            obj.OnDestroyed();
+            Lifecycle.ScheduleDestroy(obj, t);
         }
 
-        internal virtual void OnDestroyed()
+        public static void DestroyImmediate(Object obj)
+        {
+            if (obj is null || obj.destroyed)
+            {
+                return;
+            }
+
+            obj.DestroyNow();
+        }
+
+        /// <summary>Keeps the object across scene loads. Scenes only load additively here and are never unloaded, so every object already lives on.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+        }
+
+        public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null, false, null);
+
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Clone(original, parent, false, null);
+
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            return Cloner.Clone(original, parent, instantiateInWorldSpace, null);
+        }
+
+        internal void DestroyNow()
+        {
+            if (destroyed)
+            {
+                return;
+            }
+
+            OnDestroying();
+            destroyed = true;
+        }
+
+        /// <summary>Sends the disable/destroy messages and detaches; called once, before the object reads as null.</summary>
+        internal virtual void OnDestroying()
         {
         }
 
@@ -45,8 +115,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object obj) => obj != null;
         public override bool Equals(object other) => other is Object o ? this == o : other is null && this == null;
-        public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name;
+        public override int GetHashCode() => id;
+        public override string ToString() => destroyed ? "null" : $"{name} ({GetType().Name})";
     }
 
     public class Component : Object
@@ -55,49 +125,322 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
+
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
+
+        internal override void OnDestroying()
+        {
+            if (this is Transform)
+            {
+                return;
+            }
+
+            if (this is Behaviour behaviour)
+            {
+                behaviour.SendDestroyMessages();
+            }
+
+            gameObject?.RemoveComponent(this);
+        }
     }
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
+        private bool enabledFlag = true;
+
+        internal bool Awoken;
+        internal bool Started;
+        internal bool EnabledSent;
+        private bool destroySent;
+
+        public bool enabled
+        {
+            get => enabledFlag;
+            set
+            {
+                if (enabledFlag == value)
+                {
+                    return;
+                }
+
+                enabledFlag = value;
+                Refresh();
+            }
+        }
+
+        public bool isActiveAndEnabled => enabledFlag && Live && !IsDestroyed;
+
+        /// <summary>Active in a scene: not under an inactive object and not part of a prefab asset.</summary>
+        internal bool Live => gameObject != null && gameObject.activeInHierarchy && !gameObject.InPrefabAsset;
+
+        /// <summary>Sends Awake, OnEnable or OnDisable so the behaviour matches its GameObject's state.</summary>
+        internal void Refresh()
+        {
+            if (IsDestroyed || !Live)
+            {
+                if (EnabledSent)
+                {
+                    EnabledSent = false;
+                    Lifecycle.Send(this, Message.OnDisable);
+                }
+
+                // Deactivating the GameObject stops its coroutines (disabling the behaviour alone does not).
+                if (this is MonoBehaviour mono && !Live)
+                {
+                    mono.StopAllCoroutines();
+                }
+
+                return;
+            }
+
+            if (!Awoken)
+            {
+                Awoken = true;
+                Lifecycle.Register(this);
+                Lifecycle.Send(this, Message.Awake);
+                if (IsDestroyed || !Live)
+                {
+                    return;
+                }
+            }
+
+            if (enabledFlag && !EnabledSent)
+            {
+                EnabledSent = true;
+                Lifecycle.Send(this, Message.OnEnable);
+            }
+            else if (!enabledFlag && EnabledSent)
+            {
+                EnabledSent = false;
+                Lifecycle.Send(this, Message.OnDisable);
+            }
+        }
+
+        internal void SendDestroyMessages()
+        {
+            if (destroySent)
+            {
+                return;
+            }
+
+            destroySent = true;
+            if (EnabledSent)
+            {
+                EnabledSent = false;
+                Lifecycle.Send(this, Message.OnDisable);
+            }
+
+            if (this is MonoBehaviour mono)
+            {
+                mono.StopAllCoroutines();
+            }
+
+            if (Awoken)
+            {
+                Lifecycle.Send(this, Message.OnDestroy);
+                Lifecycle.Unregister(this);
+            }
+        }
     }
 
     public class MonoBehaviour : Behaviour
     {
+        internal readonly List<Coroutine> Coroutines = new List<Coroutine>();
+
+        /// <summary>Runs the routine up to its first yield now, then once a frame after Update.</summary>
+        public Coroutine StartCoroutine(System.Collections.IEnumerator routine)
+        {
+            if (routine == null)
+            {
+                throw new ArgumentNullException(nameof(routine));
+            }
+
+            if (IsDestroyed || !Live)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!", this);
+                return null;
+            }
+
+            var coroutine = new Coroutine(this, routine);
+            Coroutines.Add(coroutine);
+            coroutine.Step();
+            return coroutine;
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null && routine.Owner == this)
+            {
+                routine.Stop();
+            }
+        }
+
+        public void StopAllCoroutines()
+        {
+            foreach (Coroutine coroutine in Coroutines.ToArray())
+            {
+                coroutine.Stop();
+            }
+        }
+    }
+
+    public class ScriptableObject : Object
+    {
+        /// <summary>Creates the object with its code defaults and sends Awake and OnEnable, as Unity does.</summary>
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            var instance = (T)Activator.CreateInstance(typeof(T), true);
+            instance.name = string.Empty;
+            instance.Wake();
+            return instance;
+        }
+
+        internal bool EnabledSent;
+
+        internal void Wake()
+        {
+            Lifecycle.Send(this, Message.Awake);
+            EnabledSent = true;
+            Lifecycle.Send(this, Message.OnEnable);
+        }
+
+        internal override void OnDestroying()
+        {
+            if (EnabledSent)
+            {
+                EnabledSent = false;
+                Lifecycle.Send(this, Message.OnDisable);
+            }
+
+            Lifecycle.Send(this, Message.OnDestroy);
+        }
     }
 
     public sealed class GameObject : Object
     {
         private readonly List<Component> components = new List<Component>();
+        private bool activeFlag = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
-        public GameObject(string name)
+        /// <summary>Creates the object with the given components; a Transform subtype among them replaces the Transform.</summary>
+        public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            transform = new Transform { gameObject = this };
-            components.Add(transform);
+            Type transformType = Array.Find(components ?? Array.Empty<Type>(), t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            transform = (Transform)Activator.CreateInstance(transformType, true);
+            transform.gameObject = this;
+            this.components.Add(transform);
+            foreach (Type type in components ?? Array.Empty<Type>())
+            {
+                if (!typeof(Transform).IsAssignableFrom(type))
+                {
+                    AddComponent(type);
+                }
+            }
         }
 
-        public Transform transform { get; }
-        public bool activeSelf { get; private set; } = true;
+        public Transform transform { get; private set; }
 
-        public void SetActive(bool value) => activeSelf = value;
-
-        public T AddComponent<T>() where T : Component, new()
+        /// <summary>Swaps the Transform for a subtype (a RectTransform), keeping its values, parent and children.</summary>
+        private void ReplaceTransform(Type transformType)
         {
-            T component = new T { gameObject = this };
-            components.Add(component);
+            var replacement = (Transform)Activator.CreateInstance(transformType, true);
+            replacement.gameObject = this;
+            replacement.TakeOver(transform);
+            components[components.IndexOf(transform)] = replacement;
+            transform = replacement;
+        }
+
+        /// <summary>The tag Camera.main looks for ("MainCamera"); the host tags the camera it creates.</summary>
+        public string tag { get; set; } = "Untagged";
+
+        public bool activeSelf => activeFlag;
+
+        /// <summary>Set on a prefab asset's root (StandIn.Prefabs): its behaviours get no messages, its clones do.</summary>
+        internal bool IsPrefabAsset;
+
+        internal bool InPrefabAsset => transform.root.gameObject.IsPrefabAsset;
+
+        public bool activeInHierarchy => activeFlag && !IsDestroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        public void SetActive(bool value)
+        {
+            if (activeFlag == value)
+            {
+                return;
+            }
+
+            activeFlag = value;
+            RefreshHierarchy();
+        }
+
+        internal void SetActiveSilently(bool value) => activeFlag = value;
+
+        /// <summary>Brings every behaviour below this object in line with its active state (Awake/OnEnable/OnDisable).</summary>
+        internal void RefreshHierarchy()
+        {
+            foreach (Component component in components.ToArray())
+            {
+                if (component is Behaviour behaviour && !behaviour.IsDestroyed)
+                {
+                    behaviour.Refresh();
+                }
+            }
+
+            foreach (Transform child in transform.Children.ToArray())
+            {
+                child.gameObject.RefreshHierarchy();
+            }
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        internal Component AddComponent(Type componentType)
+        {
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (required.m_Type0 == null || GetComponent(required.m_Type0) != null)
+                {
+                    continue;
+                }
+
+                if (typeof(Transform).IsAssignableFrom(required.m_Type0))
+                {
+                    ReplaceTransform(required.m_Type0);
+                }
+                else
+                {
+                    AddComponent(required.m_Type0);
+                }
+            }
+
+            var component = (Component)Activator.CreateInstance(componentType, true);
+            Attach(component);
+            if (component is Behaviour behaviour)
+            {
+                behaviour.Refresh();
+            }
+
             return component;
         }
+
+        internal void Attach(Component component)
+        {
+            component.gameObject = this;
+            components.Add(component);
+        }
+
+        internal void RemoveComponent(Component component) => components.Remove(component);
+
+        internal IReadOnlyList<Component> Components => components;
 
         public T GetComponent<T>()
         {
             foreach (Component component in components)
             {
-                if (component is T match && component != null)
+                if (component is T match && !component.IsDestroyed)
                 {
                     return match;
                 }
@@ -106,90 +449,103 @@ namespace UnityEngine
             return default;
         }
 
-        internal override void OnDestroyed()
+        private Component GetComponent(Type type) => components.Find(c => type.IsInstanceOfType(c) && !c.IsDestroyed);
+
+        public bool TryGetComponent<T>(out T component)
         {
-            foreach (Component component in components.ToArray())
+            component = GetComponent<T>();
+            return component != null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            var found = new List<T>();
+            Collect(found, false, true);
+            return found.ToArray();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            var found = new List<T>();
+            Collect(found, true, includeInactive);
+            return found.Count > 0 ? found[0] : default;
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            var found = new List<T>();
+            Collect(found, true, includeInactive);
+            return found.ToArray();
+        }
+
+        public T GetComponentInParent<T>(bool includeInactive = false)
+        {
+            for (Transform current = transform; current != null; current = current.parent)
             {
-                Destroy(component);
+                if (includeInactive || current.gameObject.activeInHierarchy)
+                {
+                    T match = current.gameObject.GetComponent<T>();
+                    if (match != null)
+                    {
+                        return match;
+                    }
+                }
             }
 
+            return default;
+        }
+
+        private void Collect<T>(List<T> found, bool children, bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy)
+            {
+                return;
+            }
+
+            foreach (Component component in components)
+            {
+                if (component is T match && !component.IsDestroyed)
+                {
+                    found.Add(match);
+                }
+            }
+
+            if (children)
+            {
+                foreach (Transform child in transform.Children)
+                {
+                    child.gameObject.Collect(found, true, includeInactive);
+                }
+            }
+        }
+
+        internal override void OnDestroying()
+        {
+            bool wasActive = activeInHierarchy;
             foreach (Transform child in transform.Children.ToArray())
             {
-                Destroy(child.gameObject);
+                child.gameObject.DestroyNow();
             }
-        }
-    }
 
-    public class Transform : Component
-    {
-        private Transform parentTransform;
-        internal readonly List<Transform> Children = new List<Transform>();
-
-        public Vector3 localPosition { get; set; }
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Vector3 localScale { get; set; } = Vector3.one;
-
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
-
-        public int childCount => Children.Count;
-
-        public Transform GetChild(int index) => Children[index];
-
-        public void SetParent(Transform newParent)
-        {
-            parentTransform?.Children.Remove(this);
-            parentTransform = newParent;
-            parentTransform?.Children.Add(this);
-        }
-
-        public Quaternion rotation
-        {
-            get => parentTransform == null ? localRotation : parentTransform.rotation * localRotation;
-            set => localRotation = parentTransform == null ? value : Inverse(parentTransform.rotation) * value;
-        }
-
-        public Vector3 position
-        {
-            get => parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition);
-            set => localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
-        }
-
-        public Vector3 TransformPoint(Vector3 point)
-        {
-            Vector3 scaled = new Vector3(point.x * localScale.x, point.y * localScale.y, point.z * localScale.z);
-            return position + rotation * scaled;
-        }
-
-        public Vector3 InverseTransformPoint(Vector3 point)
-        {
-            Vector3 local = Inverse(rotation) * (point - position);
-            return new Vector3(local.x / localScale.x, local.y / localScale.y, local.z / localScale.z);
-        }
-
-        /// <summary>Rotates by Euler angles in degrees, about the local axes or the world axes.</summary>
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
-        {
-            Quaternion delta = Quaternion.Euler(xAngle, yAngle, zAngle);
-            if (relativeTo == Space.Self)
+            foreach (Component component in components.ToArray())
             {
-                localRotation = localRotation * delta;
+                if (component is Behaviour behaviour)
+                {
+                    if (!wasActive)
+                    {
+                        behaviour.EnabledSent = false;
+                    }
+
+                    behaviour.SendDestroyMessages();
+                }
             }
-            else
+
+            foreach (Component component in components.ToArray())
             {
-                rotation = delta * rotation;
+                component.DestroyNow();
             }
+
+            transform.DetachFromParent();
         }
-
-        private static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-    }
-
-    public class Sprite : Object
-    {
-        public Vector2[] vertices { get; set; } = Array.Empty<Vector2>();
-        public Bounds bounds { get; set; }
     }
 }

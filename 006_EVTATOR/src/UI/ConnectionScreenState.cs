@@ -1,0 +1,18 @@
+namespace EVTATOR.UI
+{
+    /// <summary>
+    /// What the connection screen shows.
+    /// </summary>
+    public enum ConnectionScreenState
+    {
+        Idle,
+        NotConnected,
+        Connecting,
+        Handshake,
+        AdmissionPending,
+        Reconnecting,
+        Connected,
+        Cancelled,
+        Failure
+    }
+}
