@@ -129,7 +129,7 @@ namespace EVTATOR
 
             // Only a Central layer needs a positive radius, and other shapes take their extent
             // from the owning configuration.
-            if (shape == AsteroidLayerShape.Central && radius <= 0f)
+            if (shape == AsteroidLayerShape.Circle && radius <= 0f)
             {
                 error = "Central asteroid layer requires a positive radius.";
                 return false;

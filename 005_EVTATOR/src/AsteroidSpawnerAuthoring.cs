@@ -101,7 +101,7 @@ namespace EVTATOR
                 var variants = AddBuffer<AsteroidSpawnVariant>(entity);
                 // The layer id is the position in the buffer: outer is 0 and central is 1.
                 // Variants link back to their layer through this id.
-                AddLayer(layers, variants, field, field.OuterLayer, 0, AsteroidLayerShape.RectangleOutside);
+                AddLayer(layers, variants, field, field.OuterLayer, 0, AsteroidLayerShape.Rectangle);
                 AddLayer(layers, variants, field, field.CentralLayer, 1, AsteroidLayerShape.Circle);
             }
 
@@ -123,7 +123,7 @@ namespace EVTATOR
                 // The target count comes from the usable area. The outer area leaves out the
                 // central exclusion and the base safe zones, and the circle area uses only the
                 // radius.
-                var area = shape == AsteroidLayerShape.RectangleOutside
+                var area = shape == AsteroidLayerShape.Rectangle
                     ? GameFieldLayout.GetOuterUsableArea(
                         new float2(field.FieldSize.x, field.FieldSize.y),
                         centralExclusion,
@@ -139,7 +139,7 @@ namespace EVTATOR
                     RespawnCooldownArmed = 0,
                     Center = float2.zero,
                     Radius = shape == AsteroidLayerShape.Circle ? layer.Radius : 0f,
-                    CentralExclusionRadius = shape == AsteroidLayerShape.RectangleOutside ? centralExclusion : 0f,
+                    CentralExclusionRadius = shape == AsteroidLayerShape.Rectangle ? centralExclusion : 0f,
                     BaseSafeRadius = field.BaseSafeRadius + layer.BaseSafeZoneClearance,
                     DensityPerHundredSquareUnits = layer.DensityPerHundredSquareUnits,
                     MinimumDistance = layer.MinimumDistance,

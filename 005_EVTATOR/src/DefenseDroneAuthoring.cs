@@ -100,7 +100,7 @@ namespace EVTATOR
                 // runtime. The state machine starts out patrolling.
                 AddComponent<AiActorAnchor>(entity);
                 AddComponent<AiActorCharacter>(entity);
-                AddComponent(entity, new AiActorRuntimeState { State = AiActorStateKind.Patrolling });
+                AddComponent(entity, new AiActorRuntimeState { State = AiActorStateKind.Patrol });
                 AddComponent<AiActorIntent>(entity);
                 AddComponent<AiActorEngagementRange>(entity);
                 AddComponent<PreferredTarget>(entity);

@@ -257,8 +257,8 @@ namespace EVTATOR
 
             // Layer checks run only after the null check above, and each layer is validated
             // against the shape it plays, hollow outer or compact central.
-            if (!outerLayer.TryValidate(AsteroidLayerShape.HollowOuter, out error) ||
-                !centralLayer.TryValidate(AsteroidLayerShape.CompactCentral, out error))
+            if (!outerLayer.TryValidate(AsteroidLayerShape.Rectangle, out error) ||
+                !centralLayer.TryValidate(AsteroidLayerShape.Circle, out error))
             {
                 return false;
             }

@@ -25,15 +25,15 @@ namespace EVTATOR
                 AddComponent<PlayerLevelState>(entity);
                 AddComponent<PlayerDeathEventState>(entity);
                 AddBuffer<PlayerUpgradeRank>(entity);
-                // A baked session starts Detached and with AutoWeapon fire control; other
+                // A baked session starts disconnected and with automatic fire control; other
                 // components start zeroed.
                 AddComponent(entity, new PlayerSessionState
                 {
-                    Value = PlayerSessionPresence.Detached
+                    Value = PlayerSessionPresence.DisconnectedGrace
                 });
                 AddComponent(entity, new PlayerFireControlMode
                 {
-                    Value = FireControlMode.AutoWeapon
+                    Value = FireControlMode.Automatic
                 });
                 AddComponent<PlayerSessionShip>(entity);
                 AddComponent<PlayerSessionConnection>(entity);

@@ -165,7 +165,7 @@ namespace EVTATOR
                         automaticBehavior,
                         weaponDefinition,
                         weaponEntity,
-                        InteractionCategory.Player);
+                        InteractionCategory.Ship);
                     // Player weapons start under manual control; the automatic component is
                     // present so it can be enabled at runtime without a structural change.
                     SetComponentEnabled<AutomaticWeaponControl>(weaponEntity, false);
@@ -176,7 +176,7 @@ namespace EVTATOR
                         automaticBehavior,
                         weaponDefinition,
                         weaponEntity,
-                        InteractionCategory.Fortress);
+                        InteractionCategory.Turret);
                 }
                 else
                 {

@@ -74,7 +74,7 @@ namespace EVTATOR
                 // anchor resolves again.
                 if (!transforms.TryGetComponent(anchor.ValueRO.Value, out LocalTransform anchorTransform))
                 {
-                    runtime.State = AiActorStateKind.ReturningHome;
+                    runtime.State = AiActorStateKind.Return;
                     runtime.Target = Entity.Null;
                     runtimeStates[actor] = runtime;
                     intents[actor] = intent;
@@ -102,7 +102,7 @@ namespace EVTATOR
 
                 switch (runtime.State)
                 {
-                    case AiActorStateKind.Patrolling:
+                    case AiActorStateKind.Patrol:
                         // A new target is only looked for when none is held. A target kept from
                         // before skips a fresh reaction delay.
                         if (currentTarget == Entity.Null &&
@@ -119,7 +119,7 @@ namespace EVTATOR
                         // already stored. A zero delay starts the chase on the acquisition frame.
                         if (currentTarget != Entity.Null && runtime.ReactionRemainingSeconds <= 0f)
                         {
-                            runtime.State = AiActorStateKind.Chasing;
+                            runtime.State = AiActorStateKind.Chase;
                             intent.PreferredTarget = currentTarget;
                             // Falls back to (0, 1) when the actor sits exactly on the target.
                             intent.Movement = math.normalizesafe(
@@ -134,12 +134,12 @@ namespace EVTATOR
 
                         break;
 
-                    case AiActorStateKind.Chasing:
+                    case AiActorStateKind.Chase:
                         // Leaving the leash or losing the target drops both timers, so the next
                         // acquisition starts from a fresh delay.
                         if (outsideLeash || currentTarget == Entity.Null)
                         {
-                            runtime.State = AiActorStateKind.ReturningHome;
+                            runtime.State = AiActorStateKind.Return;
                             runtime.Target = Entity.Null;
                             runtime.ReactionRemainingSeconds = 0f;
                             runtime.CommitmentRemainingSeconds = 0f;
@@ -159,7 +159,7 @@ namespace EVTATOR
                         // boundary.
                         if (chaseDistance <= outerRange)
                         {
-                            runtime.State = AiActorStateKind.Engaging;
+                            runtime.State = AiActorStateKind.Engage;
                             intent.Movement = AiActorSteeringMath.CalculateEngageIntent(actorPosition, currentCandidate.Position,
                                 innerRange, outerRange, character.ValueRO.OrbitDirection, character.ValueRO.OrbitalBias);
                             runtimeStates[actor] = runtime;
@@ -171,10 +171,10 @@ namespace EVTATOR
                             currentCandidate.Position - actorPosition, new float2(0f, 1f));
                         break;
 
-                    case AiActorStateKind.Engaging:
+                    case AiActorStateKind.Engage:
                         if (outsideLeash || currentTarget == Entity.Null)
                         {
-                            runtime.State = AiActorStateKind.ReturningHome;
+                            runtime.State = AiActorStateKind.Return;
                             runtime.Target = Entity.Null;
                             runtime.ReactionRemainingSeconds = 0f;
                             runtime.CommitmentRemainingSeconds = 0f;
@@ -191,7 +191,7 @@ namespace EVTATOR
                         intent.PreferredTarget = currentTarget;
                         if (engageDistance > engageExitRange)
                         {
-                            runtime.State = AiActorStateKind.Chasing;
+                            runtime.State = AiActorStateKind.Chase;
                             intent.Movement = math.normalizesafe(
                                 currentCandidate.Position - actorPosition, new float2(0f, 1f));
                             runtimeStates[actor] = runtime;
@@ -213,7 +213,7 @@ namespace EVTATOR
                         // Compared squared to avoid a square root.
                         if (math.lengthsq(toAnchor) <= config.ValueRO.ReturnArrivalRadius * config.ValueRO.ReturnArrivalRadius)
                         {
-                            runtime.State = AiActorStateKind.Patrolling;
+                            runtime.State = AiActorStateKind.Patrol;
                             intent.Movement = AiActorSteeringMath.CalculatePatrolIntent(actorPosition,
                                 anchorPosition, config.ValueRO.PatrolRadius,
                                 character.ValueRO.OrbitDirection, config.ValueRO.PatrolRadialCorrection);

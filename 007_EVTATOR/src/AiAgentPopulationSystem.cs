@@ -169,7 +169,7 @@ namespace EVTATOR
             entityManager.SetComponentData(session, new GhostOwner { NetworkId = -1 });
             entityManager.SetComponentData(session, new PlayerSessionId { Value = sessionId });
             entityManager.SetComponentData(session, new PlayerName { Value = new FixedString64Bytes(nickname), IsAssigned = 1 });
-            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Connected });
+            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Active });
             entityManager.SetComponentData(session, new PlayerSessionShip { Value = ship });
             entityManager.SetComponentData(session, new PlayerSessionConnection { Value = Entity.Null });
             entityManager.SetComponentData(session, new PlayerSessionSpawnState());
@@ -233,7 +233,7 @@ namespace EVTATOR
             entityManager.SetComponentData(agent, new AiAgentHome { Position = basePoint.Position });
             entityManager.SetComponentData(agent, new AiShipBrainState
             {
-                Goal = AiShipGoal.MineResources,
+                Goal = AiShipGoal.Mine,
                 // Initialize a wander destination immediately.
                 WanderTarget = basePoint.Position + offset,
                 HasWanderTarget = 1
@@ -408,7 +408,7 @@ namespace EVTATOR
                 {
                     var evt = events[index];
                     var destroyed = evt.DestroyedEntity;
-                    if (evt.TargetKind != DestructionTargetKind.Ship || destroyed == Entity.Null ||
+                    if (evt.TargetKind != DestructionTargetKind.Player || destroyed == Entity.Null ||
                         !entityManager.Exists(destroyed) || !entityManager.HasComponent<AiShipTag>(destroyed) ||
                         !entityManager.HasComponent<ActorOwner>(destroyed))
                         continue;
@@ -476,7 +476,7 @@ namespace EVTATOR
             if (!entityManager.HasComponent<AiShipBrainState>(agent))
                 return;
             var brain = entityManager.GetComponentData<AiShipBrainState>(agent);
-            brain.Goal = AiShipGoal.MineResources;
+            brain.Goal = AiShipGoal.Mine;
             brain.Target = Entity.Null;
             brain.SuppressedTarget = Entity.Null;
             brain.SuppressedUntil = 0;

@@ -182,8 +182,8 @@ namespace EVTATOR
             }
             InteractionCategory category = Manager
                 .GetComponentData<InteractionCategoryId>(entity).Value;
-            if (category != InteractionCategory.Unit &&
-                category != InteractionCategory.Structure)
+            if (category != InteractionCategory.Ship &&
+                category != InteractionCategory.Asteroid)
             {
                 return false;
             }
@@ -192,7 +192,7 @@ namespace EVTATOR
             {
                 return false;
             }
-            if (category == InteractionCategory.Unit &&
+            if (category == InteractionCategory.Ship &&
                 Manager.HasComponent<TeamId>(entity) &&
                 Manager.GetComponentData<TeamId>(entity).Value == Team)
             {

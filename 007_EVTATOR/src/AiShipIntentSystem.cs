@@ -66,7 +66,7 @@ namespace EVTATOR
                 var preferredTarget = Entity.Null;
                 switch (brain.ValueRO.Goal)
                 {
-                    case AiShipGoal.AttackTarget:
+                    case AiShipGoal.Combat:
                         if (brain.ValueRO.Target != Entity.Null && localTransformLookup.TryGetComponent(brain.ValueRO.Target, out var targetTransform))
                         {
                             // A ship with no weapon entry falls back to 40% of the acquisition
@@ -106,10 +106,10 @@ namespace EVTATOR
                         if (brain.ValueRO.Target != Entity.Null && localTransformLookup.TryGetComponent(brain.ValueRO.Target, out var attacker))
                             steering = math.normalizesafe(attacker.Position.xy - position);
                         break;
-                    case AiShipGoal.RefuelAtBase:
+                    case AiShipGoal.Retreat:
                         steering = math.normalizesafe(home.ValueRO.Position - position);
                         break;
-                    case AiShipGoal.DockingOrRepairing:
+                    case AiShipGoal.Recover:
                         steering = float2.zero;
                         break;
                     default:
@@ -120,7 +120,7 @@ namespace EVTATOR
 
                 // Avoidance is skipped while docking and when steering is zero. normalizesafe
                 // returns zero once the ship sits on its goal point.
-                if (brain.ValueRO.Goal != AiShipGoal.DockingOrRepairing && math.lengthsq(steering) > math.EPSILON)
+                if (brain.ValueRO.Goal != AiShipGoal.Recover && math.lengthsq(steering) > math.EPSILON)
                 {
                     var shipRadius = collisionLookup.TryGetComponent(ship, out var collision) ? math.max(0f, collision.Value) : 0f;
                     AiShipSteeringMath.CollectRelevantObstacles(position, shipRadius, config.ObstacleClearance, config.ObstacleLookAhead, obstacles.AsArray(), ref relevantObstacles);

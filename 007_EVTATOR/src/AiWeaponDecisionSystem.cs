@@ -222,11 +222,11 @@ namespace EVTATOR
         {
             switch (action)
             {
-                case AiActionKind.Observe:
+                case AiActionKind.SelectTarget:
                     SelectTarget(weapon, owner, ownerTeam, sourceCategory, weaponTransform.Position.xy, targeting, acquisitionRadius, retentionRadius,
                         preferredTargets, timing, rules, currentTick, ref runtime);
                     break;
-                case AiActionKind.Acquire:
+                case AiActionKind.AimAtTarget:
                     // This checks only that a target is held, so aiming continues during the grace
                     // period while the target is out of retention range.
                     intent.AimAtTarget = runtime.Target != Entity.Null ? (byte)1 : (byte)0;
@@ -234,7 +234,7 @@ namespace EVTATOR
                 case AiActionKind.Fire:
                     intent.Fire = runtime.Target != Entity.Null ? (byte)1 : (byte)0;
                     break;
-                case AiActionKind.Patrol:
+                case AiActionKind.ClearTarget:
                     ClearTarget(ref runtime);
                     break;
             }
@@ -431,9 +431,9 @@ namespace EVTATOR
                 var condition = transition.Conditions[c];
                 var matched = condition.Kind switch
                 {
-                    AiConditionKind.TargetUsable => hasUsableTarget,
-                    AiConditionKind.HasLockedTarget => hasUsableTarget && CalculateAimError(weaponTransform, aimTargetPosition) <= math.radians(condition.Value),
-                    AiConditionKind.StateElapsedSeconds => currentTick.TicksSince(runtime.StateEnteredTick) >= AiTickMath.SecondsToTicks(condition.Value, tickRate),
+                    AiConditionKind.HasUsableTarget => hasUsableTarget,
+                    AiConditionKind.AimErrorAtMost => hasUsableTarget && CalculateAimError(weaponTransform, aimTargetPosition) <= math.radians(condition.Value),
+                    AiConditionKind.StateTimeAtLeast => currentTick.TicksSince(runtime.StateEnteredTick) >= AiTickMath.SecondsToTicks(condition.Value, tickRate),
                     _ => false
                 };
                 if (condition.Negate != 0) matched = !matched;
@@ -454,7 +454,7 @@ namespace EVTATOR
         {
             for (var a = 0; a < state.Actions.Length; a++)
             {
-                if (state.Actions[a].Kind == AiActionKind.Acquire) intent.AimAtTarget = hasUsableTarget ? (byte)1 : (byte)0;
+                if (state.Actions[a].Kind == AiActionKind.AimAtTarget) intent.AimAtTarget = hasUsableTarget ? (byte)1 : (byte)0;
                 else if (state.Actions[a].Kind == AiActionKind.Fire) intent.Fire = hasUsableTarget ? (byte)1 : (byte)0;
             }
         }

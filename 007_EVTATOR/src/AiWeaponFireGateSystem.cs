@@ -25,27 +25,24 @@ namespace EVTATOR
         [BurstCompile]
         public void OnUpdate(ref SystemState state)
         {
-            var rulesConfig = SystemAPI.GetSingleton<InteractionRulesConfig>().Value;
+            var rules = SystemAPI.GetSingleton<InteractionRulesConfig>();
             var healthLookup = SystemAPI.GetComponentLookup<Health>(true);
             var categoryLookup = SystemAPI.GetComponentLookup<InteractionCategoryId>(true);
             var teamLookup = SystemAPI.GetComponentLookup<TeamId>(true);
             var projectileLookup = SystemAPI.GetComponentLookup<ProjectileLaunchSpeed>(true);
             var lifetimeLookup = SystemAPI.GetComponentLookup<ProjectileLifetimeConfig>(true);
             var laserLookup = SystemAPI.GetComponentLookup<ContinuousLaserConfig>(true);
-            var playerWeaponControlLookup = SystemAPI.GetComponentLookup<PlayerWeaponControl>(true);
             var followOwnerRotationLookup = SystemAPI.GetComponentLookup<FollowOwnerRotation>(true);
             var aiShipLookup = SystemAPI.GetComponentLookup<AiShipTag>(true);
             var suppressedLookup = SystemAPI.GetComponentLookup<GameplaySuppressed>(true);
             var localTransformLookup = SystemAPI.GetComponentLookup<LocalTransform>(true);
-            const float targetRefreshSeconds = 0.1f;
 
             foreach ((
                         var localTransform,
                         var weaponOwner,
-                        var controlConfig,
+                        var targeting,
                         var runtime,
                         var intent,
-                        var aimTarget,
                         var fireInput,
                         var weaponEntity)
                      in SystemAPI.Query<
@@ -54,110 +51,91 @@ namespace EVTATOR
                             RefRO<AiTargetingConfig>,
                             RefRO<AiRuntimeState>,
                             RefRO<AiIntent>,
-                            RefRO<AimTargetPosition>,
                             RefRW<FireInput>>()
-                         .WithAll<AutomaticWeaponControl, InteractionCategoryId, LocalTransform, WeaponOwner, AiTargetingConfig, AiRuntimeState, AiIntent, AimTargetPosition>()
+                         .WithAll<AutomaticWeaponControl, InteractionCategoryId, AimTargetPosition>()
                          .WithEntityAccess())
             {
-                // --- Fire range clamped to how long the projectile actually lives at
-                // its launch speed. Short-lived darts get a short engagement window so
-                // the AI holds fire until it can land hits at reasonable distance.
-                float weaponMaxRange;
-                // Only direct-set weapons firing faster than 1 Hz use the lifetime-clamped range;
-                // all others use the configured MaxRange minus the acquire buffer.
-                if (controlConfig.ValueRO.UseDirectSetBaseFireRateHz &&
-                    controlConfig.ValueRO.DirectSetBaseFireRateHz > 1f)
-                {
-                    float rawSpeed;
-                    if (laserLookup.HasComponent(weaponEntity))
-                    {
-                        // A beam has no travel speed, so it is treated as covering its MaxRange in
-                        // 0.016 s, e.g. MaxRange 50 gives 3125 units/s.
-                        rawSpeed = laserLookup[weaponEntity].MaxRange / 0.016f;
-                    }
-                    else
-                    {
-                        bool hasSpeed = projectileLookup.TryGetComponent(weaponEntity, out var speedComp);
-                        rawSpeed = hasSpeed 
-                            ? speedComp.Value 
-                            : (controlConfig.ValueRO.UseDirectSetProjectileSpeed
-                                ? controlConfig.ValueRO.DirectSetProjectileSpeed
-                                : controlConfig.ValueRO.DefaultProjectileSpeed);
-                    }
+                // --- Fire range: the weapon's own reach (launch speed over projectile lifetime,
+                // or the beam length), capped by the acquisition radius as the decision uses it.
+                bool hasRange = WeaponEffectiveRange.TryResolve(
+                    weaponEntity, projectileLookup, lifetimeLookup, laserLookup, out float effectiveRange);
+                float weaponMaxRange = WeaponEffectiveRange.ResolveFiringRadius(targeting.ValueRO, hasRange, effectiveRange);
 
-                    float range = controlConfig.ValueRO.DirectSetFireRange;
-                    bool hasLifetime = lifetimeLookup.TryGetComponent(weaponEntity, out var lifetimeComp);
-                    // A missing or non-positive HardLifetime leaves DirectSetFireRange unclamped.
-                    if (hasLifetime && lifetimeComp.HardLifetime > 0f)
-                    {
-                        // The 0.9 keeps the range 10% short of where the shot expires, e.g. speed
-                        // 40 and lifetime 2 s give 72, so a DirectSetFireRange of 100 becomes 72.
-                        float maxUsefulRange = rawSpeed * lifetimeComp.HardLifetime * 0.9f;
-                        if (range > maxUsefulRange)
-                        {
-                            range = maxUsefulRange;
-                        }
-                    }
-
-                    weaponMaxRange = range;
-                }
-                else
-                {
-                    float range = controlConfig.ValueRO.MaxRange;
-                    if (laserLookup.HasComponent(weaponEntity))
-                    {
-                        range = laserLookup[weaponEntity].MaxRange;
-                    }
-                    
-                    // A laser's own MaxRange overrides the config's MaxRange before the buffer is
-                    // subtracted.
-                    weaponMaxRange = range - controlConfig.ValueRO.TargetAcquireRangeBuffer;
-                }
-
-                // The blocked check below applies only on ticks where the refresh clock has run
-                // out; between refreshes a blocked aim does not stop firing.
-                bool scheduledNow = targetRefreshSeconds <= 0f || runtime.ValueRO.TargetRefreshClock <= 0f;
+                Entity owner = weaponOwner.ValueRO.Value;
+                // Weapons without FollowOwnerRotation, or whose owner is no AI ship, default to
+                // 1 and are never held back here; a zero value means hold fire. A suppressed
+                // (hidden) hull uses HiddenAllowed, a visible one VisibleAllowed.
                 bool hasVisibility =
                     followOwnerRotationLookup.TryGetComponent(weaponEntity, out var weaponVis) &&
-                    aiShipLookup.HasComponent(weaponOwner.ValueRO.Value) &&
-                    suppressedLookup.HasComponent(weaponOwner.ValueRO.Value);
-                bool hullVisible = !hasVisibility ||
-                    (aiShipLookup.HasComponent(weaponOwner.ValueRO.Value) &&
-                     suppressedLookup.HasComponent(weaponOwner.ValueRO.Value));
-                // Weapons without FollowOwnerRotation, or whose owner lacks either tag, default to
-                // 1 and are never held back here; a zero value means hold fire.
+                    aiShipLookup.HasComponent(owner);
+                bool hullVisible = !suppressedLookup.HasComponent(owner) || !suppressedLookup.IsComponentEnabled(owner);
                 int allowed = hasVisibility
                     ? (hullVisible ? weaponVis.VisibleAllowed : weaponVis.HiddenAllowed)
                     : 1;
 
-                bool shouldFire = intent.ValueRO.Mode == AiCombatMode.Attack
-                               && intent.ValueRO.TargetEntity != Entity.Null
-                               && aimTarget.ValueRO.HasTarget != 0
-                               && allowed != 0
-                               && (!scheduledNow || aimTarget.ValueRO.IsBlocked == 0);
+                Entity target = runtime.ValueRO.Target;
+                bool shouldFire = intent.ValueRO.Fire != 0
+                               && target != Entity.Null
+                               && allowed != 0;
 
                 // The target is also checked against the rules config and the range worked out
-                // above.
-                if (shouldFire
-                    && InteractionPolicy.IsValidTargetRules(
-                           rulesConfig,
-                           localTransform.ValueRO.Position,
-                           intent.ValueRO.TargetEntity,
-                           weaponOwner.ValueRO.Value,
-                           weaponMaxRange,
-                           healthLookup,
-                           categoryLookup,
-                           teamLookup,
-                           localTransformLookup))
+                // above, measured from the owner's hull (the weapon's own transform may be local
+                // to it).
+                if (shouldFire)
                 {
-                    fireInput.ValueRW.Value = 1;
-                    continue;
+                    float3 origin = localTransformLookup.TryGetComponent(owner, out var ownerTransform)
+                        ? ownerTransform.Position
+                        : localTransform.ValueRO.Position;
+                    shouldFire = IsValidTarget(
+                        rules,
+                        categoryLookup[weaponEntity].Value,
+                        origin,
+                        target,
+                        owner,
+                        weaponMaxRange,
+                        healthLookup,
+                        categoryLookup,
+                        teamLookup,
+                        suppressedLookup,
+                        localTransformLookup);
                 }
 
-                // Written every tick so a 1 from an earlier tick never persists once the
-                // conditions fail.
-                fireInput.ValueRW.Value = 0;
+                // Written every tick so a shot requested on an earlier tick never persists once
+                // the conditions fail.
+                fireInput.ValueRW.IsFiring = shouldFire;
             }
+        }
+
+        /// <summary>
+        /// A target qualifies when it is alive, not suppressed, damageable by this weapon under the
+        /// team rules and, with a positive range, no farther than that range.
+        /// </summary>
+        private static bool IsValidTarget(
+            in InteractionRulesConfig rules,
+            InteractionCategory sourceCategory,
+            float3 origin,
+            Entity target,
+            Entity owner,
+            float range,
+            in ComponentLookup<Health> healthLookup,
+            in ComponentLookup<InteractionCategoryId> categoryLookup,
+            in ComponentLookup<TeamId> teamLookup,
+            in ComponentLookup<GameplaySuppressed> suppressedLookup,
+            in ComponentLookup<LocalTransform> localTransformLookup)
+        {
+            if (!localTransformLookup.TryGetComponent(target, out var targetTransform) ||
+                !healthLookup.TryGetComponent(target, out var health) || health.Current <= 0f ||
+                !categoryLookup.TryGetComponent(target, out var targetCategory) ||
+                (suppressedLookup.HasComponent(target) && suppressedLookup.IsComponentEnabled(target)))
+                return false;
+
+            byte sourceTeam = teamLookup.TryGetComponent(owner, out var ownerTeam) ? ownerTeam.Value : (byte)0;
+            byte targetTeam = teamLookup.TryGetComponent(target, out var team) ? team.Value : (byte)0;
+            var relation = TeamInteractionPolicy.ResolveRelation(sourceTeam, targetTeam);
+            if (!TeamInteractionPolicy.CanDamage(rules, sourceCategory, targetCategory.Value, relation))
+                return false;
+
+            return range <= 0f || math.distancesq(origin.xy, targetTransform.Position.xy) <= range * range;
         }
     }
 }

@@ -406,7 +406,7 @@ namespace EVTATOR
 
         internal static bool IsLoadSessionPresent(PlayerSessionPresence presence)
         {
-            return presence != PlayerSessionPresence.Disconnected;
+            return presence != PlayerSessionPresence.DisconnectedGrace;
         }
 
         /// <summary>

@@ -404,7 +404,7 @@ namespace EVTATOR
             AsteroidSpawnLayerConfig layer)
         {
             var cellSize = math.max(1.0f, layer.SpatialBalanceCellSize);
-            var reference = layer.Shape == AsteroidLayerShape.Ring
+            var reference = layer.Shape == AsteroidLayerShape.Circle
                 ? new float2(layer.Radius)
                 : fieldSize * 0.5f;
             var origin = layer.Center - reference;
@@ -454,7 +454,7 @@ namespace EVTATOR
             float2 fieldSize,
             AsteroidSpawnLayerConfig layer)
         {
-            if (layer.Shape == AsteroidLayerShape.Ring)
+            if (layer.Shape == AsteroidLayerShape.Circle)
             {
                 // A square-root radius sample gives area-uniform distribution inside the ring radius.
                 var angle = random.NextFloat(0.0f, math.PI * 2.0f);

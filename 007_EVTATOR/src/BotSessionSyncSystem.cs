@@ -32,7 +32,7 @@ namespace EVTATOR
                 var agent = entityManager.GetComponentData<AiAgent>(bot);
                 // A pending respawn or a null ship both report Respawning, so the session never
                 // shows Ship presence without a ship entity.
-                var presence = (agent.RespawnPending == 1 || agent.Ship == Entity.Null) ? PlayerSessionPresence.Respawning : PlayerSessionPresence.Ship;
+                var presence = (agent.RespawnPending == 1 || agent.Ship == Entity.Null) ? PlayerSessionPresence.Respawning : PlayerSessionPresence.Active;
                 entityManager.SetComponentData(session, new PlayerSessionShip { Value = agent.Ship });
                 entityManager.SetComponentData(session, new PlayerSessionState { Value = presence });
                 int resources = entityManager.GetComponentData<ActorResources>(bot).Value;

@@ -30,14 +30,14 @@ namespace EVTATOR
                 float2 carrier = transform.ValueRO.Position.xy;
                 if (input.ValueRO.ToggleDroneDock.IsSet)
                 {
-                    if (command.ValueRO.Mode == CarrierCommand.DroneMode.Manual)
+                    if (command.ValueRO.Mode == CarrierCommand.DroneMode.Active)
                     {
-                        command.ValueRW.Mode = CarrierCommand.DroneMode.System;
+                        command.ValueRW.Mode = CarrierCommand.DroneMode.Returning;
                         command.ValueRW.PriorityTarget = Entity.Null;
                     }
-                    else if (command.ValueRO.Mode == CarrierCommand.DroneMode.Recovered)
+                    else if (command.ValueRO.Mode == CarrierCommand.DroneMode.Docked)
                     {
-                        command.ValueRW.Mode = CarrierCommand.DroneMode.Manual;
+                        command.ValueRW.Mode = CarrierCommand.DroneMode.Active;
                     }
                 }
 
@@ -54,7 +54,7 @@ namespace EVTATOR
                     command.ValueRW.PriorityTarget = Entity.Null;
                 }
 
-                if (command.ValueRO.Mode == CarrierCommand.DroneMode.Manual
+                if (command.ValueRO.Mode == CarrierCommand.DroneMode.Active
                     && input.ValueRO.SelectDroneTarget.IsSet)
                 {
                     var query = new CarrierClickTargetQuery

@@ -50,7 +50,7 @@ namespace EVTATOR
                     fleet.ValueRW.Center = activeCenter;
                 }
 
-                if (command.ValueRO.Mode == CarrierCommand.DroneMode.Recall)
+                if (command.ValueRO.Mode == CarrierCommand.DroneMode.Returning)
                 {
                     bool allDocked = true;
                     DynamicBuffer<CarrierHangarSlot> hangarRw = manager.GetBuffer<CarrierHangarSlot>(carrier);
@@ -103,11 +103,11 @@ namespace EVTATOR
                     }
 
                     if (allDocked)
-                        command.ValueRW.Mode = CarrierCommand.DroneMode.Recalled;
+                        command.ValueRW.Mode = CarrierCommand.DroneMode.Docked;
                     continue;
                 }
 
-                if (activeCount == 0 || command.ValueRO.Mode == CarrierCommand.DroneMode.Recalled)
+                if (activeCount == 0 || command.ValueRO.Mode == CarrierCommand.DroneMode.Docked)
                     continue;
 
                 Entity priority = command.ValueRO.PriorityTarget;

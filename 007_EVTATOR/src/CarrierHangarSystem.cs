@@ -62,9 +62,9 @@ namespace EVTATOR
                         slot.ReadyAt = now + slot.ReplacementCooldown;
                         slot.DockedHealthFraction = 1f;
                     }
-                    if (mode == CarrierCommand.DroneMode.Defend && slot.Drone == Entity.Null)
+                    if (mode == CarrierCommand.DroneMode.Docked && slot.Drone == Entity.Null)
                         slot.Docked = true;
-                    if (mode == CarrierCommand.DroneMode.Follow || mode == CarrierCommand.DroneMode.Defend)
+                    if (mode == CarrierCommand.DroneMode.Returning || mode == CarrierCommand.DroneMode.Docked)
                     {
                         slots = manager.GetBuffer<CarrierHangarSlot>(carrier);
                         slots[s] = slot;

@@ -9,14 +9,14 @@ using Unity.Transforms;
 
 namespace EVTATOR
 {
-    [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation)]
-    [UpdateInGroup(typeof(FixedStepSimulationSystemGroup))]
-    [UpdateAfter(typeof(PhysicsSystemGroup))]
     public partial struct CollisionSystem : ISystem
     {
         [BurstCompile]
         internal partial struct ClearJob : IJob
         {
+            public NativeList<ContactPair> Pairs;
+            public NativeList<ContactHistory> Current;
+
             public void Execute()
             {
                 Pairs.Clear();
@@ -27,6 +27,9 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct CollectJob : ICollisionEventsJob
         {
+            public NativeList<ContactPair> Pairs;
+            [ReadOnly] public ComponentLookup<CollisionPreStepVelocity> Velocities;
+
             public void Execute(CollisionEvent collision)
             {
                 if (!Velocities.TryGetComponent(collision.EntityA, out CollisionPreStepVelocity a) ||
@@ -50,6 +53,22 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct DamageJob : IJob
         {
+            public NativeList<ContactPair> Pairs;
+            [ReadOnly] public NativeList<ContactHistory> Previous;
+            public NativeList<ContactHistory> Current;
+            public CollisionResponseConfig Config;
+            public float DeltaTime;
+            public InteractionRulesConfig Rules;
+            [ReadOnly] public ComponentLookup<TeamId> Teams;
+            [ReadOnly] public ComponentLookup<InteractionCategoryId> Categories;
+            [ReadOnly] public ComponentLookup<ShipTerminalState> Terminal;
+            [ReadOnly] public ComponentLookup<CollisionDamage> Damage;
+            [ReadOnly] public ComponentLookup<CollisionMass> Masses;
+            [ReadOnly] public ComponentLookup<LocalTransform> Transforms;
+            [ReadOnly] public ComponentLookup<CollisionRadius> Radii;
+            public DynamicBuffer<DamageEvent> Events;
+            public DynamicBuffer<CollisionVfxEvent> VfxEvents;
+
             public void Execute()
             {
                 Pairs.Sort();

@@ -21,7 +21,7 @@ namespace EVTATOR
         private NativeList<ContactHistory> previous;
         private NativeList<ContactHistory> current;
 
-        private struct ContactPair : System.IComparable<ContactPair>
+        internal struct ContactPair : System.IComparable<ContactPair>
         {
             public Entity First;
             public Entity Second;
@@ -48,7 +48,7 @@ namespace EVTATOR
         /// Per-pair state carried from one step to the next: time since the last impact effect and
         /// the particle allowance left.
         /// </summary>
-        private struct ContactHistory
+        internal struct ContactHistory
         {
             public ContactPair Pair;
             public float SinceVfx;

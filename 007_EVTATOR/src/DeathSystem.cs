@@ -150,7 +150,7 @@ namespace EVTATOR
                 {
                     DestroyedEntity = entity,
                     Position = transform.ValueRO.Position,
-                    Reason = DestructionReason.RegularDestruction,
+                    Reason = DestructionReason.Damage,
                     TargetKind = GetTargetKind(entity, asteroidTags, playerShipTags),
                     SourceOwner = sources.HasComponent(entity) ? sources[entity].Value : Entity.Null,
                     CollisionRadius = radii.TryGetComponent(entity, out var radius) ? radius.Value : 0f,
@@ -188,7 +188,7 @@ namespace EVTATOR
 
             if (playerShipTags.HasComponent(entity))
             {
-                return DestructionTargetKind.PlayerShip;
+                return DestructionTargetKind.Player;
             }
 
             return DestructionTargetKind.Unknown;

@@ -104,11 +104,11 @@ namespace EVTATOR
                 Ship = ship,
                 InitialPosition = transform.Position,
                 InitialResources = resources.Value,
-                Evidence = DeploymentSmokeEvidence.Spawned
+                Evidence = DeploymentSmokeEvidence.ShipAcquired
             });
             // The state is read back instead of reusing the initializer, so the reply carries
             // exactly what was stored. The first reply is non-final and already reports success
-            // with the Spawned evidence.
+            // with the ShipAcquired evidence.
             var state = EntityManager.GetComponentData<DeploymentSmokeProofState>(connection);
             SendResult(connection, state.ClientIndex, false, true, state.Evidence);
         }

@@ -124,7 +124,7 @@ namespace EVTATOR
                 for (int fragmentIndex = 0; fragmentIndex < fragmentCount; fragmentIndex++)
                 {
                     if (!SpriteFractureLayout.TryBuildFragment((byte)fragmentCount,
-                            layoutSeed, (byte)fragmentIndex, ref geometry))
+                            layoutSeed, (byte)fragmentIndex, out geometry))
                     {
                         continue;
                     }
@@ -161,7 +161,7 @@ namespace EVTATOR
         {
             // Only ship destructions push neighbours. The destroyed entity is skipped because it
             // may still be present when this runs after DeathSystem.
-            if (destruction.TargetKind != DestructionTargetKind.Ship)
+            if (destruction.TargetKind != DestructionTargetKind.Player)
             {
                 return;
             }

@@ -34,7 +34,7 @@ namespace EVTATOR
             for (int i = 0; i < destructionEvents.Length; i++)
             {
                 var evt = destructionEvents[i];
-                if (evt.TargetKind == DestructionTargetKind.None) continue;
+                if (evt.TargetKind == DestructionTargetKind.Unknown) continue;
                 if (evt.DestroyedEntity == Entity.Null) continue;
                 // The entity must still exist so its GameplayDefinitionId can be read below.
                 if (!entityManager.Exists(evt.DestroyedEntity)) continue;

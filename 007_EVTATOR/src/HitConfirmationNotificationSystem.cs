@@ -33,7 +33,7 @@ namespace EVTATOR
             for (int category = 0; category < 2; category++)
             {
                 DestructionTargetKind targetKind = category == 0
-                    ? DestructionTargetKind.Ship : DestructionTargetKind.DefenseDrone;
+                    ? DestructionTargetKind.Player : DestructionTargetKind.DefenseDrone;
                 for (int i = 0; i < hits.Length; i++)
                 {
                     ConfirmedManualHitEvent hit = hits[i];

@@ -154,7 +154,7 @@ namespace EVTATOR
             {
                 DestructionEvent destruction = events[i];
                 Entity entity = destruction.DestroyedEntity;
-                if (destruction.TargetKind != DestructionTargetKind.Ship || !destroyed.Add(entity) ||
+                if (destruction.TargetKind != DestructionTargetKind.Player || !destroyed.Add(entity) ||
                     !EntityManager.Exists(entity) || EntityManager.HasComponent<CarrierDroneTag>(entity) ||
                     !EntityManager.HasComponent<FatalHitTelemetrySnapshot>(entity) ||
                     !EntityManager.HasComponent<ActorOwner>(entity))

@@ -121,7 +121,7 @@ namespace EVTATOR
                         ? targetTeamId.Value : (byte)0;
                     TeamRelation relation = TeamInteractionPolicy.ResolveRelation(
                         relationSourceTeam, targetTeam);
-                    if (relation == TeamRelation.Friendly
+                    if (relation == TeamRelation.Ally
                         || !TeamInteractionPolicy.CanDamage(
                             rules, InteractionCategory.Projectile, category.Value, relation))
                         continue;

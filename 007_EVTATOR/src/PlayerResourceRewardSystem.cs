@@ -59,8 +59,8 @@ namespace EVTATOR
                 DestructionEvent evt = events[index];
                 // The sessions set keeps a ship listed twice in the buffer from being charged
                 // twice. Only combat ship kills whose owner holds ActorResources go on.
-                if (evt.TargetKind != DestructionTargetKind.ActorShip ||
-                    evt.Reason != DestructionReason.Combat ||
+                if (evt.TargetKind != DestructionTargetKind.Player ||
+                    evt.Reason != DestructionReason.Damage ||
                     evt.DestroyedEntity == Entity.Null ||
                     !sessions.Add(evt.DestroyedEntity) ||
                     !owners.TryGetComponent(evt.DestroyedEntity, out ActorOwner victimOwner) ||
@@ -83,12 +83,16 @@ namespace EVTATOR
                 }
 
                 AddDelta(deltas, victimOwner.Value, -loss);
+                // The amounts are kept on the event for the death telemetry that reads it later.
+                evt.LostResources = loss;
                 Entity killerSession = evt.SourceOwner;
                 if (IsEnemySession(killerSession, victimOwner.Value, initial, teams))
                 {
                     int reward = PlayerDeathResourceMath.CalculateTransfer(loss, balance.KillerTransferPercent);
                     AddDelta(deltas, killerSession, reward);
+                    evt.TransferredResources = reward;
                 }
+                events[index] = evt;
             }
 
             // Deltas are added to the current value, not the clamped snapshot.

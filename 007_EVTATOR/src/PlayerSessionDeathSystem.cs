@@ -66,7 +66,7 @@ namespace EVTATOR
                 for (var index = 0; index < destructions.Length; index++)
                 {
                     var destruction = destructions[index];
-                    if (destruction.TargetKind != DestructionTargetKind.Ship ||
+                    if (destruction.TargetKind != DestructionTargetKind.Player ||
                         !processed.Add(destruction.DestroyedEntity))
                         continue;
                     RegisterEnemyKill(manager, in destruction);
@@ -78,7 +78,7 @@ namespace EVTATOR
                 {
                     var destruction = destructions[index];
                     var ship = destruction.DestroyedEntity;
-                    if (destruction.TargetKind != DestructionTargetKind.Ship || ship == Entity.Null ||
+                    if (destruction.TargetKind != DestructionTargetKind.Player || ship == Entity.Null ||
                         !manager.Exists(ship) || !manager.HasComponent<ActorOwner>(ship))
                         continue;
 
@@ -106,7 +106,7 @@ namespace EVTATOR
                                     manager.HasComponent<NetworkId>(connection);
                     manager.SetComponentData(candidate, new PlayerSessionState
                     {
-                        Value = connected ? PlayerSessionPresence.Respawning : PlayerSessionPresence.Offline
+                        Value = connected ? PlayerSessionPresence.Respawning : PlayerSessionPresence.DisconnectedGrace
                     });
 
                     // The prefab is taken again from the spawner config, so the replacement starts

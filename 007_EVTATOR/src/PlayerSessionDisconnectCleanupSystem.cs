@@ -168,7 +168,7 @@ namespace EVTATOR
                 ExpiresAt = expiresAt,
                 IsActive = 1
             });
-            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Offline });
+            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.DisconnectedGrace });
             if (entityManager.HasComponent<GhostOwner>(session))
                 entityManager.SetComponentData(session, new GhostOwner());
 

@@ -69,7 +69,7 @@ namespace EVTATOR
 
                         var team = manager.GetComponentData<TeamId>(session);
                         // With no base for the team, the session is retried on a later update.
-                        if (!TeamAdmissionPolicy.TrySelectBaseForTeam(bases, team, ref selectedBase))
+                        if (!TeamAdmissionPolicy.TrySelectBaseForTeam(bases, team, out selectedBase))
                             continue;
                         var ship = manager.Instantiate(spawn.ShipPrefab);
                         var owner = manager.GetComponentData<GhostOwner>(session);
@@ -102,7 +102,7 @@ namespace EVTATOR
                                                         new float2(math.cos(angle), math.sin(angle)) * distance, 0);
                         manager.SetComponentData(ship, transform);
                         manager.SetComponentData(session, new PlayerSessionShip { Value = ship });
-                        sessionState.Value = PlayerSessionPresence.Controlling;
+                        sessionState.Value = PlayerSessionPresence.Active;
                         manager.SetComponentData(session, sessionState);
                         spawn.RespawnAt = 0;
                         spawn.RespawnPending = 0;

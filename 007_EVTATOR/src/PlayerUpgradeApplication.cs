@@ -67,6 +67,44 @@ namespace EVTATOR
             public float Regeneration;
         }
 
+        /// <summary>
+        /// Sums the rounded bonus percent of every ranked upgrade into its effect, the same
+        /// rounded values the HUD shows. Ranks without a matching definition add nothing.
+        /// </summary>
+        private static void CalculateBonuses(
+            DynamicBuffer<PlayerUpgradeRank> ranks,
+            DynamicBuffer<PlayerUpgradeConfig> definitions,
+            out UpgradeBonuses bonuses)
+        {
+            bonuses = default;
+            for (int definitionIndex = 0; definitionIndex < definitions.Length; definitionIndex++)
+            {
+                PlayerUpgradeConfig definition = definitions[definitionIndex];
+                int rank = 0;
+                for (int rankIndex = 0; rankIndex < ranks.Length; rankIndex++)
+                {
+                    if (ranks[rankIndex].Id.Equals(definition.Id))
+                    {
+                        rank = ranks[rankIndex].Rank;
+                        break;
+                    }
+                }
+
+                float bonus = PlayerUpgradeBonusMath.CalculateRoundedBonusPercent(
+                    rank, definition.MaximumRank, definition.MaximumBonusPercent, definition.CurveExponent) / 100f;
+                switch (definition.Effect)
+                {
+                    case PlayerUpgradeEffect.HullDurability: bonuses.HullDurability += bonus; break;
+                    case PlayerUpgradeEffect.EnginePower: bonuses.EnginePower += bonus; break;
+                    case PlayerUpgradeEffect.Maneuverability: bonuses.Maneuverability += bonus; break;
+                    case PlayerUpgradeEffect.WeaponDamage: bonuses.WeaponDamage += bonus; break;
+                    case PlayerUpgradeEffect.FireRate: bonuses.FireRate += bonus; break;
+                    case PlayerUpgradeEffect.ProjectileSpeed: bonuses.ProjectileSpeed += bonus; break;
+                    case PlayerUpgradeEffect.Regeneration: bonuses.Regeneration += bonus; break;
+                }
+            }
+        }
+
         public static void ApplyToShip(
             EntityManager entityManager,
             Entity ship,

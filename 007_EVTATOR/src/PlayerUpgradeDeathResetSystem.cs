@@ -29,7 +29,7 @@ namespace EVTATOR
                 var destructionEvent = events[i];
                 var actor = destructionEvent.DestroyedEntity;
                 // Add returns false for an actor already seen, which skips its duplicate events.
-                if (destructionEvent.TargetKind != DestructionTargetKind.PlayerActor || actor == Entity.Null || !entityManager.Exists(actor) || !handledActors.Add(actor) || !entityManager.HasComponent<ActorOwner>(actor)) continue;
+                if (destructionEvent.TargetKind != DestructionTargetKind.Player || actor == Entity.Null || !entityManager.Exists(actor) || !handledActors.Add(actor) || !entityManager.HasComponent<ActorOwner>(actor)) continue;
                 var owner = entityManager.GetComponentData<ActorOwner>(actor).Value;
                 if (owner == Entity.Null || !entityManager.Exists(owner) || !entityManager.HasComponent<PlayerLevelState>(owner) || !entityManager.HasComponent<PlayerUpgradeRank>(owner)) continue;
                 var ranks = entityManager.GetBuffer<PlayerUpgradeRank>(owner);

@@ -55,7 +55,7 @@ namespace EVTATOR
                     actorOwnerLookup.TryGetComponent(weaponOwner.ValueRO.Value, out ActorOwner shipActorOwner)
                     && shipActorOwner.Value != Entity.Null
                     && playerSessionStateLookup.TryGetComponent(shipActorOwner.Value, out PlayerSessionState playerSessionState)
-                    && playerSessionState.Value == PlayerSessionPresence.Connected
+                    && playerSessionState.Value == PlayerSessionPresence.Active
                     && !EVTATOR.GameplaySuppressionUtility.IsSuppressed(weaponOwner.ValueRO.Value, ref gameplaySuppressedLookup)
                     // The human may only drive a ship that is recorded as
                     // THIS actor's body. A dormant ship keeps its ActorOwner

@@ -15,6 +15,9 @@ namespace EVTATOR
     [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation)]
     public partial struct ProjectileCollisionSystem : ISystem
     {
+        private NativeQueue<ProjectileHit> projectileHits;
+        private NativeReference<float> maximumDisplacement;
+
         public void OnCreate(ref SystemState state)
         {
             state.RequireForUpdate<CombatEventStreamTag>();
@@ -84,12 +87,17 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct ClearJob : IJob
         {
+            public NativeQueue<ProjectileHit> Hits;
+            public NativeReference<float> Maximum;
+
             public void Execute() { Hits.Clear(); Maximum.Value = 0f; }
         }
 
         [BurstCompile]
         internal partial struct MeasureMotionJob : IJobEntity
         {
+            public NativeReference<float> Maximum;
+
             /// <summary>
             /// Estimates how far a body's surface may have moved since its physics start pose: the
             /// straight-line distance travelled plus the chord swept by a point at the collision
@@ -112,6 +120,14 @@ namespace EVTATOR
         [WithAll(typeof(ProjectileTag))]
         internal partial struct SweepJob : IJobEntity
         {
+            public GameplayWeaponQuery Query;
+            [ReadOnly] public NativeReference<float> Maximum;
+            [ReadOnly] public ComponentLookup<ProjectileSourceOwner> SourceOwners;
+            [ReadOnly] public ComponentLookup<ManualProjectileState> ManualProjectiles;
+            [ReadOnly] public ComponentLookup<MissileFlightConfig> MissileConfigs;
+            public NativeQueue<ProjectileHit>.ParallelWriter Hits;
+            public EntityCommandBuffer.ParallelWriter Commands;
+
             private void Execute(
                 [EntityIndexInQuery] int index,
                 Entity entity, in LocalTransform transform, in ProjectilePreviousPosition previous,
@@ -155,6 +171,15 @@ namespace EVTATOR
         [BurstCompile]
         internal partial struct FinalizeProjectileHitsJob : IJob
         {
+            public NativeQueue<ProjectileHit> ProjectileHits;
+            public DynamicBuffer<DamageEvent> DamageEvents;
+            public DynamicBuffer<HitEvent> HitEvents;
+            public ComponentLookup<WeaponImpulseAccumulator> ImpulseAccumulators;
+            public ComponentLookup<DebrisHitState> DebrisHits;
+            [ReadOnly] public ComponentLookup<ManualProjectileState> ProjectileShots;
+            [ReadOnly] public ComponentLookup<GameplayDefinitionId> DefinitionIds;
+            [ReadOnly] public ComponentLookup<TeamId> Teams;
+
             public void Execute()
             {
                 while (ProjectileHits.TryDequeue(out var hit))

@@ -97,9 +97,9 @@ namespace EVTATOR
                     var sourceFingerprint = sourceText.ToString();
                     var request = entityManager.GetComponentData<PublicServerInviteRpc>(rpcEntity);
                     var requestedToken = request.Token.ToString();
-                    // The literal token "OPEN" only means open access in NormalServer mode; in any
+                    // The literal token "OPEN" only means open access in Open mode; in any
                     // other mode it goes through allowlist authentication like any token.
-                    var usesOpenLifecycle = policy.AccessMode == PublicServerAccessMode.NormalServer
+                    var usesOpenLifecycle = policy.AccessMode == PublicServerAccessMode.Open
                         && string.Equals(requestedToken, "OPEN", StringComparison.Ordinal);
                     string attemptedInviteId = null;
                     if (!usesOpenLifecycle)
@@ -161,7 +161,7 @@ namespace EVTATOR
                     }
                     else if (!sourceDecision.IsAllowed)
                     {
-                        result = PublicServerInviteResultCode.LimitedInvalid;
+                        result = PublicServerInviteResultCode.RateLimited;
                     }
                     else if (isDegraded && !boundInviteIds.ContainsKey(connection))
                     {
@@ -169,11 +169,11 @@ namespace EVTATOR
                     }
                     else if (!failedInviteDecision.IsAllowed)
                     {
-                        result = PublicServerInviteResultCode.LimitedInvalid;
+                        result = PublicServerInviteResultCode.RateLimited;
                     }
                     else if (!gameplayViolationDecision.IsAllowed)
                     {
-                        result = PublicServerInviteResultCode.LimitedInvalid;
+                        result = PublicServerInviteResultCode.RateLimited;
                     }
 
                     if (authenticated)
@@ -184,13 +184,13 @@ namespace EVTATOR
                         {
                             authenticated = string.Equals(boundInviteId, inviteId, StringComparison.Ordinal);
                             result = authenticated
-                                ? PublicServerInviteResultCode.Authenticated
+                                ? PublicServerInviteResultCode.Accepted
                                 : PublicServerInviteResultCode.Invalid;
                         }
                         else if (claimedInviteIds.Contains(inviteId))
                         {
                             authenticated = false;
-                            result = PublicServerInviteResultCode.AlreadyUsed;
+                            result = PublicServerInviteResultCode.InUse;
                         }
                     }
 
@@ -199,7 +199,7 @@ namespace EVTATOR
                     // refused cannot lock an invite out further.
                     if (!authenticated
                         && attemptedInviteId != null
-                        && result != PublicServerInviteResultCode.LimitedInvalid
+                        && result != PublicServerInviteResultCode.RateLimited
                         && result != PublicServerInviteResultCode.ServerDegraded)
                     {
                         failedInviteDecisionForTelemetry = policy.FailedInviteLimiter.TryConsume(attemptedInviteId,
@@ -210,7 +210,7 @@ namespace EVTATOR
                         // The refusal that crosses the limit is itself reported as limited.
                         if (!failedInviteDecisionForTelemetry.IsAllowed)
                         {
-                            result = PublicServerInviteResultCode.LimitedInvalid;
+                            result = PublicServerInviteResultCode.RateLimited;
                         }
                     }
 
@@ -247,14 +247,14 @@ namespace EVTATOR
                         QueueResult(commandBuffer, connection, result);
                     }
 
-                    var sourceLimited = result == PublicServerInviteResultCode.LimitedInvalid && !sourceDecision.IsAllowed;
-                    var gameplayLimited = result == PublicServerInviteResultCode.LimitedInvalid && !gameplayViolationDecision.IsAllowed;
+                    var sourceLimited = result == PublicServerInviteResultCode.RateLimited && !sourceDecision.IsAllowed;
+                    var gameplayLimited = result == PublicServerInviteResultCode.RateLimited && !gameplayViolationDecision.IsAllowed;
                     // The decision passed on is the one that caused the limit, so the telemetry
                     // counts match the limiter that refused.
                     EmitSecurityResult(entityManager, result, sourceText, attemptedInviteId, sourceLimited, gameplayLimited,
                         sourceLimited ? sourceDecision
-                        : result == PublicServerInviteResultCode.LimitedInvalid && !failedInviteDecision.IsAllowed ? failedInviteDecision
-                        : result == PublicServerInviteResultCode.LimitedInvalid && !gameplayViolationDecision.IsAllowed ? gameplayViolationDecision
+                        : result == PublicServerInviteResultCode.RateLimited && !failedInviteDecision.IsAllowed ? failedInviteDecision
+                        : result == PublicServerInviteResultCode.RateLimited && !gameplayViolationDecision.IsAllowed ? gameplayViolationDecision
                         : failedInviteDecisionForTelemetry);
                     // Every invite RPC is consumed here whatever the outcome, so none reaches
                     // later systems.
@@ -351,7 +351,7 @@ namespace EVTATOR
                         }
 
                         PublicServerSecurityResultUtility.Create(entityManager,
-                            PublicServerSecurityResultCode.ServerDegradedRefusal,
+                            PublicServerSecurityResultCode.ServerDegraded,
                             GetSourceFingerprint(entityManager, connection),
                             new FixedString64Bytes(inviteId),
                             0, 0);
@@ -363,7 +363,7 @@ namespace EVTATOR
                     // In open mode a valid reconnect credential moves the binding to the held
                     // session's invite id. The credential checks below then run against that
                     // session.
-                    if (policy.AccessMode == PublicServerAccessMode.NormalServer
+                    if (policy.AccessMode == PublicServerAccessMode.Open
                         && TryResolveOpenReconnectInvite(entityManager, request.Credential, out var openReconnectInviteId))
                     {
                         // This is written directly rather than buffered, so the binding is in
@@ -379,10 +379,10 @@ namespace EVTATOR
                     // batch are reported as AlreadyUsed.
                     if (!CanClaimSession(entityManager, inviteId, request.Credential) || !admittedNames.Add(inviteId))
                     {
-                        QueueResult(commandBuffer, connection, PublicServerInviteResultCode.AlreadyUsed);
+                        QueueResult(commandBuffer, connection, PublicServerInviteResultCode.InUse);
                         commandBuffer.AddComponent(connection, new PublicServerInviteRejected
                         {
-                            Result = PublicServerInviteResultCode.AlreadyUsed
+                            Result = PublicServerInviteResultCode.InUse
                         });
 
                         if (!entityManager.HasComponent<NetworkStreamRequestDisconnect>(connection))
@@ -391,7 +391,7 @@ namespace EVTATOR
                         }
 
                         PublicServerSecurityResultUtility.Create(entityManager,
-                            PublicServerSecurityResultCode.CredentialMismatch,
+                            PublicServerSecurityResultCode.InviteInUse,
                             GetSourceFingerprint(entityManager, connection),
                             new FixedString64Bytes(inviteId),
                             0, 0);
@@ -532,6 +532,19 @@ namespace EVTATOR
             inviteId = PublicServerAccessToken.IsValid(token) ? token : null;
         }
 
+        /// <summary>
+        /// An open-access connection gets a fresh random invite id of its own, so the session,
+        /// reconnect and revocation bookkeeping work as for allowlisted invites.
+        /// </summary>
+        private static bool TryCreateOpenInviteId(out string inviteId, out PublicServerInviteResultCode result)
+        {
+            Span<byte> bytes = stackalloc byte[16];
+            System.Security.Cryptography.RandomNumberGenerator.Fill(bytes);
+            inviteId = "open-" + Convert.ToHexString(bytes).ToLowerInvariant();
+            result = PublicServerInviteResultCode.Accepted;
+            return true;
+        }
+
         private static FixedString64Bytes GetSourceFingerprint(EntityManager entityManager, Entity connection)
         {
             return entityManager.HasComponent<PublicServerSourceIdentity>(connection)
@@ -550,17 +563,17 @@ namespace EVTATOR
         {
             var code = result switch
             {
-                PublicServerInviteResultCode.Authenticated => PublicServerSecurityResultCode.InviteAccepted,
+                PublicServerInviteResultCode.Accepted => PublicServerSecurityResultCode.AdmissionAccepted,
                 PublicServerInviteResultCode.AlreadyConnected => PublicServerSecurityResultCode.AlreadyConnected,
-                PublicServerInviteResultCode.AlreadyUsed => PublicServerSecurityResultCode.CredentialMismatch,
+                PublicServerInviteResultCode.InUse => PublicServerSecurityResultCode.InviteInUse,
                 PublicServerInviteResultCode.ServerFull => PublicServerSecurityResultCode.ServerFull,
-                PublicServerInviteResultCode.LimitedInvalid => sourceLimited
-                    ? PublicServerSecurityResultCode.SourceLimited
+                PublicServerInviteResultCode.RateLimited => sourceLimited
+                    ? PublicServerSecurityResultCode.AdmissionSourceRateLimited
                     : gameplayLimited
-                        ? PublicServerSecurityResultCode.GameplayViolationLimited
-                        : PublicServerSecurityResultCode.FailedInviteLimited,
-                PublicServerInviteResultCode.ServerDegraded => PublicServerSecurityResultCode.ServerDegradedRefusal,
-                _ => PublicServerSecurityResultCode.InviteRefused,
+                        ? PublicServerSecurityResultCode.GameplayViolationRateLimited
+                        : PublicServerSecurityResultCode.InviteFailureRateLimited,
+                PublicServerInviteResultCode.ServerDegraded => PublicServerSecurityResultCode.ServerDegraded,
+                _ => PublicServerSecurityResultCode.InviteInvalid,
             };
             // An empty or null invite id is recorded as the default value. Non-limit results carry
             // whatever decision was passed in.

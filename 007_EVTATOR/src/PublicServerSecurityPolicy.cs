@@ -280,7 +280,7 @@ namespace EVTATOR
                 Disconnect(entityManager, connection);
                 PublicServerSecurityResultUtility.Create(
                     entityManager,
-                    PublicServerSecurityResultCode.MalformedGameplayInput,
+                    PublicServerSecurityResultCode.GameplayNonFinite,
                     sourceFingerprint,
                     inviteId,
                     0,
@@ -302,7 +302,7 @@ namespace EVTATOR
                     sourceFingerprint,
                     inviteId,
                     nowSeconds,
-                    PublicServerSecurityResultCode.ForgedGameplayIdentity);
+                    PublicServerSecurityResultCode.GameplayLifecycleViolation);
                 return;
             }
 
@@ -318,7 +318,7 @@ namespace EVTATOR
                     sourceFingerprint,
                     inviteId,
                     nowSeconds,
-                    PublicServerSecurityResultCode.ImpossibleMovement);
+                    PublicServerSecurityResultCode.GameplayRangeViolation);
                 return;
             }
 
@@ -347,7 +347,7 @@ namespace EVTATOR
             Disconnect(entityManager, connection);
             PublicServerSecurityResultUtility.Create(
                 entityManager,
-                PublicServerSecurityResultCode.InvalidGameplayAction,
+                PublicServerSecurityResultCode.GameplayFrequencyViolation,
                 sourceFingerprint,
                 inviteId,
                 action.ObservedCount,
@@ -384,7 +384,7 @@ namespace EVTATOR
             if (!violation.IsAllowed)
             {
                 Disconnect(entityManager, connection);
-                code = PublicServerSecurityResultCode.RepeatedGameplayViolation;
+                code = PublicServerSecurityResultCode.GameplayViolationRateLimited;
             }
             PublicServerSecurityResultUtility.Create(
                 entityManager,
@@ -421,7 +421,7 @@ namespace EVTATOR
             // fixed step before destroying the cross-linked connection/ship
             // bundle. Treat that expected link loss as an idle transition
             // rather than generating false forged-input telemetry.
-            if (presence == PlayerSessionPresence.Disconnecting)
+            if (presence == PlayerSessionPresence.DisconnectedGrace)
             {
                 isExpectedDisconnectTransition = true;
                 return false;
@@ -444,7 +444,7 @@ namespace EVTATOR
             // connection's command target is this ship, the ghost owner matches the connection's
             // NetworkId, and the connection has source and invite components. The invite is then
             // compared on both the actor and the connection, so a mismatch on either side fails.
-            if (presence == PlayerSessionPresence.Playing &&
+            if (presence == PlayerSessionPresence.Active &&
                 entityManager.HasComponent<PlayerSessionShip>(actor) &&
                 entityManager.GetComponentData<PlayerSessionShip>(actor).Value == ship &&
                 entityManager.HasComponent<CommandTarget>(connection) &&

@@ -83,7 +83,7 @@ namespace EVTATOR
                 case PublicServerSecurityResultCode.AdmissionSourceRateLimited: return "admission_source_rate_limited";
                 case PublicServerSecurityResultCode.InviteFailureRateLimited: return "invite_failure_rate_limited";
                 case PublicServerSecurityResultCode.ServerDegraded: return "server_degraded";
-                case PublicServerSecurityResultCode.GameplayInvalidNumeric: return "gameplay_non_finite";
+                case PublicServerSecurityResultCode.GameplayNonFinite: return "gameplay_non_finite";
                 case PublicServerSecurityResultCode.GameplayViolationRateLimited: return "gameplay_violation_rate_limited";
                 case PublicServerSecurityResultCode.GameplayRangeViolation: return "gameplay_range_violation";
                 case PublicServerSecurityResultCode.GameplayLifecycleViolation: return "gameplay_lifecycle_violation";

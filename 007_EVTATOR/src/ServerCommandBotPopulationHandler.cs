@@ -23,7 +23,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.InvalidTarget,
+                    ServerCommandCode.InvalidArgument,
                     completedAt,
                     "Team must be 1..4 and bot count cannot be negative.");
                 return;
@@ -52,7 +52,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Bot session was not found.");
                 return;

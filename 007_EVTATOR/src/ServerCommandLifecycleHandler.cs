@@ -50,7 +50,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Session was not found.");
                 return;
@@ -78,7 +78,7 @@ namespace EVTATOR
                 var spawn = entityManager.GetComponentData<PlayerSessionSpawnState>(target.Session);
                 // A human session qualifies only when it is marked Disconnected and has a respawn
                 // pending.
-                if (state.Value != PlayerSessionPresence.Disconnected || spawn.RespawnPending == 0)
+                if (state.Value != PlayerSessionPresence.DisconnectedGrace || spawn.RespawnPending == 0)
                 {
                     RejectInvalidState(entityManager, request, completedAt, "Session is not waiting for respawn.");
                     return;
@@ -109,7 +109,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Session was not found.");
                 return;
@@ -159,7 +159,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Session was not found.");
                 return;
@@ -228,7 +228,7 @@ namespace EVTATOR
             ServerCommandResultUtility.Reject(
                 entityManager,
                 request,
-                ServerCommandCode.TargetNotAvailable,
+                ServerCommandCode.InvalidState,
                 completedAt,
                 message);
         }

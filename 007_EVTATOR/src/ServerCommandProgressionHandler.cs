@@ -18,7 +18,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.InvalidTarget,
+                    ServerCommandCode.InvalidArgument,
                     completedAt,
                     "Level count must be positive.");
                 return;
@@ -30,7 +30,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Session or authoritative progress owner was not found.");
                 return;
@@ -50,7 +50,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.OperationRejected,
+                    ServerCommandCode.AlreadyAtMaximumLevel,
                     completedAt,
                     "Session is already at maximum level.");
                 return;

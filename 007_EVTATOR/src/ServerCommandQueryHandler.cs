@@ -23,12 +23,12 @@ namespace EVTATOR
         {
             switch (kind)
             {
-                case ServerCommandKind.GetPlayers:
+                case ServerCommandKind.PlayersList:
                     FillPlayers(entityManager, request, 0U, completedAt);
                     break;
                 // GetPlayer reuses the list path with a session filter. A missing payload is
                 // rejected as InvalidPayload, not TargetNotFound.
-                case ServerCommandKind.GetPlayer:
+                case ServerCommandKind.PlayerGet:
                     if (!entityManager.HasComponent<ServerCommandSessionPayload>(request))
                     {
                         RejectPayload(entityManager, request, completedAt);
@@ -41,16 +41,16 @@ namespace EVTATOR
                         entityManager.GetComponentData<ServerCommandSessionPayload>(request).TargetSessionId,
                         completedAt);
                     break;
-                case ServerCommandKind.GetBots:
+                case ServerCommandKind.BotsList:
                     FillBots(entityManager, request, completedAt);
                     break;
-                case ServerCommandKind.GetTeams:
+                case ServerCommandKind.TeamsList:
                     FillTeams(entityManager, request, completedAt);
                     break;
-                case ServerCommandKind.GetWorld:
+                case ServerCommandKind.WorldSnapshot:
                     FillWorld(entityManager, request, completedAt);
                     break;
-                case ServerCommandKind.GetServerStatus:
+                case ServerCommandKind.ServerStatus:
                     FillServerStatus(entityManager, request, completedAt);
                     break;
             }
@@ -94,7 +94,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Session was not found.");
                 return;
@@ -141,7 +141,7 @@ namespace EVTATOR
                     : default,
                 Presence = entityManager.HasComponent<PlayerSessionState>(session)
                     ? entityManager.GetComponentData<PlayerSessionState>(session).Value
-                    : PlayerSessionPresence.Suspended,
+                    : PlayerSessionPresence.DisconnectedGrace,
                 TeamId = entityManager.HasComponent<TeamId>(session)
                     ? entityManager.GetComponentData<TeamId>(session).Value
                     : (byte)0,
@@ -319,7 +319,7 @@ namespace EVTATOR
                         : default;
                     rows.Add(new ServerCommandWorldRow
                     {
-                        Kind = ServerCommandWorldObjectKind.TeamBase,
+                        Kind = ServerCommandWorldObjectKind.Base,
                         Name = new FixedString64Bytes("Team Base"),
                         TeamId = entityManager.GetComponentData<TeamId>(entity).Value,
                         Position = entityManager.GetComponentData<LocalTransform>(entity).Position.xy,
@@ -352,7 +352,7 @@ namespace EVTATOR
                     : default;
                 rows.Add(new ServerCommandWorldRow
                 {
-                    Kind = ServerCommandWorldObjectKind.Ship,
+                    Kind = ServerCommandWorldObjectKind.SessionShip,
                     SessionId = entityManager.GetComponentData<PlayerSessionId>(session).Value,
                     Name = entityManager.HasComponent<PlayerName>(session)
                         ? entityManager.GetComponentData<PlayerName>(session).Value
@@ -522,7 +522,7 @@ namespace EVTATOR
                 return left.Kind > right.Kind;
             }
 
-            if (left.Kind == ServerCommandWorldObjectKind.TeamBase)
+            if (left.Kind == ServerCommandWorldObjectKind.Base)
             {
                 return left.TeamId > right.TeamId;
             }
@@ -535,7 +535,7 @@ namespace EVTATOR
             ServerCommandResultUtility.Reject(
                 entityManager,
                 request,
-                ServerCommandCode.InvalidPayload,
+                ServerCommandCode.InvalidArgument,
                 completedAt,
                 "Required payload is missing.");
         }

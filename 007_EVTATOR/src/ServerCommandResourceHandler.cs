@@ -25,7 +25,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Session or authoritative progress owner was not found.");
                 return;
@@ -34,7 +34,7 @@ namespace EVTATOR
             ActorResources resources = entityManager.GetComponentData<ActorResources>(target.Owner);
             // The arithmetic is done in long so that adding to a large balance cannot wrap. For
             // example, int.MaxValue + 10 stays positive and is then clamped.
-            long requested = kind == ServerCommandKind.AddResources
+            long requested = kind == ServerCommandKind.PlayerResourcesAdd
                 ? resources.Value + (long)payload.Value
                 : payload.Value;
             // A negative result is rejected instead of clamped to 0, so subtracting more than the
@@ -44,7 +44,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.InvalidPayload,
+                    ServerCommandCode.InvalidArgument,
                     completedAt,
                     "Resources cannot become negative.");
                 return;

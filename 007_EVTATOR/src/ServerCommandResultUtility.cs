@@ -19,7 +19,7 @@ namespace EVTATOR
                 entityManager,
                 request,
                 ServerCommandStatus.Succeeded,
-                ServerCommandCode.None,
+                ServerCommandCode.Ok,
                 completedAt,
                 message);
         }

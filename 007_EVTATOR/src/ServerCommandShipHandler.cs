@@ -25,7 +25,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.TargetNotFound,
+                    ServerCommandCode.NotFound,
                     completedAt,
                     "Session or ship definition was not found.");
                 return;
@@ -43,7 +43,7 @@ namespace EVTATOR
                 ServerCommandResultUtility.Reject(
                     entityManager,
                     request,
-                    ServerCommandCode.DefinitionNotEnabled,
+                    ServerCommandCode.ShipUnavailable,
                     completedAt,
                     "Requested ship is not available in the runtime catalog.");
                 return;
@@ -111,7 +111,7 @@ namespace EVTATOR
             }
         }
 
-        private static void SetHumanShip(
+        internal static void SetHumanShip(
             EntityManager entityManager,
             in ServerCommandTarget target,
             in ShipPrefabVariant variant,
@@ -206,6 +206,47 @@ namespace EVTATOR
             {
                 entityManager.AddComponent<AiAgentShipOverride>(target.Agent);
             }
+        }
+
+        /// <summary>
+        /// Finds the catalog variant of a definition and the level its depth requires. The root
+        /// (depth 0) needs no level; a deeper variant without a level row does not resolve.
+        /// </summary>
+        internal static bool TryResolveVariant(
+            DynamicBuffer<ShipPrefabVariant> variants,
+            DynamicBuffer<ShipUpgradeLevel> levels,
+            Unity.Collections.FixedString64Bytes definitionId,
+            out ShipPrefabVariant variant,
+            out int requiredLevel)
+        {
+            requiredLevel = 0;
+            for (int index = 0; index < variants.Length; index++)
+            {
+                variant = variants[index];
+                if (!variant.DefinitionId.Equals(definitionId))
+                {
+                    continue;
+                }
+
+                if (variant.Depth <= 0)
+                {
+                    return true;
+                }
+
+                for (int levelIndex = 0; levelIndex < levels.Length; levelIndex++)
+                {
+                    if (levels[levelIndex].Depth == variant.Depth)
+                    {
+                        requiredLevel = levels[levelIndex].RequiredLevel;
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+
+            variant = default;
+            return false;
         }
     }
 }

@@ -103,14 +103,14 @@ namespace EVTATOR
         {
             if (!ServerCommandTargetResolver.TryResolve(entityManager, payload.TargetSessionId, out var target))
             {
-                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.RejectedTarget,
+                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.NotFound,
                     completedAt, "Session was not found.");
                 return;
             }
 
             if (!TryFindBase(entityManager.GetBuffer<BaseSpawnPoint>(fieldEntity), payload.TeamId, out var destination))
             {
-                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidTeam,
+                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.TeamBaseUnavailable,
                     completedAt, "Destination team does not have a configured base.");
                 return;
             }
@@ -128,7 +128,7 @@ namespace EVTATOR
             // unchanged.
             if (target.IsBot && aiConfigEntity == Entity.Null)
             {
-                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.RuntimeFailure,
+                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InternalError,
                     completedAt, "Bot population configuration is unavailable.");
                 return;
             }
@@ -194,7 +194,7 @@ namespace EVTATOR
                 !TryGetActiveShip(entityManager, payload.DestinationSessionId, out var destination) ||
                 !entityManager.HasComponent<LocalTransform>(destination))
             {
-                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.RuntimeFailure,
+                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InternalError,
                     completedAt, "Source or destination session has no active ship.");
                 return;
             }
@@ -213,7 +213,7 @@ namespace EVTATOR
                 target.Ship == Entity.Null || !entityManager.Exists(target.Ship) ||
                 !entityManager.HasComponent<TeamId>(target.Session))
             {
-                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.RuntimeFailure,
+                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InternalError,
                     completedAt, "Session has no active ship.");
                 return;
             }
@@ -235,7 +235,7 @@ namespace EVTATOR
                 return;
             }
 
-            ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidTeam,
+            ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.TeamBaseUnavailable,
                 completedAt, "Team base was not found.");
         }
 
@@ -246,14 +246,14 @@ namespace EVTATOR
             // transform.
             if (!math.all(math.isfinite(payload.Position)))
             {
-                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidPayload,
+                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidArgument,
                     completedAt, "Teleport position must contain finite coordinates.");
                 return;
             }
 
             if (!TryGetActiveShip(entityManager, payload.TargetSessionId, out var ship))
             {
-                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.RuntimeFailure,
+                ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InternalError,
                     completedAt, "Session has no active ship.");
                 return;
             }

@@ -38,7 +38,7 @@ namespace EVTATOR
                 // rejected before the payload is fingerprinted.
                 if (command.SchemaVersion != 1 || command.RequestId.IsEmpty)
                 {
-                    ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidPayload, now, "Invalid schema version or request id.");
+                    ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidArgument, now, "Invalid schema version or request id.");
                     continue;
                 }
 
@@ -59,16 +59,16 @@ namespace EVTATOR
                 var hasProgressionConfig = SystemAPI.TryGetSingleton<LevelProgressionConfig>(out var progressionConfig);
                 switch (command.Kind)
                 {
-                    case ServerCommandKind.PlayerList:
-                    case ServerCommandKind.FindPlayer:
-                    case ServerCommandKind.BotList:
-                    case ServerCommandKind.BotMetrics:
+                    case ServerCommandKind.PlayersList:
+                    case ServerCommandKind.PlayerGet:
+                    case ServerCommandKind.BotsList:
+                    case ServerCommandKind.TeamsList:
                     case ServerCommandKind.ServerStatus:
-                    case ServerCommandKind.BotRoster:
+                    case ServerCommandKind.WorldSnapshot:
                         ServerCommandQueryHandler.Execute(entityManager, request, command.Kind, now);
                         break;
-                    case ServerCommandKind.RouteSteeringPoint:
-                    case ServerCommandKind.ClearSteeringPath:
+                    case ServerCommandKind.PlayerResourcesAdd:
+                    case ServerCommandKind.PlayerResourcesSet:
                         // Each command kind requires its own payload component; a missing payload
                         // or a missing singleton gives InvalidPayload rather than a partial run.
                         if (entityManager.HasComponent<ServerCommandResourcePayload>(request))
@@ -82,7 +82,7 @@ namespace EVTATOR
                         }
                         break;
 
-                    case ServerCommandKind.AdvanceLevel:
+                    case ServerCommandKind.PlayerLevelAdvance:
                         if (hasProgressionConfig && entityManager.HasComponent<ServerCommandLevelPayload>(request))
                         {
                             ServerCommandProgressionHandler.AdvanceLevel(entityManager, request,
@@ -93,7 +93,7 @@ namespace EVTATOR
                             RejectMissingPayload(entityManager, request, now);
                         }
                         break;
-                    case ServerCommandKind.SpawnShip:
+                    case ServerCommandKind.SessionShipSet:
                         if (hasProgressionConfig &&
                             entityManager.HasComponent<ServerCommandShipPayload>(request) &&
                             SystemAPI.HasSingleton<NetworkPlayerSpawnerConfig>())
@@ -111,7 +111,7 @@ namespace EVTATOR
                             RejectMissingPayload(entityManager, request, now);
                         }
                         break;
-                    case ServerCommandKind.TeleportToSession:
+                    case ServerCommandKind.SessionTeleportToSession:
                         if (entityManager.HasComponent<ServerCommandTeleportPayload>(request))
                         {
                             ServerCommandTeleportHandler.ToSession(entityManager, request,
@@ -119,7 +119,7 @@ namespace EVTATOR
                         }
                         else RejectMissingPayload(entityManager, request, now);
                         break;
-                    case ServerCommandKind.TeleportToBase:
+                    case ServerCommandKind.SessionTeleportBase:
                         if (entityManager.HasComponent<ServerCommandSessionPayload>(request) &&
                             SystemAPI.HasSingleton<GameFieldConfig>())
                         {
@@ -129,7 +129,7 @@ namespace EVTATOR
                         }
                         else RejectMissingPayload(entityManager, request, now);
                         break;
-                    case ServerCommandKind.TeleportToPosition:
+                    case ServerCommandKind.SessionTeleportPosition:
                         if (entityManager.HasComponent<ServerCommandPositionPayload>(request))
                         {
                             ServerCommandTeleportHandler.ToPosition(entityManager, request,
@@ -137,7 +137,7 @@ namespace EVTATOR
                         }
                         else RejectMissingPayload(entityManager, request, now);
                         break;
-                    case ServerCommandKind.MoveToTeam:
+                    case ServerCommandKind.SessionTeamSet:
                         if (entityManager.HasComponent<ServerCommandTeamPayload>(request) &&
                             SystemAPI.HasSingleton<GameFieldConfig>())
                         {
@@ -149,11 +149,11 @@ namespace EVTATOR
                         }
                         else RejectMissingPayload(entityManager, request, now);
                         break;
-                    case ServerCommandKind.KillTarget:
-                    case ServerCommandKind.RespawnTarget:
-                    case ServerCommandKind.DisconnectTarget:
-                    case ServerCommandKind.TerminateBot:
-                    case ServerCommandKind.RemoveBot:
+                    case ServerCommandKind.PlayerKill:
+                    case ServerCommandKind.PlayerRespawn:
+                    case ServerCommandKind.ConnectionDisconnect:
+                    case ServerCommandKind.SessionEvict:
+                    case ServerCommandKind.BotRemove:
                         if (!entityManager.HasComponent<ServerCommandSessionPayload>(request))
                         {
                             RejectMissingPayload(entityManager, request, now);
@@ -163,19 +163,19 @@ namespace EVTATOR
                         // Entity.Null when no AI config exists; RemoveBot rejects on that, while
                         // TerminateBot passes it through to Evict.
                         var populationConfig = SystemAPI.HasSingleton<AiShipAgentConfig>() ? SystemAPI.GetSingletonEntity<AiShipAgentConfig>() : Entity.Null;
-                        if (command.Kind == ServerCommandKind.KillTarget)
+                        if (command.Kind == ServerCommandKind.PlayerKill)
                         {
                             ServerCommandLifecycleHandler.Kill(entityManager, request, sessionPayload, now);
                         }
-                        else if (command.Kind == ServerCommandKind.RespawnTarget)
+                        else if (command.Kind == ServerCommandKind.PlayerRespawn)
                         {
                             ServerCommandLifecycleHandler.Respawn(entityManager, request, sessionPayload, now);
                         }
-                        else if (command.Kind == ServerCommandKind.DisconnectTarget)
+                        else if (command.Kind == ServerCommandKind.ConnectionDisconnect)
                         {
                             ServerCommandLifecycleHandler.Disconnect(entityManager, request, sessionPayload, now);
                         }
-                        else if (command.Kind == ServerCommandKind.RemoveBot)
+                        else if (command.Kind == ServerCommandKind.BotRemove)
                         {
                             if (populationConfig == Entity.Null)
                             {
@@ -189,7 +189,7 @@ namespace EVTATOR
                             ServerCommandLifecycleHandler.Evict(entityManager, request, sessionPayload, populationConfig, now);
                         }
                         break;
-                    case ServerCommandKind.SetBotCount:
+                    case ServerCommandKind.BotsSetCount:
                         if (entityManager.HasComponent<ServerCommandBotCountPayload>(request) &&
                             SystemAPI.HasSingleton<AiShipAgentConfig>())
                         {
@@ -202,7 +202,7 @@ namespace EVTATOR
                     // Unknown or new kinds get NotImplemented, so a request never stays Pending
                     // forever.
                     default:
-                        ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.NotImplemented, now, "Server command handler is not implemented.");
+                        ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidArgument, now, "Server command handler is not implemented.");
                         break;
                 }
             }
@@ -228,9 +228,65 @@ namespace EVTATOR
             destinationBuffer.CopyFrom(entityManager.GetBuffer<T>(source).AsNativeArray());
         }
 
+        /// <summary>
+        /// Finds an earlier completed request with the same RequestId. With the same payload hash
+        /// its outcome and response rows are copied onto this request; with another hash this
+        /// request is rejected as DuplicateRequestMismatch. Returns false when there is none.
+        /// </summary>
+        private static bool TryReplayCompleted(EntityManager entityManager, EntityQuery query, Entity request,
+            in ServerCommandRequest command, uint payloadHash, double completedAt)
+        {
+            using var entities = query.ToEntityArray(Allocator.Temp);
+            for (var index = 0; index < entities.Length; index++)
+            {
+                var previous = entities[index];
+                if (previous == request)
+                {
+                    continue;
+                }
+
+                var previousResult = entityManager.GetComponentData<ServerCommandResult>(previous);
+                var previousCommand = entityManager.GetComponentData<ServerCommandRequest>(previous);
+                if (previousResult.Status == ServerCommandStatus.Pending || !previousCommand.RequestId.Equals(command.RequestId))
+                {
+                    continue;
+                }
+
+                if (previousCommand.PayloadHash != payloadHash || previousCommand.Kind != command.Kind)
+                {
+                    ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.DuplicateRequestMismatch,
+                        completedAt, "Request id was already used with a different payload.");
+                    return true;
+                }
+
+                CopyBuffer<ServerCommandPlayerRow>(entityManager, previous, request);
+                CopyBuffer<ServerCommandTeamRow>(entityManager, previous, request);
+                CopyBuffer<ServerCommandBotRow>(entityManager, previous, request);
+                CopyBuffer<ServerCommandWorldRow>(entityManager, previous, request);
+                if (entityManager.HasComponent<ServerCommandServerStatusData>(previous))
+                {
+                    var status = entityManager.GetComponentData<ServerCommandServerStatusData>(previous);
+                    if (entityManager.HasComponent<ServerCommandServerStatusData>(request))
+                    {
+                        entityManager.SetComponentData(request, status);
+                    }
+                    else
+                    {
+                        entityManager.AddComponentData(request, status);
+                    }
+                }
+
+                previousResult.CompletedAt = completedAt;
+                entityManager.SetComponentData(request, previousResult);
+                return true;
+            }
+
+            return false;
+        }
+
         private static void RejectMissingPayload(EntityManager entityManager, Entity request, double completedAt)
         {
-            ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidPayload, completedAt,
+            ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidArgument, completedAt,
                 "Required payload or runtime configuration is missing.");
         }
 

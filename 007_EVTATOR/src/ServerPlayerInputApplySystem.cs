@@ -66,12 +66,12 @@ namespace EVTATOR
                 // lacking the mode component is never toggled.
                 if (input.ValueRO.ToggleFireControlMode.IsSet
                     && sessionStateLookup.TryGetComponent(actorOwner.Value, out var sessionState)
-                    && sessionState.Value == PlayerSessionPresence.Connected
+                    && sessionState.Value == PlayerSessionPresence.Active
                     && sessionShipLookup.TryGetComponent(actorOwner.Value, out var sessionShip)
                     && sessionShip.Value == entity
                     && fireControlLookup.HasComponent(actorOwner.Value))
                 {
-                    mode = mode == FireControlMode.Manual ? FireControlMode.Auto : FireControlMode.Manual;
+                    mode = mode == FireControlMode.Manual ? FireControlMode.Automatic : FireControlMode.Manual;
                     fireControlLookup[actorOwner.Value] = new PlayerFireControlMode { Value = mode };
                     // Recomputed so the new mode applies within this same tick.
                     fireInput.ValueRW.IsFiring = mode == FireControlMode.Manual && input.ValueRO.Fire;

@@ -74,7 +74,7 @@ namespace EVTATOR
                 bool requestsTeamChange = request.RequestTeamChange == 1;
                 if (request.RequestTeamChange > 1)
                 {
-                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.ProtocolError, telemetryQuery);
+                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.ProtocolRejected, telemetryQuery);
                     continue;
                 }
 
@@ -83,7 +83,7 @@ namespace EVTATOR
                     && (!PlayerGroupKeyUtility.TryNormalize(request.GroupKey, ref normalizedRequestedGroupKey)
                         || normalizedRequestedGroupKey.Length == 0))
                 {
-                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.InvalidGroup, telemetryQuery);
+                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.InvalidGroupKey, telemetryQuery);
                     continue;
                 }
 
@@ -92,7 +92,7 @@ namespace EVTATOR
                 if ((requestsTeamChange || request.Credential.Length > 0)
                     && !ServerCredentialUtility.IsValidCredential(request.Credential))
                 {
-                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.InvalidCredential, telemetryQuery);
+                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.CredentialInvalid, telemetryQuery);
                     continue;
                 }
                 // A non-empty credential always means resuming an existing session. It never falls
@@ -110,7 +110,7 @@ namespace EVTATOR
 
                     if (existing == Entity.Null)
                     {
-                        RejectConnection(entityManager, connection, PlayerAdmissionResultCode.InvalidCredential, telemetryQuery);
+                        RejectConnection(entityManager, connection, PlayerAdmissionResultCode.CredentialInvalid, telemetryQuery);
                         continue;
                     }
 
@@ -145,7 +145,7 @@ namespace EVTATOR
                             || currentTeamIndex < 0
                             || currentTeamIndex >= counts.Length)
                         {
-                            RejectConnection(entityManager, connection, PlayerAdmissionResultCode.TeamFull, telemetryQuery);
+                            RejectConnection(entityManager, connection, PlayerAdmissionResultCode.TeamUnavailable, telemetryQuery);
                             continue;
                         }
 
@@ -156,13 +156,13 @@ namespace EVTATOR
                         counts[currentTeamIndex]--;
                         BaseSpawnPoint targetBase = default;
                         if (!TeamAdmissionPolicy.CanAdmitToTeam(ref counts, ref rules, targetTeamId)
-                            || !TeamAdmissionPolicy.TrySelectBaseForTeam(basePoints, targetTeamId, ref targetBase))
+                            || !TeamAdmissionPolicy.TrySelectBaseForTeam(basePoints, targetTeamId, out targetBase))
                         {
                             // A refused team change leaves the old session disconnected, so its
                             // reconnect grace is extended. This keeps the player from losing the
                             // old seat because they asked to switch.
                             RenewPreviousGrace(entityManager, existing, elapsedTime);
-                            RejectConnection(entityManager, connection, PlayerAdmissionResultCode.TeamFull, telemetryQuery);
+                            RejectConnection(entityManager, connection, PlayerAdmissionResultCode.TeamUnavailable, telemetryQuery);
                             continue;
                         }
                     }
@@ -201,7 +201,7 @@ namespace EVTATOR
                 FixedString32Bytes requestedGroup = default;
                 if (!PlayerGroupKeyUtility.TryNormalize(request.GroupKey, ref requestedGroup))
                 {
-                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.InvalidGroup, telemetryQuery);
+                    RejectConnection(entityManager, connection, PlayerAdmissionResultCode.InvalidGroupKey, telemetryQuery);
                     continue;
                 }
                 bool admissionSnapshotIsValid = hasValidTeamBases;
@@ -222,17 +222,17 @@ namespace EVTATOR
                         ref teamCounts,
                         ref rules,
                         ref teamSelectionRandom,
-                        ref selectedTeam);
+                        out selectedTeam);
                 if (!selected
                     || !TeamAdmissionPolicy.CanAdmitToTeam(ref teamCounts, ref rules, selectedTeam)
-                    || !TeamAdmissionPolicy.TrySelectBaseForTeam(basePoints, selectedTeam, ref selectedBase))
+                    || !TeamAdmissionPolicy.TrySelectBaseForTeam(basePoints, selectedTeam, out selectedBase))
                 {
                     // A group that maps to a team reports TeamFull. An automatic pick that finds
                     // no room reports ServerFull and is counted in telemetry.
                     RejectConnection(
                         entityManager,
                         connection,
-                        hasRequestedTeam ? PlayerAdmissionResultCode.TeamFull : PlayerAdmissionResultCode.ServerFull,
+                        hasRequestedTeam ? PlayerAdmissionResultCode.TeamUnavailable : PlayerAdmissionResultCode.ServerFull,
                         telemetryQuery);
                     continue;
                 }
@@ -284,7 +284,7 @@ namespace EVTATOR
                 }
                 if (!ServerCredentialUtility.IsValidCredential(rpc.Credential))
                 {
-                    SendResult(entityManager, connection, PlayerAdmissionResultCode.InvalidCredential, default, rpc.OfferIdLow, rpc.OfferIdHigh);
+                    SendResult(entityManager, connection, PlayerAdmissionResultCode.CredentialInvalid, default, rpc.OfferIdLow, rpc.OfferIdHigh);
                     continue;
                 }
 
@@ -307,7 +307,7 @@ namespace EVTATOR
                         // to the tombstone lifetime, rather than InvalidCredential.
                         PlayerAdmissionResultCode missingCode = HasTombstone(entityManager, digest, elapsedTime)
                             ? PlayerAdmissionResultCode.CredentialExpired
-                            : PlayerAdmissionResultCode.InvalidCredential;
+                            : PlayerAdmissionResultCode.CredentialInvalid;
                         SendResult(entityManager, connection, missingCode, default, rpc.OfferIdLow, rpc.OfferIdHigh);
                         continue;
                     }
@@ -418,7 +418,7 @@ namespace EVTATOR
                         ? CanCommitTeamChange(entityManager, config, basePoints, offer, pendingQuery, sessionsQuery)
                         : CanCommitNew(entityManager, config, offer.TeamId, pendingQuery, humanSessionsQuery, sessionsQuery);
                     BaseSpawnPoint basePoint = default;
-                    if (!canCommit || !TeamAdmissionPolicy.TrySelectBaseForTeam(basePoints, offer.TeamId, ref basePoint))
+                    if (!canCommit || !TeamAdmissionPolicy.TrySelectBaseForTeam(basePoints, offer.TeamId, out basePoint))
                     {
                         if (offer.IsTeamChange != 0)
                         {
@@ -429,7 +429,7 @@ namespace EVTATOR
                         SendResult(
                             entityManager,
                             connection,
-                            offer.IsTeamChange != 0 ? PlayerAdmissionResultCode.TeamFull : PlayerAdmissionResultCode.ServerFull,
+                            offer.IsTeamChange != 0 ? PlayerAdmissionResultCode.TeamUnavailable : PlayerAdmissionResultCode.ServerFull,
                             default,
                             rpc.OfferIdLow,
                             rpc.OfferIdHigh);
@@ -572,6 +572,53 @@ namespace EVTATOR
                     counts = countsValue;
                 }
             }
+        }
+
+        /// <summary>
+        /// A group key maps to the team of a human session that already holds it, or else of a
+        /// pending offer made for it, so group mates land on one team. An unknown key maps to no
+        /// team and the caller picks one automatically.
+        /// </summary>
+        private static bool TryFindGroupTeam(EntityManager entityManager, FixedString32Bytes groupKey, out TeamId team)
+        {
+            team = default;
+            if (groupKey.Length == 0)
+            {
+                return false;
+            }
+
+            string key = groupKey.ToString();
+            using (EntityQuery query = entityManager.CreateEntityQuery(
+                ComponentType.ReadOnly<PlayerGroupKey>(),
+                ComponentType.ReadOnly<TeamId>(),
+                ComponentType.Exclude<Prefab>(),
+                ComponentType.Exclude<BotSessionTag>()))
+            using (NativeArray<Entity> sessions = query.ToEntityArray(Allocator.Temp))
+            {
+                for (int index = 0; index < sessions.Length; index++)
+                {
+                    if (entityManager.GetComponentData<PlayerGroupKey>(sessions[index]).Value.ToString() == key)
+                    {
+                        team = entityManager.GetComponentData<TeamId>(sessions[index]);
+                        return team.Value != 0;
+                    }
+                }
+            }
+
+            using (EntityQuery query = entityManager.CreateEntityQuery(ComponentType.ReadOnly<PendingCredentialAdmission>()))
+            using (NativeArray<PendingCredentialAdmission> offers = query.ToComponentDataArray<PendingCredentialAdmission>(Allocator.Temp))
+            {
+                for (int index = 0; index < offers.Length; index++)
+                {
+                    if (offers[index].GroupKey.ToString() == key && offers[index].TeamId.Value != 0)
+                    {
+                        team = offers[index].TeamId;
+                        return true;
+                    }
+                }
+            }
+
+            return false;
         }
 
         private static Entity FindSession(EntityManager entityManager, CredentialDigest digest)
@@ -1033,7 +1080,7 @@ namespace EVTATOR
                 IsAssigned = 1,
             });
             entityManager.SetComponentData(session, new ActorResources { Value = 0 });
-            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Live });
+            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Active });
             entityManager.SetComponentData(session, new PlayerSessionConnection { Value = connection });
             entityManager.SetComponentData(session, new PlayerSessionSpawnState());
             entityManager.SetComponentData(session, new PlayerCredentialState
@@ -1117,7 +1164,7 @@ namespace EVTATOR
             {
                 entityManager.SetComponentData(ship, new GhostOwner { NetworkId = networkId });
                 PlayerShipInputUtility.Reset(entityManager, ship);
-                entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Live });
+                entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Active });
                 BindConnection(entityManager, connection, session, ship);
                 return;
             }
@@ -1131,7 +1178,7 @@ namespace EVTATOR
                 spawnState.RespawnRequested = 0;
                 entityManager.SetComponentData(session, spawnState);
             }
-            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.RespawningAfterDisconnect });
+            entityManager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Respawning });
             BindConnection(entityManager, connection, session, Entity.Null);
         }
 

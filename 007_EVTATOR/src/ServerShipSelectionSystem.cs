@@ -69,6 +69,74 @@ namespace EVTATOR
             }
         }
 
+        /// <summary>
+        /// Swaps the ship of the connection's session for the requested child of its current ship.
+        /// A request made against another current ship than the session flies, or from a session
+        /// without a live ship, is stale; a ship that is no child of the current one is an invalid
+        /// branch; a child whose tier needs a higher level than the session's is refused. Asking
+        /// for the current ship is accepted without a swap. Level and upgrades carry over.
+        /// </summary>
+        private static ShipSelectionResultCode TryReplaceShip(
+            EntityManager entityManager,
+            DynamicBuffer<ShipPrefabVariant> variants,
+            DynamicBuffer<ShipUpgradeEdge> edges,
+            DynamicBuffer<ShipUpgradeLevel> levels,
+            DynamicBuffer<PlayerUpgradeConfig> playerUpgrades,
+            Entity connection,
+            FixedString64Bytes expectedCurrentDefinitionId,
+            FixedString64Bytes requestedDefinitionId,
+            out FixedString64Bytes currentDefinitionId)
+        {
+            currentDefinitionId = default;
+            if (connection == Entity.Null || !entityManager.Exists(connection) ||
+                !entityManager.HasComponent<PlayerSessionBinding>(connection))
+                return ShipSelectionResultCode.StaleRequest;
+
+            Entity session = entityManager.GetComponentData<PlayerSessionBinding>(connection).Value;
+            if (session == Entity.Null || !entityManager.Exists(session) ||
+                !entityManager.HasComponent<PlayerSessionShip>(session) ||
+                !entityManager.HasComponent<PlayerLevelState>(session))
+                return ShipSelectionResultCode.StaleRequest;
+
+            Entity ship = entityManager.GetComponentData<PlayerSessionShip>(session).Value;
+            if (ship == Entity.Null || !entityManager.Exists(ship) ||
+                !entityManager.HasComponent<GameplayDefinitionId>(ship))
+                return ShipSelectionResultCode.StaleRequest;
+
+            currentDefinitionId = entityManager.GetComponentData<GameplayDefinitionId>(ship).Value;
+            if (!currentDefinitionId.Equals(expectedCurrentDefinitionId))
+                return ShipSelectionResultCode.StaleRequest;
+            if (requestedDefinitionId.Equals(currentDefinitionId))
+                return ShipSelectionResultCode.Accepted;
+
+            bool isChild = false;
+            for (int index = 0; index < edges.Length && !isChild; index++)
+                isChild = edges[index].ParentDefinitionId.Equals(currentDefinitionId) &&
+                          edges[index].ChildDefinitionId.Equals(requestedDefinitionId);
+            if (!isChild ||
+                !ServerCommandShipHandler.TryResolveVariant(variants, levels, requestedDefinitionId, out ShipPrefabVariant variant, out int requiredLevel) ||
+                variant.Prefab == Entity.Null ||
+                !entityManager.Exists(variant.Prefab))
+                return ShipSelectionResultCode.InvalidBranch;
+
+            if (entityManager.GetComponentData<PlayerLevelState>(session).Level < requiredLevel)
+                return ShipSelectionResultCode.InsufficientLevel;
+
+            // The buffers handed in are read only before the swap; the swap itself reads the
+            // upgrade definitions from the spawner config entity again after its structural changes.
+            using (EntityQuery configQuery = entityManager.CreateEntityQuery(ComponentType.ReadOnly<NetworkPlayerSpawnerConfig>()))
+            {
+                ServerCommandShipHandler.SetHumanShip(
+                    entityManager,
+                    new ServerCommandTarget(session, session, Entity.Null, ship, false),
+                    variant,
+                    configQuery.GetSingletonEntity());
+            }
+
+            currentDefinitionId = requestedDefinitionId;
+            return ShipSelectionResultCode.Accepted;
+        }
+
         private static void SendResult(
             EntityManager entityManager,
             Entity connection,

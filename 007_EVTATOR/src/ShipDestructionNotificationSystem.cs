@@ -76,7 +76,7 @@ namespace EVTATOR
             notification = default;
             // Only ships that still exist and carry an ActorOwner produce a notification. Anything
             // else is skipped without a message.
-            if (destruction.TargetKind != DestructionTargetKind.Ship ||
+            if (destruction.TargetKind != DestructionTargetKind.Player ||
                 destruction.DestroyedEntity == Entity.Null ||
                 !entityManager.Exists(destruction.DestroyedEntity) ||
                 !entityManager.HasComponent<ActorOwner>(destruction.DestroyedEntity))

@@ -47,8 +47,8 @@ namespace EVTATOR
                     DefinitionId = definitionId.ValueRO.Value,
                     Position = localTransform.ValueRO.Position,
                     CollisionRadius = collisionRadius.ValueRO.Value,
-                    TargetKind = DestructionTargetKind.Ship,
-                    Phase = DestructionVfxPhase.BurnStart,
+                    TargetKind = DestructionTargetKind.Player,
+                    Phase = DestructionVfxPhase.ShipCritical,
                 });
             }
 

@@ -9,8 +9,8 @@ using Unity.Transforms;
 namespace EVTATOR
 {
     /// <summary>
-    /// Gameplay-owned warp entry motion: moves the ship along the arrival
-    /// tangent while warp entry is active.
+    /// Gameplay-owned warp entry motion: carries a spawned ship from outside the field to its
+    /// endpoint along the warp entry path, then ends the gameplay suppression set at spawn.
     /// </summary>
     [BurstCompile]
     [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation, WorldSystemFilterFlags.Default)]
@@ -21,9 +21,10 @@ namespace EVTATOR
         [BurstCompile]
         public void OnUpdate(ref SystemState state)
         {
+            double elapsedTime = SystemAPI.Time.ElapsedTime;
             foreach (var (entryRef, transformRef, inputRef, velocityRef, thrustRef, suppressRef)
                 in SystemAPI.Query<
-                        RefRW<WarpEntryState>,
+                        RefRO<WarpEntryState>,
                         RefRW<LocalTransform>,
                         RefRW<ShipMovementInput>,
                         RefRW<Unity.Physics.PhysicsVelocity>,
@@ -32,33 +33,40 @@ namespace EVTATOR
                     .WithAll<ShipTag>()
                     .WithNone<ShipTerminalState>())
             {
-                // Ships whose warp entry is inactive are left untouched.
-                if (!entryRef.ValueRO.IsActive)
+                // Only ships still suppressed by their spawn are in warp entry; the others are
+                // left untouched.
+                if (!suppressRef.ValueRO)
                     continue;
 
                 var entry = entryRef.ValueRO;
-                float speed = entry.SectorSpeed;
-                float3 desiredVelocity = entry.ArrivalTangent * speed;
+                bool active = WarpEntryMath.IsActive(entry, elapsedTime);
+                bool arrived = entry.Duration > 0f && elapsedTime >= entry.StartedAt + entry.Duration;
+                if (!active && !arrived)
+                    continue;
 
-                // Position is stepped by hand using the entry's own DeltaTime: tangent (0,0,1),
-                // speed 200, DeltaTime 0.05 moves the ship 10 units along z.
-                transformRef.ValueRW.Position += desiredVelocity * entry.DeltaTime;
+                // The position follows the eased entry path; for example halfway through the
+                // entry time the ship has covered 87.5% of the distance.
+                float2 position = active
+                    ? WarpEntryMath.EvaluatePosition(entry, elapsedTime)
+                    : entry.EndPosition;
+                transformRef.ValueRW.Position = new float3(position, transformRef.ValueRO.Position.z);
+                transformRef.ValueRW.Rotation = WarpEntryMath.CalculateFacingRotation(
+                    entry.StartPosition, entry.EndPosition, transformRef.ValueRO.Rotation);
 
-                // Input is cleared here, ahead of the predicted simulation group, so no steering,
-                // boost or autopilot applies during entry.
-                inputRef.ValueRW.MoveAxes = float2.zero;
-                inputRef.ValueRW.BoostPurpose = ShipBoostPurpose.None;
-                inputRef.ValueRW.BoostInputEdge = false;
-                inputRef.ValueRW.BoostReleaseEdge = false;
-                inputRef.ValueRW.AutopilotEnabled = false;
+                // Input is cleared here, ahead of the predicted simulation group, so no steering
+                // applies during entry.
+                inputRef.ValueRW.Value = float2.zero;
 
-                // Zeroed so physics adds no motion on top of the manual step.
+                // Zeroed so physics adds no motion on top of the entry path.
                 velocityRef.ValueRW.Linear = float3.zero;
                 velocityRef.ValueRW.Angular = float3.zero;
 
-                thrustRef.ValueRW.PreviousMoveState = ThrustState.Idle;
-                thrustRef.ValueRW.MoveState = ThrustState.Idle;
-                thrustRef.ValueRW.ShortageState = ThrustShortageState.None;
+                thrustRef.ValueRW.Linear = float2.zero;
+                thrustRef.ValueRW.Angular = 0f;
+
+                // At arrival the ship rests on its endpoint and gameplay takes over.
+                if (!active)
+                    suppressRef.ValueRW = false;
             }
         }
     }

@@ -118,9 +118,9 @@ namespace EVTATOR
                     .WithEntityAccess()
                     .WithOptions(EntityQueryOptions.IgnoreComponentEnabledState))
             {
-                float resolvedRange = transportRef.ValueRO.ContinuousLaser
-                    ? math.max(0f, transportRef.ValueRO.MaxDistance)
-                    : transportRef.ValueRO.Speed * lifetimeRef.ValueRO.LifetimeSeconds();
+                float resolvedRange = WeaponEffectiveRange.CalculateKineticRange(
+                    transportRef.ValueRO.Value,
+                    lifetimeRef.ValueRO.Seconds);
 
                 float maximumTargetingRadius = ResolveMaximumTargetingRadius(
                     weapon,
@@ -153,7 +153,7 @@ namespace EVTATOR
                     shipViewSizes);
 
                 ApplyRange(
-                    math.max(0f, laserRef.ValueRO.MaxDistance),
+                    WeaponEffectiveRange.CalculateLaserRange(laserRef.ValueRO.MaximumRange),
                     maximumTargetingRadius,
                     ref targetingRef.ValueRW,
                     ref effectiveRangeRef.ValueRW);

@@ -276,7 +276,9 @@ public enum AiShipGoal : byte
     Mine,
     Collect,
     Retreat,
-    Recover
+    Recover,
+    EngageTarget,
+    ChaseAttacker
 }
 
 public struct AiShipIntent : IComponentData
@@ -680,6 +682,8 @@ public struct DestructionEvent : IBufferElementData
     public SpriteFractureSource FractureSource;
     public byte HasFracture;
     public FractureProfile Profile;
+    public int LostResources;
+    public int TransferredResources;
 }
 
 public enum DestructionReason : byte
@@ -691,7 +695,8 @@ public enum DestructionTargetKind : byte
 {
     Unknown,
     Player,
-    Asteroid
+    Asteroid,
+    DefenseDrone
 }
 
 [GhostComponent(PrefabType = GhostPrefabType.Server)]

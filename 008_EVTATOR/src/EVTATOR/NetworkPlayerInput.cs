@@ -21,6 +21,14 @@ namespace EVTATOR
         public bool Fire;
 
         public InputEvent ToggleFireControlMode;
+
+        public InputEvent ToggleDroneDock;
+
+        public InputEvent ClearDroneTarget;
+
+        public InputEvent SelectDroneTarget;
+
+        public bool HoldDronePosition;
     }
 
     public enum FireControlMode : byte

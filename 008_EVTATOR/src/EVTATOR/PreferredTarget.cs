@@ -11,5 +11,6 @@ namespace EVTATOR
     public struct PreferredTarget : IComponentData
     {
         public Entity Value;
+        public byte OverrideCategoryPriority;
     }
 }

@@ -21,7 +21,9 @@ namespace EVTATOR
         InUse,
         ProtocolRejected,
         RateLimited,
-        ServerDegraded
+        ServerDegraded,
+        AlreadyConnected,
+        ServerFull
     }
 
     /// <summary>
@@ -80,7 +82,9 @@ namespace EVTATOR
         GameplayViolationRateLimited = 11,
         GameplayRangeViolation = 12,
         GameplayLifecycleViolation = 13,
-        GameplayFrequencyViolation = 14
+        GameplayFrequencyViolation = 14,
+        AlreadyConnected = 15,
+        ServerFull = 16
     }
 
     /// <summary>

@@ -1,0 +1,11 @@
+using Unity.Entities;
+
+namespace EVTATOR
+{
+    /// <summary>
+    /// Marks a player session that belongs to a server-run bot.
+    /// </summary>
+    public struct BotSessionTag : IComponentData
+    {
+    }
+}

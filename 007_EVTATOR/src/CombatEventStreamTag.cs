@@ -1,0 +1,11 @@
+using Unity.Entities;
+
+namespace EVTATOR
+{
+    /// <summary>
+    /// Marks the single entity whose buffers carry the server's combat events.
+    /// </summary>
+    public struct CombatEventStreamTag : IComponentData
+    {
+    }
+}

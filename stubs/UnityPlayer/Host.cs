@@ -1,0 +1,146 @@
+// Part of the Unity stand-in: the host's player loop (see README, stubs/).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Unity.Entities;
+using Unity.NetCode;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.StandIn;
+
+namespace UnityPlayer
+{
+    /// <summary>The host's command line (see <see cref="Program"/>).</summary>
+    public sealed class HostOptions
+    {
+        public bool Server { get; set; }
+        public int Frames { get; set; }
+        public string Root { get; set; } = Environment.CurrentDirectory;
+
+        public static HostOptions Parse(string[] args)
+        {
+            var options = new HostOptions();
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "-server")
+                    options.Server = true;
+                else if (args[i] == "-frames" && i + 1 < args.Length)
+                    options.Frames = int.Parse(args[++i]);
+                else if (args[i] == "-root" && i + 1 < args.Length)
+                    options.Root = args[++i];
+            }
+            return options;
+        }
+    }
+
+    /// <summary>
+    /// Does the player's part: sets the Application folders, runs the game's [RuntimeInitializeOnLoadMethod]
+    /// methods in Unity's order, lets Entities create the worlds through the game's bootstrap, and runs the
+    /// player loop (worlds updated and MonoBehaviour messages sent each frame).
+    /// </summary>
+    public sealed class Host
+    {
+        /// <summary>One frame of the loop; the netcode worlds take one simulation tick a frame.</summary>
+        public const float FrameSeconds = 1f / 60f;
+
+        /// <summary>The game's scripts, built as one assembly.</summary>
+        public const string GameAssembly = "EVTATOR";
+
+        private readonly bool server;
+
+        private Host(bool server)
+        {
+            this.server = server;
+        }
+
+        public static Host Start(HostOptions options)
+        {
+            HostApplication.SetRoot(options.Root);
+            HostApplication.QuitRequested = false;
+            if (options.Server)
+                ClientServerBootstrap.RequestedPlayType = ClientServerBootstrap.PlayType.Server;
+
+            // The player loads the game's assembly (EVTATOR) before anything runs, as Unity loads its scripts.
+            Assembly.Load(GameAssembly);
+            RunInitializeMethods(RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.BeforeSceneLoad);
+            DefaultWorldInitialization.Initialize("Default World");
+            RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad);
+            return new Host(options.Server);
+        }
+
+        /// <summary>Runs frames until <paramref name="frames"/> (0: no limit), a stop request or Application.Quit.</summary>
+        public void Run(int frames, CancellationToken stop)
+        {
+            var clock = Stopwatch.StartNew();
+            for (int frame = 0; (frames <= 0 || frame < frames) && !stop.IsCancellationRequested && !HostApplication.QuitRequested; frame++)
+            {
+                Frame();
+                if (frames <= 0)
+                {
+                    var ahead = TimeSpan.FromSeconds((frame + 1) * FrameSeconds) - clock.Elapsed;
+                    if (ahead > TimeSpan.Zero)
+                        Thread.Sleep(ahead);
+                }
+            }
+        }
+
+        public void Frame()
+        {
+            PlayerLoop.BeginFrame(FrameSeconds);
+            if (!server)
+                InputSystem.Update();
+            foreach (var world in World.All.ToList())
+            {
+                if (world.IsCreated)
+                    world.Update();
+            }
+            PlayerLoop.Update();
+            PlayerLoop.LateUpdate();
+            PlayerLoop.EndFrame();
+        }
+
+        /// <summary>Ends the worlds as the player does on quit.</summary>
+        public void Shutdown()
+        {
+            foreach (var world in World.All.ToList())
+            {
+                if (world.IsCreated)
+                    world.Dispose();
+            }
+        }
+
+        private static void RunInitializeMethods(params RuntimeInitializeLoadType[] loadTypes)
+        {
+            var methods = new List<(RuntimeInitializeLoadType, MethodInfo)>();
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (var type in SafeTypes(assembly))
+                {
+                    foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+                        if (attribute != null && loadTypes.Contains(attribute.loadType))
+                            methods.Add((attribute.loadType, method));
+                    }
+                }
+            }
+            foreach (var (_, method) in methods.OrderBy(m => Array.IndexOf(loadTypes, m.Item1)))
+                method.Invoke(null, null);
+        }
+
+        private static IEnumerable<Type> SafeTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException exception)
+            {
+                return exception.Types.Where(t => t != null);
+            }
+        }
+    }
+}
