@@ -64,10 +64,10 @@ namespace UnityPlayer
                 ClientServerBootstrap.RequestedPlayType = ClientServerBootstrap.PlayType.Server;
 
             // The player loads the game's assembly (EVTATOR) before anything runs, as Unity loads its scripts.
-            Assembly.Load(GameAssembly);
-            RunInitializeMethods(RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.BeforeSceneLoad);
+            var game = Assembly.Load(GameAssembly);
+            RunInitializeMethods(game, RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.BeforeSceneLoad);
             DefaultWorldInitialization.Initialize("Default World");
-            RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad);
+            RunInitializeMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
             return new Host(options.Server);
         }
 
@@ -112,35 +112,21 @@ namespace UnityPlayer
             }
         }
 
-        private static void RunInitializeMethods(params RuntimeInitializeLoadType[] loadTypes)
+        /// <summary>Runs the game's [RuntimeInitializeOnLoadMethod] methods of the given load types, in that order.</summary>
+        private static void RunInitializeMethods(Assembly game, params RuntimeInitializeLoadType[] loadTypes)
         {
             var methods = new List<(RuntimeInitializeLoadType, MethodInfo)>();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var type in game.GetTypes())
             {
-                foreach (var type in SafeTypes(assembly))
+                foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-                        if (attribute != null && loadTypes.Contains(attribute.loadType))
-                            methods.Add((attribute.loadType, method));
-                    }
+                    var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+                    if (attribute != null && loadTypes.Contains(attribute.loadType))
+                        methods.Add((attribute.loadType, method));
                 }
             }
             foreach (var (_, method) in methods.OrderBy(m => Array.IndexOf(loadTypes, m.Item1)))
                 method.Invoke(null, null);
-        }
-
-        private static IEnumerable<Type> SafeTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException exception)
-            {
-                return exception.Types.Where(t => t != null);
-            }
         }
     }
 }
