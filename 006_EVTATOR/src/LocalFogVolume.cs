@@ -12,7 +12,7 @@ namespace EVTATOR
     {
         [SerializeField]
         [Tooltip("Общие художественные настройки объёма.")]
-        private LocalFogProfile profile;
+        private ArenaHazeProfile profile;
 
         [SerializeField]
         [Tooltip("Renderer части за игровой плоскостью, до кораблей по sorting order.")]
@@ -35,7 +35,7 @@ namespace EVTATOR
         private int frontOrder = 40;
 
         private MaterialPropertyBlock block;
-        private LocalFogProfile appliedProfile;
+        private ArenaHazeProfile appliedProfile;
         private int appliedRevision = -1;
         private bool dirty = true;
 
