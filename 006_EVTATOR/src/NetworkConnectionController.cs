@@ -307,7 +307,7 @@ namespace EVTATOR
                     {
                         catalogUnavailable = false;
                         SetStatus(UiTextKey.StatusDisconnected);
-                        viewState = ConnectionScreenState.Idle;
+                        viewState = ConnectionScreenState.NotConnected;
                     }
                 }
                 else if (arenaCatalog == null)

@@ -2,14 +2,18 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using EVTATOR;
+using EVTATOR.UI;
 using Unity.Entities;
 using Unity.NetCode;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
+using UnityEngine.UIElements;
 
 namespace UnityPlayer
 {
@@ -39,7 +43,8 @@ namespace UnityPlayer
     /// <summary>
     /// Does the player's part: sets the Application folders, runs the game's [RuntimeInitializeOnLoadMethod]
     /// methods in Unity's order, lets Entities create the worlds through the game's bootstrap, and runs the
-    /// player loop (worlds updated and MonoBehaviour messages sent each frame).
+    /// player loop (worlds updated and MonoBehaviour messages sent each frame). As the client player it
+    /// loads the client's first scene: its root objects are created from <see cref="LoadClientScene"/>.
     /// </summary>
     public sealed class Host
     {
@@ -49,27 +54,75 @@ namespace UnityPlayer
         /// <summary>The game's scripts, built as one assembly.</summary>
         public const string GameAssembly = "EVTATOR";
 
-        private readonly bool server;
+        /// <summary>The folder beside the host that holds the game's views (.uxml), copied from beside their document classes.</summary>
+        public const string ViewsFolder = "Views";
 
-        private Host(bool server)
+        private readonly bool server;
+        private readonly List<GameObject> sceneObjects;
+
+        private Host(bool server, List<GameObject> sceneObjects)
         {
             this.server = server;
+            this.sceneObjects = sceneObjects;
         }
+
+        /// <summary>The root objects of the first scene (client: the game UI overlay and the connection screen).</summary>
+        public IReadOnlyList<GameObject> SceneObjects => sceneObjects;
 
         public static Host Start(HostOptions options)
         {
             HostApplication.SetRoot(options.Root);
             HostApplication.QuitRequested = false;
-            if (options.Server)
-                ClientServerBootstrap.RequestedPlayType = ClientServerBootstrap.PlayType.Server;
+            ClientServerBootstrap.RequestedPlayType = options.Server
+                ? ClientServerBootstrap.PlayType.Server
+                : ClientServerBootstrap.PlayType.ClientAndServer;
 
             // The player loads the game's assembly (EVTATOR) before anything runs, as Unity loads its scripts.
             Assembly.Load(GameAssembly);
             RunInitializeMethods(RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.BeforeSceneLoad);
             DefaultWorldInitialization.Initialize("Default World");
+            var sceneObjects = options.Server ? new List<GameObject>() : LoadClientScene();
             RunInitializeMethods(RuntimeInitializeLoadType.AfterSceneLoad);
-            return new Host(options.Server);
+            return new Host(options.Server, sceneObjects);
         }
+
+        /// <summary>
+        /// The client's first scene: the game UI overlay (HUD view on its panel) and the connection screen
+        /// (its view on a panel built from ConnectionScreenDocument.uxml, and NetworkConnectionController
+        /// with the references the scene gives it). Keyboard and mouse are the client's devices.
+        /// </summary>
+        private static List<GameObject> LoadClientScene()
+        {
+            if (Keyboard.current == null)
+                InputSystem.AddDevice<Keyboard>();
+            if (Mouse.current == null)
+                InputSystem.AddDevice<Mouse>();
+
+            var gameUi = new GameObject("GameUi");
+            gameUi.SetActive(false);
+            gameUi.AddComponent<PanelRenderer>().visualTreeAsset = LoadView("PlayerHudDocument");
+            gameUi.AddComponent<PlayerHudView>();
+            var overlay = gameUi.AddComponent<GameUiOverlayController>();
+
+            var connection = new GameObject("ConnectionScreen");
+            connection.SetActive(false);
+            connection.AddComponent<PanelRenderer>().visualTreeAsset = LoadView("ConnectionScreenDocument");
+            var view = connection.AddComponent<ConnectionScreenView>();
+            var controller = connection.AddComponent<NetworkConnectionController>();
+            SetReference(controller, "connectionView", view);
+            SetReference(controller, "gameUiController", overlay);
+
+            gameUi.SetActive(true);
+            connection.SetActive(true);
+            return new List<GameObject> { gameUi, connection };
+        }
+
+        private static VisualTreeAsset LoadView(string name) =>
+            VisualTreeAsset.LoadFromFile(Path.Combine(AppContext.BaseDirectory, ViewsFolder, name + ".uxml"));
+
+        /// <summary>Sets a serialized reference, as the scene file does.</summary>
+        private static void SetReference(object component, string field, object value) =>
+            component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(component, value);
 
         /// <summary>Runs frames until <paramref name="frames"/> (0: no limit), a stop request or Application.Quit.</summary>
         public void Run(int frames, CancellationToken stop)
@@ -102,9 +155,11 @@ namespace UnityPlayer
             PlayerLoop.EndFrame();
         }
 
-        /// <summary>Ends the worlds as the player does on quit.</summary>
+        /// <summary>Ends the scene's objects and the worlds as the player does on quit.</summary>
         public void Shutdown()
         {
+            foreach (var root in sceneObjects)
+                UnityEngine.Object.DestroyImmediate(root);
             foreach (var world in World.All.ToList())
             {
                 if (world.IsCreated)
@@ -115,7 +170,10 @@ namespace UnityPlayer
         private static void RunInitializeMethods(params RuntimeInitializeLoadType[] loadTypes)
         {
             var methods = new List<(RuntimeInitializeLoadType, MethodInfo)>();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            // Unity runs these methods of the scripts only: the assemblies built against the engine.
+            var engine = typeof(RuntimeInitializeOnLoadMethodAttribute).Assembly.GetName().Name;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies()
+                         .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == engine)))
             {
                 foreach (var type in SafeTypes(assembly))
                 {

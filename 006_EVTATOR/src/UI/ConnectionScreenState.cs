@@ -5,7 +5,6 @@ namespace EVTATOR.UI
     /// </summary>
     public enum ConnectionScreenState
     {
-        Idle,
         NotConnected,
         Connecting,
         Handshake,

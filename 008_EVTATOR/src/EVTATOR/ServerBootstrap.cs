@@ -10,7 +10,10 @@ namespace EVTATOR
     /// The game's bootstrap. The dedicated server creates its world and listens here, so listening
     /// no longer depends on authored instances (DedicatedServerListenSystem stays inert): on the
     /// port the public-server configuration names, with TLS from its certificate, or, without a
-    /// configuration, on the local host port that NetworkConnectionController also uses.
+    /// configuration, on the local host port that NetworkConnectionController also uses. The
+    /// client creates its world and, unless it plays as a client only, the in-process server world
+    /// that NetworkConnectionController's host path listens on; that world simulates only once it
+    /// listens. The client connects from its connection screen, not here.
     /// </summary>
     public class ServerBootstrap : ClientServerBootstrap
     {
@@ -20,7 +23,13 @@ namespace EVTATOR
         public override bool Initialize(string defaultWorldName)
         {
             if (RequestedPlayType != PlayType.Server)
-                return base.Initialize(defaultWorldName);
+            {
+                // The client world comes first, so it is the world MonoBehaviours are given.
+                CreateClientWorld("ClientWorld");
+                if (RequestedPlayType == PlayType.ClientAndServer)
+                    CreateServerWorld("ServerWorld").GetExistingSystemManaged<SimulationSystemGroup>().Enabled = false;
+                return true;
+            }
 
             // The configuration lies beside the application, as the client's does.
             var configurationPath = Path.Combine(Path.GetDirectoryName(Application.dataPath), ServerConfigurationFileName);

@@ -31,11 +31,14 @@ namespace UnityEngine.UIElements
     /// A UXML document. Stand-in: <see cref="LoadFromFile"/> reads a .uxml file; elements are built
     /// by tag name (UI Toolkit controls and the [UxmlElement] types of loaded assemblies), with
     /// name, class, inline style (width/height/left/top/bottom/opacity/flex-grow/display/visibility)
-    /// and other attributes set on the matching public properties. Style sheets are ignored.
+    /// and other attributes set on the matching public properties; a &lt;Template name src&gt; names
+    /// another .uxml file (relative to this one) that an &lt;Instance template&gt; clones into a
+    /// TemplateContainer. Style sheets are ignored.
     /// </summary>
     public class VisualTreeAsset : ScriptableObject
     {
         private XElement document;
+        private string folder;
 
         /// <summary>Stand-in: reads the UXML file at <paramref name="path"/>.</summary>
         public static VisualTreeAsset LoadFromFile(string path)
@@ -43,6 +46,7 @@ namespace UnityEngine.UIElements
             var asset = new VisualTreeAsset();
             asset.document = XDocument.Load(path).Root;
             asset.name = Path.GetFileNameWithoutExtension(path);
+            asset.folder = Path.GetDirectoryName(Path.GetFullPath(path));
             return asset;
         }
 
@@ -57,9 +61,12 @@ namespace UnityEngine.UIElements
         {
             if (document == null)
                 return;
+            var templates = new Dictionary<string, string>();
+            foreach (var template in document.Elements().Where(e => e.Name.LocalName == "Template"))
+                templates[(string)template.Attribute("name")] = Path.Combine(folder, (string)template.Attribute("src"));
             foreach (var child in document.Elements())
             {
-                var element = UxmlReader.Build(child);
+                var element = UxmlReader.Build(child, templates);
                 if (element != null)
                     target.Add(element);
             }
@@ -70,23 +77,35 @@ namespace UnityEngine.UIElements
     {
         private static Dictionary<string, Type> types;
 
-        internal static VisualElement Build(XElement node)
+        internal static VisualElement Build(XElement node, Dictionary<string, string> templates)
         {
             string tag = node.Name.LocalName;
-            if (tag == "Style")
+            if (tag == "Style" || tag == "Template")
                 return null;
-            Type type = Resolve(node.Name.NamespaceName, tag)
-                ?? throw new InvalidDataException("UXML: unknown element <" + node.Name.LocalName + ">.");
-            var element = (VisualElement)Activator.CreateInstance(type);
+            VisualElement element;
+            if (tag == "Instance")
+            {
+                string template = (string)node.Attribute("template");
+                if (template == null || !templates.TryGetValue(template, out var source))
+                    throw new InvalidDataException("UXML: <Instance> of unknown template \"" + template + "\".");
+                element = new TemplateContainer();
+                VisualTreeAsset.LoadFromFile(source).CloneTree(element);
+            }
+            else
+            {
+                Type type = Resolve(node.Name.NamespaceName, tag)
+                    ?? throw new InvalidDataException("UXML: unknown element <" + node.Name.LocalName + ">.");
+                element = (VisualElement)Activator.CreateInstance(type);
+            }
             foreach (var attribute in node.Attributes())
             {
-                if (attribute.IsNamespaceDeclaration)
+                if (attribute.IsNamespaceDeclaration || tag == "Instance" && attribute.Name.LocalName == "template")
                     continue;
                 Apply(element, attribute.Name.LocalName, attribute.Value);
             }
             foreach (var child in node.Elements())
             {
-                var built = Build(child);
+                var built = Build(child, templates);
                 if (built != null)
                     element.Add(built);
             }
