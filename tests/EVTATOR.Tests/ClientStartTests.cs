@@ -27,6 +27,7 @@ namespace EVTATOR.Tests
             table.LocaleIdentifier = English.Identifier;
             table.AddEntry("ConnectionStatusFormat", "{2}");
             table.AddEntry("StatusIncompatibleVersionFormat", "app {0} config {1}");
+            table.AddEntry("StatusConnectingFormat", "connecting {0}");
             LocalizationSettings.StringDatabase.AddTable(table);
         }
 
@@ -35,8 +36,8 @@ namespace EVTATOR.Tests
         {
             using var client = new Client(steamAppId: null, clientVersion: null);
             var root = client.Screen;
-            // Steam is skipped without its file; the worlds are the client's and the idle in-process server.
-            Assert.DoesNotContain("Steam", client.Errors);
+            // Steam is skipped without its file and the views build; the worlds are the client's and the idle in-process server.
+            Assert.Empty(client.Errors);
             Assert.NotNull(ClientServerBootstrap.ClientWorld);
             Assert.False(ClientServerBootstrap.ServerWorld.GetExistingSystemManaged<SimulationSystemGroup>().Enabled);
 
@@ -64,13 +65,20 @@ namespace EVTATOR.Tests
             Assert.False(connect.ClassListContains("is-hidden"));
             Assert.True(root.Q<VisualElement>("connectionStatus").ClassListContains("status--neutral"));
 
-            // The name is optional, but a control character is refused before any transport starts.
+            // The name is optional, but a control character is refused before any transport starts;
+            // a valid one connects to the configured endpoint.
             root.Q<TextField>("playerNameInput").value = "Pilot\u0007";
             ((IEventHandler)connect).SendEvent(ClickEvent.GetPooled());
             client.Frames(1);
             Assert.Equal("[StatusInvalidPlayerName]", root.Q<Label>("statusLabel").text);
             Assert.True(root.Q<VisualElement>("connectionStatus").ClassListContains("status--negative"));
             Assert.False(ClientNetworkConnectionUtility.HasConnection(ClientServerBootstrap.ClientWorld));
+
+            root.Q<TextField>("playerNameInput").value = "Pilot";
+            ((IEventHandler)connect).SendEvent(ClickEvent.GetPooled());
+            client.Frames(1);
+            Assert.Equal("connecting " + Endpoint, root.Q<Label>("statusLabel").text);
+            Assert.True(ClientNetworkConnectionUtility.HasConnection(ClientServerBootstrap.ClientWorld));
         }
 
         [Fact]
