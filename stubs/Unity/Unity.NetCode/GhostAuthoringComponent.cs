@@ -7,15 +7,22 @@ namespace Unity.NetCode
     /// <summary>Marks a prefab as a ghost: its instances on a server are mirrored into the clients.</summary>
     public class GhostAuthoringComponent : UnityEngine.MonoBehaviour
     {
+        /// <summary>The ghost is owned by a connection: it bakes a <see cref="GhostOwner"/> that the game sets at runtime.</summary>
+        public bool HasOwner;
     }
 
-    /// <summary>Gives the ghost prefab its <see cref="GhostType"/>: a hash of the prefab's name, the same in every world.</summary>
+    /// <summary>
+    /// Gives the ghost prefab its <see cref="GhostType"/> (a hash of the prefab's name, the same in every world) and,
+    /// when it has an owner, a <see cref="GhostOwner"/>.
+    /// </summary>
     internal sealed class GhostAuthoringComponentBaker : Baker<GhostAuthoringComponent>
     {
         public override void Bake(GhostAuthoringComponent authoring)
         {
             var entity = GetEntity(TransformUsageFlags.Dynamic);
             AddComponent(entity, TypeOf(authoring.gameObject.name));
+            if (authoring.HasOwner)
+                AddComponent<GhostOwner>(entity);
         }
 
         internal static GhostType TypeOf(string name)
