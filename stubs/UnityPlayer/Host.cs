@@ -115,8 +115,12 @@ namespace UnityPlayer
         private static void RunInitializeMethods(params RuntimeInitializeLoadType[] loadTypes)
         {
             var methods = new List<(RuntimeInitializeLoadType, MethodInfo)>();
+            // Only the engine and the assemblies built on it (the game's scripts) can carry the attribute.
+            var engine = typeof(RuntimeInitializeOnLoadMethodAttribute).Assembly;
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
+                if (assembly != engine && !assembly.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name))
+                    continue;
                 foreach (var type in SafeTypes(assembly))
                 {
                     foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
