@@ -61,19 +61,21 @@ namespace EVTATOR
             }
             // The marker is deleted only after the new list is applied and revoked sessions are
             // removed. Deletion serves as the acknowledgement; a failed delete is only logged.
-            policy.Allowlist = InviteAllowlistPolicy.ApplyPrepared(policy.Allowlist, candidate);
-            RemoveRevokedChains(entityManager, candidate);
+            var previous = policy.Allowlist;
+            policy.Allowlist = InviteAllowlistPolicy.ApplyPrepared(previous, candidate);
+            RemoveRevokedChains(entityManager, previous, candidate);
             try { File.Delete(policy.ReloadMarkerPath); }
             catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
             { Debug.LogError("config_reload_ack_failed"); }
         }
 
         /// <summary>
-        /// Entities whose invite id is missing from the new list are handled this way: session
-        /// entities are destroyed along with their live ship, and connections are asked to
-        /// disconnect once.
+        /// Entities whose invite id was on the previous list and is missing from the new one are
+        /// handled this way: session entities are destroyed along with their live ship, and
+        /// connections are asked to disconnect once. Ids that were never listed (open access)
+        /// stay.
         /// </summary>
-        private static void RemoveRevokedChains(EntityManager entityManager, InviteAllowlistSnapshot allowlist)
+        private static void RemoveRevokedChains(EntityManager entityManager, InviteAllowlistSnapshot previous, InviteAllowlistSnapshot allowlist)
         {
             using var query = entityManager.CreateEntityQuery(ComponentType.ReadOnly<PublicServerInviteBinding>());
             using var entities = query.ToEntityArray(Allocator.Temp);
@@ -82,7 +84,7 @@ namespace EVTATOR
                 var entity = entities[index];
                 var binding = entityManager.GetComponentData<PublicServerInviteBinding>(entity);
                 var inviteId = binding.InviteId.ToString();
-                if (allowlist.Contains(inviteId)) { continue; }
+                if (allowlist.Contains(inviteId) || !previous.Contains(inviteId)) { continue; }
                 if (entityManager.HasComponent<PlayerSessionId>(entity))
                 {
                     if (entityManager.HasComponent<PlayerSessionShip>(entity))

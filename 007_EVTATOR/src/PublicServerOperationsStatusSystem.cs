@@ -68,11 +68,11 @@ namespace EVTATOR
             nextHeartbeatAt = SystemAPI.Time.ElapsedTime + options.HeartbeatSeconds;
             var policy = SystemAPI.GetSingleton<PublicServerPolicyState>();
             allowlistGeneration = (ulong)Math.Max(0L, policy.Allowlist.Generation);
-            // Until the arena's spawner configuration is loaded nobody can be admitted, so the
-            // server reports itself as starting.
+            // Until the arena's spawner configuration is loaded nobody can be admitted, so a
+            // healthy server reports itself as starting.
             bool arenaLoaded = SystemAPI.TryGetSingleton<NetworkPlayerSpawnerConfig>(out var spawner);
-            var state = !arenaLoaded ? ServerRuntimeState.Starting
-                : lastHealth.IsDegraded ? ServerRuntimeState.Degraded
+            var state = lastHealth.IsDegraded ? ServerRuntimeState.Degraded
+                : !arenaLoaded ? ServerRuntimeState.Starting
                 : ServerRuntimeState.Ready;
             int onlinePlayers;
             using (var sessions = EntityManager.CreateEntityQuery(

@@ -66,9 +66,7 @@ namespace EVTATOR
         }
 
         /// <summary>
-        /// Log consumers match on these strings. GameplayInvalidNumeric is logged as
-        /// "gameplay_non_finite", not under its enum name. A code with no case here is logged as
-        /// "unknown".
+        /// Log consumers match on these strings. A code with no case here is logged as "unknown".
         /// </summary>
         private static string ToCode(PublicServerSecurityResultCode code)
         {
@@ -88,6 +86,8 @@ namespace EVTATOR
                 case PublicServerSecurityResultCode.GameplayRangeViolation: return "gameplay_range_violation";
                 case PublicServerSecurityResultCode.GameplayLifecycleViolation: return "gameplay_lifecycle_violation";
                 case PublicServerSecurityResultCode.GameplayFrequencyViolation: return "gameplay_frequency_violation";
+                case PublicServerSecurityResultCode.AlreadyConnected: return "already_connected";
+                case PublicServerSecurityResultCode.ServerFull: return "server_full";
                 default: return "unknown";
             }
         }

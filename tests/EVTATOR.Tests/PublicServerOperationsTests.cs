@@ -32,7 +32,7 @@ namespace EVTATOR.Tests
         private const string ServerName = "arena.evtator.test";
         private static readonly string[] Variables =
         {
-            "EVTATOR_STATUS_PATH", "EVTATOR_PUBLIC_STATUS_PATH", "PELBERIO_LEADERBOARD_API_URL",
+            "EVTATOR_STATUS_PATH", "EVTATOR_PUBLIC_STATUS_PATH", "EVTATOR_MAX_TICK_P99_MS", "EVTATOR_DEGRADATION_WINDOW_SECONDS", "PELBERIO_LEADERBOARD_API_URL",
             "PELBERIO_LEADERBOARD_API_TOKEN", "PELBERIO_LEADERBOARD_SERVER_ID"
         };
 
@@ -170,6 +170,7 @@ namespace EVTATOR.Tests
                 var server = ClientServerBootstrap.ServerWorld;
                 var kept = Session(server, 1, "abcd");
                 var revoked = Session(server, 2, "efgh");
+                var open = Session(server, 3, "open-0123456789abcdef");
                 var ship = server.EntityManager.CreateEntity();
                 server.EntityManager.AddComponentData(revoked, new PlayerSessionShip { Value = ship });
                 File.WriteAllText(Path.Combine(root, "allowlist.json"), "{\"schemaVersion\":2,\"generation\":2,\"tokens\":[\"abcd\"]}");
@@ -179,6 +180,7 @@ namespace EVTATOR.Tests
                 Assert.Equal(2, Singleton<PublicServerPolicyState>().Allowlist.Generation);
                 Assert.True(server.EntityManager.Exists(kept));
                 Assert.False(server.EntityManager.Exists(revoked));
+                Assert.True(server.EntityManager.Exists(open));
                 Assert.False(server.EntityManager.Exists(ship));
                 Assert.False(File.Exists(Path.Combine(root, "allowlist.reload")));
             }
@@ -276,6 +278,42 @@ namespace EVTATOR.Tests
 
             Assert.Equal("stopping", (string)JObject.Parse(File.ReadAllText(Path.Combine(root, "status.json")))["state"]);
             Assert.Contains("\"state\":\"STOPPING\"", File.ReadAllText(Path.Combine(root, "public-status.json")));
+        }
+
+        [Fact]
+        public void ASlowServerTurnsDegradedAndRefusesNewInvites()
+        {
+            Environment.SetEnvironmentVariable("EVTATOR_MAX_TICK_P99_MS", "0.1");
+            Environment.SetEnvironmentVariable("EVTATOR_DEGRADATION_WINDOW_SECONDS", "1");
+            WriteConfiguration();
+            var host = StartHost();
+            try
+            {
+                // Ticks 5 ms apart are over a p99 limit of 0.1 ms; after the one-second window the server degrades.
+                var until = DateTime.UtcNow.AddSeconds(1.3);
+                while (DateTime.UtcNow < until)
+                {
+                    host.Frame();
+                    Thread.Sleep(5);
+                }
+                Frames(host, 60);
+                Assert.Equal(1, Singleton<PublicServerOperationsHealthState>().IsDegraded);
+                var status = JObject.Parse(File.ReadAllText(Path.Combine(root, "status.json")));
+                Assert.Equal("degraded", (string)status["state"]);
+                Assert.Contains("tick_p99_exceeded", status["reasonCodes"].Values<string>());
+                Assert.Equal(1, Count(log.ToString(), "public_server_degraded"));
+
+                var client = ClientServerBootstrap.CreateThinClientWorld();
+                client.EntityManager.CreateSingleton(new PublicServerClientInvite { Token = "abcd" });
+                Connect(client);
+                Frames(host, 4);
+                Assert.Contains("\"invite_id\":\"abcd\",\"result\":\"server_degraded\"", log.ToString());
+                Assert.Equal(0, Count(ClientServerBootstrap.ServerWorld, ComponentType.ReadOnly<NetworkStreamConnection>()));
+            }
+            finally
+            {
+                host.Shutdown();
+            }
         }
 
         [Fact]
