@@ -24,6 +24,107 @@ namespace EVTATOR
             missileQuery = state.GetEntityQuery(
                 ComponentType.ReadOnly<MissileTag>());
         }
+
+        public void OnUpdate(ref SystemState state)
+        {
+            // Automatic weapons get their transient priority state the first time they are seen.
+            var untracked = SystemAPI.QueryBuilder().WithAll<AiRuntimeState>().WithNone<AiMissilePriorityState>().Build();
+            if (!untracked.IsEmpty)
+            {
+                var entities = untracked.ToEntityArray(Allocator.Temp);
+                for (int i = 0; i < entities.Length; i++)
+                {
+                    state.EntityManager.AddComponent<AiMissilePriorityState>(entities[i]);
+                }
+                entities.Dispose();
+            }
+
+            var currentTick = SystemAPI.GetSingleton<Unity.NetCode.NetworkTime>().ServerTick;
+            bool anyMissile = !missileQuery.IsEmpty;
+            var transforms = SystemAPI.GetComponentLookup<LocalTransform>(true);
+            var teams = SystemAPI.GetComponentLookup<TeamId>(true);
+            var rotationSpeeds = SystemAPI.GetComponentLookup<RotationSpeed>(true);
+            var aimDirections = SystemAPI.GetComponentLookup<AimDirection>(true);
+            var launchSpeeds = SystemAPI.GetComponentLookup<ProjectileLaunchSpeed>(true);
+            var lifetimeConfigs = SystemAPI.GetComponentLookup<ProjectileLifetimeConfig>(true);
+            var laserConfigs = SystemAPI.GetComponentLookup<ContinuousLaserConfig>(true);
+            var threats = new MissileThreatQuery
+            {
+                World = SystemAPI.GetSingleton<PhysicsWorldSingleton>().CollisionWorld,
+                Missiles = SystemAPI.GetComponentLookup<MissileTag>(true),
+                Healths = SystemAPI.GetComponentLookup<Health>(true),
+                Teams = teams,
+                Transforms = transforms,
+                Velocities = SystemAPI.GetComponentLookup<ProjectileVelocity>(true),
+                Lifetimes = SystemAPI.GetComponentLookup<ProjectileLifetime>(true),
+                Flights = SystemAPI.GetComponentLookup<MissileFlightState>(true)
+            };
+
+            foreach (var (runtime, priority, targeting, owner, transform, entity) in SystemAPI
+                         .Query<RefRW<AiRuntimeState>, RefRW<AiMissilePriorityState>, RefRO<AiTargetingConfig>, RefRO<WeaponOwner>,
+                             RefRO<LocalTransform>>()
+                         .WithAll<AutomaticWeaponControl>()
+                         .WithEntityAccess())
+            {
+                // Only weapons that list projectiles among their targets may shoot missiles down.
+                Entity threat = Entity.Null;
+                if (anyMissile && ListsProjectiles(targeting.ValueRO.CategoryPriorities) &&
+                    transforms.TryGetComponent(owner.ValueRO.Value, out LocalTransform ownerTransform))
+                {
+                    bool hasRange = WeaponEffectiveRange.TryResolve(entity, launchSpeeds, lifetimeConfigs, laserConfigs, out float range);
+                    threats.DefenderTeam = teams.TryGetComponent(owner.ValueRO.Value, out TeamId team) ? team.Value : (byte)0;
+                    threats.DefenderPosition = ownerTransform.Position.xy;
+                    threats.WeaponPosition = transform.ValueRO.Position.xy;
+                    threats.WeaponForward = aimDirections.TryGetComponent(entity, out AimDirection direction)
+                        ? direction.Value
+                        : math.mul(transform.ValueRO.Rotation, new float3(0f, 1f, 0f)).xy;
+                    threats.WeaponTurnRadiansPerSecond = rotationSpeeds.TryGetComponent(entity, out RotationSpeed turn) ? turn.RadiansPerSecond : 0f;
+                    threats.ShotSpeed = launchSpeeds.TryGetComponent(entity, out ProjectileLaunchSpeed speed) ? speed.Value : 0f;
+                    threat = threats.Find(WeaponEffectiveRange.ResolveFiringRadius(targeting.ValueRO, hasRange, range));
+                }
+
+                if (threat != Entity.Null)
+                {
+                    // The first interception remembers what the weapon was doing, to return to it.
+                    if (priority.ValueRO.Intercepting == 0)
+                    {
+                        priority.ValueRW.PreviousTarget = runtime.ValueRO.Target;
+                        priority.ValueRW.Intercepting = 1;
+                    }
+
+                    if (runtime.ValueRO.Target != threat)
+                    {
+                        SetTarget(ref runtime.ValueRW, threat, currentTick);
+                    }
+                }
+                else if (priority.ValueRO.Intercepting != 0)
+                {
+                    // The previous target is taken back as it was; AiWeaponAimSystem drops it if it
+                    // has died meanwhile.
+                    SetTarget(ref runtime.ValueRW, priority.ValueRO.PreviousTarget, currentTick);
+                    priority.ValueRW.PreviousTarget = Entity.Null;
+                    priority.ValueRW.Intercepting = 0;
+                }
+            }
+        }
+
+        private static bool ListsProjectiles(FixedList32Bytes<InteractionCategory> priorities)
+        {
+            for (int i = 0; i < priorities.Length; i++)
+            {
+                if (priorities[i] == InteractionCategory.Projectile) return true;
+            }
+
+            return false;
+        }
+
+        private static void SetTarget(ref AiRuntimeState runtime, Entity target, Unity.NetCode.NetworkTick currentTick)
+        {
+            runtime.Target = target;
+            runtime.TargetAcquiredTick = target != Entity.Null ? currentTick : Unity.NetCode.NetworkTick.Invalid;
+            runtime.TargetLostTick = Unity.NetCode.NetworkTick.Invalid;
+            runtime.TargetWasUsable = target != Entity.Null ? (byte)1 : (byte)0;
+        }
     }
 
     public struct MissileThreatQuery

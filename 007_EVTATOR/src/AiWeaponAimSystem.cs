@@ -1,6 +1,8 @@
 using Unity.Burst;
 using Unity.Entities;
+using Unity.Mathematics;
 using Unity.NetCode;
+using Unity.Physics;
 using Unity.Transforms;
 
 namespace EVTATOR
@@ -22,6 +24,67 @@ namespace EVTATOR
             state.RequireForUpdate<NetworkTime>();
             state.RequireForUpdate<InteractionRulesConfig>();
             state.RequireForUpdate<AutomaticWeaponControl>();
+        }
+
+        [BurstCompile]
+        public void OnUpdate(ref SystemState state)
+        {
+            var rules = SystemAPI.GetSingleton<InteractionRulesConfig>();
+            var transforms = SystemAPI.GetComponentLookup<LocalTransform>(true);
+            var health = SystemAPI.GetComponentLookup<Health>(true);
+            var categories = SystemAPI.GetComponentLookup<InteractionCategoryId>(true);
+            var teams = SystemAPI.GetComponentLookup<TeamId>(true);
+            var bodyVelocities = SystemAPI.GetComponentLookup<PhysicsVelocity>(true);
+            var projectileVelocities = SystemAPI.GetComponentLookup<ProjectileVelocity>(true);
+            var launchSpeeds = SystemAPI.GetComponentLookup<ProjectileLaunchSpeed>(true);
+            var predictions = SystemAPI.GetComponentLookup<AiPredictionConfig>(true);
+            var replicatedAims = SystemAPI.GetComponentLookup<ReplicatedAimTarget>();
+            foreach (var (runtime, intent, aim, owner, category, entity) in SystemAPI
+                         .Query<RefRW<AiRuntimeState>, RefRO<AiIntent>, RefRW<AimTargetPosition>, RefRO<WeaponOwner>,
+                             RefRO<InteractionCategoryId>>()
+                         .WithAll<AutomaticWeaponControl>()
+                         .WithEntityAccess())
+            {
+                Entity target = runtime.ValueRO.Target;
+                if (target == Entity.Null)
+                {
+                    continue;
+                }
+
+                // A target that died, vanished or is no longer allowed is dropped between decisions.
+                if (!IsHardEligible(target, owner.ValueRO.Value, category.ValueRO.Value, rules, transforms, health, categories,
+                        teams, out LocalTransform targetTransform))
+                {
+                    ClearTarget(ref runtime.ValueRW);
+                    continue;
+                }
+
+                if (intent.ValueRO.AimAtTarget == 0 || !transforms.TryGetComponent(entity, out LocalTransform weaponTransform))
+                {
+                    continue;
+                }
+
+                // The prediction factor blends from the target's position (0) to the computed
+                // intercept point (1); weapons without a launch speed (beams) aim straight at it.
+                float2 targetPosition = targetTransform.Position.xy;
+                float2 aimPoint = targetPosition;
+                if (launchSpeeds.TryGetComponent(entity, out ProjectileLaunchSpeed launchSpeed) &&
+                    predictions.TryGetComponent(entity, out AiPredictionConfig prediction))
+                {
+                    float2 targetVelocity = projectileVelocities.TryGetComponent(target, out ProjectileVelocity projectileVelocity)
+                        ? projectileVelocity.Value
+                        : bodyVelocities.TryGetComponent(target, out PhysicsVelocity bodyVelocity) ? bodyVelocity.Linear.xy : float2.zero;
+                    InterceptMath.TryCalculatePoint(weaponTransform.Position.xy, float2.zero, targetPosition, targetVelocity,
+                        launchSpeed.Value, out float2 interceptPoint, out _);
+                    aimPoint = math.lerp(targetPosition, interceptPoint, math.saturate(prediction.Factor));
+                }
+
+                aim.ValueRW.Value = aimPoint;
+                if (replicatedAims.HasComponent(entity))
+                {
+                    replicatedAims[entity] = new ReplicatedAimTarget { Value = aimPoint };
+                }
+            }
         }
 
         private static bool IsHardEligible(
