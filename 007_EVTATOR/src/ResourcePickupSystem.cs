@@ -25,6 +25,117 @@ namespace EVTATOR
             state.RequireForUpdate<EndSimulationEntityCommandBufferSystem.Singleton>();
         }
 
+        public void OnUpdate(ref SystemState state)
+        {
+            GameplayBalanceConfig config = SystemAPI.GetSingleton<GameplayBalanceConfig>();
+            float deltaTime = math.max(0f, SystemAPI.Time.DeltaTime);
+            EntityCommandBuffer ecb = SystemAPI.GetSingleton<EndSimulationEntityCommandBufferSystem.Singleton>()
+                .CreateCommandBuffer(state.WorldUnmanaged);
+            var resources = SystemAPI.GetComponentLookup<ActorResources>();
+            var telemetry = SystemAPI.GetComponentLookup<PlayerSessionResourceTelemetry>();
+            var connections = SystemAPI.GetComponentLookup<PlayerSessionConnection>(true);
+            var sessionIds = SystemAPI.GetComponentLookup<PlayerSessionId>(true);
+            var aiAgents = SystemAPI.GetComponentLookup<AiAgent>(true);
+            var healths = SystemAPI.GetComponentLookup<Health>(true);
+
+            // Living, unsuppressed ships whose owner keeps resources may attract pickups.
+            var candidates = new NativeList<Candidate>(16, Allocator.Temp);
+            foreach (var (transform, range, owner, ship) in SystemAPI
+                         .Query<RefRO<LocalTransform>, RefRO<ShipResourcePickupRange>, RefRO<ActorOwner>>()
+                         .WithNone<GameplaySuppressed>()
+                         .WithEntityAccess())
+            {
+                Entity actor = owner.ValueRO.Value;
+                if (actor == Entity.Null || !resources.HasComponent(actor) ||
+                    (healths.TryGetComponent(ship, out Health health) && health.Current <= 0f))
+                {
+                    continue;
+                }
+
+                candidates.Add(new Candidate
+                {
+                    Owner = actor,
+                    Ship = ship,
+                    Connection = connections.TryGetComponent(actor, out PlayerSessionConnection connection) ? connection.Value : Entity.Null,
+                    StableId = ResolveStableId(actor, sessionIds, aiAgents),
+                    Position = transform.ValueRO.Position.xy,
+                    AttractionRadius = math.max(0f, range.ValueRO.AttractionRadius),
+                    CollectionRadius = math.max(0f, range.ValueRO.CollectionRadius)
+                });
+            }
+
+            NativeArray<Candidate> ships = candidates.AsArray();
+            foreach (var (transform, target, pickup, lifetime, entity) in SystemAPI
+                         .Query<RefRW<LocalTransform>, RefRW<ResourcePickupTarget>, RefRO<ResourcePickup>, RefRW<ResourcePickupLifetime>>()
+                         .WithAll<ResourcePickupTag>()
+                         .WithEntityAccess())
+            {
+                float2 position = transform.ValueRO.Position.xy;
+                int index = FindClaimedCandidate(target.ValueRO, ships);
+                if (index < 0)
+                {
+                    index = FindNeutralCandidate(position, target.ValueRO, ships);
+                }
+
+                if (index < 0)
+                {
+                    // The claimer is gone or dead: the pickup is free again and starts to expire.
+                    target.ValueRW.Owner = Entity.Null;
+                    target.ValueRW.Ship = Entity.Null;
+                    lifetime.ValueRW.RemainingSeconds -= deltaTime;
+                    if (lifetime.ValueRO.RemainingSeconds <= 0f)
+                    {
+                        ecb.DestroyEntity(entity);
+                    }
+
+                    continue;
+                }
+
+                Candidate claimer = ships[index];
+                target.ValueRW.Owner = claimer.Owner;
+                target.ValueRW.Ship = claimer.Ship;
+                target.ValueRW.InitialClaimPending = 0;
+
+                // A claimed pickup flies toward its ship at the attraction speed and is collected
+                // once inside the collection radius.
+                float2 toShip = claimer.Position - position;
+                float distance = math.length(toShip);
+                float step = math.max(0f, config.ResourcePickupAttractionSpeed) * deltaTime;
+                float2 moved = distance <= step ? claimer.Position : position + toShip / distance * step;
+                transform.ValueRW.Position = new float3(moved, transform.ValueRO.Position.z);
+                if (math.distancesq(moved, claimer.Position) > claimer.CollectionRadius * claimer.CollectionRadius)
+                {
+                    continue;
+                }
+
+                int value = pickup.ValueRO.Value;
+                ActorResources gained = resources[claimer.Owner];
+                gained.Value = ResourcePickupMath.AddSaturated(gained.Value, value);
+                resources[claimer.Owner] = gained;
+                if (telemetry.TryGetComponent(claimer.Owner, out PlayerSessionResourceTelemetry record))
+                {
+                    record.CollectedFromPickups += math.max(0, value);
+                    telemetry[claimer.Owner] = record;
+                }
+
+                if (claimer.Connection != Entity.Null)
+                {
+                    Entity rpc = ecb.CreateEntity();
+                    ecb.AddComponent(rpc, new ResourcePickupCollectedRpc
+                    {
+                        Position = new float3(moved, transform.ValueRO.Position.z),
+                        Value = value,
+                        EmitterId = entity.Index
+                    });
+                    ecb.AddComponent(rpc, new SendRpcCommandRequest { TargetConnection = claimer.Connection });
+                }
+
+                ecb.DestroyEntity(entity);
+            }
+
+            candidates.Dispose();
+        }
+
         private static int FindClaimedCandidate(ResourcePickupTarget target, NativeArray<Candidate> candidates)
         {
             // A claim counts only when both owner and ship are set. Matching on both means a
