@@ -22,6 +22,147 @@ namespace EVTATOR
             state.RequireForUpdate<GameFieldConfig>();
         }
 
+        public void OnUpdate(ref SystemState state)
+        {
+            var config = SystemAPI.GetSingleton<AiShipAgentConfig>();
+            var rules = SystemAPI.GetSingleton<InteractionRulesConfig>();
+            var fieldSize = SystemAPI.GetSingleton<GameFieldConfig>().FieldSize;
+            double now = SystemAPI.Time.ElapsedTime;
+            var transforms = SystemAPI.GetComponentLookup<LocalTransform>(true);
+            var healths = SystemAPI.GetComponentLookup<Health>(true);
+            var targets = new NativeList<TargetSample>(64, Allocator.Temp);
+            var pickups = new NativeList<PickupSample>(32, Allocator.Temp);
+            var bases = new NativeList<BaseThreatSample>(8, Allocator.Temp);
+            BuildTargets(ref state, targets);
+            BuildPickups(ref state, pickups);
+            BuildBaseThreats(ref state, config.EnemyBaseSafetyMargin, bases);
+
+            foreach (var (agent, character, home, team, brain, agentEntity) in SystemAPI
+                         .Query<RefRO<AiAgent>, RefRO<AiAgentCharacter>, RefRO<AiAgentHome>, RefRO<TeamId>, RefRW<AiShipBrainState>>()
+                         .WithEntityAccess())
+            {
+                Entity ship = agent.ValueRO.Ship;
+                if (ship == Entity.Null || !transforms.TryGetComponent(ship, out LocalTransform shipTransform) ||
+                    !healths.TryGetComponent(ship, out Health shipHealth))
+                {
+                    continue;
+                }
+
+                ref AiShipBrainState runtime = ref brain.ValueRW;
+                float2 position = shipTransform.Position.xy;
+                byte teamId = team.ValueRO.Value;
+                AiShipGoal previousGoal = runtime.Goal;
+                if (runtime.SuppressedTarget != Entity.Null && now >= runtime.SuppressedUntil)
+                {
+                    runtime.SuppressedTarget = Entity.Null;
+                }
+
+                // Combat: keep a resolvable enemy inside the pursuit leash, else take the nearest.
+                bool hasEnemy = false;
+                TargetSample enemy = default;
+                if (previousGoal == AiShipGoal.Combat && runtime.Target != Entity.Null)
+                {
+                    hasEnemy = TryResolveTarget(runtime.Target, InteractionCategory.Ship, ship, teamId, rules, targets, out enemy);
+                    if (hasEnemy && !IsInsidePursuitLeash(position, runtime.CombatOrigin, character.ValueRO.PursuitPersistence, config))
+                    {
+                        // An abandoned target is ignored for a while so the ship does not turn
+                        // straight back to it.
+                        runtime.SuppressedTarget = enemy.Entity;
+                        runtime.SuppressedUntil = now + math.max(0f, config.AbandonedTargetSuppressionSeconds);
+                        hasEnemy = false;
+                    }
+                }
+
+                bool keptEnemy = hasEnemy;
+                if (!hasEnemy)
+                {
+                    hasEnemy = TryFindNearestTarget(InteractionCategory.Ship, ship, teamId, position, config.CombatAcquisitionRadius,
+                        runtime.SuppressedTarget, rules, targets, bases, out enemy);
+                }
+
+                bool hasPickup = TryFindNearestPickup(agentEntity, teamId, position, config.MiningAcquisitionRadius, pickups, bases,
+                    out PickupSample pickup);
+
+                // After a pickup run ends the ship wanders a set distance before it mines again.
+                UpdateMiningWanderLock(ref runtime, position);
+                if (AiShipGoalMath.ShouldStartMiningWanderLock(previousGoal, hasPickup) && runtime.Target != Entity.Null)
+                {
+                    runtime.MiningWanderDistanceRemaining = math.max(0f, config.MiningWanderResumeDistance);
+                    runtime.MiningWanderProgressPosition = position;
+                }
+
+                bool miningLocked = runtime.MiningWanderDistanceRemaining > 0f;
+                bool hasAsteroid = false;
+                TargetSample asteroid = default;
+                if (!miningLocked)
+                {
+                    hasAsteroid = previousGoal == AiShipGoal.Mine && runtime.Target != Entity.Null &&
+                                  TryResolveTarget(runtime.Target, InteractionCategory.Asteroid, ship, teamId, rules, targets, out asteroid);
+                    if (!hasAsteroid)
+                    {
+                        hasAsteroid = TryFindNearestTarget(InteractionCategory.Asteroid, ship, teamId, position, config.MiningAcquisitionRadius,
+                            Entity.Null, rules, targets, bases, out asteroid);
+                    }
+                }
+
+                float healthFraction = shipHealth.Maximum > 0f ? shipHealth.Current / shipHealth.Maximum : 0f;
+                bool isAtHome = math.distancesq(position, home.ValueRO.Position) <= config.BaseArrivalRadius * config.BaseArrivalRadius;
+                AiShipGoal goal = AiShipGoalMath.SelectGoal(previousGoal, healthFraction, character.ValueRO.RetreatHealthFraction,
+                    config.RecoveredHealthFraction, isAtHome, hasEnemy, hasPickup, hasAsteroid);
+                if (goal == AiShipGoal.Wander && miningLocked)
+                {
+                    // The lock is spent while the goal stays Collect (see UpdateMiningWanderLock).
+                    goal = AiShipGoal.Collect;
+                }
+
+                runtime.Goal = goal;
+                switch (goal)
+                {
+                    case AiShipGoal.Combat:
+                        if (!keptEnemy || runtime.Target != enemy.Entity)
+                        {
+                            runtime.CombatOrigin = position;
+                        }
+
+                        runtime.Target = enemy.Entity;
+                        break;
+                    case AiShipGoal.Collect when hasPickup:
+                        SetTargetPoint(ref runtime, pickup.Entity, position, pickup.Position);
+                        break;
+                    case AiShipGoal.Mine:
+                        SetTargetPoint(ref runtime, asteroid.Entity, position, asteroid.Position);
+                        break;
+                    case AiShipGoal.Retreat:
+                    case AiShipGoal.Recover:
+                        runtime.Target = Entity.Null;
+                        break;
+                    default:
+                        // Wander, and Collect while the mining lock runs, roam the field.
+                        runtime.Target = Entity.Null;
+                        RefreshWanderTarget(ref runtime, agent.ValueRO.CharacterSeed, position, fieldSize, config.WanderStepDistance,
+                            config.WanderArrivalRadius, character.ValueRO.WanderCenterSeeking, config.WanderCenterRoamRadius,
+                            character.ValueRO.OrbitDirection);
+                        break;
+                }
+            }
+
+            targets.Dispose();
+            pickups.Dispose();
+            bases.Dispose();
+        }
+
+        /// <summary>
+        /// Mine and Collect steer toward WanderTarget (AiShipIntentSystem), so it is pointed at the
+        /// target; the next wander picks a fresh point.
+        /// </summary>
+        private static void SetTargetPoint(ref AiShipBrainState runtime, Entity target, float2 position, float2 targetPosition)
+        {
+            runtime.Target = target;
+            runtime.WanderOrigin = position;
+            runtime.WanderTarget = targetPosition;
+            runtime.HasWanderTarget = 0;
+        }
+
         private static void UpdateMiningWanderLock(ref AiShipBrainState runtime, float2 shipPosition)
         {
             runtime.MiningWanderDistanceRemaining = AiShipGoalMath.CalculateMiningWanderDistanceRemaining(
