@@ -262,9 +262,10 @@ namespace EVTATOR
             if (candidate.Entity == runtime.Target) return;
 
             var currentTier = FindCategoryTier(config.CategoryPriorities, current.Category);
-            // A candidate from a better tier, or the owner's preferred target at the same tier,
-            // replaces the current target at once and ignores the minimum lock time.
-            if (tier < currentTier || (preferred && tier == currentTier))
+            // A candidate from a better tier, or the owner's preferred target at the same tier (at
+            // any tier when the preference overrides priorities), replaces the current target at
+            // once and ignores the minimum lock time.
+            if (tier < currentTier || (preferred && (tier == currentTier || preferredTargets[owner].OverrideCategoryPriority != 0)))
             {
                 AssignTarget(candidate.Entity, currentTick, ref runtime);
                 return;
@@ -358,9 +359,11 @@ namespace EVTATOR
             if (!TryGetPreferredTarget(weapon, owner, ownerTeam, sourceCategory, sourcePosition, config, acquisitionRadius, preferredTargets, rules,
                 out var preferred)) return best;
             var preferredTier = FindCategoryTier(config.CategoryPriorities, preferred.Category);
-            // The preferred target loses only to a best target from a strictly better tier. At the
-            // same tier it wins even when it is farther away.
-            if (best.Entity != Entity.Null && preferredTier > selectedTier) return best;
+            // The preferred target loses only to a best target from a strictly better tier, and
+            // not even then when it overrides category priority. At the same tier it wins even
+            // when it is farther away.
+            if (best.Entity != Entity.Null && preferredTier > selectedTier
+                && preferredTargets[owner].OverrideCategoryPriority == 0) return best;
             selectedTier = preferredTier;
             selectedDistanceSquared = math.distancesq(sourcePosition, preferred.Position);
             selectedIsPreferred = true;
