@@ -215,8 +215,8 @@ namespace EVTATOR
         }
 
         /// <summary>
-        /// With no friction or restitution, and a response that raises trigger events, hull
-        /// contacts are reported but not resolved physically.
+        /// With no friction or restitution, hulls collide without bounce and raise the collision
+        /// events CollisionSystem turns into contact damage.
         /// </summary>
         private static Material CreateMaterial()
         {
@@ -224,7 +224,7 @@ namespace EVTATOR
             {
                 Friction = 0f,
                 Restitution = 0f,
-                CollisionResponse = CollisionResponsePolicy.RaiseTriggerEvents
+                CollisionResponse = CollisionResponsePolicy.CollideRaiseCollisionEvents
             };
         }
     }

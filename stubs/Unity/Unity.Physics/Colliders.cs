@@ -11,8 +11,8 @@ namespace Unity.Physics
     public enum CollisionResponsePolicy : byte
     {
         Collide = 0,
-        RaiseTriggerEvents = 1,
-        CollideRaiseCollisionEvents = 3,
+        CollideRaiseCollisionEvents = 1,
+        RaiseTriggerEvents = 3,
     }
 
     /// <summary>Surface properties of a collider; only the response matters to the plain step.</summary>
