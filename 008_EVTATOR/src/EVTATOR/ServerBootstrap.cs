@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Unity.Entities;
 using Unity.NetCode;
@@ -22,6 +23,9 @@ namespace EVTATOR
 
         public override bool Initialize(string defaultWorldName)
         {
+            var arguments = Environment.GetCommandLineArgs();
+            if (RequestedPlayType != PlayType.Server && ArenaLoadClientOptions.IsRequested(arguments))
+                return InitializeArenaLoadClient(arguments);
             if (RequestedPlayType != PlayType.Server)
             {
                 // The client world comes first, so it is the world MonoBehaviours are given.
@@ -47,6 +51,25 @@ namespace EVTATOR
                 server.EntityManager.CreateSingleton(new PublicServerPolicyState(configuration));
             var port = configuration != null ? configuration.ListenPort : DefaultPort;
             if (!Listen(server, DefaultListenAddress.WithPort(port), configuration))
+                Application.Quit();
+            return true;
+        }
+
+        /// <summary>
+        /// A load client (a client player given -arenaLoadConfig) starts its thin client instead of
+        /// the connection screen. Playing client and server, the process also holds the server
+        /// world, listening on the local host port; its load telemetry reads the same config file
+        /// from the same command line.
+        /// </summary>
+        private bool InitializeArenaLoadClient(string[] arguments)
+        {
+            if (RequestedPlayType == PlayType.ClientAndServer &&
+                !Listen(CreateServerWorld("ServerWorld"), DefaultListenAddress.WithPort(DefaultPort), null))
+            {
+                Application.Quit();
+                return true;
+            }
+            if (ArenaLoadClientLauncher.TryStart(arguments) == null)
                 Application.Quit();
             return true;
         }
