@@ -8,7 +8,8 @@ namespace EVTATOR
     /// <summary>
     /// Admits a load client as the connection screen admits a player: its name once the
     /// connection has an id, the commit of each credential offer, and the admission answer. An
-    /// accepted bot goes in game; a capacity probe only logs its structured result.
+    /// accepted bot goes in game and its inputs go to the ship it owns; a capacity probe only logs
+    /// its structured result.
     /// </summary>
     [WorldSystemFilter(WorldSystemFilterFlags.ThinClientSimulation)]
     [UpdateInGroup(typeof(SimulationSystemGroup))]
@@ -16,10 +17,12 @@ namespace EVTATOR
     public partial class ArenaLoadClientAdmissionSystem : SystemBase
     {
         private bool nameSent;
+        private EntityQuery localShips;
 
         protected override void OnCreate()
         {
             RequireForUpdate<ArenaLoadClientActive>();
+            localShips = GetEntityQuery(ComponentType.ReadOnly<ShipTag>(), ComponentType.ReadOnly<GhostOwnerIsLocal>());
         }
 
         protected override void OnUpdate()
@@ -69,6 +72,9 @@ namespace EVTATOR
                         EntityManager.AddComponent<NetworkStreamInGame>(source);
                 }
             }
+
+            if (localShips.CalculateEntityCount() == 1 && SystemAPI.TryGetSingletonEntity<CommandTarget>(out Entity target))
+                EntityManager.SetComponentData(target, new CommandTarget { targetEntity = localShips.GetSingletonEntity() });
         }
 
         private void Send<T>(Entity connection, T rpc) where T : unmanaged, IRpcCommand
