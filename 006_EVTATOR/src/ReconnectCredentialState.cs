@@ -6,7 +6,6 @@ namespace EVTATOR
     public enum ReconnectCredentialState
     {
         PendingCommit,
-        Active,
-        ClearedAfterRejection
+        Active
     }
 }

@@ -50,15 +50,15 @@ namespace EVTATOR
                                  && string.Equals(EndpointKey, canonical, StringComparison.Ordinal)
                                  && IsCredentialFormatValid(Credential)
                                  && (OfferIdLow != 0 || OfferIdHigh != 0)
-                                 && (State == ReconnectCredentialState.ClearedAfterRejection || State == ReconnectCredentialState.PendingCommit)
+                                 && (State == ReconnectCredentialState.Active || State == ReconnectCredentialState.PendingCommit)
                                  && ManualReconnectExpiresUtcTicks >= 0
                                  && ManualReconnectExpiresUtcTicks <= DateTime.MaxValue.Ticks
                                  && (ManualReconnectExpiresUtcTicks == 0
-                                     || State == ReconnectCredentialState.ClearedAfterRejection)
+                                     || State == ReconnectCredentialState.Active)
                                  && (PreviousSession == null
                                      || (State == ReconnectCredentialState.PendingCommit
                                          && PreviousSession.PreviousSession == null
-                                         && PreviousSession.State == ReconnectCredentialState.ClearedAfterRejection
+                                         && PreviousSession.State == ReconnectCredentialState.Active
                                          && PreviousSession.EndpointKey == EndpointKey
                                          && PreviousSession.UseIpc == UseIpc
                                          && PreviousSession.IsValid()));
