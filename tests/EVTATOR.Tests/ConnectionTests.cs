@@ -131,9 +131,9 @@ namespace EVTATOR.Tests
         }
 
         [Fact]
-        public void LeavingDisconnectsAndKeepsTheCredentialForAReconnectWithinTheGrace()
+        public void LeavingDisconnectsAndKeepsTheCredentialForReconnectUntilTheGraceEnds()
         {
-            using var game = new Game();
+            using var game = new Game(reconnectGraceSeconds: 1f);
             game.Join("Pilot");
             var session = game.Session;
 
@@ -144,13 +144,21 @@ namespace EVTATOR.Tests
                 Assert.True(connections.IsEmpty);
             // The policy keeps the credential for one grace period (a manual reconnect deadline) and offers Reconnect.
             Assert.True(game.Credential(out var credential, out _));
-            Assert.InRange(credential.ManualReconnectExpiresUtcTicks, DateTime.UtcNow.Ticks, DateTime.UtcNow.AddSeconds(61).Ticks);
-            var reconnect = game.Screen.Q<Button>("reconnectButton");
-            Assert.False(reconnect.ClassListContains("is-hidden"));
-
+            Assert.InRange(credential.ManualReconnectExpiresUtcTicks, DateTime.UtcNow.Ticks, DateTime.UtcNow.AddSeconds(1).Ticks);
+            Assert.False(game.Screen.Q<Button>("reconnectButton").ClassListContains("is-hidden"));
             game.Click(game.Screen, "reconnectButton");
             game.FramesUntilConnected();
             Assert.Equal(session, game.Session);
+
+            // Left again and not back within the grace, the credential is forgotten.
+            game.Click(game.Hud, "leaveSessionButton");
+            game.Frames(2);
+            Assert.True(game.Credential(out _, out _));
+            System.Threading.Thread.Sleep(1100);
+            game.Frames(2);
+            Assert.False(game.Credential(out _, out var error));
+            Assert.Null(error);
+            Assert.True(game.Screen.Q<Button>("reconnectButton").ClassListContains("is-hidden"));
         }
 
         /// <summary>
@@ -162,7 +170,7 @@ namespace EVTATOR.Tests
             private readonly string folder = Path.Combine(Path.GetTempPath(), "evtator-connect-" + Guid.NewGuid().ToString("N"));
             private readonly UnityPlayer.Host host;
 
-            public Game(int maximumPlayers = 8)
+            public Game(int maximumPlayers = 8, float reconnectGraceSeconds = 60f)
             {
                 Directory.CreateDirectory(folder);
                 File.WriteAllText(Path.Combine(folder, "ca.pem"), "-----BEGIN CERTIFICATE-----\nAA==\n-----END CERTIFICATE-----\n");
@@ -172,6 +180,7 @@ namespace EVTATOR.Tests
                 host = UnityPlayer.Host.Start(new UnityPlayer.HostOptions { Root = folder });
                 var arena = ArenaBuilder.Build();
                 ArenaBuilder.Set(arena.Catalog, "maximumPlayers", maximumPlayers);
+                ArenaBuilder.Set(arena.Catalog, "reconnectGraceSeconds", reconnectGraceSeconds);
                 arena.BakeInto(ClientServerBootstrap.ServerWorld);
                 arena.BakeInto(ClientServerBootstrap.ClientWorld);
                 Frames(2);
@@ -211,9 +220,11 @@ namespace EVTATOR.Tests
                 FramesUntilConnected();
             }
 
+            /// <summary>Runs frames until Connected, for at most 10 s (reconnect delays are in real time).</summary>
             public void FramesUntilConnected()
             {
-                for (int frame = 0; frame < 600 && !IsConnectedScreen; frame++)
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 10 && !IsConnectedScreen)
                     host.Frame();
                 Assert.True(IsConnectedScreen);
             }
