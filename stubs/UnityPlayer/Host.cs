@@ -88,8 +88,8 @@ namespace UnityPlayer
 
         /// <summary>
         /// The client's first scene: the game UI overlay (HUD view on its panel) and the connection screen
-        /// (its view on a panel built from ConnectionScreenDocument.uxml, and NetworkConnectionController
-        /// with the references the scene gives it). Keyboard and mouse are the client's devices.
+        /// (its view on a panel built from ConnectionScreenDocument.uxml with the game's audio mixer, and
+        /// NetworkConnectionController with the references the scene gives it). Keyboard and mouse are the client's devices.
         /// </summary>
         private static List<GameObject> LoadClientScene()
         {
@@ -108,6 +108,7 @@ namespace UnityPlayer
             connection.SetActive(false);
             connection.AddComponent<PanelRenderer>().visualTreeAsset = LoadView("ConnectionScreenDocument");
             var view = connection.AddComponent<ConnectionScreenView>();
+            SetReference(view, "gameAudioMixer", new UnityEngine.Audio.AudioMixer { name = "GameAudioMixer" });
             var controller = connection.AddComponent<NetworkConnectionController>();
             SetReference(controller, "connectionView", view);
             SetReference(controller, "gameUiController", overlay);
