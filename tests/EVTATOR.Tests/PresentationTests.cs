@@ -1,16 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Unity.Cinemachine;
 using Unity.Entities;
+using Unity.Mathematics;
 using Unity.NetCode;
+using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
 using UnityEngine.UIElements;
 using Xunit;
 
@@ -121,6 +127,154 @@ namespace EVTATOR.Tests
             {
                 UnityEngine.Object.DestroyImmediate(listener);
             }
+        }
+
+        [Fact]
+        public void ReplayRecordedForAFewFramesPlaysBackWithTheSameActors()
+        {
+            using var client = new Client();
+            var arena = ArenaBuilder.BakeInto(client.ClientWorld);
+            var manager = client.ClientWorld.EntityManager;
+            Ghost<ShipTag>(manager, new float3(1f, 2f, 0f));
+            Ghost<AsteroidTag>(manager, new float3(-3f, 0f, 0f), "asteroid.rock");
+            Record(client);
+
+            var playerObject = Scene("ReplayPlayer", typeof(PresentationReplayPlayer));
+            var player = playerObject.GetComponent<PresentationReplayPlayer>();
+            ArenaBuilder.Set(player, "catalog", arena.Catalog);
+            playerObject.SetActive(true);
+            try
+            {
+                Assert.True(player.TryStartPlayback());
+                Assert.InRange(player.ReplayDurationSeconds, 0.15, 1.0);
+                client.Frames(2);
+                var views = ((Dictionary<int, GameObject>)typeof(PresentationReplayPlayer).GetField("views", Private).GetValue(player)).Values;
+                Assert.Equal(new[] { "Replay Asteroid 2 (asteroid.rock)", "Replay Ship 1 (ship.scout)" }, views.Select(view => view.name).Order());
+                Assert.Equal(new Vector3(1f, 2f, 0f), views.Single(view => view.name.Contains("Ship")).transform.position);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(playerObject);
+            }
+        }
+
+        [Fact]
+        public void TimelineRigTakesTheCameraAndFollowsTheReplayClock()
+        {
+            using var client = new Client();
+            var arena = ArenaBuilder.BakeInto(client.ClientWorld);
+            Ghost<ShipTag>(client.ClientWorld.EntityManager, new float3(0f, 0f, 0f));
+            Record(client);
+
+            var camera = CameraRig(null);
+            var timelineCamera = new GameObject("TimelineCamera").AddComponent<CinemachineCamera>();
+            timelineCamera.enabled = false;
+            var capture = Scene("TimelineCapture", typeof(PresentationReplayPlayer), typeof(PlayableDirector), typeof(TimelineCaptureRig));
+            var player = capture.GetComponent<PresentationReplayPlayer>();
+            var director = capture.GetComponent<PlayableDirector>();
+            var rig = capture.GetComponent<TimelineCaptureRig>();
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            director.playableAsset = timeline;
+            ArenaBuilder.Set(player, "catalog", arena.Catalog);
+            ArenaBuilder.Set(rig, "director", director);
+            ArenaBuilder.Set(rig, "gameplayCameraFollow", camera.GetComponent<CameraFollow2D>());
+            ArenaBuilder.Set(rig, "cinematicCameraController", timelineCamera);
+            capture.SetActive(true);
+            try
+            {
+                // The timeline plays over the replay: it takes the camera and runs on replay time, as long as the replay.
+                Assert.True(player.TryStartPlayback());
+                director.Play();
+                Assert.True(rig.IsTimelineCameraActive);
+                Assert.True(timelineCamera.enabled);
+                client.Frames(3);
+                Assert.Equal(DirectorUpdateMode.Manual, director.timeUpdateMode);
+                Assert.True(player.ReplayTimeSeconds > 0d);
+                Assert.Equal(player.ReplayTimeSeconds, director.time);
+                Assert.Equal(player.ReplayDurationSeconds, timeline.fixedDuration);
+
+                // Paused, a scrub of the timeline seeks the replay; stopped, the camera goes back to the game.
+                Assert.True(player.TogglePause());
+                client.Frames(1);
+                director.time = 0.05d;
+                client.Frames(1);
+                Assert.Equal(0.05d, player.ReplayTimeSeconds, 6);
+                director.Stop();
+                Assert.False(rig.IsTimelineCameraActive);
+                player.StopPlayback();
+                client.Frames(1);
+                Assert.Equal(DirectorUpdateMode.GameTime, director.timeUpdateMode);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(capture);
+                UnityEngine.Object.DestroyImmediate(timelineCamera.gameObject);
+                UnityEngine.Object.DestroyImmediate(camera);
+            }
+        }
+
+        /// <summary>Records the client world for a few frames (about 0.2 s of real time) into the replay folder.</summary>
+        private static void Record(Client client)
+        {
+            var recorderObject = new GameObject("ReplayRecorder");
+            var recorder = recorderObject.AddComponent<PresentationReplayRecorder>();
+            try
+            {
+                Assert.True(recorder.TryStartRecording());
+                client.FramesUntil(() => false, TimeSpan.FromSeconds(0.2));
+                recorder.StopRecording();
+                Assert.True(File.Exists(recorder.ActiveReplayPath));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(recorderObject);
+            }
+        }
+
+        /// <summary>
+        /// A replicated entity as a ghost arrives: an instance of the baked prefab that carries the tag, with the
+        /// pose and (where the server sets it at spawn) the definition ID it replicates.
+        /// </summary>
+        private static Entity Ghost<TTag>(EntityManager manager, float3 position, string definitionId = null) where TTag : unmanaged, IComponentData
+        {
+            using var prefabs = manager.CreateEntityQuery(new EntityQueryDesc
+            {
+                All = new[] { ComponentType.ReadOnly<TTag>(), ComponentType.ReadOnly<Prefab>() },
+                None = new[] { ComponentType.ReadOnly<DefenseDroneTag>() },
+                Options = EntityQueryOptions.IncludePrefab,
+            });
+            using var found = prefabs.ToEntityArray(Unity.Collections.Allocator.Temp);
+            var entity = manager.Instantiate(found[0]);
+            manager.SetComponentData(entity, LocalTransform.FromPosition(position));
+            if (definitionId != null)
+                manager.SetComponentData(entity, new GameplayDefinitionId { Value = definitionId });
+            return entity;
+        }
+
+        /// <summary>The gameplay camera as the scene holds it: the camera with its follow controller and the Cinemachine rig.</summary>
+        private static GameObject CameraRig(Transform target)
+        {
+            var camera = Scene("GameplayCamera", typeof(Camera), typeof(CameraFollow2D));
+            camera.tag = "MainCamera";
+            var virtualCamera = new GameObject("GameplayVirtualCamera");
+            virtualCamera.transform.SetParent(camera.transform, false);
+            var follow = camera.GetComponent<CameraFollow2D>();
+            ArenaBuilder.Set(follow, "gameplayCamera", virtualCamera.AddComponent<CinemachineCamera>());
+            ArenaBuilder.Set(follow, "positionControl", virtualCamera.AddComponent<CinemachineFollow>());
+            ArenaBuilder.Set(follow, "shakeExtension", virtualCamera.AddComponent<CinemachineCameraShakeExtension>());
+            ArenaBuilder.Set(follow, "target", target);
+            camera.SetActive(true);
+            return camera;
+        }
+
+        /// <summary>An inactive scene object with the components, for the test to set their fields before it wakes.</summary>
+        private static GameObject Scene(string name, params Type[] components)
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            foreach (var type in components)
+                typeof(GameObject).GetMethod(nameof(GameObject.AddComponent), Type.EmptyTypes).MakeGenericMethod(type).Invoke(gameObject, null);
+            return gameObject;
         }
 
         private static AudioCueDefinition Cue(string id, int priority)
