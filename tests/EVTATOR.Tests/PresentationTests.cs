@@ -213,6 +213,98 @@ namespace EVTATOR.Tests
             }
         }
 
+        [Fact]
+        public void CameraFollowsTheLocalShipAndZoomsWithTheWheel()
+        {
+            using var client = new Client();
+            var arena = ArenaBuilder.BakeInto(client.ClientWorld);
+            var manager = client.ClientWorld.EntityManager;
+            var ship = Ghost<ShipTag>(manager, new float3(4f, -2f, 0f));
+            manager.AddComponent<GhostOwnerIsLocal>(ship);
+            using var scene = new PresentationScene(arena);
+            client.Frames(3);
+
+            var shipTarget = scene.LocalShip.transform;
+            var virtualCamera = scene.Camera.GetComponentInChildren<CinemachineCamera>();
+            var follow = scene.Camera.GetComponentInChildren<CinemachineFollow>();
+            Assert.Same(shipTarget, virtualCamera.Follow);
+            Assert.Equal(new Vector2(4f, -2f), (Vector2)shipTarget.position);
+            float distance = -follow.FollowOffset.z;
+            Assert.True(distance > 0f);
+
+            // A wheel step zooms in: the rig eases to a nearer distance and stays there (the wheel is read once).
+            UnityEngine.InputSystem.InputSystem.QueueValue(UnityEngine.InputSystem.Mouse.current.scroll, new Vector2(0f, 1f));
+            client.Frames(90);
+            float zoomed = -follow.FollowOffset.z;
+            Assert.True(zoomed < distance * 0.98f, $"{distance} -> {zoomed}");
+            client.Frames(30);
+            Assert.Equal(zoomed, -follow.FollowOffset.z, 2);
+        }
+
+        [Fact]
+        public void PresentersMakeOneViewPerReplicatedShipAsteroidAndPickup()
+        {
+            using var client = new Client();
+            var arena = ArenaBuilder.BakeInto(client.ClientWorld);
+            var manager = client.ClientWorld.EntityManager;
+            var local = Ghost<ShipTag>(manager, new float3(0f, 0f, 0f));
+            manager.AddComponent<GhostOwnerIsLocal>(local);
+            Ghost<ShipTag>(manager, new float3(3f, 0f, 0f));
+            Ghost<ShipTag>(manager, new float3(-3f, 1f, 0f));
+            // The test arena's asteroid has no physics body: it is put in the awake physics world as the
+            // client's nearby-physics system puts asteroids near the local ship.
+            var rock = Ghost<AsteroidTag>(manager, new float3(2f, 2f, 0f), "asteroid.rock");
+            manager.AddSharedComponent(rock, new Unity.Physics.PhysicsWorldIndex(0));
+            var pickup = Ghost<ResourcePickupTag>(manager, new float3(1f, -1f, 0f));
+            manager.SetComponentData(pickup, new ResourcePickup { VisualDefinitionId = "asteroid.rock", Value = 5 });
+            using var scene = new PresentationScene(arena);
+            client.Frames(3);
+
+            Assert.NotNull(Field<GameObject>(scene.LocalShip.GetComponent<PlayerShipPresenter>(), "view"));
+            Assert.Equal(2, Field<System.Collections.IDictionary>(scene.World.GetComponent<RemoteShipPresenter>(), "views").Count);
+            var asteroids = Field<Dictionary<Entity, GameObject>>(scene.World.GetComponent<AsteroidPresenter>(), "activeVisuals");
+            Assert.Equal(new Vector2(2f, 2f), (Vector2)asteroids.Values.Single().transform.position);
+            var pickups = Field<Dictionary<Entity, GameObject>>(scene.World.GetComponent<ResourcePickupPresenter>(), "activeVisuals");
+            Assert.Equal(new Vector2(1f, -1f), (Vector2)pickups[pickup].transform.position);
+        }
+
+        private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, Private).GetValue(target);
+
+        /// <summary>
+        /// The arena scene's presentation objects: the audio director, the local ship's presenter (the camera's
+        /// target), the gameplay camera and the world presenters, with the references the scene gives them.
+        /// </summary>
+        private sealed class PresentationScene : IDisposable
+        {
+            public readonly GameObject Audio, LocalShip, Camera, World;
+
+            public PresentationScene(Arena arena)
+            {
+                Audio = Scene("AudioDirector", typeof(AudioDirector));
+                ArenaBuilder.Set(Audio.GetComponent<AudioDirector>(), "configuration", ScriptableObject.CreateInstance<GameAudioDefinition>());
+                LocalShip = Scene("LocalShip", typeof(PlayerShipPresenter));
+                Camera = CameraRig(LocalShip.transform);
+                var player = LocalShip.GetComponent<PlayerShipPresenter>();
+                ArenaBuilder.Set(player, "catalog", arena.Catalog);
+                ArenaBuilder.Set(player, "audioDirector", Audio.GetComponent<AudioDirector>());
+                ArenaBuilder.Set(player, "cameraFollow", Camera.GetComponent<CameraFollow2D>());
+                World = Scene("WorldPresentation", typeof(RemoteShipPresenter), typeof(AsteroidPresenter), typeof(ResourcePickupPresenter));
+                ArenaBuilder.Set(World.GetComponent<RemoteShipPresenter>(), "catalog", arena.Catalog);
+                ArenaBuilder.Set(World.GetComponent<RemoteShipPresenter>(), "audioDirector", Audio.GetComponent<AudioDirector>());
+                ArenaBuilder.Set(World.GetComponent<AsteroidPresenter>(), "catalog", arena.Catalog);
+                ArenaBuilder.Set(World.GetComponent<ResourcePickupPresenter>(), "catalog", arena.Catalog);
+                ArenaBuilder.Set(World.GetComponent<ResourcePickupPresenter>(), "audioDirector", Audio.GetComponent<AudioDirector>());
+                foreach (var root in new[] { Audio, LocalShip, World })
+                    root.SetActive(true);
+            }
+
+            public void Dispose()
+            {
+                foreach (var root in new[] { World, Camera, LocalShip, Audio })
+                    UnityEngine.Object.DestroyImmediate(root);
+            }
+        }
+
         /// <summary>Records the client world for a few frames (about 0.2 s of real time) into the replay folder.</summary>
         private static void Record(Client client)
         {

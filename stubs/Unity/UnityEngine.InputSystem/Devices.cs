@@ -50,6 +50,9 @@ namespace UnityEngine.InputSystem
 
         public static void Update()
         {
+            // Delta controls (the mouse scroll) hold only what arrived since the last update, as in Unity.
+            foreach (var device in devices)
+                device.ResetDeltas();
             var pending = queue.ToArray();
             queue.Clear();
             var seen = new List<InputDevice>();
@@ -137,6 +140,13 @@ namespace UnityEngine.InputSystem
             return control;
         }
 
+        internal void ResetDeltas()
+        {
+            foreach (var control in children.Values)
+                if (control is Vector2Control { isDelta: true })
+                    control.state = Vector2.zero;
+        }
+
         internal InputControl FindChild(string controlName) => children.TryGetValue(controlName, out var control) ? control : null;
 
         internal abstract void MakeCurrent();
@@ -205,7 +215,7 @@ namespace UnityEngine.InputSystem
         public Mouse() : base("Mouse")
         {
             position = Add(new Vector2Control("position"));
-            scroll = Add(new Vector2Control("scroll"));
+            scroll = Add(new Vector2Control("scroll") { isDelta = true });
             leftButton = Add(new ButtonControl("leftButton"));
             rightButton = Add(new ButtonControl("rightButton"));
             middleButton = Add(new ButtonControl("middleButton"));

@@ -45,6 +45,9 @@ namespace UnityEngine.InputSystem.Controls
     {
         public Vector2Control(string name) : base(name) { }
 
+        /// <summary>A delta (such as the scroll wheel) goes back to zero at the next update.</summary>
+        internal bool isDelta;
+
         public Vector2 ReadValue() => state;
     }
 }
