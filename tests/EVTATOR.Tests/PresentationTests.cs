@@ -242,7 +242,7 @@ namespace EVTATOR.Tests
         }
 
         [Fact]
-        public void PresentersMakeOneViewPerReplicatedShipAsteroidAndPickup()
+        public void PresentersMakeOneViewPerReplicatedShipProjectileAsteroidAndPickup()
         {
             using var client = new Client();
             var arena = ArenaBuilder.BakeInto(client.ClientWorld);
@@ -257,6 +257,15 @@ namespace EVTATOR.Tests
             manager.AddSharedComponent(rock, new Unity.Physics.PhysicsWorldIndex(0));
             var pickup = Ghost<ResourcePickupTag>(manager, new float3(1f, -1f, 0f));
             manager.SetComponentData(pickup, new ResourcePickup { VisualDefinitionId = "asteroid.rock", Value = 5 });
+            // A kinetic shot of a remote ship (the test arena's ships carry no weapon: its definition is added here).
+            var shot = ScriptableObject.CreateInstance<KineticFireEffectDefinition>();
+            ArenaBuilder.Set(shot, "projectilePrefab", new GameObject("Bolt"));
+            var cannon = ArenaBuilder.Set(ArenaBuilder.Definition<WeaponDefinition>("weapon.cannon"), "fireEffect", shot);
+            ArenaBuilder.Set(arena.Catalog, "weapons", new[] { cannon });
+            var projectile = manager.CreateEntity(typeof(ProjectileTag), typeof(TeamId), typeof(GameplayDefinitionId), typeof(LocalTransform));
+            manager.SetComponentData(projectile, new TeamId { Value = 2 });
+            manager.SetComponentData(projectile, new GameplayDefinitionId { Value = "weapon.cannon" });
+            manager.SetComponentData(projectile, LocalTransform.FromPosition(new float3(-1f, 3f, 0f)));
             using var scene = new PresentationScene(arena);
             client.Frames(3);
 
@@ -266,6 +275,8 @@ namespace EVTATOR.Tests
             Assert.Equal(new Vector2(2f, 2f), (Vector2)asteroids.Values.Single().transform.position);
             var pickups = Field<Dictionary<Entity, GameObject>>(scene.World.GetComponent<ResourcePickupPresenter>(), "activeVisuals");
             Assert.Equal(new Vector2(1f, -1f), (Vector2)pickups[pickup].transform.position);
+            var projectiles = Field<Dictionary<Entity, GameObject>>(scene.World.GetComponent<ProjectilePresenter>(), "activeVisuals");
+            Assert.Equal(new Vector2(-1f, 3f), (Vector2)projectiles[projectile].transform.position);
         }
 
         private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, Private).GetValue(target);
@@ -288,7 +299,12 @@ namespace EVTATOR.Tests
                 ArenaBuilder.Set(player, "catalog", arena.Catalog);
                 ArenaBuilder.Set(player, "audioDirector", Audio.GetComponent<AudioDirector>());
                 ArenaBuilder.Set(player, "cameraFollow", Camera.GetComponent<CameraFollow2D>());
-                World = Scene("WorldPresentation", typeof(RemoteShipPresenter), typeof(AsteroidPresenter), typeof(ResourcePickupPresenter));
+                World = Scene("WorldPresentation", typeof(RemoteShipPresenter), typeof(AsteroidPresenter), typeof(ResourcePickupPresenter),
+                    typeof(ProjectilePresenter));
+                var teams = ScriptableObject.CreateInstance<TeamPresentationDefinition>();
+                ArenaBuilder.Set(teams, "teams", new[] { new TeamPresentationEntry(new Color(0f, 0.4f, 1f, 1f)), new TeamPresentationEntry(new Color(1f, 0.2f, 0f, 1f)) });
+                ArenaBuilder.Set(World.GetComponent<ProjectilePresenter>(), "catalog", arena.Catalog);
+                ArenaBuilder.Set(World.GetComponent<ProjectilePresenter>(), "teamPresentation", teams);
                 ArenaBuilder.Set(World.GetComponent<RemoteShipPresenter>(), "catalog", arena.Catalog);
                 ArenaBuilder.Set(World.GetComponent<RemoteShipPresenter>(), "audioDirector", Audio.GetComponent<AudioDirector>());
                 ArenaBuilder.Set(World.GetComponent<AsteroidPresenter>(), "catalog", arena.Catalog);
