@@ -22,7 +22,10 @@ using Xunit;
 
 namespace EVTATOR.Tests
 {
-    /// <summary>The client's presentation before a player is connected: settings (P26), public status (P3), audio (P32).</summary>
+    /// <summary>
+    /// The client's presentation before a player is connected: settings (P26), public status (P3), audio (P32),
+    /// camera (P31), presenters (P33) on replicated-like entities of a baked arena, replay (V1, V2) and timeline (V3).
+    /// </summary>
     public class PresentationTests
     {
         private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -43,15 +46,14 @@ namespace EVTATOR.Tests
         public void SavedSettingsReachPlayerPrefsAndTheMixer()
         {
             using var client = new Client();
+            ((IEventHandler)client.Screen.Q<Button>("settingsOpenButton")).SendEvent(ClickEvent.GetPooled());
             var settings = client.Screen.Q<VisualElement>("hubSettingsPanel");
             settings.Q<Slider>("settingsSfx").value = 0.5f;
             ((IEventHandler)settings.Q<Button>("settingsClose")).SendEvent(ClickEvent.GetPooled());
 
             var saved = File.ReadAllText(Path.Combine(client.Folder, "PersistentData", "PlayerPrefs.json"));
             Assert.Equal(0.5f, (float)Newtonsoft.Json.Linq.JObject.Parse(saved)["Floats"]["evtator.settings.sfx"]);
-            var mixer = (UnityEngine.Audio.AudioMixer)typeof(EVTATOR.UI.ConnectionScreenView)
-                .GetField("gameAudioMixer", Private)
-                .GetValue(client.Object("ConnectionScreen").GetComponent<EVTATOR.UI.ConnectionScreenView>());
+            var mixer = Field<UnityEngine.Audio.AudioMixer>(client.Object("ConnectionScreen").GetComponent<EVTATOR.UI.ConnectionScreenView>(), "gameAudioMixer");
             Assert.True(mixer.GetFloat("SfxVolume", out float sfx));
             Assert.Equal(-6.02f, sfx, 2);
             Assert.True(mixer.GetFloat("MasterVolume", out float master));
@@ -119,7 +121,7 @@ namespace EVTATOR.Tests
                 Assert.True(director.PlayOneShot(low, Vector3.zero, 2));
                 Assert.True(director.PlayOneShot(high, Vector3.zero, 3));
                 Assert.False(director.PlayOneShot(other, Vector3.zero, 4));
-                var pool = (GameObject)typeof(AudioDirector).GetField("voicePoolRoot", Private).GetValue(director);
+                var pool = Field<GameObject>(director, "voicePoolRoot");
                 var clips = pool.GetComponentsInChildren<AudioSource>().Select(source => source.clip?.name).Where(name => name != null);
                 Assert.Equal(new[] { "cue.engine", "cue.explosion" }, clips.Order());
             }
@@ -148,7 +150,7 @@ namespace EVTATOR.Tests
                 Assert.True(player.TryStartPlayback());
                 Assert.InRange(player.ReplayDurationSeconds, 0.15, 1.0);
                 client.Frames(2);
-                var views = ((Dictionary<int, GameObject>)typeof(PresentationReplayPlayer).GetField("views", Private).GetValue(player)).Values;
+                var views = Field<Dictionary<int, GameObject>>(player, "views").Values;
                 Assert.Equal(new[] { "Replay Asteroid 2 (asteroid.rock)", "Replay Ship 1 (ship.scout)" }, views.Select(view => view.name).Order());
                 Assert.Equal(new Vector3(1f, 2f, 0f), views.Single(view => view.name.Contains("Ship")).transform.position);
             }
@@ -232,9 +234,11 @@ namespace EVTATOR.Tests
             float distance = -follow.FollowOffset.z;
             Assert.True(distance > 0f);
 
-            // A wheel step zooms in: the rig eases to a nearer distance and stays there (the wheel is read once).
+            // A wheel step zooms in one step: the rig eases to a nearer distance and stays there.
+            float zoom = GameplayCameraSessionState.NormalizedZoom;
             UnityEngine.InputSystem.InputSystem.QueueValue(UnityEngine.InputSystem.Mouse.current.scroll, new Vector2(0f, 1f));
             client.Frames(90);
+            Assert.Equal(zoom + 0.08f, GameplayCameraSessionState.NormalizedZoom, 4);
             float zoomed = -follow.FollowOffset.z;
             Assert.True(zoomed < distance * 0.98f, $"{distance} -> {zoomed}");
             client.Frames(30);
