@@ -133,7 +133,7 @@ namespace Unity.NetCode
     }
 
     /// <summary>Keeps the world's <see cref="GhostCollection"/>: the ghost prefabs it holds, by ghost type.</summary>
-    [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation)]
+    [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ServerSimulation | WorldSystemFilterFlags.ThinClientSimulation)]
     [UpdateInGroup(typeof(GhostSimulationSystemGroup), OrderFirst = true)]
     public partial struct GhostCollectionSystem : ISystem
     {
@@ -142,7 +142,7 @@ namespace Unity.NetCode
     }
 
     /// <summary>Client: applies the ghost snapshots the server sent (spawn, copy, despawn).</summary>
-    [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation)]
+    [WorldSystemFilter(WorldSystemFilterFlags.ClientSimulation | WorldSystemFilterFlags.ThinClientSimulation)]
     [UpdateInGroup(typeof(GhostSimulationSystemGroup))]
     [UpdateAfter(typeof(GhostCollectionSystem))]
     public partial struct GhostReceiveSystem : ISystem
