@@ -86,7 +86,8 @@ namespace EVTATOR
                 (int)Math.Ceiling((config.WarmupSeconds + config.LoadSeconds + config.RecoverySeconds)
                                   / config.SampleIntervalSeconds) + 1);
             samples = new List<ArenaLoadServerSample>(sampleCount);
-            sessionsQuery = GetEntityQuery(ComponentType.ReadOnly<PlayerSessionState>());
+            // The server's AI bots fill teams on their own; only the load clients' sessions count.
+            sessionsQuery = GetEntityQuery(ComponentType.ReadOnly<PlayerSessionState>(), ComponentType.Exclude<BotSessionTag>());
             connectionsQuery = GetEntityQuery(
                 ComponentType.ReadOnly<NetworkStreamConnection>(),
                 ComponentType.ReadOnly<NetworkStreamInGame>());

@@ -165,8 +165,10 @@ namespace EVTATOR
                     ship == state.Ship;
                 if (hasAuthoritativeState)
                 {
-                    var fired = EntityManager.HasComponent<FireInput>(ship) &&
-                        EntityManager.GetComponentData<FireInput>(ship).IsFiring;
+                    // The client's fire command as it reached the ship: a session in automatic
+                    // fire mode (the default) never turns it into the ship's FireInput.
+                    var fired = EntityManager.HasComponent<NetworkPlayerInput>(ship) &&
+                        EntityManager.GetComponentData<NetworkPlayerInput>(ship).Fire;
                     // Distance is passed squared, measured from the spawn position recorded at
                     // begin. Resources are compared with the starting value, not the previous
                     // frame.
