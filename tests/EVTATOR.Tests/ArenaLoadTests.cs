@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Unity.Collections;
 using Unity.Entities;
@@ -62,15 +63,21 @@ namespace EVTATOR.Tests
         [Fact]
         public void AShortRunEndsWithASummaryOfItsTicksAndAVerdict()
         {
-            using var run = new LoadRun(clients: 1, warmup: 0.3, load: 0.6, recovery: 0.3);
+            // One seat, one load client, and a capacity probe past it: every admission gate can pass.
+            using var run = new LoadRun(clients: 1, warmup: 0.3, load: 0.6, recovery: 0.3, maximumPlayers: 1);
             run.Launch(0);
-            run.Until(() => run.Log.Contains("arena_load_summary"), 15);
+            run.Until(() => run.Counters.AcceptedSessions == 1, 10);
+            run.Launch(0, ArenaLoadClientOptions.CapacityProbeFlag);
+            run.Until(() => run.Log.Contains("arena_load_summary"), 10);
 
             Assert.Contains(run.Lines, line => line.Contains("\"event\":\"arena_load_sample\"") && line.Contains("\"phase\":\"load\""));
             var summary = Assert.Single(run.Lines, line => line.Contains("\"event\":\"arena_load_summary\""));
             Assert.Matches("\"tick_duration_p99_ms\":[0-9.E-]+,\"tick_duration_max_ms\":[0-9.E-]+", summary);
-            Assert.Matches("\"passed\":(true|false)", summary);
-            Assert.DoesNotMatch("\"failure_reasons\":\\[[^\\]]*\"accepted_sessions\"", summary);
+            Assert.Contains("\"accepted_sessions\":1,\"server_full_rejections\":1,", summary);
+            // Outside a container the samples lack the cgroup's telemetry, and that is then the only failure.
+            var verdict = Regex.Match(summary, "\"passed\":(true|false).*\"failure_reasons\":\\[([^\\]]*)\\]");
+            Assert.Equal(summary.Contains("\"cgroup_status\":\"available\"") ? "true|" : "false|\"incomplete_samples\"",
+                verdict.Groups[1].Value + "|" + verdict.Groups[2].Value);
         }
 
         [Fact]
