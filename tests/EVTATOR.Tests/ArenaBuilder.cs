@@ -99,6 +99,42 @@ namespace EVTATOR.Tests
             return ship;
         }
 
+        /// <summary>Mounts a fixed-forward weapon with the fire effect on the ship prefab (and gives the ship its turret AI).</summary>
+        public static void AddWeapon(ShipDefinition ship, WeaponFireEffectDefinition effect)
+        {
+            Set(effect, "hitVfxPrefab", Prefab("HitVfx"));
+            var mount = Child(ship.Prefab, "Weapon", typeof(WeaponAuthoring));
+            var weapon = Definition<WeaponDefinition>("weapon." + effect.StableId);
+            Set(weapon, "weaponPrefab", mount);
+            Set(weapon, "mountMode", WeaponMountMode.FixedForward);
+            Set(weapon, "fireEffect", effect);
+            Set(mount.GetComponent<WeaponAuthoring>(), "definition", weapon);
+            var behavior = Definition<AiBehaviorDefinition>("ai.ship");
+            Set(behavior, "states", new[] { Set(new AiBehaviorDefinition.State(), "name", "Engage") });
+            Set(ship.Prefab.GetComponent<ShipAuthoring>(), "automaticWeaponBehavior", behavior);
+        }
+
+        /// <summary>A kinetic fire effect with its owned projectile ghost prefab.</summary>
+        public static KineticFireEffectDefinition NewKinetic()
+        {
+            var kinetic = Definition<KineticFireEffectDefinition>("kinetic.cannon");
+            var projectile = Prefab("Projectile", typeof(GhostAuthoringComponent), typeof(ProjectileAuthoring));
+            projectile.GetComponent<GhostAuthoringComponent>().HasOwner = true;
+            return Set(kinetic, "projectilePrefab", projectile);
+        }
+
+        /// <summary>A missile effect and its projectile ghost prefab (ProjectileAuthoring + MissileAuthoring).</summary>
+        public static GameObject NewMissile()
+        {
+            var missile = Definition<MissileFireEffectDefinition>("missile.rocket");
+            var prefab = Prefab("Missile", typeof(GhostAuthoringComponent), typeof(ProjectileAuthoring), typeof(MissileAuthoring));
+            prefab.GetComponent<GhostAuthoringComponent>().HasOwner = true;
+            Set(prefab.GetComponent<MissileAuthoring>(), "definition", missile);
+            Set(missile, "projectilePrefab", prefab);
+            Set(missile, "hitVfxPrefab", Prefab("MissileHitVfx"));
+            return prefab;
+        }
+
         /// <summary>Sets a serialized field (private to the game's authoring code, as the inspector does); answers the target.</summary>
         public static T Set<T>(T target, string field, object value)
         {

@@ -2,112 +2,370 @@ using System;
 using System.IO;
 using System.Linq;
 using EVTATOR;
+using Unity.Collections;
 using Unity.Entities;
+using Unity.Entities.StandIn;
 using Unity.Mathematics;
 using Unity.NetCode;
-using Unity.Physics;
 using Unity.Transforms;
-using UnityEngine.StandIn;
 using UnityPlayer;
 using Xunit;
 
 namespace EVTATOR.Tests
 {
-    /// <summary>Server gameplay systems, run by the dedicated server's own world on entities built by hand.</summary>
+    /// <summary>Server gameplay jobs, each run by the dedicated server's world in a baked arena.</summary>
     public class GameplayTests
     {
-        /// <summary>
-        /// Starts the dedicated server's worlds as Host.Start does, minus its RuntimeInitializeOnLoad scan, which
-        /// stops on a test-runner assembly it cannot read; frames run the worlds as Host.Frame does.
-        /// </summary>
-        private static void RunServer(Action<EntityManager> build, int frames, Action<EntityManager> check)
+        /// <summary>A player as the server's spawn system leaves it: connection, session and ship from the baked prefabs.</summary>
+        private readonly struct Player
         {
-            string root = Path.Combine(Path.GetTempPath(), "evtator-gameplay-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            HostApplication.SetRoot(root);
-            ClientServerBootstrap.RequestedPlayType = ClientServerBootstrap.PlayType.Server;
-            DefaultWorldInitialization.Initialize("Default World");
+            public readonly Entity Connection, Session, Ship;
+
+            public Player(Entity connection, Entity session, Entity ship)
+            {
+                Connection = connection;
+                Session = session;
+                Ship = ship;
+            }
+        }
+
+        /// <summary>Starts a dedicated server (Host.Start), bakes the arena (changed by <paramref name="setup"/>) and runs a few frames first.</summary>
+        private static void InArena(Action<Arena> setup, Action<Host, EntityManager> run)
+        {
+            var root = Directory.CreateTempSubdirectory("evtator-gameplay").FullName;
+            var arena = ArenaBuilder.Build();
+            setup?.Invoke(arena);
+            var host = Host.Start(new HostOptions { Server = true, Root = root });
             try
             {
-                EntityManager manager = ClientServerBootstrap.ServerWorld.EntityManager;
-                build(manager);
-                for (int i = 0; i < frames; i++)
-                {
-                    PlayerLoop.BeginFrame(Host.FrameSeconds);
-                    foreach (World world in World.All.ToList())
-                        if (world.IsCreated)
-                            world.Update();
-                    PlayerLoop.EndFrame();
-                }
-                check(manager);
+                arena.BakeInto(ClientServerBootstrap.ServerWorld);
+                Run(host, 0.1f);
+                run(host, ClientServerBootstrap.ServerWorld.EntityManager);
             }
             finally
             {
-                foreach (World world in World.All.ToList())
-                    if (world.IsCreated)
-                        world.Dispose();
+                host.Shutdown();
                 Directory.Delete(root, true);
             }
         }
 
-        [Fact]
-        public void BotsMoveByShipMovementInputWhilePlayerShipsAreLeftToTheirCommand()
+        private static void Run(Host host, float seconds)
         {
-            Entity bot = Entity.Null, player = Entity.Null;
-            RunServer(manager =>
+            for (int frame = 0; frame < (int)math.round(seconds / Host.FrameSeconds); frame++)
+                host.Frame();
+        }
+
+        private static int nextNetworkId = 100;
+
+        /// <summary>Creates a connected player of the team at the position, as ServerPlayerSpawnSystem's commit does.</summary>
+        private static Player Join(EntityManager manager, byte team, float2 position, int resources = 0)
+        {
+            var config = Singleton<NetworkPlayerSpawnerConfig>(manager);
+            int networkId = nextNetworkId++;
+            Entity connection = manager.CreateEntity();
+            manager.AddComponentData(connection, new NetworkId { Value = networkId });
+            Entity session = manager.Instantiate(config.PlayerSessionPrefab);
+            manager.SetComponentData(session, new GhostOwner { NetworkId = networkId });
+            manager.SetComponentData(session, new PlayerSessionId { Value = (uint)networkId });
+            manager.SetComponentData(session, new ActorResources { Value = resources });
+            manager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Active });
+            manager.SetComponentData(session, new PlayerSessionConnection { Value = connection });
+            manager.SetComponentData(session, new TeamId { Value = team });
+            Entity ship = manager.Instantiate(config.PlayerPrefab);
+            manager.SetComponentData(ship, new GhostOwner { NetworkId = networkId });
+            manager.SetComponentData(ship, new TeamId { Value = team });
+            manager.SetComponentData(ship, new ActorOwner { Value = session });
+            manager.SetComponentData(ship, LocalTransform.FromPosition(new float3(position, 0f)));
+            manager.SetComponentData(session, new PlayerSessionShip { Value = ship });
+            manager.AddComponentData(connection, new CommandTarget { targetEntity = ship });
+            manager.AddComponentData(connection, new PlayerSessionBinding { Value = session });
+            return new Player(connection, session, ship);
+        }
+
+        private static T Singleton<T>(EntityManager manager) where T : unmanaged, IComponentData =>
+            manager.CreateEntityQuery(typeof(T)).GetSingleton<T>();
+
+        private static Entity[] All(EntityManager manager, params ComponentType[] types) =>
+            manager.CreateEntityQuery(types).ToEntityArray(Allocator.Temp).ToArray();
+
+        /// <summary>Queues damage on the combat event stream, as a weapon hit does.</summary>
+        private static void Damage(EntityManager manager, Entity target, Entity source, float value)
+        {
+            Entity stream = manager.CreateEntityQuery(typeof(CombatEventStreamTag)).GetSingletonEntity();
+            manager.GetBuffer<DamageEvent>(stream).Add(new DamageEvent { Target = target, Source = source, Value = value });
+        }
+
+        /// <summary>An RPC as the server receives it from the connection.</summary>
+        private static void Receive<T>(EntityManager manager, Entity connection, T rpc) where T : unmanaged, IComponentData
+        {
+            Entity entity = manager.CreateEntity();
+            manager.AddComponentData(entity, rpc);
+            manager.AddComponentData(entity, new ReceiveRpcCommandRequest { SourceConnection = connection });
+        }
+
+        /// <summary>Keeps the RPCs the server sends as entities (the send group is stopped) so a test can read them.</summary>
+        private static void HoldRpcs() =>
+            ClientServerBootstrap.ServerWorld.GetExistingSystemManaged<RpcCommandRequestSystemGroup>().Enabled = false;
+
+        private static T[] Sent<T>(EntityManager manager) where T : unmanaged, IComponentData =>
+            manager.CreateEntityQuery(typeof(T), typeof(SendRpcCommandRequest)).ToComponentDataArray<T>(Allocator.Temp).ToArray();
+
+        private static Entity Asteroid(EntityManager manager) => All(manager, typeof(AsteroidTag), typeof(Health))[0];
+
+        private static float2 At(EntityManager manager, Entity entity) => manager.GetComponentData<LocalTransform>(entity).Position.xy;
+
+        private static void Place(EntityManager manager, Entity entity, float2 position) =>
+            manager.SetComponentData(entity, LocalTransform.FromPosition(new float3(position, 0f)));
+
+        private static int ShotsOf(EntityManager manager, Entity ship) =>
+            All(manager, typeof(ProjectileTag), typeof(ProjectileSourceWeapon))
+                .Count(p => manager.GetComponentData<ProjectileSourceWeapon>(p).Owner == ship);
+
+        private static void Fire(EntityManager manager, Entity ship, bool fire)
+        {
+            var input = manager.GetComponentData<NetworkPlayerInput>(ship);
+            input.Fire = fire;
+            manager.SetComponentData(ship, input);
+        }
+
+        [Fact]
+        public void ManualKineticWeaponFiresAtItsIntervalAndAHitLowersAnAsteroidsHealth()
+        {
+            InArena(arena => ArenaBuilder.AddWeapon(arena.Ship, ArenaBuilder.Set(ArenaBuilder.NewKinetic(), "fireInterval", 0.25f)), (host, manager) =>
             {
-                manager.CreateSingleton(new ShipMovementGlobalConfig { StrafeEfficiency = 1f, ReverseEfficiency = 1f, ExhaustInitialPower = 0.5f });
-                var config = new ShipMovementConfig { Acceleration = 6f, MaxSpeed = 10f, VelocityResponsiveness = 2f, Braking = 3f };
-                bot = manager.CreateEntity(typeof(AiShipTag), typeof(NetworkPlayerInput), typeof(ShipThrustState), typeof(PhysicsVelocity));
-                player = manager.CreateEntity(typeof(ShipTag), typeof(NetworkPlayerInput), typeof(PhysicsVelocity));
-                foreach (Entity ship in new[] { bot, player })
+                var player = Join(manager, 1, new float2(0f, 200f));
+                Fire(manager, player.Ship, true);
+                Run(host, 0.95f);
+                Assert.Equal(4, ShotsOf(manager, player.Ship));
+
+                Entity asteroid = Asteroid(manager);
+                float before = manager.GetComponentData<Health>(asteroid).Current;
+                Place(manager, player.Ship, At(manager, asteroid) - new float2(0f, 3f));
+                Run(host, 0.5f);
+                Assert.True(manager.GetComponentData<Health>(asteroid).Current < before);
+            });
+        }
+
+        [Fact]
+        public void MissileFliesToItsTargetAndItsBlastDamagesBodiesInRadius()
+        {
+            InArena(null, (host, manager) =>
+            {
+                Entity prefab = BakingRunner.Bake(ClientServerBootstrap.ServerWorld, ArenaBuilder.NewMissile(), asPrefab: true);
+                var asteroids = All(manager, typeof(AsteroidTag), typeof(Health));
+                Entity target = asteroids[0], near = asteroids[1];
+                float2 at = At(manager, target);
+                Place(manager, near, at + new float2(1f, 0f));
+                var shooter = Join(manager, 1, at - new float2(0f, 30f));
+                Entity missile = manager.Instantiate(prefab);
+                Place(manager, missile, at - new float2(0f, 6f));
+                manager.SetComponentData(missile, new TeamId { Value = 1 });
+                manager.SetComponentData(missile, new Damage { Value = 40f });
+                manager.SetComponentData(missile, new ProjectileLifetime { Remaining = 5f });
+                manager.SetComponentData(missile, new ProjectileSourceWeapon { Owner = shooter.Ship });
+                manager.SetComponentData(missile, new MissileFlightState { Target = target, SpeedMultiplier = 1f });
+                float targetHealth = manager.GetComponentData<Health>(target).Current, nearHealth = manager.GetComponentData<Health>(near).Current;
+                Run(host, 3f);
+                Assert.False(manager.Exists(missile));
+                Assert.True(!manager.Exists(target) || manager.GetComponentData<Health>(target).Current < targetHealth);
+                Assert.True(!manager.Exists(near) || manager.GetComponentData<Health>(near).Current < nearHealth);
+            });
+        }
+
+        [Fact]
+        public void LaserDamagesWhatItTouches()
+        {
+            InArena(arena => ArenaBuilder.AddWeapon(arena.Ship, ArenaBuilder.Definition<ContinuousLaserEffectDefinition>("laser.mining")), (host, manager) =>
+            {
+                Entity asteroid = Asteroid(manager);
+                float before = manager.GetComponentData<Health>(asteroid).Current;
+                var player = Join(manager, 1, At(manager, asteroid) - new float2(0f, 3f));
+                Fire(manager, player.Ship, true);
+                Run(host, 0.5f);
+                Assert.True(manager.GetComponentData<Health>(asteroid).Current < before);
+                Entity laser = All(manager, typeof(ContinuousLaserState), typeof(WeaponOwner))
+                    .Single(w => manager.GetComponentData<WeaponOwner>(w).Value == player.Ship);
+                Assert.Equal(asteroid, manager.GetComponentData<ContinuousLaserState>(laser).ContactTarget);
+            });
+        }
+
+        [Fact]
+        public void ShipAtZeroHealthBurnsForTheTerminalDelayThenLeavesDebrisAndADestructionNotice()
+        {
+            InArena(null, (host, manager) =>
+            {
+                HoldRpcs();
+                var victim = Join(manager, 1, new float2(0f, 200f));
+                var killer = Join(manager, 2, new float2(0f, 190f));
+                float delay = Singleton<GameplayBalanceConfig>(manager).ShipTerminalDelaySeconds;
+                Damage(manager, victim.Ship, killer.Ship, 1000f);
+                Run(host, delay * 0.5f);
+                Assert.True(manager.Exists(victim.Ship));
+                Assert.True(manager.IsComponentEnabled<ShipTerminalState>(victim.Ship));
+                Assert.Empty(All(manager, typeof(DebrisLifetime)));
+
+                Run(host, delay + 0.2f);
+                Assert.False(manager.Exists(victim.Ship));
+                Assert.NotEmpty(All(manager, typeof(DebrisLifetime)));
+                var notice = Assert.Single(Sent<ShipDestructionNotificationV2Rpc>(manager));
+                Assert.Equal(1, notice.HasKiller);
+                Assert.Equal((uint)manager.GetComponentData<PlayerSessionId>(killer.Session).Value, notice.KillerSessionId);
+                Assert.Contains(Sent<DestructionVfxRpc>(manager), v => v.TargetKind == DestructionTargetKind.Player);
+            });
+        }
+
+        [Fact]
+        public void DestroyedAsteroidDropsPickupsThatANearbyShipCollectsForResources()
+        {
+            InArena(null, (host, manager) =>
+            {
+                Entity asteroid = Asteroid(manager);
+                var player = Join(manager, 1, At(manager, asteroid) - new float2(0f, 2f));
+                Damage(manager, asteroid, player.Ship, 100000f);
+                Run(host, 0.1f);
+                Assert.False(manager.Exists(asteroid));
+                Assert.NotEmpty(All(manager, typeof(ResourcePickupTag)));
+                Run(host, 3f);
+                Assert.True(manager.GetComponentData<ActorResources>(player.Session).Value > 0);
+            });
+        }
+
+        [Fact]
+        public void DeathLosesResourcesByTheCurveAndTheEnemyKillerGetsItsShare()
+        {
+            InArena(null, (host, manager) =>
+            {
+                var victim = Join(manager, 1, new float2(0f, 200f), 1000);
+                var killer = Join(manager, 2, new float2(0f, 190f), 0);
+                var balance = Singleton<GameplayBalanceConfig>(manager);
+                int loss = PlayerDeathResourceMath.CalculateLoss(1000, balance.MaximumDeathResourceLossPercent,
+                    balance.DeathResourceFullRiskThreshold, balance.DeathResourceLossExponent, balance.MinimumDeathResourceLoss);
+                Assert.True(loss > 0);
+                Damage(manager, victim.Ship, killer.Ship, 1000f);
+                Run(host, balance.ShipTerminalDelaySeconds + 0.3f);
+                Assert.Equal(1000 - loss, manager.GetComponentData<ActorResources>(victim.Session).Value);
+                Assert.Equal(PlayerDeathResourceMath.CalculateTransfer(loss, balance.KillerTransferPercent),
+                    manager.GetComponentData<ActorResources>(killer.Session).Value);
+            });
+        }
+
+        [Fact]
+        public void PurchasedUpgradeRaisesItsRankAndTheShipsStat()
+        {
+            InArena(null, (host, manager) =>
+            {
+                var player = Join(manager, 1, new float2(0f, 200f));
+                manager.SetComponentData(player.Session, new PlayerLevelState { Level = 2, UnspentPoints = 1 });
+                float maximum = manager.GetComponentData<Health>(player.Ship).Maximum;
+                Receive(manager, player.Connection, new UpgradeRpc { UpgradeId = "upgrade.hull" });
+                Run(host, 0.05f);
+                Assert.Equal(1, manager.GetBuffer<PlayerUpgradeRank>(player.Session).AsNativeArray().ToArray().Single(r => r.Id == "upgrade.hull").Rank);
+                Assert.Equal(0, manager.GetComponentData<PlayerLevelState>(player.Session).UnspentPoints);
+                Assert.True(manager.GetComponentData<Health>(player.Ship).Maximum > maximum);
+            });
+        }
+
+        [Fact]
+        public void ShipSelectionDownTheTreeSwapsTheShipAndAStaleOneIsRefused()
+        {
+            InArena(arena =>
+            {
+                var heavy = ArenaBuilder.NewShip(arena, "ship.heavy");
+                ArenaBuilder.Set(arena.Ship, "upgradeOptions", new[] { heavy });
+                ArenaBuilder.Set(arena.Catalog, "ships", new[] { arena.Ship, heavy });
+            }, (host, manager) =>
+            {
+                HoldRpcs();
+                var player = Join(manager, 1, new float2(0f, 200f));
+                manager.SetComponentData(player.Session, new PlayerLevelState { Level = 50 });
+                Receive(manager, player.Connection, new ShipSelectionRpc { ExpectedCurrentDefinitionId = "ship.heavy", RequestedDefinitionId = "ship.heavy" });
+                Run(host, 0.05f);
+                Assert.Equal(ShipSelectionResultCode.StaleRequest, Assert.Single(Sent<ShipSelectionResultRpc>(manager)).Code);
+                Assert.True(manager.Exists(player.Ship));
+
+                Receive(manager, player.Connection, new ShipSelectionRpc { ExpectedCurrentDefinitionId = "ship.scout", RequestedDefinitionId = "ship.heavy" });
+                Run(host, 0.05f);
+                Assert.Contains(Sent<ShipSelectionResultRpc>(manager), r => r.Code == ShipSelectionResultCode.Accepted);
+                Entity ship = manager.GetComponentData<PlayerSessionShip>(player.Session).Value;
+                Assert.NotEqual(player.Ship, ship);
+                Assert.Equal("ship.heavy", manager.GetComponentData<GameplayDefinitionId>(ship).Value.ToString());
+            });
+        }
+
+        [Fact]
+        public void DeadPlayerRespawnsAtItsBaseThroughAWarpEntry()
+        {
+            InArena(null, (host, manager) =>
+            {
+                var player = Join(manager, 1, new float2(0f, 200f));
+                var killer = Join(manager, 2, new float2(0f, 190f));
+                Damage(manager, player.Ship, killer.Ship, 1000f);
+                var balance = Singleton<GameplayBalanceConfig>(manager);
+                Run(host, balance.ShipTerminalDelaySeconds + 0.3f);
+                Assert.False(manager.Exists(player.Ship));
+                uint sequence = manager.GetComponentData<PlayerDeathEventState>(player.Session).Sequence;
+                Assert.True(sequence > 0);
+
+                Run(host, 3f + balance.RespawnDelaySeconds + 0.2f);
+                Receive(manager, player.Connection, new PlayerRespawnRpc { DeathSequence = sequence });
+                Run(host, 0.1f);
+                Entity ship = manager.GetComponentData<PlayerSessionShip>(player.Session).Value;
+                Assert.True(manager.Exists(ship) && ship != player.Ship);
+                var warp = manager.GetComponentData<WarpEntryState>(ship);
+                var home = manager.GetBuffer<BaseSpawnPoint>(manager.CreateEntityQuery(typeof(GameFieldConfig)).GetSingletonEntity())
+                    .AsNativeArray().ToArray().Single(p => p.Team.Value == 1).Position;
+                Assert.True(math.distance(warp.EndPosition, home) <= Singleton<GameFieldConfig>(manager).BaseSpawnScatterRadius + 0.01f);
+                Assert.True(manager.IsComponentEnabled<GameplaySuppressed>(ship));
+            });
+        }
+
+        [Fact]
+        public void BotsPickGoalsMoveAndFire()
+        {
+            InArena(arena => ArenaBuilder.AddWeapon(arena.Ship, ArenaBuilder.NewKinetic()), (host, manager) =>
+            {
+                var bots = All(manager, typeof(AiAgent)).Select(a => manager.GetComponentData<AiAgent>(a).Ship).ToArray();
+                var starts = bots.Select(b => At(manager, b)).ToArray();
+                Run(host, 8f);
+                Assert.All(All(manager, typeof(AiAgent), typeof(AiShipBrainState)),
+                    a => Assert.True(manager.GetComponentData<AiShipBrainState>(a).DecisionSequence > 0));
+                Assert.Contains(bots, b => manager.Exists(b) && math.distance(At(manager, b), starts[Array.IndexOf(bots, b)]) > 1f);
+                Assert.Contains(bots, b => ShotsOf(manager, b) > 0);
+            });
+        }
+
+        [Fact]
+        public void DefenseDronesEngageAnIntruder()
+        {
+            InArena(null, (host, manager) =>
+            {
+                Entity home = All(manager, typeof(BaseTag)).Single(b => manager.GetComponentData<TeamId>(b).Value == 1);
+                var intruder = Join(manager, 2, At(manager, home) + new float2(3f, 0f));
+                Run(host, 2f);
+                Assert.Contains(All(manager, typeof(DefenseDroneTag), typeof(AiActorRuntimeState)), d =>
+                    manager.GetComponentData<AiActorRuntimeState>(d).Target == intruder.Ship
+                    && manager.GetComponentData<AiActorRuntimeState>(d).State != AiActorStateKind.Patrol);
+            });
+        }
+
+        [Fact]
+        public void TeamScoresSumTheirMembersResources()
+        {
+            InArena(null, (host, manager) =>
+            {
+                Join(manager, 1, new float2(0f, 200f), 300);
+                Join(manager, 1, new float2(5f, 200f), 20);
+                Join(manager, 2, new float2(0f, -200f), 100);
+                Run(host, 0.05f);
+                foreach (Entity baseEntity in All(manager, typeof(BaseTag), typeof(TeamScore)))
                 {
-                    manager.AddComponentData(ship, LocalTransform.FromPosition(float3.zero));
-                    manager.AddComponentData(ship, config);
-                    manager.AddComponentData(ship, new ShipMovementInput { Value = new float2(1f, 0f) });
+                    long expected = All(manager, typeof(PlayerSessionId), typeof(ActorResources), typeof(TeamId))
+                        .Where(s => manager.GetComponentData<TeamId>(s).Value == manager.GetComponentData<TeamId>(baseEntity).Value)
+                        .Sum(s => (long)manager.GetComponentData<ActorResources>(s).Value);
+                    Assert.Equal(expected, manager.GetComponentData<TeamScore>(baseEntity).Value);
+                    Assert.True(expected >= 100);
                 }
-            }, 30, manager =>
-            {
-                float2 botVelocity = manager.GetComponentData<PhysicsVelocity>(bot).Linear.xy;
-                Assert.True(botVelocity.x > 1f, $"bot velocity {botVelocity}");
-                Assert.Equal(0f, botVelocity.y, 4);
-                Assert.True(manager.GetComponentData<ShipThrustState>(bot).Linear.x > 0f);
-                Assert.Equal(float2.zero, manager.GetComponentData<PhysicsVelocity>(player).Linear.xy);
             });
-        }
-
-        [Fact]
-        public void NearbyPickupIsAttractedAndCollectedIntoTheOwnersResources()
-        {
-            Entity actor = Entity.Null, near = Entity.Null, far = Entity.Null;
-            RunServer(manager =>
-            {
-                manager.CreateSingleton(new GameplayBalanceConfig { ResourcePickupAttractionSpeed = 20f, ResourcePickupLifetimeSeconds = 60f });
-                actor = manager.CreateEntity(typeof(ActorResources));
-                Entity ship = manager.CreateEntity(typeof(ShipTag));
-                manager.AddComponentData(ship, LocalTransform.FromPosition(float3.zero));
-                manager.AddComponentData(ship, new Health { Current = 10f, Maximum = 10f });
-                manager.AddComponentData(ship, new ActorOwner { Value = actor });
-                manager.AddComponentData(ship, ShipResourcePickupRange.FromDefinition(1f, 9f, 0.5f));
-                near = CreatePickup(manager, new float3(6f, 0f, 0f), 7);
-                far = CreatePickup(manager, new float3(40f, 0f, 0f), 5);
-            }, 40, manager =>
-            {
-                Assert.Equal(7, manager.GetComponentData<ActorResources>(actor).Value);
-                Assert.False(manager.Exists(near));
-                Assert.True(manager.Exists(far));
-                Assert.Equal(new float3(40f, 0f, 0f), manager.GetComponentData<LocalTransform>(far).Position);
-            });
-        }
-
-        private static Entity CreatePickup(EntityManager manager, float3 position, int value)
-        {
-            Entity pickup = manager.CreateEntity(typeof(ResourcePickupTag));
-            manager.AddComponentData(pickup, LocalTransform.FromPosition(position));
-            manager.AddComponentData(pickup, new ResourcePickup { Value = value });
-            manager.AddComponentData(pickup, new ResourcePickupTarget { InitialClaimPending = 1 });
-            manager.AddComponentData(pickup, new ResourcePickupLifetime { RemainingSeconds = 60f });
-            return pickup;
         }
     }
 }
