@@ -47,6 +47,8 @@ namespace EVTATOR
                 try
                 {
                     var now = state.WorldUnmanaged.Time.ElapsedTime;
+                    var tick = SystemAPI.TryGetSingleton<NetworkTime>(out var networkTime) ? networkTime.ServerTick : NetworkTick.Invalid;
+                    var tickRate = SystemAPI.TryGetSingleton<ClientServerTickRate>(out var rate) && rate.SimulationTickRate > 0 ? rate.SimulationTickRate : 60;
                     for (var index = 0; index < sessions.Length; index++)
                     {
                         var session = sessions[index];
@@ -101,6 +103,24 @@ namespace EVTATOR
                         transform.Position = new float3(selectedBase.Position +
                                                         new float2(math.cos(angle), math.sin(angle)) * distance, 0);
                         manager.SetComponentData(ship, transform);
+                        // The replacement arrives by warp, as a first spawn does: from outside the field
+                        // to the scattered point, suppressed until WarpEntryMovementSystem lands it.
+                        var end = transform.Position.xy;
+                        var start = WarpEntryMath.CalculateStartPosition(selectedBase.Position, field.FieldSize, field.WarpEntryOutsideDistance);
+                        var duration = math.max(0.01f, field.WarpEntryDuration);
+                        transform.Position = new float3(start, 0);
+                        transform.Rotation = WarpEntryMath.CalculateFacingRotation(start, end, transform.Rotation);
+                        manager.SetComponentData(ship, transform);
+                        manager.SetComponentData(ship, new WarpEntryState
+                        {
+                            StartPosition = start,
+                            EndPosition = end,
+                            StartedAt = (float)now,
+                            Duration = duration,
+                            StartedAtTick = tick.IsValid ? tick.SerializedData : 1u,
+                            DurationTicks = (uint)math.max(1, (int)math.ceil(duration * tickRate)),
+                        });
+                        manager.SetComponentEnabled<GameplaySuppressed>(ship, true);
                         manager.SetComponentData(session, new PlayerSessionShip { Value = ship });
                         sessionState.Value = PlayerSessionPresence.Active;
                         manager.SetComponentData(session, sessionState);

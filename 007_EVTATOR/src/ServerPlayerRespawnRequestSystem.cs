@@ -58,7 +58,7 @@ namespace EVTATOR
                 !entityManager.HasComponent<PlayerSessionConnection>(sessionEntity) ||
                 entityManager.GetComponentData<PlayerSessionConnection>(sessionEntity).Value != connection ||
                 !entityManager.HasComponent<PlayerSessionState>(sessionEntity) ||
-                entityManager.GetComponentData<PlayerSessionState>(sessionEntity).Value != PlayerSessionPresence.Active ||
+                entityManager.GetComponentData<PlayerSessionState>(sessionEntity).Value != PlayerSessionPresence.Respawning ||
                 !entityManager.HasComponent<PlayerSessionSpawnState>(sessionEntity) ||
                 !entityManager.HasComponent<PlayerDeathEventState>(sessionEntity) ||
                 entityManager.GetComponentData<PlayerDeathEventState>(sessionEntity).Sequence != sequence)

@@ -94,6 +94,8 @@ namespace EVTATOR.Tests
             prefab.GetComponent<GhostAuthoringComponent>().HasOwner = true;
             Set(prefab.GetComponent<ShipAuthoring>(), "definition", ship);
             AddHull(prefab);
+            prefab.AddComponent<HealthAuthoring>();
+            prefab.AddComponent<GameplayPhysicsAuthoring>();
             Set(ship, "prefab", prefab);
             SetDestruction(ship, arena, ship.Fracture);
             return ship;
@@ -189,6 +191,7 @@ namespace EVTATOR.Tests
             var asteroid = Definition<AsteroidDefinition>("asteroid.rock");
             var prefab = Prefab("Asteroid", typeof(GhostAuthoringComponent), typeof(AsteroidAuthoring));
             AddHull(prefab);
+            Set(prefab.AddComponent<GameplayPhysicsAuthoring>(), "asteroidDefinition", asteroid);
             Set(asteroid, "prefab", prefab);
             Set(asteroid, "resourcePickupPrefab", Prefab("ResourcePickup", typeof(GhostAuthoringComponent), typeof(ResourcePickupAuthoring)));
             Set(asteroid, "destructionVfxPrefab", arena.VfxPrefab);
@@ -202,10 +205,13 @@ namespace EVTATOR.Tests
             Set(fracture, "debrisPrefab", arena.DebrisPrefab);
         }
 
-        /// <summary>The sprite hull that the fracture source is built from.</summary>
+        /// <summary>The sprite hull that the fracture source is built from, and its disabled unit-square collider path.</summary>
         static void AddHull(GameObject prefab)
         {
-            prefab.AddComponent<GameplayHullAuthoring>();
+            var polygon = prefab.AddComponent<GameplayHullAuthoring>().Source;
+            polygon.enabled = false;
+            polygon.pathCount = 1;
+            polygon.SetPath(0, new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) });
             prefab.AddComponent<SpriteRenderer>().sprite = new Sprite
             {
                 bounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f)),

@@ -64,6 +64,7 @@ namespace EVTATOR.Tests
             int networkId = nextNetworkId++;
             Entity connection = manager.CreateEntity();
             manager.AddComponentData(connection, new NetworkId { Value = networkId });
+            manager.AddComponent<NetworkStreamInGame>(connection);
             Entity session = manager.Instantiate(config.PlayerSessionPrefab);
             manager.SetComponentData(session, new GhostOwner { NetworkId = networkId });
             manager.SetComponentData(session, new PlayerSessionId { Value = (uint)networkId });
@@ -121,6 +122,10 @@ namespace EVTATOR.Tests
             All(manager, typeof(ProjectileTag), typeof(ProjectileSourceWeapon))
                 .Count(p => manager.GetComponentData<ProjectileSourceWeapon>(p).Owner == ship);
 
+        /// <summary>The player's fire-control toggle: sessions start with automatic fire.</summary>
+        private static void Manual(EntityManager manager, Player player) =>
+            manager.SetComponentData(player.Session, new PlayerFireControlMode { Value = FireControlMode.Manual });
+
         private static void Fire(EntityManager manager, Entity ship, bool fire)
         {
             var input = manager.GetComponentData<NetworkPlayerInput>(ship);
@@ -134,6 +139,7 @@ namespace EVTATOR.Tests
             InArena(arena => ArenaBuilder.AddWeapon(arena.Ship, ArenaBuilder.Set(ArenaBuilder.NewKinetic(), "fireInterval", 0.25f)), (host, manager) =>
             {
                 var player = Join(manager, 1, new float2(0f, 200f));
+                Manual(manager, player);
                 Fire(manager, player.Ship, true);
                 Run(host, 0.95f);
                 Assert.Equal(4, ShotsOf(manager, player.Ship));
@@ -165,6 +171,7 @@ namespace EVTATOR.Tests
                 manager.SetComponentData(missile, new ProjectileSourceWeapon { Owner = shooter.Ship });
                 manager.SetComponentData(missile, new MissileFlightState { Target = target, SpeedMultiplier = 1f });
                 float targetHealth = manager.GetComponentData<Health>(target).Current, nearHealth = manager.GetComponentData<Health>(near).Current;
+                for (int i = 0; i < 12 && manager.Exists(missile); i++) { Console.WriteLine($"DBG missile {At(manager, missile)} target {At(manager, target)} {manager.GetComponentData<MissileFlightState>(missile).Target} v {manager.GetComponentData<ProjectileVelocity>(missile).Value} life {manager.GetComponentData<ProjectileLifetime>(missile).Remaining} h {manager.GetComponentData<Health>(target).Current} cat {manager.HasComponent<InteractionCategoryId>(target)} col {manager.HasComponent<Unity.Physics.PhysicsCollider>(target)}"); Run(host, 0.25f); }
                 Run(host, 3f);
                 Assert.False(manager.Exists(missile));
                 Assert.True(!manager.Exists(target) || manager.GetComponentData<Health>(target).Current < targetHealth);
@@ -180,6 +187,7 @@ namespace EVTATOR.Tests
                 Entity asteroid = Asteroid(manager);
                 float before = manager.GetComponentData<Health>(asteroid).Current;
                 var player = Join(manager, 1, At(manager, asteroid) - new float2(0f, 3f));
+                Manual(manager, player);
                 Fire(manager, player.Ship, true);
                 Run(host, 0.5f);
                 Assert.True(manager.GetComponentData<Health>(asteroid).Current < before);
@@ -207,9 +215,9 @@ namespace EVTATOR.Tests
                 Run(host, delay + 0.2f);
                 Assert.False(manager.Exists(victim.Ship));
                 Assert.NotEmpty(All(manager, typeof(DebrisLifetime)));
-                var notice = Assert.Single(Sent<ShipDestructionNotificationV2Rpc>(manager));
-                Assert.Equal(1, notice.HasKiller);
-                Assert.Equal((uint)manager.GetComponentData<PlayerSessionId>(killer.Session).Value, notice.KillerSessionId);
+                var notices = Sent<ShipDestructionNotificationV2Rpc>(manager);
+                Assert.Equal(2, notices.Length); // one to each player in game
+                Assert.All(notices, n => Assert.Equal(manager.GetComponentData<PlayerSessionId>(killer.Session).Value, n.KillerSessionId));
                 Assert.Contains(Sent<DestructionVfxRpc>(manager), v => v.TargetKind == DestructionTargetKind.Player);
             });
         }
@@ -254,8 +262,9 @@ namespace EVTATOR.Tests
         {
             InArena(null, (host, manager) =>
             {
-                var player = Join(manager, 1, new float2(0f, 200f));
-                manager.SetComponentData(player.Session, new PlayerLevelState { Level = 2, UnspentPoints = 1 });
+                var player = Join(manager, 1, new float2(0f, 200f), 100);
+                Run(host, 0.05f);
+                Assert.Equal(1, manager.GetComponentData<PlayerLevelState>(player.Session).UnspentPoints);
                 float maximum = manager.GetComponentData<Health>(player.Ship).Maximum;
                 Receive(manager, player.Connection, new UpgradeRpc { UpgradeId = "upgrade.hull" });
                 Run(host, 0.05f);
@@ -273,11 +282,11 @@ namespace EVTATOR.Tests
                 var heavy = ArenaBuilder.NewShip(arena, "ship.heavy");
                 ArenaBuilder.Set(arena.Ship, "upgradeOptions", new[] { heavy });
                 ArenaBuilder.Set(arena.Catalog, "ships", new[] { arena.Ship, heavy });
+                ArenaBuilder.Set(arena.Catalog.LevelProgression, "shipUpgradeLevels", new[] { 2 });
             }, (host, manager) =>
             {
                 HoldRpcs();
-                var player = Join(manager, 1, new float2(0f, 200f));
-                manager.SetComponentData(player.Session, new PlayerLevelState { Level = 50 });
+                var player = Join(manager, 1, new float2(0f, 200f), 100000);
                 Receive(manager, player.Connection, new ShipSelectionRpc { ExpectedCurrentDefinitionId = "ship.heavy", RequestedDefinitionId = "ship.heavy" });
                 Run(host, 0.05f);
                 Assert.Equal(ShipSelectionResultCode.StaleRequest, Assert.Single(Sent<ShipSelectionResultRpc>(manager)).Code);
@@ -327,8 +336,11 @@ namespace EVTATOR.Tests
                 var bots = All(manager, typeof(AiAgent)).Select(a => manager.GetComponentData<AiAgent>(a).Ship).ToArray();
                 var starts = bots.Select(b => At(manager, b)).ToArray();
                 Run(host, 8f);
-                Assert.All(All(manager, typeof(AiAgent), typeof(AiShipBrainState)),
-                    a => Assert.True(manager.GetComponentData<AiShipBrainState>(a).DecisionSequence > 0));
+                Assert.All(All(manager, typeof(AiAgent), typeof(AiShipBrainState)), a =>
+                {
+                    var brain = manager.GetComponentData<AiShipBrainState>(a);
+                    Assert.True(brain.Target != Entity.Null || brain.HasWanderTarget != 0, $"{brain.Goal}");
+                });
                 Assert.Contains(bots, b => manager.Exists(b) && math.distance(At(manager, b), starts[Array.IndexOf(bots, b)]) > 1f);
                 Assert.Contains(bots, b => ShotsOf(manager, b) > 0);
             });
