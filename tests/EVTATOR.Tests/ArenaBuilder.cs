@@ -134,6 +134,8 @@ namespace EVTATOR.Tests
             Set(prefab.GetComponent<MissileAuthoring>(), "definition", missile);
             Set(missile, "projectilePrefab", prefab);
             Set(missile, "hitVfxPrefab", Prefab("MissileHitVfx"));
+            Set(missile, "explosionRadius", 3f);
+            Set(missile, "edgeDamageFraction", 0.5f);
             return prefab;
         }
 

@@ -7,6 +7,7 @@ using Unity.Entities;
 using Unity.Entities.StandIn;
 using Unity.Mathematics;
 using Unity.NetCode;
+using Unity.Physics;
 using Unity.Transforms;
 using UnityPlayer;
 using Xunit;
@@ -68,6 +69,7 @@ namespace EVTATOR.Tests
             Entity session = manager.Instantiate(config.PlayerSessionPrefab);
             manager.SetComponentData(session, new GhostOwner { NetworkId = networkId });
             manager.SetComponentData(session, new PlayerSessionId { Value = (uint)networkId });
+            manager.SetComponentData(session, new PlayerName { Value = PlayerName.Normalize(default, (uint)networkId), IsAssigned = 1 });
             manager.SetComponentData(session, new ActorResources { Value = resources });
             manager.SetComponentData(session, new PlayerSessionState { Value = PlayerSessionPresence.Active });
             manager.SetComponentData(session, new PlayerSessionConnection { Value = connection });
@@ -115,8 +117,12 @@ namespace EVTATOR.Tests
 
         private static float2 At(EntityManager manager, Entity entity) => manager.GetComponentData<LocalTransform>(entity).Position.xy;
 
-        private static void Place(EntityManager manager, Entity entity, float2 position) =>
+        private static void Place(EntityManager manager, Entity entity, float2 position)
+        {
             manager.SetComponentData(entity, LocalTransform.FromPosition(new float3(position, 0f)));
+            if (manager.HasComponent<PhysicsVelocity>(entity))
+                manager.SetComponentData(entity, new PhysicsVelocity());
+        }
 
         private static int ShotsOf(EntityManager manager, Entity ship) =>
             All(manager, typeof(ProjectileTag), typeof(ProjectileSourceWeapon))
@@ -126,10 +132,11 @@ namespace EVTATOR.Tests
         private static void Manual(EntityManager manager, Player player) =>
             manager.SetComponentData(player.Session, new PlayerFireControlMode { Value = FireControlMode.Manual });
 
-        private static void Fire(EntityManager manager, Entity ship, bool fire)
+        private static void Fire(EntityManager manager, Entity ship, float2 aim)
         {
             var input = manager.GetComponentData<NetworkPlayerInput>(ship);
-            input.Fire = fire;
+            input.Fire = true;
+            input.AimWorldPosition = aim;
             manager.SetComponentData(ship, input);
         }
 
@@ -140,13 +147,14 @@ namespace EVTATOR.Tests
             {
                 var player = Join(manager, 1, new float2(0f, 200f));
                 Manual(manager, player);
-                Fire(manager, player.Ship, true);
+                Fire(manager, player.Ship, new float2(0f, 1000f));
                 Run(host, 0.95f);
                 Assert.Equal(4, ShotsOf(manager, player.Ship));
 
                 Entity asteroid = Asteroid(manager);
                 float before = manager.GetComponentData<Health>(asteroid).Current;
                 Place(manager, player.Ship, At(manager, asteroid) - new float2(0f, 3f));
+                Fire(manager, player.Ship, At(manager, asteroid));
                 Run(host, 0.5f);
                 Assert.True(manager.GetComponentData<Health>(asteroid).Current < before);
             });
@@ -158,20 +166,22 @@ namespace EVTATOR.Tests
             InArena(null, (host, manager) =>
             {
                 Entity prefab = BakingRunner.Bake(ClientServerBootstrap.ServerWorld, ArenaBuilder.NewMissile(), asPrefab: true);
-                var asteroids = All(manager, typeof(AsteroidTag), typeof(Health));
-                Entity target = asteroids[0], near = asteroids[1];
+                Entity target = Asteroid(manager);
                 float2 at = At(manager, target);
-                Place(manager, near, at + new float2(1f, 0f));
+                Entity near = Join(manager, 2, at + new float2(1.5f, 0f)).Ship;
                 var shooter = Join(manager, 1, at - new float2(0f, 30f));
                 Entity missile = manager.Instantiate(prefab);
                 Place(manager, missile, at - new float2(0f, 6f));
+                manager.SetComponentData(missile, new ProjectilePreviousPosition { Value = new float3(at - new float2(0f, 6f), 0f) });
                 manager.SetComponentData(missile, new TeamId { Value = 1 });
                 manager.SetComponentData(missile, new Damage { Value = 40f });
                 manager.SetComponentData(missile, new ProjectileLifetime { Remaining = 5f });
                 manager.SetComponentData(missile, new ProjectileSourceWeapon { Owner = shooter.Ship });
-                manager.SetComponentData(missile, new MissileFlightState { Target = target, SpeedMultiplier = 1f });
+                manager.SetComponentData(missile, new ProjectileVelocity { Value = new float2(0f, manager.GetComponentData<MissileFlightConfig>(missile).InitialSpeed) });
+                manager.SetComponentData(missile, new MissileFlightState { Target = target, HasLocked = 1 });
                 float targetHealth = manager.GetComponentData<Health>(target).Current, nearHealth = manager.GetComponentData<Health>(near).Current;
-                for (int i = 0; i < 12 && manager.Exists(missile); i++) { Console.WriteLine($"DBG missile {At(manager, missile)} target {At(manager, target)} {manager.GetComponentData<MissileFlightState>(missile).Target} v {manager.GetComponentData<ProjectileVelocity>(missile).Value} life {manager.GetComponentData<ProjectileLifetime>(missile).Remaining} h {manager.GetComponentData<Health>(target).Current} cat {manager.HasComponent<InteractionCategoryId>(target)} col {manager.HasComponent<Unity.Physics.PhysicsCollider>(target)}"); Run(host, 0.25f); }
+                for (int i = 0; i < 12 && manager.Exists(missile); i++) { Console.WriteLine($"DBG missile {At(manager, missile).x} {At(manager, missile).y} target {At(manager, target).x} {At(manager, target).y} {manager.GetComponentData<MissileFlightState>(missile).Target} v {manager.GetComponentData<ProjectileVelocity>(missile).Value.y} life {manager.GetComponentData<ProjectileLifetime>(missile).Remaining} h {manager.GetComponentData<Health>(target).Current} near {manager.GetComponentData<Health>(near).Current}"); Run(host, 0.25f); }
+                Console.WriteLine($"DBG end {manager.Exists(target)} {manager.Exists(near)}");
                 Run(host, 3f);
                 Assert.False(manager.Exists(missile));
                 Assert.True(!manager.Exists(target) || manager.GetComponentData<Health>(target).Current < targetHealth);
@@ -188,7 +198,7 @@ namespace EVTATOR.Tests
                 float before = manager.GetComponentData<Health>(asteroid).Current;
                 var player = Join(manager, 1, At(manager, asteroid) - new float2(0f, 3f));
                 Manual(manager, player);
-                Fire(manager, player.Ship, true);
+                Fire(manager, player.Ship, At(manager, asteroid));
                 Run(host, 0.5f);
                 Assert.True(manager.GetComponentData<Health>(asteroid).Current < before);
                 Entity laser = All(manager, typeof(ContinuousLaserState), typeof(WeaponOwner))
