@@ -12,6 +12,7 @@ namespace EVTATOR
     /// </summary>
     [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation)]
     [UpdateInGroup(typeof(SimulationSystemGroup))]
+    [UpdateAfter(typeof(ProjectileCollisionSystem))]
     [UpdateBefore(typeof(HealthSystem))]
     public partial struct MissileExplosionSystem : ISystem
     {

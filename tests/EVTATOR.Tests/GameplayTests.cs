@@ -180,9 +180,7 @@ namespace EVTATOR.Tests
                 manager.SetComponentData(missile, new ProjectileVelocity { Value = new float2(0f, manager.GetComponentData<MissileFlightConfig>(missile).InitialSpeed) });
                 manager.SetComponentData(missile, new MissileFlightState { Target = target, HasLocked = 1 });
                 float targetHealth = manager.GetComponentData<Health>(target).Current, nearHealth = manager.GetComponentData<Health>(near).Current;
-                for (int i = 0; i < 12 && manager.Exists(missile); i++) { Console.WriteLine($"DBG missile {At(manager, missile).x} {At(manager, missile).y} target {At(manager, target).x} {At(manager, target).y} {manager.GetComponentData<MissileFlightState>(missile).Target} v {manager.GetComponentData<ProjectileVelocity>(missile).Value.y} life {manager.GetComponentData<ProjectileLifetime>(missile).Remaining} h {manager.GetComponentData<Health>(target).Current} near {manager.GetComponentData<Health>(near).Current}"); Run(host, 0.25f); }
-                Console.WriteLine($"DBG end {manager.Exists(target)} {manager.Exists(near)}");
-                Run(host, 3f);
+                Run(host, 4f);
                 Assert.False(manager.Exists(missile));
                 Assert.True(!manager.Exists(target) || manager.GetComponentData<Health>(target).Current < targetHealth);
                 Assert.True(!manager.Exists(near) || manager.GetComponentData<Health>(near).Current < nearHealth);
