@@ -141,7 +141,9 @@ namespace EVTATOR
 
                 if (weaponDefinition.MountMode == WeaponMountMode.FixedForward)
                 {
-                    AddComponent<FollowOwnerRotation>(weaponEntity);
+                    // An AI hull's fixed weapon may fire while the hull is visible, not while it
+                    // is hidden (suppressed); AiWeaponFireGateSystem reads these flags.
+                    AddComponent(weaponEntity, new FollowOwnerRotation { VisibleAllowed = 1, HiddenAllowed = 0 });
                     if (isAutomatic || isPlayerShipWeapon)
                         AddFixedAutomaticAiming(authoring, weaponEntity);
                 }

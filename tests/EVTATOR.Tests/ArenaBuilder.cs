@@ -112,7 +112,10 @@ namespace EVTATOR.Tests
             Set(weapon, "fireEffect", effect);
             Set(mount.GetComponent<WeaponAuthoring>(), "definition", weapon);
             var behavior = Definition<AiBehaviorDefinition>("ai.ship");
-            Set(behavior, "states", new[] { Set(new AiBehaviorDefinition.State(), "name", "Engage") });
+            var engage = Set(new AiBehaviorDefinition.State(), "name", "Engage");
+            engage = Set(engage, "actions", new[] { AiActionKind.SelectTarget, AiActionKind.AimAtTarget, AiActionKind.Fire });
+            Set(behavior, "states", new[] { engage });
+            Set(behavior, "categoryPriorities", new[] { InteractionCategory.Ship, InteractionCategory.Asteroid });
             Set(ship.Prefab.GetComponent<ShipAuthoring>(), "automaticWeaponBehavior", behavior);
         }
 
@@ -123,6 +126,14 @@ namespace EVTATOR.Tests
             var projectile = Prefab("Projectile", typeof(GhostAuthoringComponent), typeof(ProjectileAuthoring));
             projectile.GetComponent<GhostAuthoringComponent>().HasOwner = true;
             return Set(kinetic, "projectilePrefab", projectile);
+        }
+
+        /// <summary>A continuous laser effect with its muzzle VFX and LineRenderer beam prefab.</summary>
+        public static ContinuousLaserEffectDefinition NewLaser()
+        {
+            var laser = Definition<ContinuousLaserEffectDefinition>("laser.mining");
+            Set(laser, "muzzleVfxPrefab", Prefab("LaserMuzzle"));
+            return Set(laser, "beamVfxPrefab", Prefab("LaserBeam", typeof(LineRenderer)));
         }
 
         /// <summary>A missile effect and its projectile ghost prefab (ProjectileAuthoring + MissileAuthoring).</summary>

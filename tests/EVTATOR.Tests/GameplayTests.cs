@@ -190,7 +190,7 @@ namespace EVTATOR.Tests
         [Fact]
         public void LaserDamagesWhatItTouches()
         {
-            InArena(arena => ArenaBuilder.AddWeapon(arena.Ship, ArenaBuilder.Definition<ContinuousLaserEffectDefinition>("laser.mining")), (host, manager) =>
+            InArena(arena => ArenaBuilder.AddWeapon(arena.Ship, ArenaBuilder.NewLaser()), (host, manager) =>
             {
                 Entity asteroid = Asteroid(manager);
                 float before = manager.GetComponentData<Health>(asteroid).Current;
