@@ -119,6 +119,18 @@ namespace EVTATOR.Tests
             Set(ship.Prefab.GetComponent<ShipAuthoring>(), "automaticWeaponBehavior", behavior);
         }
 
+        /// <summary>Makes the ship a carrier with one hangar of the given capacity, launching its own carrier-drone ships.</summary>
+        public static void AddCarrier(Arena arena, ShipDefinition ship, int capacity)
+        {
+            Set(ship.Prefab.AddComponent<CarrierAuthoring>(), "definition", Definition<CarrierDefinition>("carrier." + ship.StableId));
+            var drone = NewShip(arena, "drone.carrier");
+            drone.Prefab.AddComponent<CarrierDroneAuthoring>();
+            var hangar = Definition<CarrierHangarDefinition>("hangar." + ship.StableId);
+            Set(hangar, "drone", drone);
+            Set(hangar, "capacity", capacity);
+            Set(Child(ship.Prefab, "Hangar", typeof(CarrierHangarAuthoring)).GetComponent<CarrierHangarAuthoring>(), "definition", hangar);
+        }
+
         /// <summary>A kinetic fire effect with its owned projectile ghost prefab.</summary>
         public static KineticFireEffectDefinition NewKinetic()
         {

@@ -369,6 +369,40 @@ namespace EVTATOR.Tests
         }
 
         [Fact]
+        public void CarrierLaunchesItsDronesAndDocksAndRelaunchesThemOnCommand()
+        {
+            InArena(arena => ArenaBuilder.AddCarrier(arena, arena.Ship, 2), (host, manager) =>
+            {
+                var player = Join(manager, 1, new float2(0f, 20f));
+                Entity[] Drones() => All(manager, typeof(CarrierDroneTag), typeof(CarrierDroneLink))
+                    .Where(d => manager.GetComponentData<CarrierDroneLink>(d).Carrier == player.Ship).ToArray();
+                void ToggleDock()
+                {
+                    var input = manager.GetComponentData<NetworkPlayerInput>(player.Ship);
+                    input.ToggleDroneDock.Set();
+                    manager.SetComponentData(player.Ship, input);
+                    host.Frame();
+                    input.ToggleDroneDock = default;
+                    manager.SetComponentData(player.Ship, input);
+                }
+
+                Run(host, 2f);
+                Assert.Equal(2, Drones().Length);
+                Assert.All(Drones(), d => Assert.Equal(player.Session, manager.GetComponentData<ActorOwner>(d).Value));
+
+                ToggleDock();
+                Assert.Equal(CarrierCommand.DroneMode.Returning, manager.GetComponentData<CarrierCommand>(player.Ship).Mode);
+                Run(host, 10f);
+                Assert.Empty(Drones());
+                Assert.Equal(CarrierCommand.DroneMode.Docked, manager.GetComponentData<CarrierCommand>(player.Ship).Mode);
+
+                ToggleDock();
+                Run(host, 2f);
+                Assert.Equal(2, Drones().Length);
+            });
+        }
+
+        [Fact]
         public void TeamScoresSumTheirMembersResources()
         {
             InArena(null, (host, manager) =>
