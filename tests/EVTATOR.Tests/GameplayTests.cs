@@ -168,7 +168,7 @@ namespace EVTATOR.Tests
                 Entity prefab = BakingRunner.Bake(ClientServerBootstrap.ServerWorld, ArenaBuilder.NewMissile(), asPrefab: true);
                 Entity target = Asteroid(manager);
                 float2 at = At(manager, target);
-                Entity near = Join(manager, 2, at + new float2(1.5f, 0f)).Ship;
+                Entity near = Join(manager, 2, at + new float2(1.5f, 0f)).Ship, far = Join(manager, 2, at + new float2(5f, 0f)).Ship;
                 var shooter = Join(manager, 1, at - new float2(0f, 30f));
                 Entity missile = manager.Instantiate(prefab);
                 Place(manager, missile, at - new float2(0f, 6f));
@@ -184,6 +184,7 @@ namespace EVTATOR.Tests
                 Assert.False(manager.Exists(missile));
                 Assert.True(!manager.Exists(target) || manager.GetComponentData<Health>(target).Current < targetHealth);
                 Assert.True(!manager.Exists(near) || manager.GetComponentData<Health>(near).Current < nearHealth);
+                Assert.Equal(nearHealth, manager.GetComponentData<Health>(far).Current); // outside the 3-unit blast
             });
         }
 
