@@ -94,9 +94,72 @@ namespace EVTATOR.Tests
             prefab.GetComponent<GhostAuthoringComponent>().HasOwner = true;
             Set(prefab.GetComponent<ShipAuthoring>(), "definition", ship);
             AddHull(prefab);
+            prefab.AddComponent<HealthAuthoring>();
+            prefab.AddComponent<GameplayPhysicsAuthoring>();
             Set(ship, "prefab", prefab);
             SetDestruction(ship, arena, ship.Fracture);
             return ship;
+        }
+
+        /// <summary>Mounts a fixed-forward weapon with the fire effect on the ship prefab (and gives the ship its turret AI).</summary>
+        public static void AddWeapon(ShipDefinition ship, WeaponFireEffectDefinition effect)
+        {
+            Set(effect, "hitVfxPrefab", Prefab("HitVfx"));
+            var mount = Child(ship.Prefab, "Weapon", typeof(WeaponAuthoring));
+            var weapon = Definition<WeaponDefinition>("weapon." + effect.StableId);
+            Set(weapon, "weaponPrefab", mount);
+            Set(weapon, "mountMode", WeaponMountMode.FixedForward);
+            Set(weapon, "fireEffect", effect);
+            Set(mount.GetComponent<WeaponAuthoring>(), "definition", weapon);
+            var behavior = Definition<AiBehaviorDefinition>("ai.ship");
+            var engage = Set(new AiBehaviorDefinition.State(), "name", "Engage");
+            engage = Set(engage, "actions", new[] { AiActionKind.SelectTarget, AiActionKind.AimAtTarget, AiActionKind.Fire });
+            Set(behavior, "states", new[] { engage });
+            Set(behavior, "categoryPriorities", new[] { InteractionCategory.Ship, InteractionCategory.Asteroid });
+            Set(ship.Prefab.GetComponent<ShipAuthoring>(), "automaticWeaponBehavior", behavior);
+        }
+
+        /// <summary>Makes the ship a carrier with one hangar of the given capacity, launching its own carrier-drone ships.</summary>
+        public static void AddCarrier(Arena arena, ShipDefinition ship, int capacity)
+        {
+            Set(ship.Prefab.AddComponent<CarrierAuthoring>(), "definition", Definition<CarrierDefinition>("carrier." + ship.StableId));
+            var drone = NewShip(arena, "drone.carrier");
+            drone.Prefab.AddComponent<CarrierDroneAuthoring>();
+            var hangar = Definition<CarrierHangarDefinition>("hangar." + ship.StableId);
+            Set(hangar, "drone", drone);
+            Set(hangar, "capacity", capacity);
+            Set(Child(ship.Prefab, "Hangar", typeof(CarrierHangarAuthoring)).GetComponent<CarrierHangarAuthoring>(), "definition", hangar);
+        }
+
+        /// <summary>A kinetic fire effect with its owned projectile ghost prefab.</summary>
+        public static KineticFireEffectDefinition NewKinetic()
+        {
+            var kinetic = Definition<KineticFireEffectDefinition>("kinetic.cannon");
+            var projectile = Prefab("Projectile", typeof(GhostAuthoringComponent), typeof(ProjectileAuthoring));
+            projectile.GetComponent<GhostAuthoringComponent>().HasOwner = true;
+            return Set(kinetic, "projectilePrefab", projectile);
+        }
+
+        /// <summary>A continuous laser effect with its muzzle VFX and LineRenderer beam prefab.</summary>
+        public static ContinuousLaserEffectDefinition NewLaser()
+        {
+            var laser = Definition<ContinuousLaserEffectDefinition>("laser.mining");
+            Set(laser, "muzzleVfxPrefab", Prefab("LaserMuzzle"));
+            return Set(laser, "beamVfxPrefab", Prefab("LaserBeam", typeof(LineRenderer)));
+        }
+
+        /// <summary>A missile effect and its projectile ghost prefab (ProjectileAuthoring + MissileAuthoring).</summary>
+        public static GameObject NewMissile()
+        {
+            var missile = Definition<MissileFireEffectDefinition>("missile.rocket");
+            var prefab = Prefab("Missile", typeof(GhostAuthoringComponent), typeof(ProjectileAuthoring), typeof(MissileAuthoring));
+            prefab.GetComponent<GhostAuthoringComponent>().HasOwner = true;
+            Set(prefab.GetComponent<MissileAuthoring>(), "definition", missile);
+            Set(missile, "projectilePrefab", prefab);
+            Set(missile, "hitVfxPrefab", Prefab("MissileHitVfx"));
+            Set(missile, "explosionRadius", 3f);
+            Set(missile, "edgeDamageFraction", 0.5f);
+            return prefab;
         }
 
         /// <summary>Sets a serialized field (private to the game's authoring code, as the inspector does); answers the target.</summary>
@@ -153,6 +216,7 @@ namespace EVTATOR.Tests
             var asteroid = Definition<AsteroidDefinition>("asteroid.rock");
             var prefab = Prefab("Asteroid", typeof(GhostAuthoringComponent), typeof(AsteroidAuthoring));
             AddHull(prefab);
+            Set(prefab.AddComponent<GameplayPhysicsAuthoring>(), "asteroidDefinition", asteroid);
             Set(asteroid, "prefab", prefab);
             Set(asteroid, "resourcePickupPrefab", Prefab("ResourcePickup", typeof(GhostAuthoringComponent), typeof(ResourcePickupAuthoring)));
             Set(asteroid, "destructionVfxPrefab", arena.VfxPrefab);
@@ -166,10 +230,13 @@ namespace EVTATOR.Tests
             Set(fracture, "debrisPrefab", arena.DebrisPrefab);
         }
 
-        /// <summary>The sprite hull that the fracture source is built from.</summary>
+        /// <summary>The sprite hull that the fracture source is built from, and its disabled unit-square collider path.</summary>
         static void AddHull(GameObject prefab)
         {
-            prefab.AddComponent<GameplayHullAuthoring>();
+            var polygon = prefab.AddComponent<GameplayHullAuthoring>().Source;
+            polygon.enabled = false;
+            polygon.pathCount = 1;
+            polygon.SetPath(0, new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) });
             prefab.AddComponent<SpriteRenderer>().sprite = new Sprite
             {
                 bounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f)),
