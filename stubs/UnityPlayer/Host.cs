@@ -87,7 +87,8 @@ namespace UnityPlayer
         }
 
         /// <summary>
-        /// The client's first scene: the game UI overlay (HUD view on its panel) and the connection screen
+        /// The client's first scene: the game UI overlay (HUD view on its panel, the progression HUD the overlay
+        /// closes on Escape) and the connection screen
         /// (its view on a panel built from ConnectionScreenDocument.uxml with the game's audio mixer, and
         /// NetworkConnectionController with the references the scene gives it). Keyboard and mouse are the client's devices.
         /// </summary>
@@ -102,6 +103,7 @@ namespace UnityPlayer
             gameUi.SetActive(false);
             gameUi.AddComponent<PanelRenderer>().visualTreeAsset = LoadView("PlayerHudDocument");
             gameUi.AddComponent<PlayerHudView>();
+            gameUi.AddComponent<PlayerProgressionHudController>();
             var overlay = gameUi.AddComponent<GameUiOverlayController>();
 
             var connection = new GameObject("ConnectionScreen");

@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using Unity.Entities;
+using Unity.NetCode;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UIElements;
+using Xunit;
+
+namespace EVTATOR.Tests
+{
+    /// <summary>
+    /// The in-session HUD (P24, P25, P23, P29) on state replicated from the client's in-process server with a
+    /// baked arena: damage, kills and resources are made by the server's own systems.
+    /// </summary>
+    public class HudTests
+    {
+        [Fact]
+        public void HudShowsTheLocalShipsHealthWithItsToneAndTheLevelProgress()
+        {
+            using var game = new Game();
+            game.Join("Pilot");
+            game.WaitForWarpArrival();
+            var ship = game.Ship;
+            float maximum = game.Server.GetComponentData<Health>(ship).Maximum;
+            game.Damage(ship, ship, maximum * 0.7f);
+            var progression = game.Arena.Catalog.LevelProgression;
+            int first = progression.CalculateThreshold(1), second = progression.CalculateThreshold(2);
+            game.Server.SetComponentData(game.Session, new ActorResources { Value = first + (second - first) / 2 });
+            game.Frames(6);
+
+            var health = game.Hud.Q<VisualElement>("healthState");
+            Assert.Equal($"{Mathf.RoundToInt(maximum * 0.3f)} / {Mathf.RoundToInt(maximum)}", game.Hud.Q<Label>("healthValue").text);
+            Assert.True(health.ClassListContains("status--warning"));
+            Assert.Equal("1", game.Hud.Q<Label>("levelValue").text);
+            Assert.Equal($"{(second - first) / 2} / {second - first}", game.Hud.Q<Label>("levelProgressValue").text);
+            Assert.Equal(50f, game.Hud.Q<ProgressBar>("levelProgress").value, 0);
+        }
+
+        /// <summary>
+        /// The client player started in a fresh folder with a matching client configuration; the arena is
+        /// baked into its server and client worlds, as one subscene is loaded into both. The GameUi object
+        /// carries the HUD controller as the scene would, and the progression HUD is given the arena's catalog.
+        /// </summary>
+        private sealed class Game : IDisposable
+        {
+            private readonly string folder = Path.Combine(Path.GetTempPath(), "evtator-hud-" + Guid.NewGuid().ToString("N"));
+            private readonly UnityPlayer.Host host;
+
+            public Game()
+            {
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "ca.pem"), "-----BEGIN CERTIFICATE-----\nAA==\n-----END CERTIFICATE-----\n");
+                File.WriteAllText(Path.Combine(folder, "client-config.json"),
+                    "{\"schemaVersion\":1,\"displayName\":\"Test Arena\",\"endpoint\":\"127.0.0.1:7979\",\"serverName\":\"arena.test\"," +
+                    "\"statusUrl\":\"\",\"clientVersion\":\"" + Application.version + "\",\"caCertificatePath\":\"ca.pem\"}");
+                host = UnityPlayer.Host.Start(new UnityPlayer.HostOptions { Root = folder });
+                Arena = ArenaBuilder.Build();
+                // The ship prefab a scene holds carries its health (the builder's minimal ship leaves it out).
+                Arena.Ship.Prefab.AddComponent<HealthAuthoring>();
+                Arena.BakeInto(ClientServerBootstrap.ServerWorld);
+                Arena.BakeInto(ClientServerBootstrap.ClientWorld);
+                var gameUi = Object("GameUi");
+                ArenaBuilder.Set(gameUi.GetComponent<PlayerProgressionHudController>(), "balanceCatalog", Arena.Catalog);
+                gameUi.AddComponent<PlayerHudController>();
+                Frames(2);
+            }
+
+            public Arena Arena { get; }
+            public EntityManager Server => ClientServerBootstrap.ServerWorld.EntityManager;
+            public EntityManager Client => ClientServerBootstrap.ClientWorld.EntityManager;
+            public VisualElement Screen => Object("ConnectionScreen").GetComponent<PanelRenderer>().rootVisualElement;
+            public VisualElement Hud => Object("GameUi").GetComponent<PanelRenderer>().rootVisualElement;
+            public bool IsConnectedScreen => Screen.Q<VisualElement>("connectionScreen").ClassListContains("is-hidden");
+
+            /// <summary>The player's session (bots' sessions left out).</summary>
+            public Entity Session
+            {
+                get
+                {
+                    using var sessions = Server.CreateEntityQuery(ComponentType.ReadOnly<PlayerSessionId>(), ComponentType.Exclude<BotSessionTag>());
+                    return sessions.GetSingletonEntity();
+                }
+            }
+
+            public Entity Ship => Server.GetComponentData<PlayerSessionShip>(Session).Value;
+
+            /// <summary>Enters the name and presses Host, then runs until the screen shows Connected (at most 10 s).</summary>
+            public void Join(string name)
+            {
+                Screen.Q<TextField>("playerNameInput").value = name;
+                ((IEventHandler)Screen.Q<Button>("hostButton")).SendEvent(ClickEvent.GetPooled());
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 10 && !IsConnectedScreen)
+                    host.Frame();
+                Assert.True(IsConnectedScreen);
+            }
+
+            /// <summary>Runs until the ship's warp arrival ends and it takes input and damage.</summary>
+            public void WaitForWarpArrival()
+            {
+                for (int frame = 0; frame < 600 && Server.IsComponentEnabled<GameplaySuppressed>(Ship); frame++)
+                    host.Frame();
+                Assert.False(Server.IsComponentEnabled<GameplaySuppressed>(Ship));
+            }
+
+            /// <summary>A hit as the damage systems read it: a damage event on the server's combat event stream.</summary>
+            public void Damage(Entity target, Entity source, float value)
+            {
+                using var stream = Server.CreateEntityQuery(ComponentType.ReadOnly<CombatEventStreamTag>());
+                Server.GetBuffer<DamageEvent>(stream.GetSingletonEntity()).Add(new DamageEvent { Target = target, Source = source, Value = value });
+            }
+
+            public void Frames(int count)
+            {
+                for (int frame = 0; frame < count; frame++)
+                    host.Frame();
+            }
+
+            public GameObject Object(string name) => host.SceneObjects.Single(o => o.name == name);
+
+            public void Dispose()
+            {
+                host?.Shutdown();
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
