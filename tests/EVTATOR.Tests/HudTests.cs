@@ -38,6 +38,42 @@ namespace EVTATOR.Tests
             Assert.Equal(50f, game.Hud.Q<ProgressBar>("levelProgress").value, 0);
         }
 
+        [Fact]
+        public void KillingAnEnemyShipAddsAKillFeedLineAPersonalKillInAccentAndALevelUpNotice()
+        {
+            using var game = new Game();
+            game.Join("Pilot");
+            game.WaitForWarpArrival();
+            var ship = game.Ship;
+            byte team = game.Server.GetComponentData<TeamId>(game.Session).Value;
+            Entity enemy;
+            using (var ships = game.Server.CreateEntityQuery(ComponentType.ReadOnly<ShipTag>(), ComponentType.ReadOnly<ActorOwner>(), ComponentType.ReadOnly<TeamId>()))
+                enemy = ships.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray().First(e => game.Server.GetComponentData<TeamId>(e).Value != team);
+            var enemyOwner = game.Server.GetComponentData<ActorOwner>(enemy).Value;
+            var enemySession = game.Server.GetComponentData<BotSessionLink>(enemyOwner).Session;
+            string enemyName = game.Server.GetComponentData<PlayerName>(enemySession).Value.ToString();
+            game.Server.SetComponentData(enemyOwner, new ActorResources { Value = 100000 });
+            game.Frames(4);
+
+            game.Damage(enemy, ship, 1000000f);
+            game.Frames(24); // past the ship's terminal delay (0.3 s) and the notification's trip
+
+            var row = Single(All<VisualElement>(game.Hud.Q<VisualElement>("killFeed"), "hud-kill-row"));
+            Assert.Equal(new[] { "Pilot", enemyName }, All<Label>(row, "hud-kill-name").Select(l => l.text));
+            var notices = All<VisualElement>(game.Hud, "hud-notification");
+            Assert.Contains(notices, n => n.ClassListContains("status--accent") && n.Q<Label>().text == "[NotificationShipDestroyedFormat]");
+            Assert.Contains(notices, n => n.Q<Label>().text.StartsWith("[LevelUp"));
+        }
+
+        private static System.Collections.Generic.List<T> All<T>(VisualElement root, string className) where T : VisualElement
+        {
+            var found = new System.Collections.Generic.List<T>();
+            root.Query<T>(className: className).ToList(found);
+            return found;
+        }
+
+        private static T Single<T>(System.Collections.Generic.List<T> items) => Assert.Single(items);
+
         /// <summary>
         /// The client player started in a fresh folder with a matching client configuration; the arena is
         /// baked into its server and client worlds, as one subscene is loaded into both. The GameUi object
