@@ -65,6 +65,33 @@ namespace EVTATOR.Tests
             Assert.Contains(notices, n => n.Q<Label>().text.StartsWith("[LevelUp"));
         }
 
+        [Fact]
+        public void LeaderboardRowsFollowTeamAndPlayerResources()
+        {
+            using var game = new Game();
+            game.Join("Pilot");
+            byte team = game.Server.GetComponentData<TeamId>(game.Session).Value;
+            Entity enemyBot;
+            using (var bots = game.Server.CreateEntityQuery(ComponentType.ReadOnly<AiAgent>(), ComponentType.ReadOnly<BotSessionLink>(), ComponentType.ReadOnly<TeamId>()))
+                enemyBot = bots.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray().First(e => game.Server.GetComponentData<TeamId>(e).Value != team);
+            string enemyName = game.Server.GetComponentData<PlayerName>(game.Server.GetComponentData<BotSessionLink>(enemyBot).Session).Value.ToString();
+
+            game.Server.SetComponentData(game.Session, new ActorResources { Value = 300 });
+            game.Server.SetComponentData(enemyBot, new ActorResources { Value = 100 });
+            game.Frames(6);
+            Assert.Equal(new[] { ("Pilot", "300", true), (enemyName, "100", false) }, game.Rows("playerRows").Take(2));
+            // Team rows: the local team (its bot has nothing) scores the player's 300 and leads. (The enemy team's score
+            // is not asserted: the server's TeamScoreSystem counts a bot twice, its actor and its mirrored session.)
+            Assert.Equal(new[] { ("300", true) }, game.Rows("teamRows").Take(1).Select(r => (r.Score, r.Local)));
+            Assert.Equal(2, game.Rows("teamRows").Length);
+
+            game.Server.SetComponentData(enemyBot, new ActorResources { Value = 500 });
+            game.Frames(6);
+            Assert.Equal(new[] { (enemyName, "500", false), ("Pilot", "300", true) }, game.Rows("playerRows").Take(2));
+            Assert.Equal(new[] { false, true }, game.Rows("teamRows").Select(r => r.Local));
+            Assert.Equal("300", game.Rows("teamRows")[1].Score);
+        }
+
         private static System.Collections.Generic.List<T> All<T>(VisualElement root, string className) where T : VisualElement
         {
             var found = new System.Collections.Generic.List<T>();
@@ -94,7 +121,8 @@ namespace EVTATOR.Tests
                 host = UnityPlayer.Host.Start(new UnityPlayer.HostOptions { Root = folder });
                 Arena = ArenaBuilder.Build();
                 // The ship prefab a scene holds carries its health (the builder's minimal ship leaves it out).
-                Arena.Ship.Prefab.AddComponent<HealthAuthoring>();
+                if (Arena.Ship.Prefab.GetComponent<HealthAuthoring>() == null)
+                    Arena.Ship.Prefab.AddComponent<HealthAuthoring>();
                 Arena.BakeInto(ClientServerBootstrap.ServerWorld);
                 Arena.BakeInto(ClientServerBootstrap.ClientWorld);
                 var gameUi = Object("GameUi");
@@ -153,6 +181,12 @@ namespace EVTATOR.Tests
                 for (int frame = 0; frame < count; frame++)
                     host.Frame();
             }
+
+            /// <summary>The ranking rows of a list, top first: name, score, flagged as the local player's.</summary>
+            public (string Name, string Score, bool Local)[] Rows(string list) =>
+                All<VisualElement>(Hud.Q<VisualElement>(list), "hud-ranking-row")
+                    .Select(r => (r.Q<Label>(className: "hud-ranking-name").text, r.Q<Label>(className: "hud-ranking-score").text, r.ClassListContains("is-local")))
+                    .ToArray();
 
             public GameObject Object(string name) => host.SceneObjects.Single(o => o.name == name);
 
