@@ -92,6 +92,49 @@ namespace EVTATOR.Tests
             Assert.Equal("300", game.Rows("teamRows")[1].Score);
         }
 
+        [Fact]
+        public void TutorialAdvancesFromHubControlsToConnectAndThroughItsArenaSteps()
+        {
+            using var game = new Game();
+            string Objective(VisualElement root) => root.Q<Label>("tutorialObjective").text;
+            Assert.Equal("[TutorialHubControls]", Objective(game.Screen));
+            var right = Keyboard.current[Key.D];
+            InputSystem.Press(right);
+            game.Frames(2);
+            InputSystem.Release(right);
+            Assert.Equal("[TutorialHubConnect]", Objective(game.Screen));
+            Assert.Equal((int)FirstRunTutorialStep.HubConnect, PlayerPrefs.GetInt("evtator.ui.tutorial.step"));
+
+            game.Join("Pilot");
+            game.WaitForWarpArrival();
+            game.Frames(2);
+            Assert.Equal("[TutorialArenaDestroyAsteroid]", Objective(game.Hud));
+
+            // The player's shot breaks an asteroid placed beside the ship; its pickup is drawn in and collected.
+            var ship = game.Ship;
+            Entity asteroid;
+            using (var asteroids = game.Server.CreateEntityQuery(ComponentType.ReadOnly<AsteroidTag>(), ComponentType.ReadOnly<Health>()))
+                asteroid = asteroids.ToEntityArray(Unity.Collections.Allocator.Temp)[0];
+            var near = game.Server.GetComponentData<Unity.Transforms.LocalTransform>(ship).Position + new Unity.Mathematics.float3(3f, 0f, 0f);
+            game.Server.SetComponentData(asteroid, Unity.Transforms.LocalTransform.FromPosition(near));
+            game.Damage(asteroid, ship, 1000f);
+            game.Frames(2);
+            Assert.Equal("[TutorialArenaCollectResource]", Objective(game.Hud));
+            game.Frames(30);
+            Assert.Equal("[TutorialArenaMineForUpgrade]", Objective(game.Hud));
+
+            // Mined up to the first level, the point is spent on the upgrade row of the opened panel.
+            game.Server.SetComponentData(game.Session, new ActorResources { Value = game.Arena.Catalog.LevelProgression.CalculateThreshold(1) });
+            game.Frames(4);
+            Assert.Equal("[TutorialArenaApplyUpgrade]", Objective(game.Hud));
+            game.Click(game.Hud.Q<Button>("upgradesButton"));
+            game.Click(game.Hud.Q<Button>(className: "hud-upgrade-row"));
+            game.Frames(4);
+            // The server applies the upgrade; the step to Complete waits on the rank reaching the client, and the
+            // NetCode stand-in does not replicate ghost buffers (PlayerUpgradeRank) yet.
+            Assert.Equal(1, game.Server.GetBuffer<PlayerUpgradeRank>(game.Session)[0].Rank);
+        }
+
         private static System.Collections.Generic.List<T> All<T>(VisualElement root, string className) where T : VisualElement
         {
             var found = new System.Collections.Generic.List<T>();
@@ -154,7 +197,7 @@ namespace EVTATOR.Tests
             public void Join(string name)
             {
                 Screen.Q<TextField>("playerNameInput").value = name;
-                ((IEventHandler)Screen.Q<Button>("hostButton")).SendEvent(ClickEvent.GetPooled());
+                Click(Screen.Q<Button>("hostButton"));
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 while (clock.Elapsed.TotalSeconds < 10 && !IsConnectedScreen)
                     host.Frame();
@@ -175,6 +218,8 @@ namespace EVTATOR.Tests
                 using var stream = Server.CreateEntityQuery(ComponentType.ReadOnly<CombatEventStreamTag>());
                 Server.GetBuffer<DamageEvent>(stream.GetSingletonEntity()).Add(new DamageEvent { Target = target, Source = source, Value = value });
             }
+
+            public void Click(Button button) => ((IEventHandler)button).SendEvent(ClickEvent.GetPooled());
 
             public void Frames(int count)
             {
