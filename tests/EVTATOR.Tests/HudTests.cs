@@ -58,7 +58,7 @@ namespace EVTATOR.Tests
             game.Damage(enemy, ship, 1000000f);
             game.Frames(24); // past the ship's terminal delay (0.3 s) and the notification's trip
 
-            var row = Single(All<VisualElement>(game.Hud.Q<VisualElement>("killFeed"), "hud-kill-row"));
+            var row = Assert.Single(All<VisualElement>(game.Hud.Q<VisualElement>("killFeed"), "hud-kill-row"));
             Assert.Equal(new[] { "Pilot", enemyName }, All<Label>(row, "hud-kill-name").Select(l => l.text));
             var notices = All<VisualElement>(game.Hud, "hud-notification");
             Assert.Contains(notices, n => n.ClassListContains("status--accent") && n.Q<Label>().text == "[NotificationShipDestroyedFormat]");
@@ -141,8 +141,6 @@ namespace EVTATOR.Tests
             root.Query<T>(className: className).ToList(found);
             return found;
         }
-
-        private static T Single<T>(System.Collections.Generic.List<T> items) => Assert.Single(items);
 
         /// <summary>
         /// The client player started in a fresh folder with a matching client configuration; the arena is
