@@ -408,6 +408,10 @@ namespace Unity.NetCode
             }
         }
 
+        /// <summary>A copy of a buffer's contents (the store's BufferData of T), its entities mapped when a map is given.</summary>
+        static object CloneBuffer(object buffer, Func<Entity, Entity> map) =>
+            buffer.GetType().GetMethod("Clone").Invoke(buffer, new object[] { map });
+
         void SetBoxed(Entity entity, Type type, object value)
         {
             var info = ComponentTypeInfo.Get(type);
@@ -628,12 +632,14 @@ namespace Unity.NetCode
         {
             foreach (var c in Store.ColumnsOf(entity.Index))
             {
-                if (c.Info.IsBuffer || c.Info.IsShared || c.Info.IsManaged)
+                if (c.Info.IsShared || c.Info.IsManaged)
                     continue;
                 var replication = Replication(c.Info.Type);
                 if (replication == null || (replication.PrefabType & GhostPrefabType.Client) == 0 || (isChild && !replication.SendDataForChildEntity))
                     continue;
-                state.Components.Add((child, c.Info.Type, c.GetBoxed(entity.Index), c.IsEnabled(entity.Index)));
+                // A buffer whose elements carry ghost fields travels whole, as its contents at this tick.
+                var value = c.GetBoxed(entity.Index);
+                state.Components.Add((child, c.Info.Type, c.Info.IsBuffer ? CloneBuffer(value, null) : value, c.IsEnabled(entity.Index)));
             }
         }
 
@@ -695,7 +701,7 @@ namespace Unity.NetCode
                             continue;
                         target = group[child].Value;
                     }
-                    SetBoxed(target, type, EntityRemap.RemapBoxed(value, Map));
+                    SetBoxed(target, type, ComponentTypeInfo.Get(type).IsBuffer ? CloneBuffer(value, Map) : EntityRemap.RemapBoxed(value, Map));
                     if (ComponentTypeInfo.Get(type).IsEnableable && type.GetCustomAttribute<GhostEnabledBitAttribute>() != null)
                         Store.GetColumn(type, true).Off[target.Index] = !enabled;
                 }
