@@ -80,16 +80,13 @@ namespace EVTATOR.Tests
             game.Server.SetComponentData(enemyBot, new ActorResources { Value = 100 });
             game.Frames(6);
             Assert.Equal(new[] { ("Pilot", "300", true), (enemyName, "100", false) }, game.Rows("playerRows").Take(2));
-            // Team rows: the local team (its bot has nothing) scores the player's 300 and leads. (The enemy team's score
-            // is not asserted: the server's TeamScoreSystem counts a bot twice, its actor and its mirrored session.)
-            Assert.Equal(new[] { ("300", true) }, game.Rows("teamRows").Take(1).Select(r => (r.Score, r.Local)));
-            Assert.Equal(2, game.Rows("teamRows").Length);
+            // Team rows: the local team (its bot has nothing) scores the player's 300 and leads the enemy's 100.
+            Assert.Equal(new[] { ("300", true), ("100", false) }, game.Rows("teamRows").Select(r => (r.Score, r.Local)));
 
             game.Server.SetComponentData(enemyBot, new ActorResources { Value = 500 });
             game.Frames(6);
             Assert.Equal(new[] { (enemyName, "500", false), ("Pilot", "300", true) }, game.Rows("playerRows").Take(2));
-            Assert.Equal(new[] { false, true }, game.Rows("teamRows").Select(r => r.Local));
-            Assert.Equal("300", game.Rows("teamRows")[1].Score);
+            Assert.Equal(new[] { ("500", false), ("300", true) }, game.Rows("teamRows").Select(r => (r.Score, r.Local)));
         }
 
         [Fact]
@@ -130,9 +127,9 @@ namespace EVTATOR.Tests
             game.Click(game.Hud.Q<Button>("upgradesButton"));
             game.Click(game.Hud.Q<Button>(className: "hud-upgrade-row"));
             game.Frames(4);
-            // The server applies the upgrade; the step to Complete waits on the rank reaching the client, and the
-            // NetCode stand-in does not replicate ghost buffers (PlayerUpgradeRank) yet.
+            // The server applies the upgrade; the rank reaching the client completes the tutorial.
             Assert.Equal(1, game.Server.GetBuffer<PlayerUpgradeRank>(game.Session)[0].Rank);
+            Assert.Equal((int)FirstRunTutorialStep.Complete, PlayerPrefs.GetInt("evtator.ui.tutorial.step"));
         }
 
         private static System.Collections.Generic.List<T> All<T>(VisualElement root, string className) where T : VisualElement
