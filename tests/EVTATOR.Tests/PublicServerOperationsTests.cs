@@ -440,7 +440,11 @@ namespace EVTATOR.Tests
         /// Writes server-config.json and its sibling files: a self-signed certificate made now (its own CA),
         /// the attestation of the three PEMs, an allowlist of generation 1, the fingerprint secret.
         /// </summary>
-        private void WriteConfiguration(int admissionLimit = 5, int securityEventLimitPerTick = 32, DateTimeOffset? validUntil = null)
+        private void WriteConfiguration(int admissionLimit = 5, int securityEventLimitPerTick = 32, DateTimeOffset? validUntil = null) =>
+            WriteConfiguration(root, "INVITE_ONLY", admissionLimit, securityEventLimitPerTick, validUntil);
+
+        internal static void WriteConfiguration(string root, string accessMode, int admissionLimit = 5, int securityEventLimitPerTick = 32,
+            DateTimeOffset? validUntil = null)
         {
             var now = DateTimeOffset.UtcNow;
             using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
@@ -469,7 +473,7 @@ namespace EVTATOR.Tests
             var configuration = new JObject
             {
                 ["schemaVersion"] = 1,
-                ["accessMode"] = "INVITE_ONLY",
+                ["accessMode"] = accessMode,
                 ["listenPort"] = Port,
                 ["serverName"] = ServerName,
                 ["certificatePath"] = "server.crt",
