@@ -8,7 +8,6 @@ namespace EVTATOR
     [Flags]
     public enum EngineExhaustRole
     {
-        None = 0,
         Forward = 1 << 0,
         Backward = 1 << 1,
         StrafeLeft = 1 << 2,
