@@ -154,7 +154,7 @@ namespace EVTATOR
                             ref currentTarget, ref currentCandidate);
                         float chaseDistance = math.distance(actorPosition, currentCandidate.Position);
                         intent.PreferredTarget = currentTarget;
-                        // Enters Engaging at outerRange, but leaves it only beyond
+                        // Enters Engage at outerRange, but leaves it only beyond
                         // engageExitRange. The gap between the two stops flickering at the
                         // boundary.
                         if (chaseDistance <= outerRange)
@@ -203,7 +203,7 @@ namespace EVTATOR
                             innerRange, outerRange, character.ValueRO.OrbitDirection, character.ValueRO.OrbitalBias);
                         break;
 
-                    // Covers ReturningHome and any other state value. The target is cleared every
+                    // Covers Return and any other state value. The target is cleared every
                     // frame here, so nothing is acquired until the actor is back to patrolling.
                     default:
                         runtime.Target = Entity.Null;

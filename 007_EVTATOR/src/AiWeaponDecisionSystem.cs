@@ -139,7 +139,7 @@ namespace EVTATOR
                 if (timing.ValueRO.DecisionIntervalTicks == 0u) continue;
                 // On a controller's first pass, the first decision is offset from currentTick by a
                 // phase derived from the entity and interval. The state timer also starts here, so
-                // StateElapsedSeconds counts from this tick.
+                // StateTimeAtLeast counts from this tick.
                 if (!runtime.ValueRO.NextDecisionTick.IsValid)
                 {
                     var firstTick = currentTick;

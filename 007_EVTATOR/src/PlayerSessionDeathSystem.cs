@@ -99,7 +99,7 @@ namespace EVTATOR
                         revealTicks,
                         durationTicks);
                     manager.SetComponentData(candidate, new PlayerSessionShip { Value = Entity.Null });
-                    // A session with no live NetworkId connection becomes Offline, and the respawn
+                    // A session with no live NetworkId connection becomes DisconnectedGrace, and the respawn
                     // system ignores it.
                     var connection = manager.GetComponentData<PlayerSessionConnection>(candidate).Value;
                     var connected = connection != Entity.Null && manager.Exists(connection) &&

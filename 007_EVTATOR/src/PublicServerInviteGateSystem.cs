@@ -52,7 +52,7 @@ namespace EVTATOR
             bool isDegraded)
         {
             // Invite ids already bound to any connection; a second connection presenting one of
-            // them is refused as AlreadyUsed.
+            // them is refused as InUse.
             var claimedInviteIds = new HashSet<string>(StringComparer.Ordinal);
             var boundInviteIds = new Dictionary<Entity, string>();
             var rejectedConnections = new HashSet<Entity>();
@@ -376,7 +376,7 @@ namespace EVTATOR
                     }
 
                     // Both a credential mismatch and a second name for the same invite in this
-                    // batch are reported as AlreadyUsed.
+                    // batch are reported as InUse.
                     if (!CanClaimSession(entityManager, inviteId, request.Credential) || !admittedNames.Add(inviteId))
                     {
                         QueueResult(commandBuffer, connection, PublicServerInviteResultCode.InUse);

@@ -76,7 +76,7 @@ namespace EVTATOR
             {
                 var state = entityManager.GetComponentData<PlayerSessionState>(target.Session);
                 var spawn = entityManager.GetComponentData<PlayerSessionSpawnState>(target.Session);
-                // A human session qualifies only when it is marked Disconnected and has a respawn
+                // A human session qualifies only when it is marked DisconnectedGrace and has a respawn
                 // pending.
                 if (state.Value != PlayerSessionPresence.DisconnectedGrace || spawn.RespawnPending == 0)
                 {

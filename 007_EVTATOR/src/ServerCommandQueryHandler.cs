@@ -26,8 +26,8 @@ namespace EVTATOR
                 case ServerCommandKind.PlayersList:
                     FillPlayers(entityManager, request, 0U, completedAt);
                     break;
-                // GetPlayer reuses the list path with a session filter. A missing payload is
-                // rejected as InvalidPayload, not TargetNotFound.
+                // PlayerGet reuses the list path with a session filter. A missing payload is
+                // rejected as InvalidArgument, not NotFound.
                 case ServerCommandKind.PlayerGet:
                     if (!entityManager.HasComponent<ServerCommandSessionPayload>(request))
                     {
@@ -58,8 +58,8 @@ namespace EVTATOR
 
         /// <summary>
         /// A filterSessionId of 0 means no filter, so the buffer holds every live session. Any
-        /// other value keeps only that session, and an empty result becomes TargetNotFound. A
-        /// target session id of 0 in GetPlayer therefore behaves like GetPlayers.
+        /// other value keeps only that session, and an empty result becomes NotFound. A
+        /// target session id of 0 in PlayerGet therefore behaves like PlayersList.
         /// </summary>
         private static void FillPlayers(
             EntityManager entityManager,
@@ -68,7 +68,7 @@ namespace EVTATOR
             double completedAt)
         {
             // AddBuffer adds the rows buffer to the request even on rejection, so a rejected
-            // GetPlayer still carries an empty row buffer.
+            // PlayerGet still carries an empty row buffer.
             var rows = entityManager.AddBuffer<ServerCommandPlayerRow>(request);
             using EntityQuery query = entityManager.CreateEntityQuery(
                 ComponentType.ReadOnly<PlayerSessionId>(),
@@ -109,7 +109,7 @@ namespace EVTATOR
 
         /// <summary>
         /// Builds one player row, filling each optional component with a default when it is absent.
-        /// Presence falls back to Suspended, not to the enum's zero value.
+        /// Presence falls back to DisconnectedGrace, not to the enum's zero value.
         /// </summary>
         private static ServerCommandPlayerRow CreatePlayerRow(
             EntityManager entityManager,

@@ -4,7 +4,8 @@ using Unity.Mathematics;
 namespace EVTATOR
 {
     /// <summary>
-    /// Handles SetResources and AddResources. Any kind other than AddResources is treated as a set.
+    /// Handles PlayerResourcesSet and PlayerResourcesAdd. Any kind other than PlayerResourcesAdd is
+    /// treated as a set.
     /// </summary>
     public static class ServerCommandResourceHandler
     {
@@ -18,7 +19,7 @@ namespace EVTATOR
             double completedAt)
         {
             // The resolved owner must carry ActorResources. Without it the request is rejected as
-            // TargetNotFound.
+            // NotFound.
             if (!ServerCommandTargetResolver.TryResolve(entityManager, payload.TargetSessionId, out ServerCommandTarget target) ||
                 !entityManager.HasComponent<ActorResources>(target.Owner))
             {

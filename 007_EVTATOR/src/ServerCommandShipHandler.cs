@@ -9,7 +9,7 @@ namespace EVTATOR
     {
         /// <summary>
         /// Switches a session's ship while keeping its level and upgrades. Both an empty definition
-        /// and an unresolved session are reported as TargetNotFound.
+        /// and an unresolved session are reported as NotFound.
         /// </summary>
         public static void Execute(
             EntityManager entityManager,

@@ -220,8 +220,8 @@ namespace EVTATOR
 
             var team = entityManager.GetComponentData<TeamId>(target.Session);
             var bases = entityManager.GetBuffer<BaseSpawnPoint>(fieldEntity);
-            // Uses the first base whose team matches; InvalidTeam is returned only when no base
-            // has this team.
+            // Uses the first base whose team matches; TeamBaseUnavailable is returned only when no
+            // base has this team.
             for (var index = 0; index < bases.Length; index++)
             {
                 if (bases[index].Team.Value != team.Value)

@@ -70,7 +70,7 @@ namespace EVTATOR
                     case ServerCommandKind.PlayerResourcesAdd:
                     case ServerCommandKind.PlayerResourcesSet:
                         // Each command kind requires its own payload component; a missing payload
-                        // or a missing singleton gives InvalidPayload rather than a partial run.
+                        // or a missing singleton gives InvalidArgument rather than a partial run.
                         if (entityManager.HasComponent<ServerCommandResourcePayload>(request))
                         {
                             ServerCommandResourceHandler.Execute(entityManager, request, command.Kind,
@@ -160,8 +160,8 @@ namespace EVTATOR
                             break;
                         }
                         var sessionPayload = entityManager.GetComponentData<ServerCommandSessionPayload>(request);
-                        // Entity.Null when no AI config exists; RemoveBot rejects on that, while
-                        // TerminateBot passes it through to Evict.
+                        // Entity.Null when no AI config exists; BotRemove rejects on that, while
+                        // SessionEvict passes it through to Evict.
                         var populationConfig = SystemAPI.HasSingleton<AiShipAgentConfig>() ? SystemAPI.GetSingletonEntity<AiShipAgentConfig>() : Entity.Null;
                         if (command.Kind == ServerCommandKind.PlayerKill)
                         {
@@ -199,7 +199,7 @@ namespace EVTATOR
                         }
                         else RejectMissingPayload(entityManager, request, now);
                         break;
-                    // Unknown or new kinds get NotImplemented, so a request never stays Pending
+                    // Unknown or new kinds get InvalidArgument, so a request never stays Pending
                     // forever.
                     default:
                         ServerCommandResultUtility.Reject(entityManager, request, ServerCommandCode.InvalidArgument, now, "Server command handler is not implemented.");

@@ -227,7 +227,7 @@ namespace EVTATOR
                     || !TeamAdmissionPolicy.CanAdmitToTeam(ref teamCounts, ref rules, selectedTeam)
                     || !TeamAdmissionPolicy.TrySelectBaseForTeam(basePoints, selectedTeam, out selectedBase))
                 {
-                    // A group that maps to a team reports TeamFull. An automatic pick that finds
+                    // A group that maps to a team reports TeamUnavailable. An automatic pick that finds
                     // no room reports ServerFull and is counted in telemetry.
                     RejectConnection(
                         entityManager,
@@ -304,7 +304,7 @@ namespace EVTATOR
                     if (committed == Entity.Null)
                     {
                         // A recently expired or retired credential gets CredentialExpired for up
-                        // to the tombstone lifetime, rather than InvalidCredential.
+                        // to the tombstone lifetime, rather than CredentialInvalid.
                         PlayerAdmissionResultCode missingCode = HasTombstone(entityManager, digest, elapsedTime)
                             ? PlayerAdmissionResultCode.CredentialExpired
                             : PlayerAdmissionResultCode.CredentialInvalid;
