@@ -8,6 +8,46 @@ namespace Unity.Collections
     [InlineArray(510)] internal struct FixedBytes510 { private byte m_Element; }
     [InlineArray(4094)] internal struct FixedBytes4094 { private byte m_Element; }
 
+    /// <summary>What the fixed lists share: item access, appending and clearing over their inline bytes.</summary>
+    internal static class FixedListItems<T> where T : unmanaged
+    {
+        public static int Capacity(int bytes) => bytes / Unsafe.SizeOf<T>();
+
+        public static T Get(ReadOnlySpan<byte> bytes, int length, int index)
+        {
+            CheckIndex(length, index);
+            return MemoryMarshal.Cast<byte, T>(bytes)[index];
+        }
+
+        public static void Set(Span<byte> bytes, int length, int index, in T value)
+        {
+            CheckIndex(length, index);
+            MemoryMarshal.Cast<byte, T>(bytes)[index] = value;
+        }
+
+        /// <summary>Appends an item; throws IndexOutOfRangeException when the list is full.</summary>
+        public static void Add(Span<byte> bytes, ref ushort length, in T item, string typeName)
+        {
+            int capacity = Capacity(bytes.Length);
+            if (length >= capacity)
+                throw new IndexOutOfRangeException($"Length {length + 1} would exceed the capacity {capacity} of {typeName}<{typeof(T).Name}>.");
+            MemoryMarshal.Cast<byte, T>(bytes)[length++] = item;
+        }
+
+        /// <summary>Empties the list (and zeroes its bytes, so equal lists stay equal byte for byte).</summary>
+        public static void Clear(Span<byte> bytes, ref ushort length)
+        {
+            bytes.Clear();
+            length = 0;
+        }
+
+        private static void CheckIndex(int length, int index)
+        {
+            if ((uint)index >= length)
+                throw new IndexOutOfRangeException($"Index {index} is out of range in a fixed list of '{length}' Length.");
+        }
+    }
+
     /// <summary>
     /// A list of unmanaged items stored inside the 32-byte struct: two length bytes and 30 bytes of
     /// items, so Capacity is 30 / sizeof(T). Copies are independent values.
@@ -21,42 +61,18 @@ namespace Unity.Collections
         public readonly int Length => m_Length;
 
         /// <summary>How many items fit.</summary>
-        public readonly int Capacity => 30 / Unsafe.SizeOf<T>();
+        public readonly int Capacity => FixedListItems<T>.Capacity(30);
 
         public T this[int index]
         {
-            readonly get
-            {
-                CheckIndex(index);
-                return MemoryMarshal.Cast<byte, T>((ReadOnlySpan<byte>)m_Bytes)[index];
-            }
-            set
-            {
-                CheckIndex(index);
-                MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[index] = value;
-            }
+            readonly get => FixedListItems<T>.Get(m_Bytes, m_Length, index);
+            set => FixedListItems<T>.Set(m_Bytes, m_Length, index, value);
         }
 
         /// <summary>Appends an item; throws IndexOutOfRangeException when the list is full.</summary>
-        public void Add(in T item)
-        {
-            if (m_Length >= Capacity)
-                throw new IndexOutOfRangeException($"Length {m_Length + 1} would exceed the capacity {Capacity} of FixedList32Bytes<{typeof(T).Name}>.");
-            MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[m_Length++] = item;
-        }
+        public void Add(in T item) => FixedListItems<T>.Add(m_Bytes, ref m_Length, item, nameof(FixedList32Bytes<T>));
 
-        /// <summary>Empties the list (and zeroes its bytes, so equal lists stay equal byte for byte).</summary>
-        public void Clear()
-        {
-            ((Span<byte>)m_Bytes).Clear();
-            m_Length = 0;
-        }
-
-        private readonly void CheckIndex(int index)
-        {
-            if ((uint)index >= m_Length)
-                throw new IndexOutOfRangeException($"Index {index} is out of range in FixedList32Bytes of '{m_Length}' Length.");
-        }
+        public void Clear() => FixedListItems<T>.Clear(m_Bytes, ref m_Length);
     }
 
     /// <summary>
@@ -72,42 +88,18 @@ namespace Unity.Collections
         public readonly int Length => m_Length;
 
         /// <summary>How many items fit.</summary>
-        public readonly int Capacity => 126 / Unsafe.SizeOf<T>();
+        public readonly int Capacity => FixedListItems<T>.Capacity(126);
 
         public T this[int index]
         {
-            readonly get
-            {
-                CheckIndex(index);
-                return MemoryMarshal.Cast<byte, T>((ReadOnlySpan<byte>)m_Bytes)[index];
-            }
-            set
-            {
-                CheckIndex(index);
-                MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[index] = value;
-            }
+            readonly get => FixedListItems<T>.Get(m_Bytes, m_Length, index);
+            set => FixedListItems<T>.Set(m_Bytes, m_Length, index, value);
         }
 
         /// <summary>Appends an item; throws IndexOutOfRangeException when the list is full.</summary>
-        public void Add(in T item)
-        {
-            if (m_Length >= Capacity)
-                throw new IndexOutOfRangeException($"Length {m_Length + 1} would exceed the capacity {Capacity} of FixedList128Bytes<{typeof(T).Name}>.");
-            MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[m_Length++] = item;
-        }
+        public void Add(in T item) => FixedListItems<T>.Add(m_Bytes, ref m_Length, item, nameof(FixedList128Bytes<T>));
 
-        /// <summary>Empties the list (and zeroes its bytes, so equal lists stay equal byte for byte).</summary>
-        public void Clear()
-        {
-            ((Span<byte>)m_Bytes).Clear();
-            m_Length = 0;
-        }
-
-        private readonly void CheckIndex(int index)
-        {
-            if ((uint)index >= m_Length)
-                throw new IndexOutOfRangeException($"Index {index} is out of range in FixedList128Bytes of '{m_Length}' Length.");
-        }
+        public void Clear() => FixedListItems<T>.Clear(m_Bytes, ref m_Length);
     }
 
     /// <summary>
@@ -123,42 +115,18 @@ namespace Unity.Collections
         public readonly int Length => m_Length;
 
         /// <summary>How many items fit.</summary>
-        public readonly int Capacity => 510 / Unsafe.SizeOf<T>();
+        public readonly int Capacity => FixedListItems<T>.Capacity(510);
 
         public T this[int index]
         {
-            readonly get
-            {
-                CheckIndex(index);
-                return MemoryMarshal.Cast<byte, T>((ReadOnlySpan<byte>)m_Bytes)[index];
-            }
-            set
-            {
-                CheckIndex(index);
-                MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[index] = value;
-            }
+            readonly get => FixedListItems<T>.Get(m_Bytes, m_Length, index);
+            set => FixedListItems<T>.Set(m_Bytes, m_Length, index, value);
         }
 
         /// <summary>Appends an item; throws IndexOutOfRangeException when the list is full.</summary>
-        public void Add(in T item)
-        {
-            if (m_Length >= Capacity)
-                throw new IndexOutOfRangeException($"Length {m_Length + 1} would exceed the capacity {Capacity} of FixedList512Bytes<{typeof(T).Name}>.");
-            MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[m_Length++] = item;
-        }
+        public void Add(in T item) => FixedListItems<T>.Add(m_Bytes, ref m_Length, item, nameof(FixedList512Bytes<T>));
 
-        /// <summary>Empties the list (and zeroes its bytes, so equal lists stay equal byte for byte).</summary>
-        public void Clear()
-        {
-            ((Span<byte>)m_Bytes).Clear();
-            m_Length = 0;
-        }
-
-        private readonly void CheckIndex(int index)
-        {
-            if ((uint)index >= m_Length)
-                throw new IndexOutOfRangeException($"Index {index} is out of range in FixedList512Bytes of '{m_Length}' Length.");
-        }
+        public void Clear() => FixedListItems<T>.Clear(m_Bytes, ref m_Length);
     }
 
     /// <summary>
@@ -174,41 +142,17 @@ namespace Unity.Collections
         public readonly int Length => m_Length;
 
         /// <summary>How many items fit.</summary>
-        public readonly int Capacity => 4094 / Unsafe.SizeOf<T>();
+        public readonly int Capacity => FixedListItems<T>.Capacity(4094);
 
         public T this[int index]
         {
-            readonly get
-            {
-                CheckIndex(index);
-                return MemoryMarshal.Cast<byte, T>((ReadOnlySpan<byte>)m_Bytes)[index];
-            }
-            set
-            {
-                CheckIndex(index);
-                MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[index] = value;
-            }
+            readonly get => FixedListItems<T>.Get(m_Bytes, m_Length, index);
+            set => FixedListItems<T>.Set(m_Bytes, m_Length, index, value);
         }
 
         /// <summary>Appends an item; throws IndexOutOfRangeException when the list is full.</summary>
-        public void Add(in T item)
-        {
-            if (m_Length >= Capacity)
-                throw new IndexOutOfRangeException($"Length {m_Length + 1} would exceed the capacity {Capacity} of FixedList4096Bytes<{typeof(T).Name}>.");
-            MemoryMarshal.Cast<byte, T>((Span<byte>)m_Bytes)[m_Length++] = item;
-        }
+        public void Add(in T item) => FixedListItems<T>.Add(m_Bytes, ref m_Length, item, nameof(FixedList4096Bytes<T>));
 
-        /// <summary>Empties the list (and zeroes its bytes, so equal lists stay equal byte for byte).</summary>
-        public void Clear()
-        {
-            ((Span<byte>)m_Bytes).Clear();
-            m_Length = 0;
-        }
-
-        private readonly void CheckIndex(int index)
-        {
-            if ((uint)index >= m_Length)
-                throw new IndexOutOfRangeException($"Index {index} is out of range in FixedList4096Bytes of '{m_Length}' Length.");
-        }
+        public void Clear() => FixedListItems<T>.Clear(m_Bytes, ref m_Length);
     }
 }
