@@ -22,6 +22,7 @@ namespace EVTATOR
                 AddComponent<PlayerName>(entity);
                 AddComponent<ActorResources>(entity);
                 AddComponent<PlayerSessionMatchStatistics>(entity);
+                AddComponent<PlayerSessionResourceTelemetry>(entity);
                 AddComponent<PlayerLevelState>(entity);
                 AddComponent<PlayerDeathEventState>(entity);
                 AddBuffer<PlayerUpgradeRank>(entity);

@@ -11,6 +11,7 @@ using UnityEngine;
 namespace EVTATOR
 {
     [UpdateInGroup(typeof(SimulationSystemGroup), OrderFirst = true)]
+    [UpdateAfter(typeof(NetworkReceiveSystemGroup))]
     [UpdateBefore(typeof(PublicServerInviteGateSystem))]
     [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation)]
     public partial struct PublicServerAllowlistReloadSystem : ISystem

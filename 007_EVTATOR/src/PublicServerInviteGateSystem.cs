@@ -25,6 +25,7 @@ namespace EVTATOR
     /// </summary>
     [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation)]
     [UpdateInGroup(typeof(SimulationSystemGroup), OrderFirst = true)]
+    [UpdateAfter(typeof(NetworkReceiveSystemGroup))]
     [UpdateBefore(typeof(ServerPlayerNameRpcSystem))]
     public partial struct PublicServerInviteGateSystem : ISystem
     {

@@ -7,6 +7,7 @@ namespace EVTATOR
 {
     [WorldSystemFilter(WorldSystemFilterFlags.ServerSimulation)]
     [UpdateInGroup(typeof(SimulationSystemGroup), OrderFirst = true)]
+    [UpdateAfter(typeof(NetworkReceiveSystemGroup))]
     [UpdateBefore(typeof(PublicServerInviteGateSystem))]
     public partial struct PublicServerSourceIdentitySystem : ISystem
     {
@@ -17,8 +18,8 @@ namespace EVTATOR
         }
 
         /// <summary>
-        /// Runs first in the group and before the invite gate, so a new connection has its
-        /// fingerprint before the gate sees it.
+        /// Runs first in the group after this frame's receive and before the invite gate, so a new
+        /// connection has its fingerprint before the gate sees it.
         /// </summary>
         public void OnUpdate(ref SystemState state)
         {

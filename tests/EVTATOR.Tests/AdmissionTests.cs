@@ -48,7 +48,7 @@ namespace EVTATOR.Tests
             }
         }
 
-        static void SendName(EntityManager entityManager, Entity connection, string name, string version)
+        internal static void SendName(EntityManager entityManager, Entity connection, string name, string version)
         {
             var rpc = entityManager.CreateEntity(typeof(PlayerNameRpc), typeof(SendRpcCommandRequest));
             entityManager.SetComponentData(rpc, new PlayerNameRpc

@@ -161,6 +161,32 @@ namespace EVTATOR.Tests
         }
 
         [Fact]
+        public void ANameSentBeforeAnyInviteGetsNoSessionOnAnInviteOnlyServer()
+        {
+            WriteConfiguration();
+            var host = StartHost();
+            try
+            {
+                var server = ClientServerBootstrap.ServerWorld;
+                ArenaBuilder.BakeInto(server);
+                var client = ClientServerBootstrap.CreateClientWorld("NameOnlyClient");
+                var connection = Connect(client);
+                Frames(host, 2);
+                AdmissionTests.SendName(client.EntityManager, connection, "Pilot", UnityEngine.Application.version);
+                Frames(host, 6);
+
+                // The gate holds the name: no admission, so no credential offer that would start a session.
+                Assert.True(client.EntityManager.Exists(connection));
+                Assert.False(client.EntityManager.HasComponent<ClientCredentialOfferState>(connection));
+                Assert.Equal(0, Count(server, ComponentType.ReadOnly<PlayerAdmissionRequest>()));
+            }
+            finally
+            {
+                host.Shutdown();
+            }
+        }
+
+        [Fact]
         public void AHigherMarkerGenerationReloadsTheAllowlistEvictsRevokedSessionsAndDeletesTheMarker()
         {
             WriteConfiguration();
@@ -351,14 +377,22 @@ namespace EVTATOR.Tests
             var host = StartHost();
             try
             {
+                // The player joins an arena whose session prefab is baked from PlayerSessionAuthoring, then leaves.
+                ArenaBuilder.BakeInto(ClientServerBootstrap.ServerWorld);
                 var manager = ClientServerBootstrap.ServerWorld.EntityManager;
-                var session = manager.CreateEntity();
-                manager.AddComponentData(session, new PlayerSessionId { Value = 5 });
-                manager.AddComponentData(session, new PlayerName { Value = "pilot" });
-                manager.AddComponentData(session, new ActorResources { Value = 40 });
-                manager.AddComponentData(session, new PlayerSessionMatchStatistics());
-                manager.AddComponentData(session, new PlayerSessionResourceTelemetry());
+                var client = ClientServerBootstrap.CreateClientWorld("TelemetryClient");
+                var connection = Connect(client, ServerBootstrap.DefaultPort);
                 Frames(host, 2);
+                AdmissionTests.SendName(client.EntityManager, connection, "pilot", UnityEngine.Application.version);
+                Frames(host, 4);
+                // The client commits the credential offered to it, as the connection screen does.
+                var offer = client.EntityManager.GetComponentData<ClientCredentialOfferState>(connection);
+                ClientCredentialRpcUtility.SendCommit(client.EntityManager, connection, new ReconnectCredentialRecord
+                {
+                    Credential = offer.Credential.ToString(), OfferIdLow = offer.OfferIdLow, OfferIdHigh = offer.OfferIdHigh
+                });
+                Frames(host, 4);
+                var session = Single(ClientServerBootstrap.ServerWorld, ComponentType.ReadOnly<PlayerSessionId>(), ComponentType.Exclude<BotSessionTag>());
                 manager.DestroyEntity(session);
                 Frames(host, 1);
 
@@ -387,10 +421,10 @@ namespace EVTATOR.Tests
                 host.Frame();
         }
 
-        private static Entity Connect(World client)
+        private static Entity Connect(World client, ushort port = Port)
         {
             using var query = client.EntityManager.CreateEntityQuery(ComponentType.ReadWrite<NetworkStreamDriver>());
-            return query.GetSingletonRW<NetworkStreamDriver>().ValueRW.Connect(client.EntityManager, NetworkEndpoint.LoopbackIpv4.WithPort(Port));
+            return query.GetSingletonRW<NetworkStreamDriver>().ValueRW.Connect(client.EntityManager, NetworkEndpoint.LoopbackIpv4.WithPort(port));
         }
 
         private static Entity Session(World server, uint id, string inviteId)
