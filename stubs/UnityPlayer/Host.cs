@@ -87,10 +87,12 @@ namespace UnityPlayer
         }
 
         /// <summary>
-        /// The client's first scene: the game UI overlay (HUD view on its panel, the progression HUD the overlay
-        /// closes on Escape) and the connection screen
-        /// (its view on a panel built from ConnectionScreenDocument.uxml with the game's audio mixer, and
-        /// NetworkConnectionController with the references the scene gives it). Keyboard and mouse are the client's devices.
+        /// The client's first scene: the game UI overlay (HUD view on its panel with its button feedback and
+        /// localization scope, the HUD, network, warp-arrival and death-overlay controllers, the progression HUD the
+        /// overlay closes on Escape) and the connection screen
+        /// (its view on a panel built from ConnectionScreenDocument.uxml with the game's audio mixer, the text-focus
+        /// input bridge, and NetworkConnectionController with the references the scene gives it). Keyboard and mouse
+        /// are the client's devices.
         /// </summary>
         private static List<GameObject> LoadClientScene()
         {
@@ -102,15 +104,24 @@ namespace UnityPlayer
             var gameUi = new GameObject("GameUi");
             gameUi.SetActive(false);
             gameUi.AddComponent<PanelRenderer>().visualTreeAsset = LoadView("PlayerHudDocument");
+            gameUi.AddComponent<UiToolkitActionFeedback>();
+            var localization = gameUi.AddComponent<UiLocalizationScope>();
             gameUi.AddComponent<PlayerHudView>();
+            gameUi.AddComponent<PlayerHudController>();
+            gameUi.AddComponent<NetworkPerformanceHudController>();
+            gameUi.AddComponent<WarpEntryHudController>();
             gameUi.AddComponent<PlayerProgressionHudController>();
             var overlay = gameUi.AddComponent<GameUiOverlayController>();
+            var majorEvents = gameUi.AddComponent<PlayerMajorEventHudController>();
+            SetReference(majorEvents, "overlayController", overlay);
+            SetReference(majorEvents, "localization", localization);
 
             var connection = new GameObject("ConnectionScreen");
             connection.SetActive(false);
             connection.AddComponent<PanelRenderer>().visualTreeAsset = LoadView("ConnectionScreenDocument");
             var view = connection.AddComponent<ConnectionScreenView>();
             SetReference(view, "gameAudioMixer", new UnityEngine.Audio.AudioMixer { name = "GameAudioMixer" });
+            connection.AddComponent<UiToolkitInputRequestBridge>();
             var controller = connection.AddComponent<NetworkConnectionController>();
             SetReference(controller, "connectionView", view);
             SetReference(controller, "gameUiController", overlay);

@@ -17,8 +17,16 @@ namespace EVTATOR.Tests
     public class HudTests
     {
         [Fact]
-        public void HudShowsTheLocalShipsHealthWithItsToneAndTheLevelProgress()
+        public void HudShowsTheLocalShipsHealthWithItsToneTheLevelProgressAndTranslatedText()
         {
+            // The project's locale with a supplied Interface table.
+            var locale = UnityEngine.Localization.Locale.CreateLocale("de");
+            var table = ScriptableObject.CreateInstance<UnityEngine.Localization.Tables.StringTable>();
+            table.TableCollectionName = "Interface";
+            table.LocaleIdentifier = locale.Identifier;
+            table.AddEntry(nameof(EVTATOR.UI.UiTextKey.FireControlAutomatic), "Automatisch");
+            UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.AddTable(table);
+            UnityEngine.Localization.Settings.LocalizationSettings.ProjectLocale = locale;
             using var game = new Game();
             game.Join("Pilot");
             game.WaitForWarpArrival();
@@ -36,6 +44,7 @@ namespace EVTATOR.Tests
             Assert.Equal("1", game.Hud.Q<Label>("levelValue").text);
             Assert.Equal($"{(second - first) / 2} / {second - first}", game.Hud.Q<Label>("levelProgressValue").text);
             Assert.Equal(50f, game.Hud.Q<ProgressBar>("levelProgress").value, 0);
+            Assert.Equal("Automatisch", game.Hud.Q<Button>("fireControlButton").text);
         }
 
         [Fact]
@@ -141,8 +150,8 @@ namespace EVTATOR.Tests
 
         /// <summary>
         /// The client player started in a fresh folder with a matching client configuration; the arena is
-        /// baked into its server and client worlds, as one subscene is loaded into both. The GameUi object
-        /// carries the HUD controller as the scene would, and the progression HUD is given the arena's catalog.
+        /// baked into its server and client worlds, as one subscene is loaded into both. The GameUi object is the
+        /// host's, with what its scene places on it; the progression HUD is given the arena's catalog.
         /// </summary>
         private sealed class Game : IDisposable
         {
@@ -165,7 +174,6 @@ namespace EVTATOR.Tests
                 Arena.BakeInto(ClientServerBootstrap.ClientWorld);
                 var gameUi = Object("GameUi");
                 ArenaBuilder.Set(gameUi.GetComponent<PlayerProgressionHudController>(), "balanceCatalog", Arena.Catalog);
-                gameUi.AddComponent<PlayerHudController>();
                 Frames(2);
             }
 
@@ -233,6 +241,7 @@ namespace EVTATOR.Tests
             public void Dispose()
             {
                 host?.Shutdown();
+                UnityEngine.Localization.Settings.LocalizationSettings.ProjectLocale = null;
                 Directory.Delete(folder, true);
             }
         }

@@ -24,7 +24,8 @@ namespace EVTATOR.Tests
 {
     /// <summary>
     /// The client's presentation before a player is connected: settings (P26), public status (P3), audio (P32),
-    /// camera (P31), presenters (P33) on replicated-like entities of a baked arena, replay (V1, V2) and timeline (V3).
+    /// camera (P31), presenters (P33) on replicated-like entities of a baked arena, the hub ship (P30), replay (V1, V2)
+    /// and timeline (V3).
     /// </summary>
     public class PresentationTests
     {
@@ -281,6 +282,47 @@ namespace EVTATOR.Tests
             Assert.Equal(new Vector2(1f, -1f), (Vector2)pickups[pickup].transform.position);
             var projectiles = Field<Dictionary<Entity, GameObject>>(scene.World.GetComponent<ProjectilePresenter>(), "activeVisuals");
             Assert.Equal(new Vector2(-1f, 3f), (Vector2)projectiles[projectile].transform.position);
+        }
+
+        [Fact]
+        public void HubShipFliesUnderTheMoveKeyStaysInsideTheEllipseAndIsTheHubCamerasTarget()
+        {
+            using var client = new Client();
+            var hub = ScriptableObject.CreateInstance<ClientStartHubDefinition>();
+            var radii = new Vector2(6f, 4f);
+            ArenaBuilder.Set(hub, "flightRadii", radii);
+            var camera = CameraRig(null);
+            var flow = Scene("SceneFlow", typeof(ClientSceneFlowController));
+            ArenaBuilder.Set(flow.GetComponent<ClientSceneFlowController>(), "definition", hub);
+            ArenaBuilder.Set(flow.GetComponent<ClientSceneFlowController>(), "cameraFollow", camera.GetComponent<CameraFollow2D>());
+            var ship = Scene("HubShip", typeof(HubShipController));
+            ArenaBuilder.Set(ship.GetComponent<HubShipController>(), "catalog", ArenaBuilder.Build().Catalog);
+            flow.SetActive(true);
+            ship.SetActive(true);
+            try
+            {
+                client.Frames(2);
+                Assert.Same(ship.transform, camera.GetComponentInChildren<CinemachineCamera>().Follow);
+
+                // Held right for five seconds, the ship flies into the return band and is held inside the ellipse.
+                var right = UnityEngine.InputSystem.Keyboard.current[UnityEngine.InputSystem.Key.D];
+                UnityEngine.InputSystem.InputSystem.Press(right);
+                float farthest = 0f;
+                for (int frame = 0; frame < 300; frame++)
+                {
+                    client.Frames(1);
+                    var position = ship.transform.position;
+                    farthest = Mathf.Max(farthest, new Vector2(position.x / radii.x, position.y / radii.y).magnitude);
+                }
+                UnityEngine.InputSystem.InputSystem.Release(right);
+                Assert.True(ship.transform.position.x > radii.x * hub.ReturnBandStart, ship.transform.position.ToString());
+                Assert.True(farthest < 1f, farthest.ToString());
+            }
+            finally
+            {
+                foreach (var root in new[] { ship, flow, camera })
+                    UnityEngine.Object.DestroyImmediate(root);
+            }
         }
 
         private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, Private).GetValue(target);

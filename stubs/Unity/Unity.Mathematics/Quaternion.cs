@@ -71,6 +71,8 @@ namespace Unity.Mathematics
 
         public static implicit operator UnityEngine.Quaternion(quaternion q) =>
             new UnityEngine.Quaternion(q.value.x, q.value.y, q.value.z, q.value.w);
+
+        public static implicit operator quaternion(UnityEngine.Quaternion q) => new quaternion(q.x, q.y, q.z, q.w);
     }
 
     /// <summary>A rotation followed by a translation.</summary>
