@@ -161,6 +161,19 @@ namespace EVTATOR.Tests
         }
 
         [Fact]
+        public void ShipThrownAtAnEnemyShipDoesImpactDamage()
+        {
+            InArena(null, (host, manager) =>
+            {
+                Entity target = Join(manager, 1, new float2(4f, 0f)).Ship, thrown = Join(manager, 2, new float2(0f, 0f)).Ship;
+                manager.SetComponentData(thrown, new PhysicsVelocity { Linear = new float3(24f, 0f, 0f) });
+                float before = manager.GetComponentData<Health>(target).Current;
+                Run(host, 0.3f);
+                Assert.True(before - manager.GetComponentData<Health>(target).Current > 10f); // far above the pressure of a resting contact
+            });
+        }
+
+        [Fact]
         public void MissileFliesToItsTargetAndItsBlastDamagesBodiesInRadius()
         {
             InArena(null, (host, manager) =>

@@ -26,7 +26,7 @@ namespace Unity.Physics
         internal readonly List<CollisionEvent> CollisionEvents = new List<CollisionEvent>();
     }
 
-    /// <summary>Two bodies in contact this step; Normal points from A to B.</summary>
+    /// <summary>Two bodies in contact this step; Normal points from B to A, as in Unity Physics.</summary>
     public struct CollisionEvent
     {
         internal Entity m_EntityA, m_EntityB;

@@ -161,7 +161,7 @@ namespace Unity.Physics.Systems
                         if (!a.Bounds.Overlaps(b.Bounds) || !CollisionFilter.IsCollisionEnabled(a.Filter, b.Filter) || !WorldLeaf.Overlap(a, b))
                             continue;
                         if (!touching)
-                            normal = math.normalizesafe(b.Center - a.Center, float3.zero);
+                            normal = math.normalizesafe(a.Center - b.Center, float3.zero);
                         touching = true;
                         response = ShapeMath.Combine(response, ShapeMath.Combine(a.Response, b.Response));
                     }
