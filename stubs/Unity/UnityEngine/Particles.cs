@@ -40,6 +40,8 @@ namespace UnityEngine
         Stretch = 1
     }
 
+    /// <summary>AddComponent brings its ParticleSystemRenderer with it, as in Unity.</summary>
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         private readonly List<double> particleDeaths = new List<double>();
