@@ -211,7 +211,7 @@ namespace EVTATOR.Tests
             {
                 UnityEngine.Object.DestroyImmediate(capture);
                 UnityEngine.Object.DestroyImmediate(timelineCamera.gameObject);
-                UnityEngine.Object.DestroyImmediate(camera);
+                DestroyRig(camera);
             }
         }
 
@@ -227,8 +227,8 @@ namespace EVTATOR.Tests
             client.Frames(3);
 
             var shipTarget = scene.LocalShip.transform;
-            var virtualCamera = scene.Camera.GetComponentInChildren<CinemachineCamera>();
-            var follow = scene.Camera.GetComponentInChildren<CinemachineFollow>();
+            var virtualCamera = Field<CinemachineCamera>(scene.Camera.GetComponent<CameraFollow2D>(), "gameplayCamera");
+            var follow = virtualCamera.GetComponent<CinemachineFollow>();
             Assert.Same(shipTarget, virtualCamera.Follow);
             Assert.Equal(new Vector2(4f, -2f), (Vector2)shipTarget.position);
             float distance = -follow.FollowOffset.z;
@@ -283,6 +283,28 @@ namespace EVTATOR.Tests
             Assert.Equal(new Vector2(-1f, 3f), (Vector2)projectiles[projectile].transform.position);
         }
 
+        [Fact]
+        public void AsteroidViewsAreTheOnesAroundTheCameraThatTheBrainPutsAtTheArrivingShip()
+        {
+            using var client = new Client();
+            var arena = ArenaBuilder.BakeInto(client.ClientWorld);
+            var manager = client.ClientWorld.EntityManager;
+            var far = new float3(30f, 20f, 0f);
+            var local = Ghost<ShipTag>(manager, far);
+            manager.AddComponent<GhostOwnerIsLocal>(local);
+            // The ship arrives by warp, as a spawned one does: its presenter snaps the camera rig to the warp's start.
+            manager.SetComponentData(local, new WarpEntryState { StartPosition = far.xy, EndPosition = far.xy, DurationTicks = 60 });
+            var near = Ghost<AsteroidTag>(manager, far + new float3(1f, 1f, 0f), "asteroid.rock");
+            var atOrigin = Ghost<AsteroidTag>(manager, new float3(2f, 2f, 0f), "asteroid.rock");
+            foreach (var rock in new[] { near, atOrigin })
+                manager.AddSharedComponent(rock, new Unity.Physics.PhysicsWorldIndex(0));
+            using var scene = new PresentationScene(arena);
+            client.Frames(3);
+
+            Assert.Equal(new Vector2(30f, 20f), (Vector2)Camera.main.transform.position);
+            Assert.Equal(new[] { near }, Field<Dictionary<Entity, GameObject>>(scene.World.GetComponent<AsteroidPresenter>(), "activeVisuals").Keys);
+        }
+
         private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, Private).GetValue(target);
 
         /// <summary>
@@ -320,8 +342,10 @@ namespace EVTATOR.Tests
 
             public void Dispose()
             {
-                foreach (var root in new[] { World, Camera, LocalShip, Audio })
-                    UnityEngine.Object.DestroyImmediate(root);
+                UnityEngine.Object.DestroyImmediate(World);
+                DestroyRig(Camera);
+                UnityEngine.Object.DestroyImmediate(LocalShip);
+                UnityEngine.Object.DestroyImmediate(Audio);
             }
         }
 
@@ -363,13 +387,15 @@ namespace EVTATOR.Tests
             return entity;
         }
 
-        /// <summary>The gameplay camera as the scene holds it: the camera with its follow controller and the Cinemachine rig.</summary>
+        /// <summary>
+        /// The gameplay camera as the scene holds it: the camera with its Cinemachine brain and follow controller, and the
+        /// Cinemachine rig beside it (not under the camera, which the brain moves to the rig).
+        /// </summary>
         private static GameObject CameraRig(Transform target)
         {
-            var camera = Scene("GameplayCamera", typeof(Camera), typeof(CameraFollow2D));
+            var camera = Scene("GameplayCamera", typeof(Camera), typeof(CinemachineBrain), typeof(CameraFollow2D));
             camera.tag = "MainCamera";
             var virtualCamera = new GameObject("GameplayVirtualCamera");
-            virtualCamera.transform.SetParent(camera.transform, false);
             var follow = camera.GetComponent<CameraFollow2D>();
             ArenaBuilder.Set(follow, "gameplayCamera", virtualCamera.AddComponent<CinemachineCamera>());
             ArenaBuilder.Set(follow, "positionControl", virtualCamera.AddComponent<CinemachineFollow>());
@@ -377,6 +403,12 @@ namespace EVTATOR.Tests
             ArenaBuilder.Set(follow, "target", target);
             camera.SetActive(true);
             return camera;
+        }
+
+        private static void DestroyRig(GameObject camera)
+        {
+            UnityEngine.Object.DestroyImmediate(Field<CinemachineCamera>(camera.GetComponent<CameraFollow2D>(), "gameplayCamera").gameObject);
+            UnityEngine.Object.DestroyImmediate(camera);
         }
 
         /// <summary>An inactive scene object with the components, for the test to set their fields before it wakes.</summary>

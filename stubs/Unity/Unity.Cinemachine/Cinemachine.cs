@@ -1,4 +1,4 @@
-// Part of the Unity stand-in: Unity.Cinemachine cameras, follow and extensions keep their values; no camera is driven (see README, stubs/).
+// Part of the Unity stand-in: Unity.Cinemachine cameras, follow and extensions keep their values; the brain puts its camera at the live camera's pose, nothing else is driven (see README, stubs/).
 using UnityEngine;
 
 namespace Unity.Cinemachine
@@ -27,7 +27,14 @@ namespace Unity.Cinemachine
 
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
+        private static int activations;
+
+        /// <summary>When it was last enabled (a count): of equal priorities, the most recent is live.</summary>
+        internal int ActivatedAt;
+
         public Transform Follow { get; set; }
+
+        private void OnEnable() => ActivatedAt = ++activations;
 
         /// <summary>Places the camera at once.</summary>
         public void ForceCameraPosition(Vector3 pos, Quaternion rot) => transform.SetPositionAndRotation(pos, rot);
@@ -36,6 +43,31 @@ namespace Unity.Cinemachine
     public sealed class CinemachineCamera : CinemachineVirtualCameraBase
     {
         public LensSettings Lens = new LensSettings { FieldOfView = 60f };
+    }
+
+    /// <summary>
+    /// On the physical camera: in LateUpdate, after the game's scripts moved the virtual cameras, puts its own camera at
+    /// the pose of the live CinemachineCamera, the enabled one of highest priority. The game sets no priority (all are
+    /// at the default 0), so the most recently enabled one is live.
+    /// </summary>
+    public sealed class CinemachineBrain : MonoBehaviour
+    {
+        private void LateUpdate()
+        {
+            CinemachineCamera live = null;
+            foreach (Behaviour behaviour in Lifecycle.Live)
+            {
+                if (behaviour is CinemachineCamera camera && camera.isActiveAndEnabled && (live == null || camera.ActivatedAt > live.ActivatedAt))
+                {
+                    live = camera;
+                }
+            }
+
+            if (live != null)
+            {
+                transform.SetPositionAndRotation(live.transform.position, live.transform.rotation);
+            }
+        }
     }
 
     public static class TargetTracking
