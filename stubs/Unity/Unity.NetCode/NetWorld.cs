@@ -1,6 +1,7 @@
 // Part of the Unity stand-in: Unity.NetCode in-process transport: links between worlds, RPCs, inputs and ghost mirroring (see README, stubs/).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -68,6 +69,9 @@ namespace Unity.NetCode
             internal readonly Dictionary<Type, object> Inputs = new Dictionary<Type, object>();
             internal readonly Dictionary<Type, List<byte[]>> Commands = new Dictionary<Type, List<byte[]>>();
             internal Snapshot Snapshot;
+            // The round trip: the client acknowledges the snapshot it applies; the server measures the time since it sent it.
+            internal int AckedVersion, MeasuredVersion;
+            internal float EstimatedRtt, DeviationRtt;
 
             internal Entity ConnectionOf(NetWorld side) => side == Server ? ServerConnection : ClientConnection;
             internal NetWorld Peer(NetWorld side) => side == Server ? Client : Server;
@@ -76,6 +80,7 @@ namespace Unity.NetCode
         sealed class Snapshot
         {
             internal int Version;
+            internal long SentAt;
             internal readonly List<GhostState> Ghosts = new List<GhostState>();
             internal readonly Dictionary<Entity, int> GhostIdOf = new Dictionary<Entity, int>();
         }
@@ -232,6 +237,8 @@ namespace Unity.NetCode
                 Finish(link, own, this == link.Server ? link.ServerReason : link.ClientReason);
                 return;
             }
+            if (this == link.Server && link.Snapshot != null && link.AckedVersion == link.Snapshot.Version && link.MeasuredVersion != link.AckedVersion)
+                MeasureRoundTrip(link, own);
             if (Manager.HasComponent<ConnectionState>(own))
             {
                 var state = Manager.GetComponentData<ConnectionState>(own);
@@ -314,6 +321,29 @@ namespace Unity.NetCode
             if (Manager.HasComponent<ConnectionState>(own))
                 Manager.SetComponentData(own, new ConnectionState { CurrentState = ConnectionState.State.Disconnected, DisconnectReason = reason, NetworkId = link.NetworkId });
             Manager.DestroyEntity(own);
+        }
+
+        /// <summary>
+        /// Server: the client's acknowledgement of the last snapshot arrived; the time since it was sent (ms) joins the
+        /// connection's EstimatedRTT and DeviationRTT, exponential averages as TCP keeps them (RFC 6298).
+        /// </summary>
+        void MeasureRoundTrip(Link link, Entity own)
+        {
+            float sample = (float)Stopwatch.GetElapsedTime(link.Snapshot.SentAt).TotalMilliseconds;
+            bool first = link.MeasuredVersion == 0;
+            link.MeasuredVersion = link.AckedVersion;
+            link.DeviationRtt = first ? sample / 2f : 0.75f * link.DeviationRtt + 0.25f * Math.Abs(sample - link.EstimatedRtt);
+            link.EstimatedRtt = first ? sample : 0.875f * link.EstimatedRtt + 0.125f * sample;
+            SetRoundTrip(link, own);
+        }
+
+        /// <summary>Writes the link's round-trip figures on this side's connection.</summary>
+        void SetRoundTrip(Link link, Entity own)
+        {
+            var ack = Manager.GetComponentData<NetworkSnapshotAck>(own);
+            ack.EstimatedRTT = link.EstimatedRtt;
+            ack.DeviationRTT = link.DeviationRtt;
+            Manager.SetComponentData(own, ack);
         }
 
         ClientServerTickRate TickRate()
@@ -617,6 +647,7 @@ namespace Unity.NetCode
                     snapshot.GhostIdOf[entity] = instance.ghostId;
                 }
             }
+            snapshot.SentAt = Stopwatch.GetTimestamp();
             foreach (var link in LiveLinks())
             {
                 if (link.Server != this || !Manager.Exists(link.ServerConnection) || !Manager.HasComponent<NetworkStreamInGame>(link.ServerConnection))
@@ -643,7 +674,10 @@ namespace Unity.NetCode
             }
         }
 
-        /// <summary>Client: spawns, updates and despawns its ghosts after the latest server snapshot.</summary>
+        /// <summary>
+        /// Client: spawns, updates and despawns its ghosts after the latest server snapshot, and acknowledges it (the server
+        /// measures the round trip, whose figures come back with the snapshots).
+        /// </summary>
         internal void ApplyGhostSnapshots()
         {
             var link = ClientLink();
@@ -652,6 +686,8 @@ namespace Unity.NetCode
                 return;
             var snapshot = link.Snapshot;
             m_AppliedSnapshot = snapshot.Version;
+            link.AckedVersion = snapshot.Version;
+            SetRoundTrip(link, link.ClientConnection);
             var prefabs = new Dictionary<GhostType, Entity>();
             foreach (var (type, prefab) in GhostPrefabs())
                 prefabs[type] = prefab;
