@@ -81,6 +81,7 @@ namespace Unity.NetCode
         {
             internal int Version;
             internal long SentAt;
+            internal int Bytes;
             internal readonly List<GhostState> Ghosts = new List<GhostState>();
             internal readonly Dictionary<Entity, int> GhostIdOf = new Dictionary<Entity, int>();
         }
@@ -382,14 +383,44 @@ namespace Unity.NetCode
 
         void Deliver(Link link, NetWorld receiver, RpcMessage message)
         {
-            int size = message.Payload?.Length ?? 0;
-            var sender = link.Peer(receiver);
-            if (sender.DriverStore.IsCreated && sender.DriverStore.m_Drivers.Length > 0)
-                sender.DriverStore.m_Drivers[0].m_Counters.Tx += (ulong)size;
-            if (receiver.DriverStore.IsCreated && receiver.DriverStore.m_Drivers.Length > 0)
-                receiver.DriverStore.m_Drivers[0].m_Counters.Rx += (ulong)size;
+            Count(link.Peer(receiver), receiver, message.Payload?.Length ?? 0);
             receiver.m_Inbox.Enqueue((link, message));
         }
+
+        /// <summary>Adds the bytes a link carries (RPC payloads, snapshots, inputs and commands) to the first driver's counters of each side.</summary>
+        static void Count(NetWorld sender, NetWorld receiver, int bytes)
+        {
+            if (sender.DriverStore.IsCreated && sender.DriverStore.m_Drivers.Length > 0)
+                sender.DriverStore.m_Drivers[0].m_Counters.Tx += (ulong)bytes;
+            if (receiver.DriverStore.IsCreated && receiver.DriverStore.m_Drivers.Length > 0)
+                receiver.DriverStore.m_Drivers[0].m_Counters.Rx += (ulong)bytes;
+        }
+
+        static readonly Dictionary<Type, int> s_Sizes = new Dictionary<Type, int>();
+
+        /// <summary>
+        /// The bytes of a component value the link copies: its [GhostField]s (all of it when it marks none, as the transform,
+        /// the velocity and inputs), times a buffer's elements; nothing for a tag.
+        /// </summary>
+        static int SizeOf(Type type, object value)
+        {
+            var info = ComponentTypeInfo.Get(type);
+            if (info.IsZeroSized)
+                return 0;
+            int size;
+            lock (s_Sizes)
+            {
+                if (!s_Sizes.TryGetValue(type, out size))
+                {
+                    var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .Where(f => f.GetCustomAttribute<GhostFieldAttribute>() != null).Select(f => f.FieldType).ToList();
+                    s_Sizes[type] = size = fields.Count == 0 ? UnmanagedSize(type) : fields.Sum(UnmanagedSize);
+                }
+            }
+            return info.IsBuffer ? size * (int)value.GetType().GetField("Length").GetValue(value) : size;
+        }
+
+        static int UnmanagedSize(Type type) => (int)typeof(Unsafe).GetMethod(nameof(Unsafe.SizeOf)).MakeGenericMethod(type).Invoke(null, null);
 
         /// <summary>Executes the received RPCs: the serializer's execute function, or a copy of the components.</summary>
         internal void ReceiveRpcs()
@@ -495,6 +526,7 @@ namespace Unity.NetCode
             if (!link.Commands.TryGetValue(type, out var list))
                 link.Commands[type] = list = new List<byte[]>();
             list.Add(payload);
+            Count(this, link.Server, payload.Length);
         }
 
         internal List<byte[]> TakeCommands(Entity connection, Type type)
@@ -517,6 +549,7 @@ namespace Unity.NetCode
             foreach (var column in Store.ColumnsOf(target.Index))
                 if (typeof(IInputComponentData).IsAssignableFrom(column.Info.Type))
                     link.Inputs[column.Info.Type] = column.GetBoxed(target.Index);
+            Count(this, link.Server, link.Inputs.Sum(input => SizeOf(input.Key, input.Value)));
         }
 
         /// <summary>Server: the inputs received this tick are written to each connection's command target.</summary>
@@ -605,7 +638,10 @@ namespace Unity.NetCode
             return hash;
         }
 
-        /// <summary>Server, end of tick: every ghost gets its id, and the state of all goes to the connections in game.</summary>
+        /// <summary>
+        /// Server, end of tick: every ghost gets its id, and the state of all goes to the connections in game (its bytes, the
+        /// ghost fields of the components copied, counted as sent and received).
+        /// </summary>
         internal void SendGhostSnapshots()
         {
             var snapshot = new Snapshot { Version = m_Tick.IsValid ? (int)m_Tick.TickIndexForValidTick : 0 };
@@ -645,6 +681,7 @@ namespace Unity.NetCode
                     }
                     snapshot.Ghosts.Add(state);
                     snapshot.GhostIdOf[entity] = instance.ghostId;
+                    snapshot.Bytes += state.Components.Sum(component => SizeOf(component.type, component.value));
                 }
             }
             snapshot.SentAt = Stopwatch.GetTimestamp();
@@ -653,6 +690,7 @@ namespace Unity.NetCode
                 if (link.Server != this || !Manager.Exists(link.ServerConnection) || !Manager.HasComponent<NetworkStreamInGame>(link.ServerConnection))
                     continue;
                 link.Snapshot = snapshot;
+                Count(this, link.Client, snapshot.Bytes);
                 var ack = Manager.GetComponentData<NetworkSnapshotAck>(link.ServerConnection);
                 ack.SnapshotPacketLoss.NumPacketsReceived++;
                 Manager.SetComponentData(link.ServerConnection, ack);
