@@ -405,6 +405,7 @@ namespace EVTATOR.Tests
             return camera;
         }
 
+        /// <summary>Destroys the gameplay camera and the Cinemachine rig beside it.</summary>
         private static void DestroyRig(GameObject camera)
         {
             UnityEngine.Object.DestroyImmediate(Field<CinemachineCamera>(camera.GetComponent<CameraFollow2D>(), "gameplayCamera").gameObject);
