@@ -1,6 +1,7 @@
 // Part of the Unity stand-in: Unity.NetCode in-process transport: links between worlds, RPCs, inputs and ghost mirroring (see README, stubs/).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -68,6 +69,9 @@ namespace Unity.NetCode
             internal readonly Dictionary<Type, object> Inputs = new Dictionary<Type, object>();
             internal readonly Dictionary<Type, List<byte[]>> Commands = new Dictionary<Type, List<byte[]>>();
             internal Snapshot Snapshot;
+            // The round trip: the client acknowledges the snapshot it applies; the server measures the time since it sent it.
+            internal int AckedVersion, MeasuredVersion;
+            internal float EstimatedRtt, DeviationRtt;
 
             internal Entity ConnectionOf(NetWorld side) => side == Server ? ServerConnection : ClientConnection;
             internal NetWorld Peer(NetWorld side) => side == Server ? Client : Server;
@@ -76,6 +80,8 @@ namespace Unity.NetCode
         sealed class Snapshot
         {
             internal int Version;
+            internal long SentAt;
+            internal int Bytes;
             internal readonly List<GhostState> Ghosts = new List<GhostState>();
             internal readonly Dictionary<Entity, int> GhostIdOf = new Dictionary<Entity, int>();
         }
@@ -232,6 +238,8 @@ namespace Unity.NetCode
                 Finish(link, own, this == link.Server ? link.ServerReason : link.ClientReason);
                 return;
             }
+            if (this == link.Server && link.Snapshot != null && link.AckedVersion == link.Snapshot.Version && link.MeasuredVersion != link.AckedVersion)
+                MeasureRoundTrip(link, own);
             if (Manager.HasComponent<ConnectionState>(own))
             {
                 var state = Manager.GetComponentData<ConnectionState>(own);
@@ -316,6 +324,29 @@ namespace Unity.NetCode
             Manager.DestroyEntity(own);
         }
 
+        /// <summary>
+        /// Server: the client's acknowledgement of the last snapshot arrived; the time since it was sent (ms) joins the
+        /// connection's EstimatedRTT and DeviationRTT, exponential averages as TCP keeps them (RFC 6298).
+        /// </summary>
+        void MeasureRoundTrip(Link link, Entity own)
+        {
+            float sample = (float)Stopwatch.GetElapsedTime(link.Snapshot.SentAt).TotalMilliseconds;
+            bool first = link.MeasuredVersion == 0;
+            link.MeasuredVersion = link.AckedVersion;
+            link.DeviationRtt = first ? sample / 2f : 0.75f * link.DeviationRtt + 0.25f * Math.Abs(sample - link.EstimatedRtt);
+            link.EstimatedRtt = first ? sample : 0.875f * link.EstimatedRtt + 0.125f * sample;
+            SetRoundTrip(link, own);
+        }
+
+        /// <summary>Writes the link's round-trip figures on this side's connection.</summary>
+        void SetRoundTrip(Link link, Entity own)
+        {
+            var ack = Manager.GetComponentData<NetworkSnapshotAck>(own);
+            ack.EstimatedRTT = link.EstimatedRtt;
+            ack.DeviationRTT = link.DeviationRtt;
+            Manager.SetComponentData(own, ack);
+        }
+
         ClientServerTickRate TickRate()
         {
             var rate = default(ClientServerTickRate);
@@ -352,14 +383,44 @@ namespace Unity.NetCode
 
         void Deliver(Link link, NetWorld receiver, RpcMessage message)
         {
-            int size = message.Payload?.Length ?? 0;
-            var sender = link.Peer(receiver);
-            if (sender.DriverStore.IsCreated && sender.DriverStore.m_Drivers.Length > 0)
-                sender.DriverStore.m_Drivers[0].m_Counters.Tx += (ulong)size;
-            if (receiver.DriverStore.IsCreated && receiver.DriverStore.m_Drivers.Length > 0)
-                receiver.DriverStore.m_Drivers[0].m_Counters.Rx += (ulong)size;
+            Count(link.Peer(receiver), receiver, message.Payload?.Length ?? 0);
             receiver.m_Inbox.Enqueue((link, message));
         }
+
+        /// <summary>Adds the bytes a link carries (RPC payloads, snapshots, inputs and commands) to the first driver's counters of each side.</summary>
+        static void Count(NetWorld sender, NetWorld receiver, int bytes)
+        {
+            if (sender.DriverStore.IsCreated && sender.DriverStore.m_Drivers.Length > 0)
+                sender.DriverStore.m_Drivers[0].m_Counters.Tx += (ulong)bytes;
+            if (receiver.DriverStore.IsCreated && receiver.DriverStore.m_Drivers.Length > 0)
+                receiver.DriverStore.m_Drivers[0].m_Counters.Rx += (ulong)bytes;
+        }
+
+        static readonly Dictionary<Type, int> s_Sizes = new Dictionary<Type, int>();
+
+        /// <summary>
+        /// The bytes of a component value the link copies: its [GhostField]s (all of it when it marks none, as the transform,
+        /// the velocity and inputs), times a buffer's elements; nothing for a tag.
+        /// </summary>
+        static int SizeOf(Type type, object value)
+        {
+            var info = ComponentTypeInfo.Get(type);
+            if (info.IsZeroSized)
+                return 0;
+            int size;
+            lock (s_Sizes)
+            {
+                if (!s_Sizes.TryGetValue(type, out size))
+                {
+                    var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .Where(f => f.GetCustomAttribute<GhostFieldAttribute>() != null).Select(f => f.FieldType).ToList();
+                    s_Sizes[type] = size = fields.Count == 0 ? UnmanagedSize(type) : fields.Sum(UnmanagedSize);
+                }
+            }
+            return info.IsBuffer ? size * (int)value.GetType().GetField("Length").GetValue(value) : size;
+        }
+
+        static int UnmanagedSize(Type type) => (int)typeof(Unsafe).GetMethod(nameof(Unsafe.SizeOf)).MakeGenericMethod(type).Invoke(null, null);
 
         /// <summary>Executes the received RPCs: the serializer's execute function, or a copy of the components.</summary>
         internal void ReceiveRpcs()
@@ -465,6 +526,7 @@ namespace Unity.NetCode
             if (!link.Commands.TryGetValue(type, out var list))
                 link.Commands[type] = list = new List<byte[]>();
             list.Add(payload);
+            Count(this, link.Server, payload.Length);
         }
 
         internal List<byte[]> TakeCommands(Entity connection, Type type)
@@ -487,6 +549,7 @@ namespace Unity.NetCode
             foreach (var column in Store.ColumnsOf(target.Index))
                 if (typeof(IInputComponentData).IsAssignableFrom(column.Info.Type))
                     link.Inputs[column.Info.Type] = column.GetBoxed(target.Index);
+            Count(this, link.Server, link.Inputs.Sum(input => SizeOf(input.Key, input.Value)));
         }
 
         /// <summary>Server: the inputs received this tick are written to each connection's command target.</summary>
@@ -575,7 +638,10 @@ namespace Unity.NetCode
             return hash;
         }
 
-        /// <summary>Server, end of tick: every ghost gets its id, and the state of all goes to the connections in game.</summary>
+        /// <summary>
+        /// Server, end of tick: every ghost gets its id, and the state of all goes to the connections in game (its bytes, the
+        /// ghost fields of the components copied, counted as sent and received).
+        /// </summary>
         internal void SendGhostSnapshots()
         {
             var snapshot = new Snapshot { Version = m_Tick.IsValid ? (int)m_Tick.TickIndexForValidTick : 0 };
@@ -615,13 +681,16 @@ namespace Unity.NetCode
                     }
                     snapshot.Ghosts.Add(state);
                     snapshot.GhostIdOf[entity] = instance.ghostId;
+                    snapshot.Bytes += state.Components.Sum(component => SizeOf(component.type, component.value));
                 }
             }
+            snapshot.SentAt = Stopwatch.GetTimestamp();
             foreach (var link in LiveLinks())
             {
                 if (link.Server != this || !Manager.Exists(link.ServerConnection) || !Manager.HasComponent<NetworkStreamInGame>(link.ServerConnection))
                     continue;
                 link.Snapshot = snapshot;
+                Count(this, link.Client, snapshot.Bytes);
                 var ack = Manager.GetComponentData<NetworkSnapshotAck>(link.ServerConnection);
                 ack.SnapshotPacketLoss.NumPacketsReceived++;
                 Manager.SetComponentData(link.ServerConnection, ack);
@@ -643,7 +712,10 @@ namespace Unity.NetCode
             }
         }
 
-        /// <summary>Client: spawns, updates and despawns its ghosts after the latest server snapshot.</summary>
+        /// <summary>
+        /// Client: spawns, updates and despawns its ghosts after the latest server snapshot, and acknowledges it (the server
+        /// measures the round trip, whose figures come back with the snapshots).
+        /// </summary>
         internal void ApplyGhostSnapshots()
         {
             var link = ClientLink();
@@ -652,6 +724,8 @@ namespace Unity.NetCode
                 return;
             var snapshot = link.Snapshot;
             m_AppliedSnapshot = snapshot.Version;
+            link.AckedVersion = snapshot.Version;
+            SetRoundTrip(link, link.ClientConnection);
             var prefabs = new Dictionary<GhostType, Entity>();
             foreach (var (type, prefab) in GhostPrefabs())
                 prefabs[type] = prefab;
