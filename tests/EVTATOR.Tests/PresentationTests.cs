@@ -244,6 +244,13 @@ namespace EVTATOR.Tests
             Assert.True(zoomed < distance * 0.98f, $"{distance} -> {zoomed}");
             client.Frames(30);
             Assert.Equal(zoomed, -follow.FollowOffset.z, 2);
+
+            // A collision's impulse shakes the camera off the rig's pose, not the rig.
+            var cameraFollow = scene.Camera.GetComponent<CameraFollow2D>();
+            ArenaBuilder.Set(cameraFollow, "presentationDefinition", ScriptableObject.CreateInstance<CameraPresentationDefinition>());
+            cameraFollow.PlayCollisionImpulse(8f);
+            client.Frames(2);
+            Assert.NotEqual(virtualCamera.transform.position, Camera.main.transform.position);
         }
 
         [Fact]
@@ -335,16 +342,19 @@ namespace EVTATOR.Tests
             var far = new float3(30f, 20f, 0f);
             var local = Ghost<ShipTag>(manager, far);
             manager.AddComponent<GhostOwnerIsLocal>(local);
-            // The ship arrives by warp, as a spawned one does: its presenter snaps the camera rig to the warp's start.
-            manager.SetComponentData(local, new WarpEntryState { StartPosition = far.xy, EndPosition = far.xy, DurationTicks = 60 });
+            // The ship has arrived by a warp from the origin, as a spawned one does: its presenter snaps the camera rig
+            // to the warp's start, and the rig follows the ship from there.
+            manager.SetComponentData(local, new WarpEntryState { StartPosition = float2.zero, EndPosition = far.xy, DurationTicks = 60 });
             var near = Ghost<AsteroidTag>(manager, far + new float3(1f, 1f, 0f), "asteroid.rock");
-            var atOrigin = Ghost<AsteroidTag>(manager, new float3(2f, 2f, 0f), "asteroid.rock");
-            foreach (var rock in new[] { near, atOrigin })
+            var atStart = Ghost<AsteroidTag>(manager, new float3(2f, 2f, 0f), "asteroid.rock");
+            foreach (var rock in new[] { near, atStart })
                 manager.AddSharedComponent(rock, new Unity.Physics.PhysicsWorldIndex(0));
             using var scene = new PresentationScene(arena);
-            client.Frames(3);
+            client.Frames(120);
 
-            Assert.Equal(new Vector2(30f, 20f), (Vector2)Camera.main.transform.position);
+            // Over the ship, at the pan that the pointer gives.
+            var pan = (Vector2)Field<CinemachineCamera>(scene.Camera.GetComponent<CameraFollow2D>(), "gameplayCamera").GetComponent<CinemachineFollow>().FollowOffset;
+            Assert.Equal(0f, ((Vector2)Camera.main.transform.position - pan - new Vector2(30f, 20f)).magnitude, 2);
             Assert.Equal(new[] { near }, Field<Dictionary<Entity, GameObject>>(scene.World.GetComponent<AsteroidPresenter>(), "activeVisuals").Keys);
         }
 

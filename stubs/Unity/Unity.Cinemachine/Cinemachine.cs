@@ -1,4 +1,4 @@
-// Part of the Unity stand-in: Unity.Cinemachine cameras, follow and extensions keep their values; the brain puts its camera at the live camera's pose, nothing else is driven (see README, stubs/).
+// Part of the Unity stand-in: Unity.Cinemachine; the brain runs the live camera's follow (world-space offset, damping) and its extensions' stage callbacks, and puts its camera at the corrected pose; nothing else of Cinemachine (see README, stubs/).
 using UnityEngine;
 
 namespace Unity.Cinemachine
@@ -46,12 +46,19 @@ namespace Unity.Cinemachine
     }
 
     /// <summary>
-    /// On the physical camera: in LateUpdate, after the game's scripts moved the virtual cameras, puts its own camera at
-    /// the pose of the live CinemachineCamera, the enabled one of highest priority. The game sets no priority (all are
-    /// at the default 0), so the most recently enabled one is live.
+    /// On the physical camera, after the game's LateUpdates: runs the pipeline of the live CinemachineCamera, the
+    /// enabled one of highest priority. The game sets no priority (all are at the default 0), so the most recently
+    /// enabled one is live. Body: with a Follow target and a CinemachineFollow, the virtual camera moves towards
+    /// Follow.position + FollowOffset (world space), eased per axis by PositionDamping. Then each enabled extension on
+    /// it is called for Body, Aim, Noise and Finalize, and the brain puts its own camera at the virtual camera's pose
+    /// with the corrections, which the virtual camera does not take.
     /// </summary>
+    [DefaultExecutionOrder(int.MaxValue)]
     public sealed class CinemachineBrain : MonoBehaviour
     {
+        /// <summary>A damping is the time to close 99% of the gap: e^-4.6 of it is left.</summary>
+        private const float DampingRate = 4.6f;
+
         private void LateUpdate()
         {
             CinemachineCamera live = null;
@@ -63,10 +70,43 @@ namespace Unity.Cinemachine
                 }
             }
 
-            if (live != null)
+            if (live == null)
             {
-                transform.SetPositionAndRotation(live.transform.position, live.transform.rotation);
+                return;
             }
+
+            float deltaTime = Time.deltaTime;
+            Transform pose = live.transform;
+            if (live.Follow != null && live.TryGetComponent(out CinemachineFollow follow))
+            {
+                Vector3 goal = live.Follow.position + follow.FollowOffset;
+                Vector3 damping = follow.TrackerSettings.PositionDamping;
+                Vector3 position = pose.position;
+                pose.position = new Vector3(
+                    Ease(position.x, goal.x, damping.x, deltaTime),
+                    Ease(position.y, goal.y, damping.y, deltaTime),
+                    Ease(position.z, goal.z, damping.z, deltaTime));
+            }
+
+            var state = new CameraState { OrientationCorrection = Quaternion.identity };
+            CinemachineExtension[] extensions = live.gameObject.GetComponents<CinemachineExtension>();
+            for (CinemachineCore.Stage stage = CinemachineCore.Stage.Body; stage <= CinemachineCore.Stage.Finalize; stage++)
+            {
+                foreach (CinemachineExtension extension in extensions)
+                {
+                    if (extension.enabled)
+                    {
+                        extension.InvokePostPipelineStageCallback(live, stage, ref state, deltaTime);
+                    }
+                }
+            }
+
+            transform.SetPositionAndRotation(pose.position + state.PositionCorrection, pose.rotation * state.OrientationCorrection);
+        }
+
+        private static float Ease(float from, float to, float damping, float deltaTime)
+        {
+            return damping <= 0f ? to : from + (to - from) * (1f - Mathf.Exp(-DampingRate * deltaTime / damping));
         }
     }
 
@@ -91,9 +131,12 @@ namespace Unity.Cinemachine
         public TargetTracking.TrackerSettings TrackerSettings;
     }
 
-    /// <summary>A hook into the camera pipeline; the pipeline is not run here, so the callback is not called.</summary>
+    /// <summary>A hook into the live camera's pipeline: the brain calls it for each stage, each frame.</summary>
     public abstract class CinemachineExtension : MonoBehaviour
     {
+        internal void InvokePostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime)
+            => PostPipelineStageCallback(vcam, stage, ref state, deltaTime);
+
         protected abstract void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime);
     }
 }
