@@ -37,13 +37,14 @@ namespace EVTATOR
             ComponentLookup<LastDamageResourceYieldMultiplier> lastDamageResourceYieldMultiplierLookup = SystemAPI.GetComponentLookup<LastDamageResourceYieldMultiplier>(false);
             ComponentLookup<GameplaySuppressed> gameplaySuppressedLookup = SystemAPI.GetComponentLookup<GameplaySuppressed>(true);
             // Events are applied in buffer order. Several events on one target stack, and each
-            // overwrites that target's last-damage records.
+            // overwrites that target's last-damage records until one brings its health to zero.
             for (int i = 0; i < damageEvents.Length; i++)
             {
                 DamageEvent damageEvent = damageEvents[i];
-                // Suppressed targets and targets without Health are skipped entirely, so none of
-                // their last-damage records are touched.
-                if (GameplaySuppressionUtility.IsSuppressed(damageEvent.Target, ref gameplaySuppressedLookup) || !healthLookup.TryGetRefRW(damageEvent.Target, out RefRW<Health> health))
+                // Suppressed targets, targets without Health and targets already at zero health are
+                // skipped entirely, so none of their last-damage records are touched: the kill stays
+                // with the event that destroyed the target.
+                if (GameplaySuppressionUtility.IsSuppressed(damageEvent.Target, ref gameplaySuppressedLookup) || !healthLookup.TryGetRefRW(damageEvent.Target, out RefRW<Health> health) || health.ValueRO.Current <= 0f)
                 {
                     continue;
                 }

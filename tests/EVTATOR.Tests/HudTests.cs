@@ -65,6 +65,9 @@ namespace EVTATOR.Tests
             game.Frames(4);
 
             game.Damage(enemy, ship, 1000000f);
+            // An asteroid scraping the ship in the same frame hits it after the killing blow and takes no credit.
+            using (var asteroids = game.Server.CreateEntityQuery(ComponentType.ReadOnly<AsteroidTag>()))
+                game.Damage(enemy, asteroids.ToEntityArray(Unity.Collections.Allocator.Temp)[0], 1f);
             game.Frames(24); // past the ship's terminal delay (0.3 s) and the notification's trip
 
             var row = Assert.Single(All<VisualElement>(game.Hud.Q<VisualElement>("killFeed"), "hud-kill-row"));
