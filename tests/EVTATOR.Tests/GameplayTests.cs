@@ -364,7 +364,9 @@ namespace EVTATOR.Tests
                     Assert.True(brain.Target != Entity.Null || brain.HasWanderTarget != 0, $"{brain.Goal}");
                 });
                 Assert.Contains(bots, b => manager.Exists(b) && math.distance(At(manager, b), starts[Array.IndexOf(bots, b)]) > 1f);
-                Assert.Contains(bots, b => ShotsOf(manager, b) > 0);
+                // Counted by the bots' weapons: the shots still in flight may all have expired or hit by now.
+                Assert.Contains(All(manager, typeof(WeaponOwner), typeof(WeaponShotSequence)), w =>
+                    bots.Contains(manager.GetComponentData<WeaponOwner>(w).Value) && manager.GetComponentData<WeaponShotSequence>(w).Value > 0);
             });
         }
 
