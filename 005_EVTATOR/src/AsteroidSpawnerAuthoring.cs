@@ -18,6 +18,7 @@ namespace EVTATOR
                 // Default message used only when the catalog is null. TryValidate overwrites it
                 // otherwise.
                 var catalogError = "Game balance catalog is missing.";
+                DependsOn(authoring.catalog);
                 if (authoring.catalog == null || !authoring.catalog.TryValidate(out catalogError))
                 {
                     Debug.LogError(
@@ -172,6 +173,7 @@ namespace EVTATOR
                     DependsOn(definition);
                     DependsOn(definition.DestructionVfxPrefab);
                     DependsOn(definition.Fracture.DebrisPrefab);
+                    DependsOn(definition.Prefab);
                     if (!SpriteFractureSourceBuilder.TryBuild(
                             definition.Prefab,
                             definition.StableId,
