@@ -32,6 +32,7 @@ namespace EVTATOR
                     return;
                 }
 
+                DependsOn(authoring.behavior);
                 if (!authoring.behavior.TryValidate(out var error))
                 {
                     Debug.LogError(
@@ -58,8 +59,8 @@ namespace EVTATOR
                     return;
                 }
 
-                // The dependency is registered only after validation passes, so a missing or
-                // invalid behavior does not trigger rebakes.
+                // The dependency is registered before validation, so correcting an invalid
+                // behavior triggers a rebake.
                 DependsOn(authoring.behavior);
                 AddComponent<AutomaticWeaponHost>(GetEntity(TransformUsageFlags.Dynamic));
             }
