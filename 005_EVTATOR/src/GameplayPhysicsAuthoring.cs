@@ -24,8 +24,8 @@ namespace EVTATOR
                 DefenseDroneAuthoring drone = GetComponent<DefenseDroneAuthoring>();
                 float mass;
                 // Lookup order is ship, then drone, then asteroid. A ship definition wins over any
-                // asteroid definition that is also set, but damping and the world index further
-                // down still follow the asteroid field.
+                // asteroid definition that is also set, and asteroid damping and world index further
+                // down apply only to bodies without a ship or drone component.
                 if (ship != null && ship.Definition != null) { DependsOn(ship.Definition); mass = ship.Definition.CollisionMass; }
                 else if (drone != null && drone.MovementDefinition != null) { DependsOn(drone.MovementDefinition); mass = drone.MovementDefinition.CollisionMass; }
                 else if (authoring.asteroidDefinition != null) { DependsOn(authoring.asteroidDefinition); mass = authoring.asteroidDefinition.CollisionMass; }
@@ -67,7 +67,7 @@ namespace EVTATOR
                 AddComponent<CollisionPreStepVelocity>(entity);
                 AddComponent<WeaponImpulseAccumulator>(entity);
                 AddComponent(entity, new PhysicsGraphicalSmoothing { ApplySmoothing = 1 });
-                if (authoring.asteroidDefinition != null)
+                if (ship == null && drone == null && authoring.asteroidDefinition != null)
                 {
                     AddComponent(entity, new PhysicsDamping
                     {
@@ -79,7 +79,7 @@ namespace EVTATOR
                 AddComponent(entity, new PhysicsGravityFactor { Value = 0f });
                 // Asteroids are placed in physics world 1 and ships and drones in world 0, so the
                 // two groups are simulated in separate worlds.
-                uint worldIndex = authoring.asteroidDefinition != null ? 1u : 0u;
+                uint worldIndex = ship == null && drone == null && authoring.asteroidDefinition != null ? 1u : 0u;
                 AddSharedComponent(entity, new PhysicsWorldIndex(worldIndex));
             }
         }
