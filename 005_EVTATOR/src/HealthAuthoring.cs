@@ -18,6 +18,7 @@ namespace EVTATOR
                     return;
                 }
 
+                DependsOn(shipAuthoring.Definition);
                 // An invalid definition aborts baking, so the entity gets no health or collision
                 // data at all.
                 if (!shipAuthoring.Definition.TryValidate(out string shipDefinitionError))
