@@ -98,7 +98,7 @@ namespace EVTATOR
                             // Points are moved from the source's space into the body root's local
                             // space, so the hull stays correct when it sits on a child transform.
                             Vector3 localPoint = bodyRoot.InverseTransformPoint(
-                                source.transform.TransformPoint(path[vertexIndex]));
+                                source.transform.TransformPoint(path[vertexIndex] + source.offset));
                             vertices[vertexIndex] = new float3(localPoint.x, localPoint.y, -halfThickness);
                             vertices[vertexIndex + path.Length] = new float3(localPoint.x, localPoint.y, halfThickness);
                         }
@@ -166,7 +166,7 @@ namespace EVTATOR
                 for (int vertexIndex = 0; vertexIndex < path.Length; vertexIndex++)
                 {
                     Vector3 localPoint = bodyRoot.InverseTransformPoint(
-                        source.transform.TransformPoint(path[vertexIndex]));
+                        source.transform.TransformPoint(path[vertexIndex] + source.offset));
                     radius = math.max(radius, math.length(new float2(localPoint.x, localPoint.y)));
                 }
             }
