@@ -94,7 +94,10 @@ namespace EVTATOR
                 AiBehaviorDefinition automaticBehavior = isPlayerShipWeapon
                     ? shipAuthoring.AutomaticWeaponBehavior
                     : automaticHost != null ? automaticHost.Behavior : null;
-                if ((isAutomatic || isPlayerShipWeapon) && automaticBehavior == null)
+                // A player weapon needs its automatic control, so an invalid ship behaviour
+                // rejects the weapon as a whole.
+                if ((isAutomatic || isPlayerShipWeapon) && automaticBehavior == null ||
+                    isPlayerShipWeapon && !automaticBehavior.TryValidate(out _))
                 {
                     Debug.LogError("Automatic weapon requires a valid host behavior.", authoring);
                     return;
