@@ -134,6 +134,7 @@ namespace EVTATOR
                 }
 
                 visuals[entity] = visual;
+                appliedTeams.Remove(entity);
             }
 
             LocalTransform transform = entityManager.GetComponentData<LocalTransform>(entity);
