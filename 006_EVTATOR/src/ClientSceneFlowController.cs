@@ -292,7 +292,16 @@ namespace EVTATOR
             // The scene swap runs inside the warp callback, after the cover phase. A close request
             // that arrives before then is passed in so the swap can keep Hub instead.
             yield return warpTransition.Play(cover, reveal, () =>
-                ApplyPresentation(ClientSceneFlowPolicy.ShouldShowArenaAfterTransition(showArena, returnToHubRequested)));
+            {
+                bool showArenaAfterTransition = ClientSceneFlowPolicy.ShouldShowArenaAfterTransition(showArena, returnToHubRequested);
+                if (showArena && !showArenaAfterTransition)
+                {
+                    // The departure pose is reset because Arena will not be shown, before Hub
+                    // binds the camera to the ship.
+                    hubShip?.ResetPresentationAfterWarp();
+                }
+                ApplyPresentation(showArenaAfterTransition);
+            });
 
             // A close request that arrives after Arena was already shown starts a full warp back
             // to Hub. inputBlocked stays true across both transitions.
