@@ -111,6 +111,11 @@ namespace EVTATOR
             {
                 if (!TryLoad(out ReconnectCredentialRecord current, out error))
                 {
+                    if (error == null)
+                    {
+                        error = "previous session is missing";
+                    }
+
                     return false;
                 }
 
