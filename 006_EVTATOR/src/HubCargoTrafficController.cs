@@ -68,7 +68,7 @@ namespace EVTATOR
                 arrivalStart,
                 Quaternion.FromToRotation(Vector3.up, direction));
             activeCargo.name = "Ambient Cargo Flight";
-            var mover = activeCargo.GetComponent<HubRouteMover>() ?? activeCargo.AddComponent<HubRouteMover>();
+            var mover = activeCargo.TryGetComponent<HubRouteMover>(out var existingMover) ? existingMover : activeCargo.AddComponent<HubRouteMover>();
             // Keep the mover off until the arrival warp ends, so its Update does not fight the
             // warp animation for the transform.
             mover.enabled = false;
