@@ -35,7 +35,7 @@ namespace EVTATOR
 
         private void Awake()
         {
-            if (view is null)
+            if (view == null)
             {
                 view = GetComponent<PlayerHudView>();
             }
