@@ -438,7 +438,11 @@ namespace EVTATOR
                     // simulation take the clamped playback speed.
                     main.simulationSpeed = 1f;
                     if (elapsed > 0f)
+                    {
                         particleSystems[i].Simulate(elapsed, true, true, true);
+                        if (!playbackClock.IsPaused)
+                            particleSystems[i].Play(false);
+                    }
                     main.simulationSpeed = PresentationReplaySampling.ClampPlaybackSpeed(playbackSpeed);
                 }
                 activeVfx.Add(new ActiveVfx(vfxEvent.TimeSeconds, instance));
