@@ -22,6 +22,7 @@ namespace EVTATOR
         private EntityQuery actorQuery;
         private EntityQuery laserQuery;
         private bool queryCreated;
+        private World queryWorld;
         private readonly Dictionary<Entity, int> actorIds = new Dictionary<Entity, int>();
         private readonly HashSet<Entity> observedEntities = new HashSet<Entity>();
         private readonly List<Entity> staleEntities = new List<Entity>();
@@ -239,13 +240,20 @@ namespace EVTATOR
         }
 
         /// <summary>
-        /// Queries are created once per component lifetime, against the world that was current at
-        /// the first start.
+        /// Queries are created against the world that is current at start and recreated when that
+        /// world changes.
         /// </summary>
         private void EnsureQuery()
         {
-            if (queryCreated)
+            if (queryCreated && queryWorld == world)
                 return;
+            if (queryCreated && queryWorld != null && queryWorld.IsCreated)
+            {
+                actorQuery.Dispose();
+                laserQuery.Dispose();
+            }
+            queryCreated = false;
+            queryWorld = world;
             // Prefab entities are excluded so spawn templates are not recorded as actors.
             actorQuery = world.EntityManager.CreateEntityQuery(new EntityQueryDesc
             {
@@ -323,7 +331,7 @@ namespace EVTATOR
             StopRecording();
             // Queries belong to the world, so they are disposed only while that world still
             // exists.
-            if (queryCreated && world != null && world.IsCreated)
+            if (queryCreated && queryWorld != null && queryWorld.IsCreated)
             {
                 actorQuery.Dispose();
                 laserQuery.Dispose();
