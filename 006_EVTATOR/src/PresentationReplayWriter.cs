@@ -130,9 +130,15 @@ namespace EVTATOR
         public void Dispose()
         {
             // A file disposed without Complete still gets an end record, with duration 0.
-            if (!completed)
-                Complete(0d);
-            writer.Dispose();
+            try
+            {
+                if (!completed)
+                    Complete(0d);
+            }
+            finally
+            {
+                writer.Dispose();
+            }
         }
 
         private void WriteVector3(Vector3 value)
