@@ -116,7 +116,8 @@ namespace EVTATOR.UI
             bloom = Mathf.Clamp01(PlayerPrefs.GetFloat(Prefix + "bloom", 1f));
             // On first run, defaults follow the current screen so the first apply does not change
             // the window.
-            var defaultMode = Screen.fullScreenMode == FullScreenMode.Windowed ? 0 : 1;
+            var defaultMode = Screen.fullScreenMode == FullScreenMode.Windowed ? 0
+                : Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 2 : 1;
             windowMode = Mathf.Clamp(PlayerPrefs.GetInt(Prefix + "window-mode", defaultMode), 0, 2);
             width = Mathf.Max(640, PlayerPrefs.GetInt(Prefix + "width", Screen.width));
             height = Mathf.Max(480, PlayerPrefs.GetInt(Prefix + "height", Screen.height));
