@@ -282,7 +282,7 @@ namespace EVTATOR.UI
         public void SetServerStatus(string value)
         {
             serverStatusText = value ?? string.Empty;
-            document?.SetServerStatus(serverStatusText);
+            ApplyServerStatus();
         }
 
         public void SetConnectEnabled(bool enabled)
