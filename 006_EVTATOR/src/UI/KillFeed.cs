@@ -12,7 +12,7 @@ namespace EVTATOR.UI
         public KillFeedEntryLifetime(float durationSeconds, float fadeSeconds)
         {
             RemainingSeconds = Mathf.Max(0f, durationSeconds);
-            FadeSeconds = Mathf.Clamp(fadeSeconds, 0f, RemainingSeconds);
+            FadeSeconds = Mathf.Clamp(fadeSeconds, 0f, Mathf.Max(0f, durationSeconds));
         }
 
         public float RemainingSeconds { get; private set; }
