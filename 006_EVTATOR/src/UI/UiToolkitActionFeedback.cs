@@ -98,7 +98,7 @@ namespace EVTATOR.UI
                 Button button = buttons[index];
                 button.RegisterCallback<PointerEnterEvent>(HandlePointerEnter, TrickleDown.NoTrickleDown);
                 button.RegisterCallback<PointerLeaveEvent>(HandlePointerLeave, TrickleDown.NoTrickleDown);
-                button.RegisterCallback<PointerDownEvent>(HandlePointerDown, TrickleDown.NoTrickleDown);
+                button.RegisterCallback<PointerDownEvent>(HandlePointerDown, TrickleDown.TrickleDown);
                 button.RegisterCallback<NavigationSubmitEvent>(HandleNavigationSubmit, TrickleDown.NoTrickleDown);
             }
         }
@@ -110,7 +110,7 @@ namespace EVTATOR.UI
                 Button button = buttons[index];
                 button.UnregisterCallback<PointerEnterEvent>(HandlePointerEnter, TrickleDown.NoTrickleDown);
                 button.UnregisterCallback<PointerLeaveEvent>(HandlePointerLeave, TrickleDown.NoTrickleDown);
-                button.UnregisterCallback<PointerDownEvent>(HandlePointerDown, TrickleDown.NoTrickleDown);
+                button.UnregisterCallback<PointerDownEvent>(HandlePointerDown, TrickleDown.TrickleDown);
                 button.UnregisterCallback<NavigationSubmitEvent>(HandleNavigationSubmit, TrickleDown.NoTrickleDown);
             }
             // The cursor is restored before the button list is dropped, so a hovered button never
