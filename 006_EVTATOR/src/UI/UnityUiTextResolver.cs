@@ -21,7 +21,7 @@ namespace EVTATOR.UI
             // Missing interface keys come back as the key in brackets, for example
             // "[WarpArrival]".
             string result = LocalizationSettings.StringDatabase.GetLocalizedString(InterfaceTable, key.ToString(), locale, UnityEngine.Localization.Settings.FallbackBehavior.UseProjectSettings, arguments);
-            return string.IsNullOrEmpty(result) ? string.Format("[{0}]", key) : result;
+            return string.IsNullOrEmpty(result) || result.StartsWith("No translation found") ? string.Format("[{0}]", key) : result;
         }
         public string ResolveContent(string key)
         {
