@@ -103,6 +103,7 @@ namespace EVTATOR
             // or trim them.
             var createSessions = sessionPrefab != Entity.Null
                 && entityManager.Exists(sessionPrefab)
+                && entityManager.HasBuffer<BotNicknameEntry>(configEntity)
                 && nicknames.Length > 0
                 && spawnerConfigEntity != Entity.Null
                 && entityManager.HasComponent<PlayerSessionIdAllocator>(spawnerConfigEntity);
