@@ -128,8 +128,9 @@ namespace EVTATOR
         public void OnUpdate(ref SystemState state)
         {
             state.Dependency.Complete();
-            var events = SystemAPI.GetSingletonBuffer<CollisionVfxEvent>(false);
-            if (events.IsEmpty) return;
+            var eventBuffer = SystemAPI.GetSingletonBuffer<CollisionVfxEvent>(false);
+            if (eventBuffer.IsEmpty) return;
+            var events = eventBuffer.ToNativeArray(Allocator.Temp);
             var manager = state.EntityManager;
             var clients = connections.ToEntityArray(Allocator.Temp);
             try
@@ -173,7 +174,7 @@ namespace EVTATOR
                 }
                 // Reached only when no exception is thrown, so every event is gone after one pass,
                 // sent or not.
-                events.Clear();
+                SystemAPI.GetSingletonBuffer<CollisionVfxEvent>(false).Clear();
                 counts.Dispose();
             }
             finally
