@@ -95,7 +95,8 @@ namespace EVTATOR
                 int fragmentCount = random.NextInt(
                     math.clamp((int)destruction.FractureSource.MinimumFragmentCount, 2, 5),
                     math.clamp((int)destruction.FractureSource.MaximumFragmentCount,
-                        (int)destruction.FractureSource.MinimumFragmentCount, 5) + 1);
+                        math.clamp((int)destruction.FractureSource.MinimumFragmentCount, 2, 5),
+                        5) + 1);
                 // A set that could never fit under the cap is skipped entirely rather than spawned
                 // partially.
                 if (!DebrisAdmissionPolicy.CanSpawnWholeSet(
