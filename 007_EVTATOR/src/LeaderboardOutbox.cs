@@ -70,6 +70,8 @@ namespace EVTATOR
                         using (StringContent body=new StringContent(data,Encoding.UTF8,"application/json"))
                         using (HttpResponseMessage response=await http.PostAsync(endpoint,body,stop.Token))
                         {
+                            int status=(int)response.StatusCode;
+                            if (status==400 || status==409 || status==413 || status==415 || status==422) { Interlocked.Increment(ref failureCount); Interlocked.Increment(ref droppedCount); File.Delete(filePath); Interlocked.Decrement(ref eventCount); continue; }
                             if (!response.IsSuccessStatusCode) { Interlocked.Increment(ref failureCount); failed=true; break; }
                             File.Delete(filePath);
                             Interlocked.Decrement(ref eventCount);
