@@ -26,7 +26,7 @@ namespace EVTATOR
             World world = World.DefaultGameObjectInjectionWorld;
 
 #if LIVE_BUILD
-            ListenForNetworkConnection(world, IPAddress.Loopback.ToString(), ushort.Parse(VersionConfigRef.ServerPort));
+            ListenForNetworkConnection(world, IPAddress.Any.ToString(), ushort.Parse(VersionConfigRef.ServerPort));
 #else
     #if DEBUG_FORCE_LOCALHOST
             ListenForNetworkConnection(world, DebugOverrideLocalHostIp, ushort.Parse(VersionConfigRef.ServerPort));
