@@ -84,7 +84,7 @@ namespace EVTATOR
                             manager,
                             ship,
                             manager.GetBuffer<PlayerUpgradeRank>(session),
-                            catalog);
+                            SystemAPI.GetSingletonBuffer<PlayerUpgradeConfig>());
 
                         // A replacement hull receives the authenticated session's retained rank/stat
                         // data immediately.
