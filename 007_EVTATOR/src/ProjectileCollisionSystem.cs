@@ -135,7 +135,8 @@ namespace EVTATOR
                 in InteractionCategoryId category, in ProjectileVelocity velocity,
                 in ProjectileImpactImpulse impactImpulse)
             {
-                if (lifetime.Remaining <= 0) return;
+                // An expired projectile still sweeps the segment it moved along this tick.
+                if (lifetime.Remaining <= 0 && math.all(previous.Value == transform.Position)) return;
                 // Projectiles with manual state enabled are skipped by this sweep.
                 if (ManualProjectiles.TryGetComponent(entity, out var manualState) && manualState.Enabled != 0) return;
                 var q = Query;
@@ -163,8 +164,9 @@ namespace EVTATOR
                 });
                 // Destruction is deferred to the end-of-simulation buffer, so the projectile's
                 // components can still be read when hits are finalized. The query index is the
-                // sort key for playback.
-                Commands.DestroyEntity(index, entity);
+                // sort key for playback. An expired projectile is already queued for destruction
+                // by ProjectileMovementSystem.
+                if (lifetime.Remaining > 0) Commands.DestroyEntity(index, entity);
             }
         }
 
