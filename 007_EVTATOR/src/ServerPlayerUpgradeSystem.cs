@@ -35,6 +35,7 @@ namespace EVTATOR
                 Entity requestEntity = requestEntities[requestIndex];
                 Entity connection = entityManager.GetComponentData<ReceiveRpcCommandRequest>(requestEntity).SourceConnection;
                 FixedString64Bytes upgradeId = entityManager.GetComponentData<UpgradeRpc>(requestEntity).UpgradeId;
+                definitions = entityManager.GetBuffer<PlayerUpgradeConfig>(configEntity);
                 TryApplyRequest(entityManager, connection, upgradeId, definitions);
                 // Each request entity is destroyed whether or not the spend succeeded, so a
                 // rejected request is not retried on the next update.
