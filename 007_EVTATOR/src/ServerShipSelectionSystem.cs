@@ -46,6 +46,10 @@ namespace EVTATOR
             for (int requestIndex = 0; requestIndex < requestEntities.Length; requestIndex++)
             {
                 Entity requestEntity = requestEntities[requestIndex];
+                variants = entityManager.GetBuffer<ShipPrefabVariant>(configEntity);
+                edges = entityManager.GetBuffer<ShipUpgradeEdge>(configEntity);
+                levels = entityManager.GetBuffer<ShipUpgradeLevel>(configEntity);
+                playerUpgrades = entityManager.GetBuffer<PlayerUpgradeConfig>(configEntity);
                 ShipSelectionRpc request = entityManager.GetComponentData<ShipSelectionRpc>(requestEntity);
                 Entity connection = entityManager.GetComponentData<ReceiveRpcCommandRequest>(requestEntity).SourceConnection;
 
