@@ -49,7 +49,7 @@ namespace EVTATOR
                 motion);
             var cursorOffset = cursor - target;
             var alongForward = math.dot(cursorOffset, forward);
-            var forwardShift = math.clamp(alongForward, -maximumShift, inFront);
+            var forwardShift = math.clamp(alongForward, inFront, inFront + maximumShift);
             var lateral = cursorOffset - forward * alongForward;
             var lateralLength = math.length(lateral);
             if (lateralLength > maximumShift)
