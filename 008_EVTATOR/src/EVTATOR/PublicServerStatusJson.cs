@@ -179,7 +179,8 @@ namespace EVTATOR
             if (token?.Type != Newtonsoft.Json.Linq.JTokenType.Integer) { return false; }
             // The range is checked on the long value before narrowing, so the int cast cannot
             // wrap.
-            long parsed = (long)token;
+            long parsed;
+            try { parsed = (long)token; } catch (OverflowException) { return false; }
             if (parsed < minimum || parsed > maximum) { return false; }
             result = (int)parsed;
             return true;
