@@ -55,15 +55,6 @@ namespace EVTATOR
                 // from queuing a second hit on later ticks.
                 if (manual.Enabled == 0 || manual.Finished != 0 || !Tick.IsNewerThan(manual.ShotTick)) { return; }
 
-                // An expired projectile is queued with a null target so the server destroys it
-                // without impulse, damage or events.
-                if (lifetime.Remaining <= 0.0f)
-                {
-                    manual.Finished = 1;
-                    Hits.Enqueue(new Hit { Projectile = projectile });
-                    return;
-                }
-
                 var query = Query;
                 query.Start = previous.Value;
                 query.End = pose.Position;
@@ -72,7 +63,18 @@ namespace EVTATOR
                 query.SourceTeam = query.Teams[projectile].Value;
                 query.SourceCategory = InteractionCategory.Projectile;
                 query.Execute(Maximum.Value);
-                if (query.Target == Entity.Null) { return; }
+                if (query.Target == Entity.Null)
+                {
+                    // An expired projectile, having swept the segment it moved along this tick, is
+                    // queued with a null target so the server destroys it without impulse, damage
+                    // or events.
+                    if (lifetime.Remaining <= 0.0f)
+                    {
+                        manual.Finished = 1;
+                        Hits.Enqueue(new Hit { Projectile = projectile });
+                    }
+                    return;
+                }
 
                 manual.Finished = 1;
                 manual.HitTarget = query.Target;
