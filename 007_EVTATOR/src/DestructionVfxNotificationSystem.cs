@@ -23,10 +23,12 @@ namespace EVTATOR
 
         public void OnUpdate(ref SystemState state)
         {
-            var destructionEvents = SystemAPI.GetSingletonBuffer<DestructionEvent>();
+            var destructionEventBuffer = SystemAPI.GetSingletonBuffer<DestructionEvent>();
             // Frames with no destructions skip building the connection array.
-            if (destructionEvents.IsEmpty)
+            if (destructionEventBuffer.IsEmpty)
                 return;
+            // Copied, since the RPC entities created below invalidate the buffer.
+            using var destructionEvents = destructionEventBuffer.ToNativeArray(Allocator.Temp);
 
             var entityManager = state.EntityManager;
             using var connections = connectionsQuery.ToEntityArray(Allocator.Temp);

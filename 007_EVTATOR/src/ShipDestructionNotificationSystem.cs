@@ -24,13 +24,16 @@ namespace EVTATOR
 
         public void OnUpdate(ref SystemState state)
         {
-            DynamicBuffer<DestructionEvent> events =
+            DynamicBuffer<DestructionEvent> eventBuffer =
                 SystemAPI.GetSingletonBuffer<DestructionEvent>();
             // Returning here avoids allocating the connection array on ticks with no events.
-            if (events.IsEmpty)
+            if (eventBuffer.IsEmpty)
             {
                 return;
             }
+
+            // Copied, since the request entities created below invalidate the buffer.
+            using NativeArray<DestructionEvent> events = eventBuffer.ToNativeArray(Allocator.Temp);
 
             EntityManager entityManager = state.EntityManager;
             using NativeArray<Entity> connections =
