@@ -25,14 +25,15 @@ namespace EVTATOR
                     return;
                 }
 
-                // The dependency is only registered after validation passes.
+                // The dependency is registered before validation, so correcting an invalid
+                // definition triggers a rebake.
+                DependsOn(authoring.definition);
                 if (!authoring.definition.TryValidate(out var error))
                 {
                     Debug.LogError($"BaseAuthoring requires a valid stationary object definition: {error}", authoring);
                     return;
                 }
 
-                DependsOn(authoring.definition);
                 var entity = GetEntity(TransformUsageFlags.Dynamic);
 
                 AddComponent<BaseTag>(entity);

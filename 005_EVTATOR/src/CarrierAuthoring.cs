@@ -16,6 +16,7 @@ namespace EVTATOR
             public override void Bake(CarrierAuthoring authoring)
             {
                 string error = "definition is missing";
+                DependsOn(authoring.definition);
                 if (authoring.definition == null || !authoring.definition.TryValidate(out error))
                 {
                     Debug.LogError("CarrierAuthoring requires a valid definition: " + error, authoring);
@@ -29,7 +30,6 @@ namespace EVTATOR
                     return;
                 }
 
-                DependsOn(authoring.definition);
                 var entity = GetEntity(TransformUsageFlags.Dynamic);
                 AddComponent<CarrierTag>(entity);
                 AddComponent(entity, new CarrierConfig
@@ -52,13 +52,13 @@ namespace EVTATOR
                     DependsOn(hangar);
                     var hangarDefinition = hangar.Definition;
                     string hangarError = "definition is missing";
+                    DependsOn(hangarDefinition);
                     if (hangarDefinition == null || !hangarDefinition.TryValidate(out hangarError))
                     {
                         Debug.LogError("Invalid carrier hangar: " + hangarError, hangar);
                         continue;
                     }
 
-                    DependsOn(hangarDefinition);
                     DependsOn(hangarDefinition.Drone);
                     var dronePrefab = hangarDefinition.Drone.Prefab;
                     DependsOn(dronePrefab);

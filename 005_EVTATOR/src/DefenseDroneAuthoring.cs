@@ -32,6 +32,10 @@ namespace EVTATOR
                 // Default text used only when the definition is null. TryValidate replaces it
                 // otherwise.
                 var movementError = "definition is missing";
+                // Dependencies are registered before the checks, so correcting an invalid asset
+                // triggers a rebake. A failed check logs and skips the drone's components entirely.
+                DependsOn(authoring.movementDefinition);
+                DependsOn(authoring.behavior);
                 if (authoring.movementDefinition == null
                     || !authoring.movementDefinition.TryValidate(out movementError))
                 {
@@ -51,10 +55,6 @@ namespace EVTATOR
                     return;
                 }
 
-                // Dependencies are registered only after both checks pass. A failed check logs and
-                // skips the drone's components entirely.
-                DependsOn(authoring.movementDefinition);
-                DependsOn(authoring.behavior);
                 var entity = GetEntity(TransformUsageFlags.Dynamic);
                 var movement = authoring.movementDefinition;
                 var actorBehavior = authoring.behavior;

@@ -17,6 +17,7 @@ namespace EVTATOR
             public override void Bake(MissileAuthoring authoring)
             {
                 var effect = authoring.definition;
+                DependsOn(effect);
                 if (effect == null || effect.ProjectilePrefab != authoring.gameObject || authoring.GetComponent<ProjectileAuthoring>() == null
                     || !effect.TryValidate(out var error))
                 {
@@ -24,7 +25,6 @@ namespace EVTATOR
                     return;
                 }
 
-                DependsOn(effect);
                 var entity = GetEntity(TransformUsageFlags.Dynamic);
                 AddComponent<MissileTag>(entity);
                 AddComponent(entity, new Health { Current = effect.MissileHealth, Maximum = effect.MissileHealth });

@@ -31,7 +31,10 @@ namespace EVTATOR
                 }
 
                 // The catalogs are validated before any component is added, so a bad catalog
-                // yields no spawner components rather than a half-filled set.
+                // yields no spawner components rather than a half-filled set. They are dependencies
+                // before validation, so correcting an invalid catalog triggers a rebake.
+                DependsOn(catalog);
+                DependsOn(authoring.botNicknameCatalog);
                 if (!catalog.TryValidate(out string catalogError))
                 {
                     Debug.LogError($"NetworkPlayerSpawnerAuthoring requires a valid GameBalanceCatalog: {catalogError}", authoring);
@@ -49,7 +52,6 @@ namespace EVTATOR
                 // Registering each referenced asset as a dependency makes edits to those assets
                 // re-run this bake; an asset read here without DependsOn would leave baked data
                 // stale.
-                DependsOn(catalog);
                 DependsOn(catalog.MovementTuning);
                 DependsOn(catalog.InteractionRules);
                 DependsOn(catalog.LevelProgression);

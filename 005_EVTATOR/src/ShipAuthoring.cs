@@ -41,13 +41,13 @@ namespace EVTATOR
                     return;
                 }
 
+                DependsOn(definition);
                 if (!definition.TryValidate(out string error))
                 {
                     Debug.LogError($"ShipAuthoring requires a valid ShipDefinition: {error}", authoring);
                     return;
                 }
 
-                DependsOn(definition);
                 // The destruction effect prefab is registered as a dependency so that editing it
                 // re-runs this bake.
                 DependsOn(definition.DestructionVfxPrefab);

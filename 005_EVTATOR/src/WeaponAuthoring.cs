@@ -67,6 +67,7 @@ namespace EVTATOR
                     return;
                 }
 
+                DependsOn(weaponDefinition);
                 if (!weaponDefinition.TryValidate(out string weaponError))
                 {
                     Debug.LogError(
@@ -75,9 +76,8 @@ namespace EVTATOR
                     return;
                 }
 
-                // Rebake when either asset changes, since their fields are copied into components
-                // below.
-                DependsOn(weaponDefinition);
+                // Rebake when the fire effect changes too, since the fields of both assets are
+                // copied into components below.
                 DependsOn(weaponDefinition.FireEffect);
                 // WorldSpace because turret aiming reads this entity's world position, not just
                 // its offset from the owner.
@@ -94,6 +94,7 @@ namespace EVTATOR
                 AiBehaviorDefinition automaticBehavior = isPlayerShipWeapon
                     ? shipAuthoring.AutomaticWeaponBehavior
                     : automaticHost != null ? automaticHost.Behavior : null;
+                DependsOn(automaticBehavior);
                 // A player weapon needs its automatic control, so an invalid ship behaviour
                 // rejects the weapon as a whole.
                 if ((isAutomatic || isPlayerShipWeapon) && automaticBehavior == null ||
