@@ -105,8 +105,8 @@ namespace EVTATOR
         static bool TryReadCatalog(JObject catalog, out ArenaCatalogSnapshot snapshot)
         {
             snapshot = null;
-            if (!(catalog["schemaVersion"] is JValue schema) || schema.Type != JTokenType.Integer || (long)schema != 1 ||
-                !(catalog["revision"] is JValue revision) || revision.Type != JTokenType.Integer || (long)revision < 0 ||
+            if (!(catalog["schemaVersion"] is JValue schema) || !(schema.Value is long schemaNumber) || schemaNumber != 1 ||
+                !(catalog["revision"] is JValue revision) || !(revision.Value is long revisionNumber) || revisionNumber < 0 ||
                 !(catalog["arenas"] is JArray arenas) || arenas.Count > MaximumArenas)
                 return false;
 

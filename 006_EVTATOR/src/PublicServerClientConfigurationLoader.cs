@@ -36,7 +36,7 @@ namespace EVTATOR
                     return Invalid("client_config_missing_" + field, out error);
             }
 
-            if (!(root["schemaVersion"] is JValue schema) || schema.Type != JTokenType.Integer || (long)schema != 1)
+            if (!(root["schemaVersion"] is JValue schema) || !(schema.Value is long schemaNumber) || schemaNumber != 1)
                 return Invalid("client_config_schema", out error);
             if (!TryString(root, "displayName", out string displayName))
                 return Invalid("client_config_display_name", out error);
