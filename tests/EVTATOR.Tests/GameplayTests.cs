@@ -157,6 +157,32 @@ namespace EVTATOR.Tests
                 Fire(manager, player.Ship, At(manager, asteroid));
                 Run(host, 0.5f);
                 Assert.True(manager.GetComponentData<Health>(asteroid).Current < before);
+
+                // A shot on its last tick, automatic or manual, still hits along the segment it moves.
+                manager.SetComponentData(player.Ship, default(NetworkPlayerInput));
+                Run(host, 0.5f);
+                Entity prefab = BakingRunner.Bake(ClientServerBootstrap.ServerWorld, ArenaBuilder.NewKinetic().ProjectilePrefab, asPrefab: true);
+                foreach (byte manual in new byte[] { 0, 1 })
+                {
+                    NetworkTick tick = Singleton<NetworkTime>(manager).ServerTick;
+                    tick.Subtract(1);
+                    Entity target = All(manager, typeof(AsteroidTag), typeof(Health))[manual + 1];
+                    float radius = manager.GetComponentData<CollisionRadius>(target).Value;
+                    Place(manager, player.Ship, At(manager, target) + new float2(radius + 6f, 0f)); // wakes the asteroid
+                    Run(host, 0.2f);
+                    float2 start = At(manager, target) - new float2(0f, radius + 1f);
+                    Entity shot = manager.Instantiate(prefab);
+                    Place(manager, shot, start);
+                    manager.SetComponentData(shot, new ProjectilePreviousPosition { Value = new float3(start, 0f) });
+                    manager.SetComponentData(shot, new ManualProjectileState { Enabled = manual, ShotTick = tick });
+                    manager.SetComponentData(shot, new TeamId { Value = 1 });
+                    manager.SetComponentData(shot, new Damage { Value = 10f });
+                    manager.SetComponentData(shot, new ProjectileVelocity { Value = new float2(0f, 120f) });
+                    manager.SetComponentData(shot, new ProjectileLifetime { Remaining = 0.01f });
+                    before = manager.GetComponentData<Health>(target).Current;
+                    Run(host, 0.05f);
+                    Assert.True(!manager.Exists(target) || manager.GetComponentData<Health>(target).Current < before);
+                }
             });
         }
 
