@@ -83,6 +83,20 @@ namespace EVTATOR.Tests
             Assert.Equal("public_status_unknown_field", error);
             Assert.False(PublicServerStatusJson.TryParseFresh(json + "{}", now, TimeSpan.FromSeconds(30), out _, out error));
             Assert.Equal("public_status_malformed", error);
+            Assert.False(PublicServerStatusJson.TryParseFresh(json.Replace("\"onlinePlayers\":3", "\"onlinePlayers\":99999999999999999999"), now, TimeSpan.FromSeconds(30), out _, out error));
+            Assert.Equal("public_status_value_invalid_online_players", error);
+        }
+
+        [Fact]
+        public void CarrierFocusDestinationStandsOffOnTheGroupsSideWhereverTheCursorIs()
+        {
+            // Target radius 1 at the origin, spacing 1.5, avoidance 2: the stand-off is 4.5 towards the group, and the
+            // cursor shifts it by at most 4 (stationary target).
+            void Check(float2 cursor, float2 expected) => Assert.True(math.distance(expected, CarrierCommandMath.FocusDestination(
+                float2.zero, new float2(0f, -10f), cursor, 1f, 1.5f, 2f, 0f, 4f, 1.5f, 3f)) < 1e-4f);
+            Check(float2.zero, new float2(0f, -4.5f));
+            Check(new float2(0f, 5f), new float2(0f, -4.5f));
+            Check(new float2(2f, -20f), new float2(2f, -8.5f));
         }
 
         [Fact]
