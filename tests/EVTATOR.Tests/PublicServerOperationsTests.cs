@@ -361,8 +361,8 @@ namespace EVTATOR.Tests
                         using var reader = new StreamReader(context.Request.InputStream);
                         var body = reader.ReadToEnd();
                         received.Enqueue((context.Request.Url.AbsolutePath, context.Request.Headers["Authorization"], body));
-                        // The closing event is refused, so its file stays in the outbox.
-                        context.Response.StatusCode = body.Contains("session_closed") ? 503 : 200;
+                        // The closing event meets an outage, so its file stays in the outbox; the run's start is refused as such.
+                        context.Response.StatusCode = body.Contains("session_closed") ? 503 : body.Contains("server_run_started") ? 422 : 200;
                         context.Response.Close();
                     }
                 }
@@ -377,6 +377,15 @@ namespace EVTATOR.Tests
             var host = StartHost();
             try
             {
+                // The run's start, refused as such, is dropped from the outbox rather than retried ahead of later events.
+                var outbox = Path.Combine(root, "PersistentData", "leaderboard-outbox", "arena-1");
+                bool Kept(string type) => Directory.GetFiles(outbox, "*.json").Any(file => { try { return File.ReadAllText(file).Contains(type); } catch (IOException) { return false; } });
+                var deadline = DateTime.UtcNow.AddSeconds(5);
+                while ((!received.Any(r => r.Body.Contains("server_run_started")) || Kept("server_run_started")) && DateTime.UtcNow < deadline)
+                    Thread.Sleep(50);
+                Assert.Contains(received, r => r.Body.Contains("server_run_started"));
+                Assert.False(Kept("server_run_started"));
+
                 // The player joins an arena whose session prefab is baked from PlayerSessionAuthoring, then leaves.
                 ArenaBuilder.BakeInto(ClientServerBootstrap.ServerWorld);
                 var manager = ClientServerBootstrap.ServerWorld.EntityManager;
@@ -396,14 +405,13 @@ namespace EVTATOR.Tests
                 manager.DestroyEntity(session);
                 Frames(host, 1);
 
-                var deadline = DateTime.UtcNow.AddSeconds(10);
+                deadline = DateTime.UtcNow.AddSeconds(10);
                 while (!received.Any(r => r.Body.Contains("session_closed")) && DateTime.UtcNow < deadline)
                     Thread.Sleep(50);
                 var posted = received.First(r => r.Body.Contains("session_closed"));
                 Assert.Equal("/api/v1/events", posted.Path);
                 Assert.Equal("Bearer " + token, posted.Authorization);
                 Assert.Equal("pilot", (string)JObject.Parse(posted.Body)["events"][0]["nickname"]);
-                var outbox = Path.Combine(root, "PersistentData", "leaderboard-outbox", "arena-1");
                 Assert.Contains(Directory.GetFiles(outbox, "*.json"), file => File.ReadAllText(file) == posted.Body);
             }
             finally
