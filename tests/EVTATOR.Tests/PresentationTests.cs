@@ -162,6 +162,46 @@ namespace EVTATOR.Tests
         }
 
         [Fact]
+        public void ReplayRecorderKeptAcrossADisconnectRecordsTheNewClientWorld()
+        {
+            var recorder = new GameObject("ReplayRecorder").AddComponent<PresentationReplayRecorder>();
+            var playerObject = Scene("ReplayPlayer", typeof(PresentationReplayPlayer));
+            var player = playerObject.GetComponent<PresentationReplayPlayer>();
+            try
+            {
+                // A recording in the first client world, which the disconnect disposes.
+                using (var first = new Client())
+                {
+                    ArenaBuilder.BakeInto(first.ClientWorld);
+                    Ghost<ShipTag>(first.ClientWorld.EntityManager, new float3(1f, 2f, 0f));
+                    Assert.True(recorder.TryStartRecording());
+                    recorder.StopRecording();
+                }
+
+                // The same recorder records the new client world, whose ship and asteroid play back.
+                using var second = new Client();
+                var arena = ArenaBuilder.BakeInto(second.ClientWorld);
+                Ghost<ShipTag>(second.ClientWorld.EntityManager, new float3(-4f, 5f, 0f));
+                Ghost<AsteroidTag>(second.ClientWorld.EntityManager, new float3(-3f, 0f, 0f), "asteroid.rock");
+                Assert.True(recorder.TryStartRecording());
+                second.FramesUntil(() => false, TimeSpan.FromSeconds(0.2));
+                recorder.StopRecording();
+                ArenaBuilder.Set(player, "catalog", arena.Catalog);
+                playerObject.SetActive(true);
+                Assert.True(player.TryStartPlayback());
+                second.Frames(2);
+                var views = Field<Dictionary<int, GameObject>>(player, "views").Values;
+                Assert.Equal(new[] { "Replay Asteroid 2 (asteroid.rock)", "Replay Ship 1 (ship.scout)" }, views.Select(view => view.name).Order());
+                Assert.Equal(new Vector3(-4f, 5f, 0f), views.Single(view => view.name.Contains("Ship")).transform.position);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(playerObject);
+                UnityEngine.Object.DestroyImmediate(recorder.gameObject);
+            }
+        }
+
+        [Fact]
         public void TimelineRigTakesTheCameraAndFollowsTheReplayClock()
         {
             using var client = new Client();
@@ -298,10 +338,17 @@ namespace EVTATOR.Tests
             var hub = ScriptableObject.CreateInstance<ClientStartHubDefinition>();
             var radii = new Vector2(6f, 4f);
             ArenaBuilder.Set(hub, "flightRadii", radii);
+            ArenaBuilder.Set(hub, "playerWarpAlignmentSeconds", 0.05f);
+            ArenaBuilder.Set(hub, "playerWarpDepartureSeconds", 0.05f);
             var camera = CameraRig(null);
+            var warp = camera.AddComponent<ClientWarpTransition>();
+            var arenaTarget = new GameObject("ArenaTarget");
             var flow = Scene("SceneFlow", typeof(ClientSceneFlowController));
-            ArenaBuilder.Set(flow.GetComponent<ClientSceneFlowController>(), "definition", hub);
-            ArenaBuilder.Set(flow.GetComponent<ClientSceneFlowController>(), "cameraFollow", camera.GetComponent<CameraFollow2D>());
+            var controller = flow.GetComponent<ClientSceneFlowController>();
+            ArenaBuilder.Set(controller, "definition", hub);
+            ArenaBuilder.Set(controller, "cameraFollow", camera.GetComponent<CameraFollow2D>());
+            ArenaBuilder.Set(controller, "warpTransition", warp);
+            ArenaBuilder.Set(controller, "arenaCameraTarget", arenaTarget.transform);
             var ship = Scene("HubShip", typeof(HubShipController));
             ArenaBuilder.Set(ship.GetComponent<HubShipController>(), "catalog", ArenaBuilder.Build().Catalog);
             flow.SetActive(true);
@@ -309,6 +356,15 @@ namespace EVTATOR.Tests
             try
             {
                 client.Frames(2);
+                var rest = ship.transform.position;
+
+                // Asked back once its warp departure is over and the cover has started, the hub stays and the ship is back at rest.
+                controller.RevealArena();
+                Assert.True(client.FramesUntil(() => warp.IsRunning, TimeSpan.FromSeconds(2)));
+                controller.ReturnToHub();
+                Assert.True(client.FramesUntil(() => !controller.InputBlocked, TimeSpan.FromSeconds(3)));
+                Assert.False(controller.ArenaActive);
+                Assert.Equal(rest, ship.transform.position);
                 Assert.Same(ship.transform, Field<CinemachineCamera>(camera.GetComponent<CameraFollow2D>(), "gameplayCamera").Follow);
 
                 // Held right for five seconds, the ship flies into the return band and is held inside the ellipse.
@@ -329,6 +385,7 @@ namespace EVTATOR.Tests
             {
                 UnityEngine.Object.DestroyImmediate(ship);
                 UnityEngine.Object.DestroyImmediate(flow);
+                UnityEngine.Object.DestroyImmediate(arenaTarget);
                 DestroyRig(camera);
             }
         }
