@@ -14,7 +14,7 @@ using World = Unity.Entities.World;
 
 namespace EVTATOR.Tests
 {
-    /// <summary>The designer's definitions and bakers (005), and the server's world setup that the baked arena starts.</summary>
+    /// <summary>The designer's definitions and bakers, and the server's world setup that the baked arena starts.</summary>
     public class AuthoringTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace EVTATOR.Tests
 {
-    /// <summary>The shared rules (008) that the server's and client's jobs rest on.</summary>
+    /// <summary>The shared rules that the server's and client's jobs rest on.</summary>
     public class SharedRulesTests
     {
         private static readonly ShipMovementConfig Ship = new ShipMovementConfig
