@@ -15,11 +15,9 @@ using Unity.Scenes;
 using Unity.Transforms;
 using UnityEngine;
 using GhostComponentAttribute = Unity.NetCode.GhostComponentAttribute;
-using GhostComponentVariation = Unity.NetCode.GhostComponentVariation;
 using GhostFieldAttribute = Unity.NetCode.GhostFieldAttribute;
 using GhostPrefabType = Unity.NetCode.GhostPrefabType;
 using IComponentData = Unity.Entities.IComponentData;
-using PlayerInput = Unity.NetCode.PlayerInput;
 using Random = Unity.Mathematics.Random;
 using SmoothingAction = Unity.NetCode.SmoothingAction;
 

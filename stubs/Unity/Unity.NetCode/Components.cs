@@ -235,14 +235,4 @@ namespace Unity.NetCode
     public struct NetDebug : IComponentData
     {
     }
-
-    /// <summary>The target of an alias in the game's shared usings; holds nothing.</summary>
-    public struct PlayerInput : IComponentData
-    {
-    }
-
-    /// <summary>The target of an alias in the game's shared usings (the attribute is <see cref="GhostComponentVariationAttribute"/>).</summary>
-    public static class GhostComponentVariation
-    {
-    }
 }
