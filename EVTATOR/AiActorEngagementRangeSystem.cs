@@ -41,11 +41,11 @@ namespace EVTATOR
                 Entity ownerEntity = ownerRef.ValueRO.Value;
                 // Clamping keeps every stored range at zero or more; radii -5 and 3 give 3, and -5
                 // alone gives 0.
-                float dist = math.max(0f, cfgRef.ValueRO.AcquisitionRadius);
+                float acquisitionRadius = math.max(0f, cfgRef.ValueRO.AcquisitionRadius);
 
                 if (ownerRanges.TryGetValue(ownerEntity, out float existing))
                 {
-                    ownerRanges[ownerEntity] = math.max(existing, dist);
+                    ownerRanges[ownerEntity] = math.max(existing, acquisitionRadius);
                 }
                 else
                 {
@@ -53,7 +53,7 @@ namespace EVTATOR
                     // sticking at zero capacity.
                     if (ownerRanges.Count() == ownerRanges.Capacity)
                         ownerRanges.Capacity = math.max(1, ownerRanges.Capacity * 2);
-                    ownerRanges.Add(ownerEntity, dist);
+                    ownerRanges.Add(ownerEntity, acquisitionRadius);
                 }
             }
 

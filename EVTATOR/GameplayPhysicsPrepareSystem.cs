@@ -59,12 +59,12 @@ namespace EVTATOR
                 if (suppressed)
                     velocity = PhysicsVelocity.Zero;
 
-                if (Masses.TryGetComponent(entity, out var mdps))
+                if (Masses.TryGetComponent(entity, out var collisionMass))
                 {
                     var scale = math.abs(transform.Scale);
                     // Example: Value 2 at scale 2 gives 2 / 8 = 0.25. Values at or below zero are
                     // clamped to 0.0001 first.
-                    var mass2d = math.max(0.0001f, mdps.Value) / (scale * scale * scale);
+                    var mass2d = math.max(0.0001f, collisionMass.Value) / (scale * scale * scale);
                     // A zero z inverse inertia means rotation is locked, and that lock is passed
                     // on to the new mass.
                     mass = GameplayPhysicsMath.CreatePlanarMass(collider.MassProperties, mass2d, mass.InverseInertia.z == 0f);

@@ -38,11 +38,11 @@ namespace EVTATOR
 
         private static void ListenForNetworkConnection(World world, string ip, ushort port)
         {
-            NetworkEndpoint nep = NetworkEndpoint.Parse(ip, port);
+            NetworkEndpoint endpoint = NetworkEndpoint.Parse(ip, port);
 
             EntityQuery networkConfigQuery = world.EntityManager.CreateEntityQuery(typeof(NetworkStreamDriver));
             NetworkStreamDriver networkStreamDriver = networkConfigQuery.GetSingleton<NetworkStreamDriver>();
-            networkStreamDriver.Listen(nep);
+            networkStreamDriver.Listen(endpoint);
             
             Debug.Log($"Created Server ::: Port is {port}");
         }
