@@ -91,7 +91,7 @@ namespace EVTATOR
             // spelling is rejected, not rewritten.
             if (!ReconnectEndpointKey.TryCreate(
                     endpointKey,
-                    7979,
+                    ServerBootstrap.DefaultPort,
                     out string canonicalEndpointKey)
                 || !string.Equals(
                     endpointKey,

@@ -38,7 +38,7 @@ namespace EVTATOR
             reader = new BinaryReader(stream, Encoding.UTF8, leaveOpen);
             // The header must start with this fixed identifier, followed by the version and the
             // sample rate.
-            if (reader.ReadInt32() != 827478099)
+            if (reader.ReadInt32() != PresentationReplayWriter.Magic)
                 throw new InvalidDataException("Unknown presentation replay file.");
             int version = reader.ReadInt32();
             if (version != 1 && version != 2)
@@ -105,10 +105,10 @@ namespace EVTATOR
                 byte type = reader.ReadByte();
                 switch (type)
                 {
-                    case 1:
+                    case PresentationReplayWriter.ActorDefinitionRecord:
                         ReadActorDefinition();
                         break;
-                    case 2:
+                    case PresentationReplayWriter.FrameRecord:
                     {
                         double timeSeconds = reader.ReadDouble();
                         int sampleCount = reader.ReadInt32();
@@ -134,14 +134,14 @@ namespace EVTATOR
                         DurationSeconds = Math.Max(DurationSeconds, timeSeconds);
                         break;
                     }
-                    case 3:
+                    case PresentationReplayWriter.VfxRecord:
                         vfxEvents.Add(ReadVfx());
                         break;
-                    case 4:
+                    case PresentationReplayWriter.LaserDefinitionRecord:
                         ReadLaserDefinition();
                         break;
                     // An end record stops the scan. Any bytes after it are ignored.
-                    case 255:
+                    case PresentationReplayWriter.EndRecord:
                         DurationSeconds = Math.Max(DurationSeconds, reader.ReadDouble());
                         return;
                     default:
@@ -176,7 +176,7 @@ namespace EVTATOR
             // Reading moves the shared stream position, so calls on one reader must not
             // interleave.
             reader.BaseStream.Position = frameIndex.Offset;
-            if (reader.ReadByte() != 2)
+            if (reader.ReadByte() != PresentationReplayWriter.FrameRecord)
                 throw new InvalidDataException("Replay frame index points to an invalid record.");
 
             double timeSeconds = reader.ReadDouble();

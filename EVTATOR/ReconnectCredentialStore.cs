@@ -46,7 +46,7 @@ namespace EVTATOR
         /// on the same endpoint and transport.
         /// </summary>
         public bool IsValid() => SchemaVersion == CurrentSchemaVersion
-                                 && ReconnectEndpointKey.TryCreate(EndpointKey, 7979, out var canonical)
+                                 && ReconnectEndpointKey.TryCreate(EndpointKey, ServerBootstrap.DefaultPort, out var canonical)
                                  && string.Equals(EndpointKey, canonical, StringComparison.Ordinal)
                                  && IsCredentialFormatValid(Credential)
                                  && (OfferIdLow != 0 || OfferIdHigh != 0)
