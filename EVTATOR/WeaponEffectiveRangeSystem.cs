@@ -2,9 +2,7 @@ using Unity.Burst;
 using Unity.Entities;
 using Unity.Mathematics;
 
-// SEDOTS-3: WeaponEffectiveRangeSystem - K19
 // Resolves one effective weapon range and publishes the shared retention radius.
-// Resources/SystemFlow/191. ai seeks closer and orients before firing/index.md K19
 
 namespace EVTATOR
 {
@@ -31,7 +29,6 @@ namespace EVTATOR
             ref AiTargetingConfig targeting,
             ref EffectiveWeaponRange effectiveRange)
         {
-            // Resources/SystemFlow/191. ai seeks closer and orients before firing/index.md I8-I9
             float range = math.max(0f, resolvedRange);
             // Clamp first so a negative resolved range becomes zero before any radius derives from
             // it. A cap of zero or less means no view cap, and both radii then follow the range
@@ -54,7 +51,6 @@ namespace EVTATOR
                 : retentionRange;
         }
 
-        // Resources/SystemFlow/191. ai seeks closer and orients before firing/index.md K4
         static float ResolveMaximumTargetingRadius(
             Entity weapon,
             in AiTargetingConfig targeting,
@@ -94,8 +90,6 @@ namespace EVTATOR
         //         AiTargetingConfig.RetentionRadius, EffectiveWeaponRange
         // Transport: single-launch range uses ProjectileLaunchSpeed * LifetimeSeconds;
         //            continuous-laser range uses the existing authoritative beam config.
-        // Resources/SystemFlow/05. systems/index.md K19
-        // Resources/SystemFlow/191. ai seeks closer and orients before firing/index.md I8-I9, K4
         [BurstCompile]
         public void OnUpdate(ref SystemState state)
         {

@@ -5,7 +5,7 @@ using EVTATOR;
 
 namespace EVTATOR
 {
-    // Pure iteration-3 presentation math for weapon mounts, aiming, laser origins, and muzzles.
+    // Pure presentation math for weapon mounts, aiming, laser origins, and muzzles.
     public static class WeaponPresentationMath
     {
         public struct InterpolatedRotationState

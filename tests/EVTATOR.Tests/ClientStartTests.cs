@@ -12,7 +12,7 @@ using Xunit;
 
 namespace EVTATOR.Tests
 {
-    /// <summary>The client starts on its connection screen (P1 Steam, P2 client configuration, P27 locale).</summary>
+    /// <summary>The client starts on its connection screen (Steam, client configuration, locale).</summary>
     public class ClientStartTests
     {
         private const string Endpoint = "127.0.0.1:7979";

@@ -15,7 +15,7 @@ using Xunit;
 namespace EVTATOR.Tests
 {
     /// <summary>
-    /// The player's session as the client joins it (P4–P10): the connection screen's Host hosts the baked arena
+    /// The player's session as the client joins it: the connection screen's Host hosts the baked arena
     /// in the client's in-process server world and admits the player through the game's own systems.
     /// </summary>
     public class ConnectionTests

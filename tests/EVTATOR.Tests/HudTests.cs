@@ -11,7 +11,7 @@ using Xunit;
 namespace EVTATOR.Tests
 {
     /// <summary>
-    /// The in-session HUD (P24, P25, P23, P29) on state replicated from the client's in-process server with a
+    /// The in-session HUD on state replicated from the client's in-process server with a
     /// baked arena: damage, kills and resources are made by the server's own systems.
     /// </summary>
     public class HudTests

@@ -23,9 +23,8 @@ using Xunit;
 namespace EVTATOR.Tests
 {
     /// <summary>
-    /// The client's presentation before a player is connected: settings (P26), public status (P3), audio (P32),
-    /// camera (P31), presenters (P33) on replicated-like entities of a baked arena, the hub ship (P30), replay (V1, V2)
-    /// and timeline (V3).
+    /// The client's presentation before a player is connected: settings, public status, audio,
+    /// camera, presenters on replicated-like entities of a baked arena, the hub ship, replay and timeline.
     /// </summary>
     public class PresentationTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace EVTATOR.Tests
 {
     /// <summary>
-    /// The player's Connect to a public server (P4–P10 over the public path): the client configuration names the
+    /// The player's Connect to a public server: the client configuration names the
     /// server's endpoint and CA certificate, the client presents its access token over TLS, and the server started
     /// from its public-server configuration admits the player.
     /// </summary>
