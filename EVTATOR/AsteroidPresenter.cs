@@ -103,7 +103,7 @@ namespace EVTATOR
                     out float2 visualOffset,
                     out float2 visualSize);
                 if (!IsInsideCamera(
-                        (float2)globalTransform.Position.xy + visualOffset,
+                        globalTransform.Position.xy + visualOffset,
                         visualSize)) continue;
                 visibleEntities.Add(entity);
                 // A destroyed visual still in the map reads as null. Its entry is dropped and a

@@ -651,7 +651,7 @@ namespace EVTATOR
                     : statusKey == UiTextKey.StatusWaitingForTransportDisconnect
                         ? UiTextKey.StatusConnectionClosedRecovering
                         : lastDisconnectReason.HasValue
-                            ? (UiTextKey)ConnectionFailureMessages.ForDisconnect(lastDisconnectReason.Value)
+                            ? ConnectionFailureMessages.ForDisconnect(lastDisconnectReason.Value)
                             : UiTextKey.StatusConnectionLostRecovering;
                 // Evaluated before ResetConnectionAttempt clears connectionRequested, which this
                 // policy reads.

@@ -39,8 +39,8 @@ namespace EVTATOR
             int rawLoss = (int)math.floor(resources * clampedFraction);
             // The minimum never exceeds what is held. A player below minimumLoss loses everything
             // they have.
-            int floorLoss = (int)math.min(resources, minimumLoss);
-            return (int)math.clamp(math.max(rawLoss, floorLoss), 0, resources);
+            int floorLoss = math.min(resources, minimumLoss);
+            return math.clamp(math.max(rawLoss, floorLoss), 0, resources);
         }
 
         /// <summary>Доля потери до округления, по min(resources, FullRisk) / FullRisk.</summary>
@@ -105,7 +105,7 @@ namespace EVTATOR
 
             // The result is floored, so a small loss can transfer nothing. A percent above 100
             // transfers the whole loss and no more.
-            return (int)math.clamp(
+            return math.clamp(
                 (int)math.floor(lostResources * math.min(100d, transferPercent) / 100d),
                 0,
                 lostResources);
