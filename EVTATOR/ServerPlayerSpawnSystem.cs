@@ -188,11 +188,8 @@ namespace EVTATOR
                     // seat its session already counts.
                     if (wantsTeamChange)
                     {
-                        FixedList32Bytes<int> counts = teamCounts;
                         int currentTeamIndex = targetTeamId.Value - 1;
-                        int countValue = counts[currentTeamIndex];
-                        counts[currentTeamIndex] = countValue + 1;
-                        teamCounts = counts;
+                        teamCounts[currentTeamIndex]++;
                     }
                     entityManager.RemoveComponent<PlayerAdmissionRequest>(connection);
                     continue;
@@ -244,11 +241,8 @@ namespace EVTATOR
                 // frame then see it before the offer's entity would be counted again next frame.
                 CreateOffer(entityManager, connection, request, selectedTeam, Entity.Null, false, elapsedTime, offerLifetimeSeconds);
                 {
-                    FixedList32Bytes<int> counts = teamCounts;
                     int currentTeamIndex = selectedTeam.Value - 1;
-                    int countValue = counts[currentTeamIndex];
-                    counts[currentTeamIndex] = countValue + 1;
-                    teamCounts = counts;
+                    teamCounts[currentTeamIndex]++;
                 }
                 entityManager.RemoveComponent<PlayerAdmissionRequest>(connection);
             }
@@ -565,11 +559,8 @@ namespace EVTATOR
                 // out-of-range team ids are ignored.
                 if (offers[index].IsReconnect == 0 && offers[index].TeamId.Value > 0 && offers[index].TeamId.Value <= counts.Length)
                 {
-                    FixedList32Bytes<int> countsValue = counts;
                     int countIndex = offers[index].TeamId.Value - 1;
-                    int countValue = countsValue[countIndex];
-                    countsValue[countIndex] = countValue + 1;
-                    counts = countsValue;
+                    counts[countIndex]++;
                 }
             }
         }
@@ -1028,12 +1019,7 @@ namespace EVTATOR
                     {
                         return false;
                     }
-                    // The list is copied, changed and written back because FixedList is a value
-                    // type. The same pattern is used wherever counts are bumped.
-                    FixedList32Bytes<int> countsValue = teamCounts;
-                    int countValue = countsValue[teamIndex];
-                    countsValue[teamIndex] = countValue + 1;
-                    teamCounts = countsValue;
+                    teamCounts[teamIndex]++;
                 }
 
                 return true;
