@@ -148,9 +148,10 @@ namespace EVTATOR
                     var normalAuthenticated = live
                         && !usesOpenLifecycle
                         && PublicServerInvitePolicy.TryAuthenticate(policy.Allowlist, requestedToken, out inviteId, out result);
+                    // A bound connection repeating the open token presents its own id again.
                     var openAuthenticated = live
                         && usesOpenLifecycle
-                        && TryCreateOpenInviteId(out inviteId, out result);
+                        && (boundInviteIds.TryGetValue(connection, out inviteId) || TryCreateOpenInviteId(out inviteId, out result));
                     var authenticated = normalAuthenticated || openAuthenticated;
 
                     // This chain runs after authentication and sets the reported reason. The

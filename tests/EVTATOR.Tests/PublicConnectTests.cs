@@ -71,6 +71,19 @@ namespace EVTATOR.Tests
                 }
                 using (var local = ClientServerBootstrap.ClientWorld.EntityManager.CreateEntityQuery(ComponentType.ReadOnly<ShipTag>(), ComponentType.ReadOnly<GhostOwnerIsLocal>()))
                     Assert.Equal(1, local.CalculateEntityCount());
+
+                // The open invite delivered once more leaves the admitted connection bound as it was.
+                var client = ClientServerBootstrap.ClientWorld.EntityManager;
+                using (var connections = client.CreateEntityQuery(ComponentType.ReadOnly<NetworkStreamConnection>()))
+                {
+                    var repeat = client.CreateEntity();
+                    client.AddComponentData(repeat, new PublicServerInviteRpc { Token = "OPEN" });
+                    client.AddComponentData(repeat, new SendRpcCommandRequest { TargetConnection = connections.GetSingletonEntity() });
+                }
+                for (int frame = 0; frame < 10; frame++)
+                    host.Frame();
+                using (var connections = manager.CreateEntityQuery(ComponentType.ReadOnly<NetworkStreamConnection>()))
+                    Assert.Equal(1, connections.CalculateEntityCount());
             }
             finally
             {
